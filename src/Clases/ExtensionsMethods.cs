@@ -1,0 +1,32 @@
+using System;
+using System.Threading.Tasks;
+using Acr.UserDialogs;
+using Rg.Plugins.Popup.Contracts;
+using Xamarin.Essentials;
+using Xamarin.Forms;
+using Xamarin.Forms.PlatformConfiguration.iOSSpecific;
+
+namespace Velnobex.Clases
+{
+    public static class ExtensionsMethods
+    {
+        public static async Task TryPopAllAsync(this IPopupNavigation navigation)
+        {
+            try
+            {
+                await navigation.PopAllAsync(animate: true);
+            }
+            catch { }
+        }
+
+        public static void SetIPhoneSafeArea(this ContentPage page)
+        {
+            string model = DeviceInfo.Model;
+
+            model = model.ToLower();
+
+            if (model.Contains("iphone11") || model == "iphone10,3")
+                page.On<Xamarin.Forms.PlatformConfiguration.iOS>().SetUseSafeArea(true);
+        }
+    }
+}

@@ -1,0 +1,6 @@
+namespace Velnobex.Controller
+{
+    public class GeoController
+    {
+    }
+}

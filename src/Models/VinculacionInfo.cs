@@ -1,0 +1,10 @@
+using System;
+
+namespace Velnobex.Models
+{
+    public class VinculacionInfo
+    {
+        public DateTime fecha { get; set; }
+        public string numero { get; set; }
+    }
+}

@@ -1,0 +1,9 @@
+namespace Velnobex.Models
+{
+    internal class DetailCombo
+    {
+        public DetailCombo()
+        {
+        }
+    }
+}

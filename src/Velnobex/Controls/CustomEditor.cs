@@ -1,0 +1,11 @@
+using Xamarin.Forms;
+
+namespace Velnobex.Controls
+{
+    public class CustomEditor : Editor
+    {
+        public CustomEditor()
+        {
+        }
+    }
+}

@@ -1,0 +1,12 @@
+using Xamarin.Forms;
+
+namespace Velnobex.Helpers
+{
+    public class KeyBoardView : Grid
+    {
+        public KeyBoardView()
+        {
+
+        }
+    }
+}

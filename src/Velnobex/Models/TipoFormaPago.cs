@@ -1,0 +1,8 @@
+namespace Velnobex.Models
+{
+    public class TipoFormaPago
+    {
+        public int ID { get; set; }
+        public string tipo { get; set; }
+    }
+}

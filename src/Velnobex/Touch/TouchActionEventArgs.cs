@@ -1,0 +1,8 @@
+using Velnobex.Models;
+
+namespace Velnobex.Touch
+{
+    public class TouchActionEventArgs
+    {
+    }
+}

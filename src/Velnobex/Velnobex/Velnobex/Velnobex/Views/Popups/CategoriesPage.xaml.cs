@@ -1,0 +1,10 @@
+using Rg.Plugins.Popup.Pages;
+using Xamarin.Forms.Xaml;
+
+namespace Velnobex.Views.Popups
+{
+    [XamlCompilation(XamlCompilationOptions.Compile)]
+    public partial class CategoriesPage : PopupPage
+    {
+    }
+}

@@ -1,0 +1,19 @@
+using Newtonsoft.Json;
+using System.Net.Http;
+using Velnobex.Models;
+using Velnobex.Services;
+using Xamarin.Essentials;
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+using Acr.UserDialogs;
+using Xamarin.Forms.GoogleMaps;
+using Velnobex.Views.Popups;
+using Velnobex.Settings;
+
+namespace Velnobex.Views.Popups
+{
+    public partial class AddAdressPage
+    {
+        public delegate void ExistAdress(DireccionCliente direccionCliente);
+    }
+}

@@ -1,0 +1,19 @@
+using Acr.UserDialogs;
+using System.ComponentModel;
+using System.Runtime.CompilerServices;
+using Velnobex.Clases;
+using Velnobex.Controller;
+using Xamarin.Essentials;
+
+namespace Velnobex.ViewModels
+{
+    public class BaseViewModel : INotifyPropertyChanged
+    {
+        public event PropertyChangedEventHandler PropertyChanged;
+
+        public void OnPropertyChanged([CallerMemberName] string property = null)
+        {
+            PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(property));
+        }
+    }
+}

@@ -1,0 +1,11 @@
+using Rg.Plugins.Popup.Pages;
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+
+namespace Velnobex.Views.Popups {
+    [XamlCompilation(XamlCompilationOptions.Compile)]
+    public partial class AdressSendPage : PopupPage {
+        public delegate void AddressSaved(bool saved);
+
+    }
+}

@@ -1,0 +1,15 @@
+using Rg.Plugins.Popup.Pages;
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+
+namespace Velnobex.Views.Popups
+{
+    [XamlCompilation(XamlCompilationOptions.Compile)]
+    public partial class DetallePedidoPage : PopupPage
+    {
+        public DetallePedidoPage()
+        {
+            InitializeComponent();
+        }
+    }
+}

@@ -1,0 +1,21 @@
+using Newtonsoft.Json;
+using Rg.Plugins.Popup.Pages;
+using Rg.Plugins.Popup.Services;
+using System.Net.Http;
+using Velnobex.Models;
+using Velnobex.Views.Popups.Newtonsoft;
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+
+namespace Velnobex.Views.Popups
+{
+    [XamlCompilation(XamlCompilationOptions.Compile)]
+    public partial class PopUpDetailsPedido : PopupPage
+    {
+        public enum Evento
+        {
+            No = 0,
+            Si = 1
+        }
+    }
+}

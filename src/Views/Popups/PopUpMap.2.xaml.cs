@@ -1,0 +1,33 @@
+using System.Collections.Generic;
+using Acr.UserDialogs;
+using Xamarin.Essentials;
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+using WebServices;
+using Rg.Plugins.Popup.Extensions;
+using Xamarin.Forms.GoogleMaps;
+using System.Runtime.CompilerServices;
+using Velnobex.Dependencies;
+using Velnobex.Models.Direccion;
+using Velnobex.ViewModels;
+using Velnobex.Models.Destinos;
+using Velnobex.Models.DirectionsGoogle;
+using Newtonsoft.Json;
+using Plugin.Geolocator;
+using Velnobex.Services;
+using static Velnobex.Models.TransporteTipo;
+
+namespace Velnobex.Views.Popups
+{
+    [XamlCompilation(XamlCompilationOptions.Compile)]
+    public partial class PopUpMap
+    {
+        private List<DireccionesType> DireccionesRecientes = new List<DireccionesType>();
+        UserDialogs Dialog = UserDialogs.Instance;
+        ENTRA entra=ENTRAPICKUP;
+        public PopUpMap()
+        {
+            InitializeComponent();
+        }
+    }
+}
