@@ -1,23 +1,15 @@
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using Velnobex.Views;
-using Velnobex.Views.Favors.Pedidos;
 using Xamarin.Essentials;
 using Xamarin.Forms.Skeleton;
-using Velnobex.Service;
 using Newtonsoft.Json;
-using Velnobex.Services.Api;
-using Velnobex.Models.SolicitarFavorResult;
 using Acr.UserDialogs;
 using Velnobex.Views.Popups;
 using Rg.Plugins.Popup.Services;
 using Velnobex.ViewModels;
-using Velnobex.Events;
 using Microsoft.AspNetCore.SignalR.Client;
 using Newtonsoft.Json.Linq;
-using Velnobex.Controllers;
-using Velnobex.Views.Services;
-using Velnobex.Values;
 
 namespace Velnobex.Views.Favors
 {

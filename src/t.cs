@@ -4,8 +4,9 @@ using System.Collections.Generic;
 using Velnobex.Models;
 using Velnobex.ViewModels;
 using Rg.Plugins.Popup.Services;
-using Velnobex.ViewModels.ShoppingCarViewModelV1_1;
+using static Velnobex.ViewModels.ShoppingCarViewModelV1_1;
 using Xamarin.Forms.Xaml;
+using SucursalInfo = Velnobex.ViewModels.ShoppingCarViewModelV1_1.SucursalInfo;
 
 namespace Velnobex.Views.Popups
 {

@@ -4,11 +4,8 @@ using System.Threading.Tasks;
 using Velnobex.Controller;
 using Velnobex.DAO;
 using Velnobex.Enums;
-using Velnobex.Exceptions;
 using Velnobex.Models;
-using Velnobex.Models.UsuarioEspecial;
 using Velnobex.Services;
-using Velnobex.UILogic;
 using Velnobex.Views;
 using Xamarin.Essentials;
 using Xamarin.Forms;
@@ -44,6 +41,7 @@ namespace Velnobex.Clases
         }
         public static Cliente MiUsuario { get; set; }
         public static DireccionCliente UbicacionActual { get; set; }
+        public static SucursalInfo Sucursal { get; set; }
         public static PedidoResumenCliente TimelinePedido { get; set; }
         public static ViewModels.GoogleApiViewModel.RouteHelper routeHelper { get; set; }
         public static DateTime HourLastSearch { get; set; }

@@ -19,6 +19,8 @@ namespace Velnobex.Clases
             catch { }
         }
 
+        public static Models.ModelDeviceInfo.Log GetInfoDevice(this string error, string nombreClase, string nombreMetodo) => Methods.GetInfoDevice(error, nombreClase, nombreMetodo);
+
         public static void SetIPhoneSafeArea(this ContentPage page)
         {
             string model = DeviceInfo.Model;

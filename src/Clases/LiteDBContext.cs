@@ -5,7 +5,7 @@ namespace Velnobex.Clases
 {
     public abstract class LiteDBContext<T>
     {
-        public LiteCollection<T> Collection { get; }
+        public ILiteCollection<T> Collection { get; }
         public LiteDBContext()
         {
             Collection = LiteDBManager.Instance.DbConnection.GetCollection<T>();

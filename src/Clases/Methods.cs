@@ -12,7 +12,7 @@ using Velnobex.DAO;
 using Velnobex.Enums;
 using Velnobex.Interfaces;
 using Velnobex.Models;
-using Velnobex.Models.ModelDeviceInfo;
+using static Velnobex.Models.ModelDeviceInfo;
 using Velnobex.ViewModels;
 using Velnobex.Views;
 using Velnobex.Views.Popups;
@@ -26,6 +26,8 @@ namespace Velnobex.Clases
     {
 
         public static bool IsEmail(string email) => Regex.IsMatch(email, @"\A(?:[a-z0-9!#$%&'*+/=?^_`{|}~-]+(?:\.[a-z0-9!#$%&'*+/=?^_`{|}~-]+)*@(?:[a-z0-9](?:[a-z0-9-]*[a-z0-9])?\.)+[a-z0-9](?:[a-z0-9-]*[a-z0-9])?)\Z", RegexOptions.IgnoreCase);
+
+        public static bool VerifyMessageError(string message) => !string.IsNullOrWhiteSpace(message) && message.Trim().Contains(" ");
 
 
         public static void Toast(string message)

@@ -202,6 +202,27 @@ namespace Velnobex.Controller
             }
         }
 
+        public string DeleteCard(string idOpenPay, string idCard)
+        {
+            try
+            {
+                using (var md = new HttpClient())
+                {
+                    md.DefaultRequestHeaders.Add("token", Clases.AppEnvironment.LogInCliente.MiSesion.Token.ToString());
+                    var url = $"{Services.APIService.URL}/api/Core/PagoOP/Tarjetas/EliminarTarjeta/{idOpenPay}/{idCard}";
+                    var resp = md.PostAsync(url, new StringContent("")).Result;
+                    var result = JsonConvert.DeserializeObject<ApiResponse>(resp.Content.ReadAsStringAsync().Result);
+
+                    return result.StatusCode.Equals(200) ? result.Result : result.Log;
+                }
+            }
+            catch (Exception e)
+            {
+                Console.WriteLine($"Error al eliminar la tarjeta, {e}");
+                return null;
+            }
+        }
+
         public async Task<bool> EditFavorite(string idCard, bool favorite)
         {
             try

@@ -3,11 +3,10 @@ using System.Collections.Generic;
 using System.Threading.Tasks;
 using Velnobex.Clases;
 using Velnobex.Models;
-using Velnobex.Models.App;
 using Velnobex.Models.Calificaciones;
 using Velnobex.Models.Carrito;
-using Velnobex.Models.ModelDeviceInfo;
-using Velnobex.Models.PosicionesTaxi;
+using static Velnobex.Models.ModelDeviceInfo;
+using static Velnobex.Models.PosicionesTaxi;
 using Velnobex.OpenPay.Clases;
 using Velnobex.Services;
 
@@ -49,6 +48,12 @@ namespace Velnobex.Controller
         internal static async Task<Transaction<Transaction<List<CarritoLogs>>>> AddItemToBasket(CarritoDetalle detalle)
         {
             var response = await APIService.Put<Transaction<List<CarritoLogs>>>($"{APIService.URL}/api/Carrito/carrito/agregarItem", detalle);
+            return response;
+        }
+
+        public static async Task<Transaction<List<CostoEnvioSucursal>>> GetCostosEnvio(DatosEnvio datosEnvio)
+        {
+            var response = await APIService.Post<List<CostoEnvioSucursal>>($"{APIService.URL}/api/Core/Cliente/Carrito/CostosEnvio", datosEnvio);
             return response;
         }
         #endregion
@@ -180,6 +185,12 @@ namespace Velnobex.Controller
         public static async Task<Transaction<Transaction<bool>>> SendLogError(Log log)
         {
             var response = await APIService.Post<Transaction<bool>>($"{APIService.URL}/api/Core/App/Logs", log);
+            return response;
+        }
+
+        public static async Task<Transaction<Transaction<bool>>> SendAttempEvento(AnalyticsItems analyticsItems)
+        {
+            var response = await APIService.Post<Transaction<bool>>($"{APIService.URL}/api/Core/App/Analytics/Eventos", analyticsItems);
             return response;
         }
         #endregion

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Velnobex.Models.Response;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 

@@ -516,5 +516,8 @@ namespace Velnobex.Models
                 this.OnPropertyChanged("HorariosHelper");
             }
         }
+
+        public System.Guid id_sucursal { get; set; }
+        public decimal precio_total { get; set; }
     }
 }

@@ -6,9 +6,7 @@ using Rg.Plugins.Popup.Pages;
 using Velnobex.Controls;
 using Velnobex.Converters;
 using Velnobex.Models;
-using Velnobex.Models.Autosearch;
 using Velnobex.Services;
-using Velnobex.Services.Redesign;
 using Velnobex.ViewModels.Redesign;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
@@ -17,10 +15,6 @@ namespace Velnobex.Views.Redesign.Popups
 {
     public partial class SearchPage : PopupPage
     {
-        public SearchPage()
-        {
-            InitializeComponent();
-        }
 
         public SearchPage(SearchViewModel searchViewModel, string nameSurcusal = null) : base()
         {

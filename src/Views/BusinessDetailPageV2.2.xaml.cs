@@ -24,8 +24,6 @@ namespace Velnobex.Views
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class BusinessDetailPage2 : ContentPage
     {
-        SucursalProductListVM vm;
-        private SucursalProducto producto;
         async void SetProductsValue()
         {
             try

@@ -1,7 +1,6 @@
 using Velnobex.Controls;
 using Velnobex.Effects;
 using Velnobex.Helpers;
-using Velnobex.Helpers.Snackbar;
 using Velnobex.Services;
 using Velnobex.ViewModels;
 using Xamarin.Forms;

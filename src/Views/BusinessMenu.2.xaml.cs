@@ -1,9 +1,7 @@
 using FFImageLoading.Svg.Forms;
 using Rg.Plugins.Popup.Pages;
 using System.Diagnostics.CodeAnalysis;
-using Velnobex.Resources.Utils;
 using Velnobex.Services;
-using Velnobex.Services.Event;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 

@@ -8,6 +8,14 @@ namespace Velnobex.Views
 {
     public partial class LoginPage : ContentPage
     {
+        private LoginPage @this;
+        private SvgCachedImage logo;
+        private EnhancedEntry entryUsuario;
+        private EnhancedEntry entrycontraseña;
+        private Button btnlogin;
+        private Frame frmApple;
+        private Label lblVersion;
+
         private void InitializeComponent()
         {
             T Resource<T>(string key) => (T)Application.Current.Resources[key];

@@ -77,6 +77,50 @@ namespace Velnobex.Views
         #region Callback de UpdateProduct
         public event UpdateProduct UpdateProductEvent;
         #endregion
+        public ProductDetailPage(ProductoDetalle productoDetalle, bool edit = false, bool favorito = false, long idDetalle = 0)
+        {
+            InitializeComponent();
+
+            ComAddFavorite = new Command(AddFavorite);
+            RestCommand = new Command(RestCantidad);
+            SumCommand = new Command(SumCantidad);
+            SaveComplementos = new Command(GuardarComplementos);
+            IrAlCarrito = new Command(AbrirCarrito);
+            _DetailsProductVM = new DetailsProductVM(productoDetalle);
+            BindingContext = _DetailsProductVM;
+
+            isFavorite = productoDetalle.esFavorito;
+            _edit = edit;
+            _idDetalle = idDetalle;
+
+            _productoDetalle = productoDetalle;
+            precioOriginal = _productoDetalle.Precio;
+
+            _favorito = isFavorite;
+            IconFav.Text = (_favorito) ? Application.Current.Resources["MB_HEART_FILL"].ToString() : Application.Current.Resources["MB_HEART_EMPTY"].ToString();
+            ListComplementosSelecteds = new List<ListComplementosSelected>();
+
+            _DetailsProductVM.LoadConfigProduct(productoDetalle);
+            if (_edit)
+            {
+                ListComplementosSelecteds.AddRange(productoDetalle.ListcomplementosProductos ?? new List<ListComplementosSelected>());
+                productoDetalle.complementos?.ForEach(CopyComplementToDelete);
+                complementos.AddRange(productoDetalle.complementos ?? new List<Complemento>());
+                entryComentarios.Text = productoDetalle.Comentario;
+                precioModificado = _productoDetalle.Importe;
+            }
+            else
+            {
+                _productoDetalle.Cantidad = 1;
+                precioModificado = _productoDetalle.Precio;
+            }
+            cantidad = _productoDetalle.Cantidad;
+            lblNumOrder.Text = cantidad.ToString();
+
+            CreateExpaderElement();
+            UpdateInfoGeneralCarrito();
+        }
+
         public ProductDetailPage(ProductoDetalle productoDetalle, List<long> idsSelected, bool favorito = false)
         {
             InitializeComponent();

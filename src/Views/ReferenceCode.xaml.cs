@@ -16,7 +16,7 @@ using ZXing.Net.Mobile.Forms;
 namespace Velnobex.Views
 {
 	[XamlCompilation(XamlCompilationOptions.Compile)]
-    public partial class ReferenceCode
+    public partial class ReferenceCode : Rg.Plugins.Popup.Pages.PopupPage
     {
         /// <summary>Share command</summary>
         private ICommand gsc;

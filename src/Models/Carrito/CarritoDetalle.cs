@@ -161,6 +161,7 @@ namespace Velnobex.Models.Carrito
         public virtual int cantidad
         {
             get => cant;
+            set => cant = value;
         }
         private int _cant;
         private int cant

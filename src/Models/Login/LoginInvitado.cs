@@ -1,4 +1,3 @@
-using Velnobex.Models.Response;
 
 namespace Velnobex.Models
 {

@@ -678,7 +678,7 @@ namespace Velnobex.Views
 
 					PopupNavigation.Instance.RemovePageAsync(popUpDetailsCombo);
 
-					var popUp = new AlertDialog(message, isSuccess ? Velnobex.Views.Popups.Type.Succes : Velnobex.Views.Popups.Type.Error, false)
+					var popUp = new AlertDialog(message, isSuccess ? Velnobex.Views.Popups.Type.Success : Velnobex.Views.Popups.Type.Error, false)
 					{
 						CloseWhenBackgroundIsClicked = false
 					};

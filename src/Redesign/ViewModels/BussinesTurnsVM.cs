@@ -1,6 +1,5 @@
 using Rg.Plugins.Popup.Pages;
 using Velnobex.Clases;
-using Velnobex.Clases.BacisInformation;
 using Velnobex.Controller;
 using Velnobex.Models;
 using Velnobex.Services;

@@ -15,11 +15,9 @@ using Velnobex.Clases;
 using Velnobex.Controller;
 using Velnobex.DAO;
 using Velnobex.Models;
-using Velnobex.Models.CreditCard;
-using Velnobex.Models.ProductoComplementos;
+using static Velnobex.Models.CreditCard;
+using static Velnobex.Models.ProductoComplementos;
 using Velnobex.Services;
-using Velnobex.Views.ItemViewSource;
-using Velnobex.Views.Popups.Cupons;
 using Velnobex.Views.Popups.ToolTips;
 using Xamarin.Forms;
 

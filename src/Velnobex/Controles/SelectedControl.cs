@@ -279,6 +279,21 @@ namespace Velnobex.Controls
             }
         }
 
+        // Muestra u oculta el indicador de mensajes nuevos en la opción "Mensajes"
+        public void UpdateIconChat(bool newMessages)
+        {
+            var chatItem = _mainContentLayout.Children.FirstOrDefault(item => item.ClassId == "Mensajes") as StackLayout;
+            if (chatItem == null)
+                return;
+            var indicator = chatItem.Children.FirstOrDefault(item => item is BoxView);
+            if (indicator == null)
+            {
+                indicator = new BoxView { Color = Color.Red, WidthRequest = 8, HeightRequest = 8, HorizontalOptions = LayoutOptions.Center };
+                chatItem.Children.Add(indicator);
+            }
+            indicator.IsVisible = newMessages;
+        }
+
         public SelectedControl()
         {
             _mainContentLayout = new StackLayout

@@ -11,7 +11,6 @@ using Velnobex.Helpers;
 using Velnobex.Interfaces;
 using Velnobex.Models;
 using Velnobex.OpenPay;
-using Velnobex.ServicioCliente;
 using Velnobex.Services;
 using Velnobex.Views;
 using Velnobex.Views.Popups;
@@ -137,20 +136,6 @@ namespace Velnobex
             return true;
         }
 
-        private async Task LoadConfiguracion()
-        {
-            try
-            {
-                //Maneja todos los errores del programa
-                AppDomain.CurrentDomain.UnhandledException += CurrentDomain_UnhandledException;
-
-                VersionApp = String.Format("v{0}", VersionTracking.CurrentVersion ?? AppInfo.VersionString);
-            }
-            catch (Exception e)
-            {
-                await CoreController.SendLogError(Methods.GetInfoDevice(e.Message, "App.xaml.cs", "LoadConfiguracion"));
-            }
-        }
 
         private async void CurrentDomain_UnhandledException(object sender, UnhandledExceptionEventArgs e)
         {

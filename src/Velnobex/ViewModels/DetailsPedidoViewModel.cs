@@ -6,6 +6,7 @@ using System.Runtime.CompilerServices;
 using Velnobex.Models;
 using Newtonsoft.Json;
 using static Velnobex.ViewModels.ShoppingCarViewModelV1_1;
+using SucursalInfo = Velnobex.ViewModels.ShoppingCarViewModelV1_1.SucursalInfo;
 
 namespace Velnobex.ViewModels
 {

@@ -2,11 +2,10 @@ using System.Collections.Generic;
 using System.Threading.Tasks;
 using Velnobex.Controller;
 using Velnobex.Models;
-using Velnobex.Clases.Logs;
 using System.ComponentModel;
 using System.Runtime.CompilerServices;
 using Xamarin.Forms;
-using Velnobex.Models.CreditCard;
+using static Velnobex.Models.CreditCard;
 
 namespace Velnobex.ViewModels
 {

@@ -1,4 +1,5 @@
 using System.Threading.Tasks;
+using Velnobex.Clases;
 using Velnobex.Controller;
 using Velnobex.Models;
 using System.ComponentModel;

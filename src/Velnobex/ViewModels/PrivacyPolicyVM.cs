@@ -3,7 +3,6 @@ using System.Collections.ObjectModel;
 using System.Windows.Input;
 using Xamarin.Forms;
 using Velnobex.Clases;
-using Velnobex.Clases.Logs;
 using Velnobex.Controller;
 using Velnobex.Helpers;
 using Velnobex.Models;

@@ -8,7 +8,6 @@ using Velnobex.Models;
 using Velnobex.Services;
 using Xamarin.Forms;
 using Plugin.Media.Abstractions;
-using Velnobex.Controller.Logistics;
 using ImageCircle.Forms.Plugin.Abstractions;
 using System.Runtime.CompilerServices;
 using Rg.Plugins.Popup.Services;

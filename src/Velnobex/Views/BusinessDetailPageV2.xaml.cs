@@ -1,8 +1,6 @@
 using FFImageLoading.Forms;
 using Velnobex;
 using Velnobex.Controls;
-using Velnobex.Models.Request;
-using Velnobex.Models.Response;
 using Velnobex.ViewModels;
 using XamEffects;
 using Xamarin.Forms;

@@ -16,12 +16,6 @@ namespace Velnobex.Views
             InitializeComponent();
         }
 
-        private object FindResource(string key)
-        {
-            if (Resources != null && Resources.TryGetValue(key, out var value))
-                return value;
-            return Application.Current.Resources[key];
-        }
 
         private DataTemplate BusinessTemplate()
         {

@@ -15,10 +15,6 @@ namespace Velnobex.Views.Cells
         private Frame frmImgProduct;
         private Image imgProduct;
 
-        public Productos()
-        {
-            InitializeComponent();
-        }
 
         private void InitializeComponent()
         {

@@ -39,6 +39,13 @@ namespace Velnobex.Views.Chat
          
         }
        
+        // en iOS ajusta el alto de la caja de texto
+        void RenderView()
+        {
+            if (Device.RuntimePlatform == Device.iOS)
+                chatTextInput.HeightRequest = 40;
+        }
+
         public void ScrollTap(object sender, EventArgs e)
         {
             lock (new object())

@@ -24,7 +24,7 @@ namespace Velnobex.Views.Favors
 
                 if (direccionCliente.nombre.Equals("Ubicación Actual"))
                 {
-                    if (!await PointIsInside(ZonasUrbanas, direccionCliente.latitud.Value, direccionCliente.longitud.Value))
+                    if (!await PointIsInside(ZonasUrbanas, (double)direccionCliente.latitud, (double)direccionCliente.longitud))
                     {
                         await PopupNavigation.Instance.PushAsync(new AlertDialog("Por el momento no tenemos cobertura en tu zona.", Popups.Type.Error, false));
                         return;

@@ -6,7 +6,7 @@ using System.Threading.Tasks;
 using System.Web;
 using Velnobex.Helpers;
 using Velnobex.Models;
-using Velnobex.Models.Comisiones;
+using static Velnobex.Models.Comisiones;
 using Velnobex.Services;
 using Xamarin.Essentials;
 using Xamarin.Forms;

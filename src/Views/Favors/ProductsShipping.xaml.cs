@@ -10,7 +10,6 @@ using Xamarin.Forms.Xaml;
 using Velnobex.Models;
 using Velnobex.Clases;
 using Velnobex.Views.Favors;
-using Velnobex.ViewModels.PaymentViewModel;
 using Velnobex.Views;
 using Xamarin.Forms.Internals;
 using Velnobex.Services;

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Windows.Input;
 using Velnobex.Clases;
-using Velnobex.Clases.Converter;
 using Velnobex.Controller;
 using Velnobex.Helpers;
 using Velnobex.Models.Calificaciones;
@@ -16,7 +15,7 @@ using Xamarin.Forms.Xaml;
 namespace Velnobex.Views.Favors
 {
     [XamlCompilation(XamlCompilationOptions.Compile)]
-    public partial class RateFavor
+    public partial class RateFavor : Rg.Plugins.Popup.Pages.PopupPage
     {
         private ICommand backCommand;
         private Boolean backAction;

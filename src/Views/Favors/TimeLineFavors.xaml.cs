@@ -13,7 +13,7 @@ using Xamarin.Essentials;
 using Rg.Plugins.Popup.Pages;
 using Velnobex.Views.Chat;
 using Velnobex.ViewModels;
-using Velnobex.Services.HubManager;
+using static Velnobex.Services.HubManager;
 using Newtonsoft.Json;
 
 namespace Velnobex.Views.Favors

@@ -43,21 +43,6 @@ namespace Velnobex.Views.Popups
             entryName.Text = Settings.LastNameCard;
             meoModel = new AddCardModel(RemoveSlashAsync());
         }
-        public AddNewCard(bool noIntenet, StackLayout stackNoInternet)
-        {
-            InitializeComponent();
-            entryName.Text = Settings.LastNameCard;
-            this.noIntenet = noIntenet;
-            if (noIntenet)
-            {
-                stackMain.IsVisible = false;
-                stackNoInternet.IsVisible = true;
-                App.CancelNavigating = true;
-                App.CancelNavigatingFlag = true;
-            }
-            this.stackNoInternet = stackNoInternet;
-            meoModel = new AddCardModel(RemoveSlashAsync());
-        }
 
         private static object FromResources(string key)
         {
@@ -428,21 +413,6 @@ namespace Velnobex.Views.Popups
             Content = pancake;
         }
 
-        private async void btnTryConnection_Clicked(object sender, EventArgs e)
-        {
-            if (!Preferences.Get("InternetAccess", true))
-            {
-                await DisplayAlert("Sin conexión a internet", "Por favor revisa tu conexión a internet e intenta de nuevo.", "OK", null);
-            }
-            else
-            {
-                stackMain.IsVisible = true;
-                stackNoInternet.IsVisible = false;
-                this.noIntenet = false;
-                App.CancelNavigating = false;
-                App.CancelNavigatingFlag = false;
-            }
-        }
 
         protected override bool OnBackButtonPressed()
         {
@@ -456,15 +426,6 @@ namespace Velnobex.Views.Popups
             return false;
         }
 
-        void SwipeGestureRecognizer_Swiped(System.Object sender, Xamarin.Forms.SwipedEventArgs e)
-        {
-            switch (e.Direction)
-            {
-                case SwipeDirection.Down:
-                    GoBackToPreviousPage();
-                    break;
-            }
-        }
 
         private async void GoBackToPreviousPage()
         {
@@ -473,123 +434,13 @@ namespace Velnobex.Views.Popups
 
 
 
-        private async void Save_Clicked(object sender, EventArgs e)
-        {
-            if (throttle)
-                return;
 
-            if (noIntenet)
-            {
-                await DisplayAlert("Sin conexión a internet", "Por favor revisa tu conexión a internet e intenta de nuevo.", "OK", null);
-                return;
-            }
-
-            if (String.IsNullOrEmpty(entryCard.Text) || String.IsNullOrEmpty(entryDate.Text) || String.IsNullOrEmpty(entryCvv.Text))
-            {
-                addCard.HeightRequest = 480;
-                return;
-            }
-
-            if (OutPutValidation(checkMetodo.IsChecked))
-                await SaveCard();
-        }
-
-        private async Task SaveCard()
-        {
-            if (!CheckConnection())
-            {
-                return;
-            }
-
-            throttle = true;
-            btnSave.Clear();
-            lblCancel.Clear();
-            anim2.IsVisible = true;
-            anim2.IsPlaying = true;
-            addCard.HeightRequest = 480;
-            JwtModel jwt = JwtHelper.DecodeElement();
-            Token cardisa;
-            Token meo;
-            if (checkMetodo.IsChecked == true)
-            {
-                cardisa = await GenerateToken(CardisaModel.CreateOwnerModel(jwt, entryCard.Text.Replace(" ", String.Empty), entryName.Text, RemoveSlashAsync()));
-                if (CheckStatus(cardisa.status, false) == false)
-                {
-                    throttle = false;
-                    return;
-                }
-                cardisaModel.cardToken = (string)cardisa.card;
-                RequestBankResponse responseCardisa = await App.CardisaService.addCard(cardisaModel);
-                if (CheckStatus(responseCardisa.Status, true) == false)
-                {
-                    throttle = false;
-                    return;
-                }
-                if (CheckResponse(responseCardisa.Result, (new Random()).Next(1, 1000)))
-                {
-                    anim2.IsVisible = false;
-                    anim2.IsPlaying = false;
-                    anim2.Clear();
-                    await Navigation.PopAsync(true);
-                    Save.Instance.Changes = true;
-                }
-                else
-                {
-                    btnSave.WidthRequest = 130;
-                    btnSave.Text = "REINTENTAR";
-                    btnSave.HeightRequest = 67;
-                    addCard.HeightRequest = 480;
-                    btnSave.Clicked += BtnReintenar_Clicked;
-                }
-            }
-            else
-            {
-                meo = await GenerateToken(AddCardModel.CreateOwnerModel(jwt, entryCard.Text.Replace(" ", String.Empty), entryName.Text, entryCvv.Text, RemoveSlashAsync()));
-                if (CheckStatus(meo.status, false) == false)
-                {
-                    throttle = false;
-                    return;
-                }
-
-                meoModel.token_id = meo.id;
-                RequestBankResponse responseMeo = await App.BankService.addCard(meoModel);
-                if (CheckStatus(responseMeo.Status, true) == false)
-                {
-                    throttle = false;
-                    return;
-                }
-                if (CheckResponse(responseMeo.Result, 1))
-                {
-                    anim2.IsVisible = false;
-                    anim2.IsPlaying = false;
-                    anim2.Clear();
-                    await Navigation.PopAsync(true);
-                    Save.Instance.Changes = true;
-                }
-                else
-                {
-                    btnSave.WidthRequest = 130;
-                    btnSave.Text = "REINTENTAR";
-                    btnSave.HeightRequest = 67;
-                    addCard.HeightRequest = 480;
-                    btnSave.Clicked += BtnReintenar_Clicked;
-                }
-            }
-        }
 
         private async void BtnReintenar_Clicked(object sender, EventArgs e)
         {
             await SaveCard();
         }
 
-        void CancelTap_Tapped(System.Object sender, System.EventArgs e)
-        {
-            GoBackToPreviousPage();
-        }
 
-        void EnhancedEntry_Focused(System.Object sender, Xamarin.Forms.FocusEventArgs e)
-        {
-            addCard.HeightRequest = 550;
-        }
     }
 }

@@ -1,7 +1,7 @@
 using Rg.Plugins.Popup.Pages;
 using System;
 using System.Collections.Generic;
-using Velnobex.Models.CreditCard;
+using static Velnobex.Models.CreditCard;
 using Velnobex.ViewModels;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;

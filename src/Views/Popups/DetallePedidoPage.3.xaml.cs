@@ -1,6 +1,5 @@
 using Newtonsoft.Json;
 using Rg.Plugins.Popup.Pages;
-using Velnobex.ViewModels.Popups;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 

@@ -2,7 +2,6 @@ using Acr.UserDialogs;
 using Rg.Plugins.Popup.Pages;
 using Rg.Plugins.Popup.Services;
 using Velnobex.Services;
-using Velnobex.Views.WidgetViews;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;

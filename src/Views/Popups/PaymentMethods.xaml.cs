@@ -6,7 +6,8 @@ using Rg.Plugins.Popup.Interfaces.Animations;
 using Rg.Plugins.Popup.Services;
 using Velnobex.Clases;
 using Velnobex.Controller;
-using Velnobex.Models.CreditCard;
+using static Velnobex.Models.CreditCard;
+using Velnobex.Resources;
 using Velnobex.Singleton;
 using Velnobex.ViewModels;
 using Xamarin.Essentials;
@@ -119,10 +120,10 @@ namespace Velnobex.Views.Popups
                         isPageOpen = false;
                         int listCount = _payMethodsVM.CreditCards.Count;
 
-                        if (e.Id_Event == 0)
+                        if (e == Evento.Si)
                         {
                             Navigation.PushAsync(loader);
-                            string result = payMethods.DeleteCard(SingletonClass.getInstance.id_OpenPay, info.IdTarjeta.Trim());
+                            string result = payMethods.DeleteCard(SingletonClass.getInstance.id_OpenPay, info.CardId.Trim());
                             Navigation.RemovePageAsync(loader);
                             if (result == null)
                             {
@@ -136,7 +137,7 @@ namespace Velnobex.Views.Popups
                             }
                             if (result.Length.Equals(36))
                             {
-                                AppEnvironment.LogInCliente.MisTarjetas.Remove(AppEnvironment.LogInCliente.MisTarjetas.Find(x => x.IdTarjeta == info.IdTarjeta));
+                                AppEnvironment.LogInCliente.MisTarjetas.Remove(AppEnvironment.LogInCliente.MisTarjetas.Find(x => x.id_tarjeta == info.CardId));
                                 await RefreshList();
                                 if (listCount.Equals(1))
                                 {
@@ -182,7 +183,7 @@ namespace Velnobex.Views.Popups
         {
             var cred = sender as InfoCard;
             credits = _payMethodsVM.CreditCards;
-            var c = credits.Find(x => x.IdTarjeta == cred.IdTarjeta);
+            var c = credits.Find(x => x.CardId == cred.CardId);
             if (!c.Selected)
             {
                 if (!isPageOpen)
@@ -248,10 +249,6 @@ namespace Velnobex.Views.Popups
         {
             isPageOpen = false;
             base.OnDisappearing();
-        }
-        protected override void OnAppearing()
-        {
-            base.OnAppearing();
         }
         #endregion
 

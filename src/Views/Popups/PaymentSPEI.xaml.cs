@@ -8,7 +8,6 @@ using System.Collections.Generic;
 using System.Timers;
 using Xamarin.Essentials;
 using Velnobex.Controller;
-using Velnobex.Controller.CacheManagment;
 using Velnobex.Clases;
 using Velnobex.Interfaces;
 using Acr.UserDialogs;

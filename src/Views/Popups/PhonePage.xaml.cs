@@ -3,6 +3,7 @@ using System;
 using System.CodeDom.Compiler;
 using System.Linq;
 using System.Resources;
+using Velnobex.Clases;
 using Velnobex.Controller;
 using Xamarin.Essentials;
 using Xamarin.Forms;
@@ -12,7 +13,7 @@ using static Velnobex.Clases.Methods;
 namespace Velnobex.Views.Popups
 {
     [XamlFilePath("Views/Popups/PhonePage.xaml")]
-    public partial class PhonePage
+    public partial class PhonePage : Rg.Plugins.Popup.Pages.PopupPage
     {
         public delegate void UpdatedNumber();
         public event UpdatedNumber UpdatedNumberEvent;
@@ -43,20 +44,20 @@ namespace Velnobex.Views.Popups
             {
                 if (string.IsNullOrEmpty(entryNumero.Text)) // primero se valida que haya ingresado sus datos
                 {
-                    await PopupNavigation.Instance.PushAsync(new AlertDialog("Ingresa un número de teléfono", Clases.Type.Error, false));
+                    await PopupNavigation.Instance.PushAsync(new AlertDialog("Ingresa un número de teléfono", Type.Error, false));
                     return;
                 }
 
                 if (!entryNumero.Text.ToCharArray().All(char.IsDigit))
                 {
-                    await PopupNavigation.Instance.PushAsync(new AlertDialog("Caracteres inválidos.", Clases.Type.Error, false));
+                    await PopupNavigation.Instance.PushAsync(new AlertDialog("Caracteres inválidos.", Type.Error, false));
                     return;
 
                 }
 
                 if (entryNumero.Text.Length < 10)
                 {
-                    await PopupNavigation.Instance.PushAsync(new AlertDialog("El número de teléfono debe contener 10 dígitos.", Clases.Type.Error, false));
+                    await PopupNavigation.Instance.PushAsync(new AlertDialog("El número de teléfono debe contener 10 dígitos.", Type.Error, false));
                     return;
                 }
 
@@ -73,7 +74,7 @@ namespace Velnobex.Views.Popups
                         await PopupNavigation.Instance.PushAsync(codePhone, true);
                     }
                     else if (response.Result.StatusCode == 1505) 
-                        await PopupNavigation.Instance.PushAsync(new AlertDialog(response.Result.Log, Clases.Type.Warning, false));
+                        await PopupNavigation.Instance.PushAsync(new AlertDialog(response.Result.Log, Type.Warning, false));
 
                 }               
             }

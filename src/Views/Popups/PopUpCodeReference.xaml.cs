@@ -4,7 +4,6 @@ using System.Windows.Input;
 using Plugin.Media;
 using Rg.Plugins.Popup.Services;
 using Velnobex.Clases;
-using Velnobex.Components;
 using Velnobex.Controller;
 using Velnobex.Interfaces;
 using Xamarin.Forms;

@@ -3,7 +3,6 @@ using Rg.Plugins.Popup.Pages;
 using Rg.Plugins.Popup.Services;
 using System.Net.Http;
 using Velnobex.Models;
-using Velnobex.Views.Popups.Newtonsoft;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
@@ -15,7 +14,8 @@ namespace Velnobex.Views.Popups
         public enum Evento
         {
             No = 0,
-            Si = 1
+            Si = 1,
+            Regresar = No
         }
     }
 }

@@ -7,15 +7,11 @@ using WebServices;
 using Rg.Plugins.Popup.Extensions;
 using Xamarin.Forms.GoogleMaps;
 using System.Runtime.CompilerServices;
-using Velnobex.Dependencies;
-using Velnobex.Models.Direccion;
+using static Velnobex.Models.Direccion;
 using Velnobex.ViewModels;
-using Velnobex.Models.Destinos;
-using Velnobex.Models.DirectionsGoogle;
 using Newtonsoft.Json;
 using Plugin.Geolocator;
 using Velnobex.Services;
-using static Velnobex.Models.TransporteTipo;
 
 namespace Velnobex.Views.Popups
 {

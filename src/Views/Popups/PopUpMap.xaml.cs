@@ -259,7 +259,7 @@ namespace Velnobex.Views.Popups
             (bool result, string Coordinate, string Error) = await CoordinatesService.GetLocation();
             if (!result)
             {
-                await PopupNavigation.Instance.PushAsync(new AlertDialog(Error, Velnobex.Clases.AppEnvironment.Type.Error));
+                await PopupNavigation.Instance.PushAsync(new AlertDialog(Error, Type.Error));
                 return;
             }
 
@@ -338,7 +338,7 @@ namespace Velnobex.Views.Popups
 
                 if (!IsInside)
                 {
-                    await PopupNavigation.Instance.PushAsync(new AlertDialog("Lo sentimos, por el momento no contamos con cobertura en tu zona.", Velnobex.Clases.AppEnvironment.Type.Error));
+                    await PopupNavigation.Instance.PushAsync(new AlertDialog("Lo sentimos, por el momento no contamos con cobertura en tu zona.", Type.Error));
                     ActionButton = false;
                     return;
                 }
@@ -350,7 +350,7 @@ namespace Velnobex.Views.Popups
 
                 if (direccion == null)
                 {
-                    await PopupNavigation.Instance.PushAsync(new AlertDialog("No pudimos obtener tu ubicación. Asegurate de que tienes buena señal e intentalo de nuevo.", Velnobex.Clases.AppEnvironment.Type.Error));
+                    await PopupNavigation.Instance.PushAsync(new AlertDialog("No pudimos obtener tu ubicación. Asegurate de que tienes buena señal e intentalo de nuevo.", Type.Error));
                     ActionButton = false;
                     return;
                 }
@@ -582,7 +582,7 @@ namespace Velnobex.Views.Popups
             }
             else
             {
-                await PopupNavigation.Instance.PushAsync(new AlertDialog("Ocurrió un problema al validar tu dirección, reintenta más tarde", Velnobex.Clases.AppEnvironment.Type.Error));
+                await PopupNavigation.Instance.PushAsync(new AlertDialog("Ocurrió un problema al validar tu dirección, reintenta más tarde", Type.Error));
 
                 IsInside = false;
             }

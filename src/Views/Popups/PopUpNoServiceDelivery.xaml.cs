@@ -8,7 +8,7 @@ using Velnobex.Behaviors;
 
 using Velnobex.Models;
 using Velnobex.Services;
-using Velnobex.Models.DisponibilidadSucursal;
+using static Velnobex.Models.DisponibilidadSucursal;
 using Rg.Plugins.Popup.Services;
 
 namespace Velnobex.Views.Popups

@@ -6,7 +6,6 @@ using Rg.Plugins.Popup.Services;
 using System;
 using Velnobex.Clases;
 using Velnobex.Controller;
-using Velnobex.CustomControls;
 using Velnobex.Models;
 using Velnobex.ViewModels;
 using Xamarin.Essentials;

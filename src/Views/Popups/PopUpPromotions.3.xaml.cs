@@ -14,11 +14,8 @@ using ServicesTB.Services;
 using ServicesTB.Singleton;
 using Velnobex.Behaviors;
 using Velnobex.Controls;
-using Velnobex.Data;
 using Velnobex.Effects;
-using Velnobex.Exceptions;
 using Velnobex.Helpers;
-using Velnobex.Localize;
 using Velnobex.Models;
 using Velnobex.Services;
 using Velnobex.Singleton;
@@ -65,46 +62,7 @@ namespace Velnobex.Views.Popups
             scrollDescuentos.Effects.Add(Effect.Resolve("Effects.OverScrollEffect"));
         }
 
-        protected override void OnAppearing()
-        {
-            base.OnAppearing();
 
-            if (InternetVerify.HasInternet())
-            {
-                InternetView(true);
-                GetListOffers();
-                ClearCodeCoupon();
-            }
-            else
-            {
-                InternetView(false);
-            }
-            MessagingCenter.Subscribe<object>(this, Constants.MessageEvents.Globals.CloseSplashScreen, (sender) =>
-            {
-                GetListOffers();
-            });
-            MessagingCenter.Subscribe<object>(this, Constants.MessageEvents.Globals.UpdatedMenuCatalogue, (sender) =>
-            {
-                GetListOffers();
-            });
-            MessagingCenter.Subscribe<object>(this, Constants.MessageEvents.Globals.OpenPromotions, (sender) =>
-            {
-                if (PopupNavigation.Instance.PopupStack.Count == 0)
-                {
-                    GetListOffers();
-                    PopupNavigation.Instance.PushAsync(this);
-                }
-            });
-        }
-
-        protected override void OnDisappearing()
-        {
-            base.OnDisappearing();
-
-            MessagingCenter.Unsubscribe<object>(this, Constants.MessageEvents.Globals.CloseSplashScreen);
-            MessagingCenter.Unsubscribe<object>(this, Constants.MessageEvents.Globals.UpdatedMenuCatalogue);
-            MessagingCenter.Unsubscribe<object>(this, Constants.MessageEvents.Globals.OpenPromotions);
-        }
 
         public async void ValidationCouponCode()
         {
@@ -392,19 +350,7 @@ namespace Velnobex.Views.Popups
             }
         }
 
-        public void TapGestureRecognizer_Tapped(object sender, EventArgs e)
-        {
-            OffersPopUp.IsOpenPopUp = true;
 
-            Application.Current.MainPage.Navigation.PopAsync();
-        }
-
-        public void SwipeGestureRecognizer_Swiped(object sender, SwipedEventArgs e)
-        {
-            OffersPopUp.IsOpenPopUp = true;
-
-            Application.Current.MainPage.Navigation.PopAsync();
-        }
 
         public void Busy(bool IsBusy)
         {
@@ -414,17 +360,6 @@ namespace Velnobex.Views.Popups
             }
         }
 
-        private void btnTryConnection_Clicked(object sender, EventArgs e)
-        {
-            if (InternetVerify.HasInternet())
-            {
-                InternetView(true);
-            }
-            else
-            {
-                InternetView(false);
-            }
-        }
 
         private void InternetView(bool hasInternet)
         {

@@ -38,7 +38,7 @@ namespace Velnobex.Views.Popups
 
                 if (itemProductInCart != null && itemProductInCart?.comboCarrito.stock <= 0)
                 {
-                    PopupNavigation.Instance.PushAsync(new AlertDialog("Por el momento ya no hay más existencias de este producto en la tienda.", AlertDialog.Type.Success), true);
+                    PopupNavigation.Instance.PushAsync(new AlertDialog("Por el momento ya no hay más existencias de este producto en la tienda.", Type.Success), true);
                     return;
                 }
 
@@ -47,7 +47,7 @@ namespace Velnobex.Views.Popups
                 if (resultAddProduct.Item1 && resultAddProduct.Item3 == CarritoHelper.STATUS_CODE.SUCCESS)
                 {
                     Listener_UpdateTotalsEvent();
-                    await PopupNavigation.Instance.PushAsync(new AlertDialog("Producto agregado correctamente", AlertDialog.Type.Success), true);
+                    await PopupNavigation.Instance.PushAsync(new AlertDialog("Producto agregado correctamente", Type.Success), true);
                 }
                 else if (!resultAddProduct.Item1 && resultAddProduct.Item3 == CarritoHelper.STATUS_CODE.INVALID)
                 {

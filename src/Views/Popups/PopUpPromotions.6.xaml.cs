@@ -1,7 +1,5 @@
 using Rg.Plugins.Popup.Pages;
-using Velnobex.Controllers.Popups;
 using Velnobex.Models;
-using Velnobex.Models.Popups;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 

@@ -14,8 +14,6 @@ using Velnobex.Helpers;
 using Velnobex.Interfaces;
 using Velnobex.Models;
 using Velnobex.Models.Carrito;
-using Velnobex.Resources.Preferences;
-using Velnobex.Resources.Strings;
 using Velnobex.ViewModels;
 using Xamarin.Essentials;
 using Xamarin.Forms;
@@ -124,9 +122,17 @@ namespace Velnobex.Views.Popups
 
         double startPosition = 0;
         PromotiosViewModel VM;
+
         public PopUpPromotions()
         {
-            InitializeComponent(); 
+            InitializeComponent();
+            BindingContext = VM = new PromotiosViewModel();
+            CombosCommand = new Command(ShowCombos);
+            DescuentosCommand = new Command(ShowDescuentos);
+            UseComboCommand = new Command(UseCombo);
+            UseDescuentoCommand = new Command(UseDescuento);
+            OpenScanCommand = new Command(OpenScanQR);
+            SeeDetailsCommand = new Command(ShowDetails);
         }
 
         private void EntryCodeCupon_Unfocused(object sender, FocusEventArgs e)
@@ -192,7 +198,7 @@ namespace Velnobex.Views.Popups
                     Transaction<Object> res = JsonConvert.DeserializeObject<Transaction<Object>>(JsonConvert.SerializeObject(transaction.Result));
                     if (res.Result == null)
                     {
-                        await PopupNavigation.Instance.PushAsync(new AlertDialog(res.Log, Models.Type.Error, false), true);
+                        await PopupNavigation.Instance.PushAsync(new AlertDialog(res.Log, Type.Error, false), true);
                     }
                     else if (res.TipoPromo == 2)
                     {
@@ -203,7 +209,7 @@ namespace Velnobex.Views.Popups
                         }
                         else
                         {
-                            await PopupNavigation.Instance.PushAsync(new AlertDialog("El combo no contiene productos", Models.Type.Error, false), true);
+                            await PopupNavigation.Instance.PushAsync(new AlertDialog("El combo no contiene productos", Type.Error, false), true);
                         }
                     }
                     else if (res.TipoPromo == 1)
@@ -215,7 +221,7 @@ namespace Velnobex.Views.Popups
                         }
                         else
                         {
-                            await PopupNavigation.Instance.PushAsync(new AlertDialog("El descuento no contiene productos", Models.Type.Error, false), true);
+                            await PopupNavigation.Instance.PushAsync(new AlertDialog("El descuento no contiene productos", Type.Error, false), true);
                         }
                     }
 
@@ -242,7 +248,7 @@ namespace Velnobex.Views.Popups
             {
                 if (descuentoShoppingCar.stock != null && descuentoShoppingCar.Cantidad == descuentoShoppingCar.stock)
                 {
-                    PopupNavigation.Instance.PushAsync(new AlertDialog("Por el momento ya no hay más existencias de este producto en la tienda.", Models.Type.Success, false), true);
+                    PopupNavigation.Instance.PushAsync(new AlertDialog("Por el momento ya no hay más existencias de este producto en la tienda.", Type.Success, false), true);
                     return;
                 }
                 descuentoShoppingCar.Cantidad++;
@@ -250,7 +256,7 @@ namespace Velnobex.Views.Popups
             }
 
             PopupNavigation.Instance.RemovePageAsync(this, true);
-            await PopupNavigation.Instance.PushAsync(new AlertDialog("Descuento agregado correctamente", Models.Type.Success, false), true);
+            await PopupNavigation.Instance.PushAsync(new AlertDialog("Descuento agregado correctamente", Type.Success, false), true);
         }
 
         private async void AddCombo(Combo combo)
@@ -269,7 +275,7 @@ namespace Velnobex.Views.Popups
                 {
                     if (comboShoppingCarFind.stock != null && comboShoppingCarFind.Cantidad == comboShoppingCarFind.stock)
                     {
-                        PopupNavigation.Instance.PushAsync(new AlertDialog(StaticValues.Alert_Not_Available_Products, Models.Type.Success, false), true);
+                        PopupNavigation.Instance.PushAsync(new AlertDialog(StaticValues.Alert_Not_Available_Products, Type.Success, false), true);
                         return;
                     }
 
@@ -277,11 +283,11 @@ namespace Velnobex.Views.Popups
                     ComboShoppingCarDAO.Instance.Collection.Update(comboShoppingCarFind);
                 }
                 PopupNavigation.Instance.RemovePageAsync(this, true);
-                await PopupNavigation.Instance.PushAsync(new AlertDialog(StaticValues.Alert_Added_To_Cart, Models.Type.Success, false), true);
+                await PopupNavigation.Instance.PushAsync(new AlertDialog(StaticValues.Alert_Added_To_Cart, Type.Success, false), true);
             }
             else
             {
-                await PopupNavigation.Instance.PushAsync(new AlertDialog(StaticValues.Alert_Not_Available_Products_Rules, Models.Type.Error, false), true);
+                await PopupNavigation.Instance.PushAsync(new AlertDialog(StaticValues.Alert_Not_Available_Products_Rules, Type.Error, false), true);
             }
         }
 
@@ -362,7 +368,7 @@ namespace Velnobex.Views.Popups
                 {
                     if (carritos.Carritos == null || carritos.Carritos.Count == 0)
                     {
-                        await PopupNavigation.Instance.PushAsync(new AlertDialog("Lo sentimos, para poder usar un descuento primero debes agregar productos a tu carrito", Models.Type.Car, false), true);
+                        await PopupNavigation.Instance.PushAsync(new AlertDialog("Lo sentimos, para poder usar un descuento primero debes agregar productos a tu carrito", Type.Car, false), true);
                         IsBusy = false;
                         return;
                     }
@@ -386,7 +392,7 @@ namespace Velnobex.Views.Popups
 
                 if (ExistsCombos(carritos.Carritos))
                 {
-                    await PopupNavigation.Instance.PushAsync(new AlertDialog("No fue posible aplicar tu cupón. Tienes un combo agregado en tu carrito.", Models.Type.Error, false), true);
+                    await PopupNavigation.Instance.PushAsync(new AlertDialog("No fue posible aplicar tu cupón. Tienes un combo agregado en tu carrito.", Type.Error, false), true);
                     IsBusy = false;
                     return;
                 }
@@ -394,7 +400,7 @@ namespace Velnobex.Views.Popups
                 if (cuponSelected.SucursalesParticipantes.Count.Equals(0))
                 {
                     SetCupon(carritos.Carritos, cuponSelected);
-                    await PopupNavigation.Instance.PushAsync(new AlertDialog("Descuento aplicado correctamente", Models.Type.Success, false), true);
+                    await PopupNavigation.Instance.PushAsync(new AlertDialog("Descuento aplicado correctamente", Type.Success, false), true);
 
                 }
                 else
@@ -411,7 +417,7 @@ namespace Velnobex.Views.Popups
                     });
                     if (listSucursalesMatch.Count.Equals(0))
                     {
-                        await PopupNavigation.Instance.PushAsync(new AlertDialog("Lo sentimos, para poder usar este descuento primero debes agregar productos de las sucursales participantes", Models.Type.Car, false), true);
+                        await PopupNavigation.Instance.PushAsync(new AlertDialog("Lo sentimos, para poder usar este descuento primero debes agregar productos de las sucursales participantes", Type.Car, false), true);
                         IsBusy = false;
                         return;
                     }
@@ -430,7 +436,7 @@ namespace Velnobex.Views.Popups
                         carritoChange.Cupon = cuponHelper;
                         CuponCarritoDAO.Instance.Collection.Update(carritoChange);
                     });
-                    await PopupNavigation.Instance.PushAsync(new AlertDialog("Descuento aplicado correctamente", Models.Type.Success, false), true);
+                    await PopupNavigation.Instance.PushAsync(new AlertDialog("Descuento aplicado correctamente", Type.Success, false), true);
                 }
             }
             catch (Exception ex)
@@ -546,7 +552,7 @@ namespace Velnobex.Views.Popups
                     if (string.IsNullOrEmpty(entryCodeCupon.Text))
                     {
 
-                        await PopupNavigation.Instance.PushAsync(new AlertDialog("Ingresa un código de cupón", Models.Type.Error, false), true);
+                        await PopupNavigation.Instance.PushAsync(new AlertDialog("Ingresa un código de cupón", Type.Error, false), true);
                         ValidarAction = false;
                         return;
                     }
@@ -557,7 +563,7 @@ namespace Velnobex.Views.Popups
                         Transaction<CuponBusqueda> resBuscarResult = transaction.Result;
                         if (!resBuscarResult.Result.valido)
                         {
-                            await PopupNavigation.Instance.PushAsync(new AlertDialog(resBuscarResult.Log, Models.Type.Error, false), true);
+                            await PopupNavigation.Instance.PushAsync(new AlertDialog(resBuscarResult.Log, Type.Error, false), true);
                             ValidarAction = false;
                             return;
                         }
@@ -596,7 +602,7 @@ namespace Velnobex.Views.Popups
             var totalCount = ProductoDAO.Instance.Collection.FindAll().ToList();
             if (totalCount.Count().Equals(0) || totalCount == null)
             {
-                await PopupNavigation.Instance.PushAsync(new AlertDialog("Lo sentimos, para poder usar un descuento primero debes agregar productos a tu carrito", Models.Type.Car, false), true);
+                await PopupNavigation.Instance.PushAsync(new AlertDialog("Lo sentimos, para poder usar un descuento primero debes agregar productos a tu carrito", Type.Car, false), true);
                 return;
             }
             var sucursalesCarrito = SucursalCarritoDAO.Instance.Collection.FindAll().ToList();
@@ -618,7 +624,7 @@ namespace Velnobex.Views.Popups
                 });
                 SucursalCarritoDAO.Instance.Collection.Update(sucursalesCarrito);
 
-                await PopupNavigation.Instance.PushAsync(new AlertDialog("Descuento aplicado correctamente", Models.Type.Success, false), true);
+                await PopupNavigation.Instance.PushAsync(new AlertDialog("Descuento aplicado correctamente", Type.Success, false), true);
                 return;
             }
             List<Guid> listSucursalesMatch = new List<Guid>();
@@ -632,7 +638,7 @@ namespace Velnobex.Views.Popups
             });
             if (listSucursalesMatch.Count.Equals(0))
             {
-                await PopupNavigation.Instance.PushAsync(new AlertDialog("Lo sentimos, para poder usar este descuento primero debes agregar productos de las sucursales participantes", Models.Type.Car, false), true);
+                await PopupNavigation.Instance.PushAsync(new AlertDialog("Lo sentimos, para poder usar este descuento primero debes agregar productos de las sucursales participantes", Type.Car, false), true);
                 return;
             }
             listSucursalesMatch.ForEach(s =>
@@ -650,7 +656,7 @@ namespace Velnobex.Views.Popups
                 carritoChange.CuponHelper = cuponHelper;
                 SucursalCarritoDAO.Instance.Collection.Update(carritoChange);
             });
-            await PopupNavigation.Instance.PushAsync(new AlertDialog("Descuento aplicado correctamente", Models.Type.Success, false), true);
+            await PopupNavigation.Instance.PushAsync(new AlertDialog("Descuento aplicado correctamente", Type.Success, false), true);
         }
     }
 }

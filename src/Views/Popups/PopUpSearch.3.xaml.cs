@@ -2,8 +2,6 @@ using System.Collections.Generic;
 using FFImageLoading.Svg.Forms;
 using Lottie.Forms;
 using Rg.Plugins.Popup.Pages;
-using Velnobex.Classicos;
-using Velnobex.Objects;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
@@ -16,10 +14,6 @@ namespace Velnobex.Views.Popups
         public SearchBar ParentSearch { get; }
         public NegocioPopular ParentNegocioPopular { get; }
 
-        public PopUpSearch()
-        {
-            InitializeComponent();
-        }
 
         public PopUpSearch(Negocio negocio, SearchBar parentSearch)
         {

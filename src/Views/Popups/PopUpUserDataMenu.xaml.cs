@@ -6,7 +6,6 @@ using System.Threading.Tasks;
 using Velnobex.Clases;
 using Velnobex.Controller;
 using Velnobex.Helpers;
-using Velnobex.Properties;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
@@ -48,7 +47,7 @@ namespace Velnobex.Views.Popups
             {
                 if (rbAvisos.IsChecked == false)
                 {
-                    await PopupNavigation.Instance.PushAsync(new AlertDialog("Primero debe aceptar nuestro aviso de privacidad.", AlertDialog.Type.Error, false), true);
+                    await PopupNavigation.Instance.PushAsync(new AlertDialog("Primero debe aceptar nuestro aviso de privacidad.", Type.Error, false), true);
                     return;
                 }
 
@@ -65,7 +64,7 @@ namespace Velnobex.Views.Popups
                     if (!Methods.IsEmail(entryMail.Text.Trim()))
                     {
                         ActionButton = false;
-                        await PopupNavigation.Instance.PushAsync(new AlertDialog("El formato del correo electrónico es incorrecto, revíselo e intente de nuevo.", AlertDialog.Type.Error, false), true);
+                        await PopupNavigation.Instance.PushAsync(new AlertDialog("El formato del correo electrónico es incorrecto, revíselo e intente de nuevo.", Type.Error, false), true);
                         return;
                     }
 
@@ -83,13 +82,13 @@ namespace Velnobex.Views.Popups
         {
             if (string.IsNullOrEmpty(entryMail.Text))
             {
-                await PopupNavigation.Instance.PushAsync(new AlertDialog("Ingrese un correo electrónico", AlertDialog.Type.Error, false), true);
+                await PopupNavigation.Instance.PushAsync(new AlertDialog("Ingrese un correo electrónico", Type.Error, false), true);
                 return true;
             }
 
             if (!string.IsNullOrWhiteSpace(entryTelefono.Text) && entryTelefono.Text.Length < 10)
             {
-                await PopupNavigation.Instance.PushAsync(new AlertDialog("El número de télefono debe tener mínimo 10 caracteres", AlertDialog.Type.Error, false), true);
+                await PopupNavigation.Instance.PushAsync(new AlertDialog("El número de télefono debe tener mínimo 10 caracteres", Type.Error, false), true);
                 return true;
             }
             return false;

@@ -8,7 +8,7 @@ using Velnobex.Clases;
 using Velnobex.Controller;
 using Velnobex.Controls;
 using Velnobex.Models;
-using Velnobex.Models.EntregaHelper;
+using static Velnobex.Models.EntregaHelper;
 using Velnobex.ViewModels;
 using Xamarin.Essentials;
 using Xamarin.Forms;
@@ -17,6 +17,7 @@ using Xamarin.Forms.Xaml;
 using Rg.Plugins.Popup.Pages;
 using Rg.Plugins.Popup.Services;
 using static Velnobex.ViewModels.ShoppingCarViewModelV1_1;
+using SucursalInfo = Velnobex.ViewModels.ShoppingCarViewModelV1_1.SucursalInfo;
 
 namespace Velnobex.Views.Popups
 {
@@ -124,12 +125,12 @@ namespace Velnobex.Views.Popups
             PopupPage loadComplete = null;
             try
             {
-                loadComplete = new LoadingViewV1_1();
+                loadComplete = new Loader();
                 await PopupNavigation.Instance.PushAsync(loadComplete);
                 var vehiculoSelec = VehiculosList.Where(x => x.IdSucursal == sucursalSelected.IdSucursal).ToList();
                 if (isMap)
                 {
-                    var placemarks = await Geocoding.GetPlacemarksAsync((double)address.Latitud, (double)address.Longitud);
+                    var placemarks = await Geocoding.GetPlacemarksAsync((double)address.latitud, (double)address.longitud);
                     var placemark = placemarks?.FirstOrDefault();
                     AddressSelected.isClose = false;
 
@@ -403,7 +404,7 @@ namespace Velnobex.Views.Popups
             finally
             {
                 SucursalSelected.opcionSeleccionada = opcionVehiculo;
-                await PopupNavigation.Instance.RemovePageAsync(new LoadingViewV1_1(), false);
+                await PopupNavigation.Instance.RemovePageAsync(new Loader(), false);
             }
         }
     }

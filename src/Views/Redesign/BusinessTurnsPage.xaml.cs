@@ -6,7 +6,6 @@ using Acr.UserDialogs;
 using Rg.Plugins.Popup.Extensions;
 using Rg.Plugins.Popup.Pages;
 using Rg.Plugins.Popup.Services;
-using Velnobex.CarritoCompras;
 using Velnobex.Clases;
 using Velnobex.Controller;
 using Velnobex.DAO;
@@ -15,6 +14,7 @@ using Velnobex.Models;
 using Velnobex.Models.Carrito;
 using Velnobex.Services;
 using Velnobex.Views.Popups;
+using Type = Velnobex.Views.Popups.Type;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
@@ -152,7 +152,7 @@ namespace Velnobex.Views.Redesign
             {
                 await PopupNavigation.Instance.PushAsync(loader, true);
                 var transSucursal = await InformacionController.GetSucursalInfo(idSucursal.Value);
-                var distanceTransaction = await InformacionController.GetDistanceBySuc(Direccion.latitud, Direccion.longitud, idSucursal.Value);
+                var distanceTransaction = await InformacionController.GetDistanceBySuc((double)Direccion.latitud, (double)Direccion.longitud, idSucursal.Value);
                 if (!distanceTransaction.IsSuccess())
                 {
                     await PopupNavigation.Instance.PushAsync(new AlertDialog("Ocurrió un error al descargar los datos de la sucursal, reintenta más tarde", Type.Error, false), true);

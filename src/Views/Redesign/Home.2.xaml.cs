@@ -10,7 +10,6 @@ using Velnobex.Views.Popups;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using static Velnobex.Helpers.AlertsHelpers;
 
 using Velnobex.Models;
 using Velnobex.Helpers;
@@ -52,14 +51,14 @@ namespace Velnobex.Views.Redesign
 
                 if (item?.comboCarrito.stock <= 0)
                 {
-                    PopupNavigation.Instance.PushAsync(new AlertDialog("Por el momento ya no hay más existencias en la tienda.", Popups.Type.Warning));
+                    PopupNavigation.Instance.PushAsync(new AlertDialog("Por el momento ya no hay más existencias en la tienda.", Views.Popups.Type.Warning));
                     return;
                 }
 
                 var add = await CarritoHelper.AgregarItem(null, combo);
                 if (add.Success && add.Status == CarritoHelper.STATUS_CODE.SUCCESS)
                 {
-                    await PopupNavigation.Instance.PushAsync(new AlertDialog("Combo agregado correctamente", Popups.Type.Success));
+                    await PopupNavigation.Instance.PushAsync(new AlertDialog("Combo agregado correctamente", Views.Popups.Type.Success));
                 }
                 else
                 {

@@ -1,15 +1,10 @@
 using System.Collections.Concurrent;
 using ImageCircle.Forms.Plugin.Abstractions;
 using Lottie.Forms;
-using Velnobex.Adapters;
 using Velnobex.Behaviors;
 using Velnobex.Controls;
-using Velnobex.Controls.Redesign;
 using Velnobex.Models;
 using Velnobex.Services;
-using Velnobex.Services.Interfaces;
-using Velnobex.Settings;
-using Velnobex.Utils;
 using Velnobex.ViewModels;
 using Velnobex.ViewModels.Redesign;
 using Xamarin.Forms;
@@ -21,10 +16,6 @@ namespace Velnobex.Views.Redesign
 	[XamlCompilation(XamlCompilationOptions.Compile)]
 	public partial class Home : ContentPage
 	{
-		public Home()
-		{
-			InitializeComponent();
-		}
 
 		private DataTemplate CreateSucursalTemplate()
 		{

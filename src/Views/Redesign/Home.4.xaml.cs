@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using FFImageLoading.Forms;
 using ImageCircle.Forms.Plugin.Abstractions;
-using Velnobex.Models.Redesign;
 using Velnobex.ViewModels.Redesign;
 using Xamarin.Forms;
 using Xamarin.Forms.Internals;
@@ -110,6 +109,5 @@ namespace Velnobex.Views.Redesign
             throw new KeyNotFoundException($"StaticResource not found for key {key}");
         }
 
-        public delegate void UpdateTotals();
     }
 }

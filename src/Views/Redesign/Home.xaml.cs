@@ -20,14 +20,10 @@ using Plugin.GoogleClient.Shared;
 using Plugin.Geolocator;
 using System.Collections.ObjectModel;
 using Rg.Plugins.Popup.Pages;
-using Velnobex.Views.Items;
 using Velnobex.ViewModels;
-using Velnobex.ViewModels.ShoppingCarViewModelV1_1;
-using Velnobex.Views.Pages;
+using static Velnobex.ViewModels.ShoppingCarViewModelV1_1;
 using Velnobex.Controls;
-using Velnobex.Models.Back;
 using Velnobex.Helpers;
-using Velnobex.Managers;
 using Velnobex.DAO;
 using Velnobex.Models.Carrito;
 using Velnobex.Services;
@@ -142,7 +138,7 @@ namespace Velnobex.Views.Redesign
         }
 
         private bool validateType = true;
-        public HomeVM vm;
+        public ViewModels.Redesign.HomeVM vm;
         private bool MenuPage
         {
             get
@@ -280,7 +276,7 @@ namespace Velnobex.Views.Redesign
             openAllSucursalsExecute = true;
             InitializeComponent();
             GetIdZona();
-            vm = BindingContext as HomeVM;
+            vm = BindingContext as ViewModels.Redesign.HomeVM;
 
             (Application.Current.MainPage as NavigationPage).BarBackgroundColor = Color.White;
 

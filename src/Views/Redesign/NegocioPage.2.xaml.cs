@@ -11,12 +11,9 @@ using Xamarin.Forms.GoogleMaps;
 using Plugin.Media.Abstractions;
 using Plugin.Media;
 using Velnobex.Clases;
-using Velnobex.Views.ViewModels;
-using Velnobex.Serv;
 using FFImageLoading.Forms;
 using FFImageLoading.Transformations;
 using FFImageLoading;
-using Velnobex.Clases.Enums;
 using Xamarin.Essentials;
 
 namespace Velnobex.Views.Redesign

@@ -377,6 +377,39 @@ namespace Velnobex.Views.Redesign
             }
         }
 
+        private void BackButton_Clicked(object sender, EventArgs e)
+        {
+            Close();
+        }
+
+        private void btnSearchProduct_Clicked(object sender, EventArgs e)
+        {
+            Onshow();
+        }
+
+        private void CurrentLocation_Clicked(object sender, EventArgs e)
+        {
+            OpenMap_Tapped(sender, e);
+        }
+
+        private void Categoria_Tapped(object sender, EventArgs e)
+        {
+            if ((sender as BindableObject)?.BindingContext is LstProductsGroups group)
+                Categorias.ItemSelected = group.Categoria;
+        }
+
+        private void Rate_Tapped(object sender, EventArgs e)
+        {
+        }
+
+        private void ListView_Focused(object sender, FocusEventArgs e)
+        {
+        }
+
+        private void ListView_Unfocused(object sender, FocusEventArgs e)
+        {
+        }
+
         public int cont { get => _cont; set { if (_cont != value) { _cont = value; OnPropertyChanged(); } } }
         private int _cont;
 

@@ -22,7 +22,6 @@ using System.Net.Http;
 using ConektaSDK;
 using System.Windows.Input;
 using Rg.Plugins.Popup.Services;
-using Velnobex.Platforms.Print;
 
 namespace Velnobex.Views.Redesign
 {
@@ -312,9 +311,9 @@ namespace Velnobex.Views.Redesign
             NetworkService_NetworkListenerEvent();
             NetworkService.NetworkListenerEvent += NetworkService_NetworkListenerEvent;
             vm = new ProductsVM(this.sucursal);
-            AddProductCommand = new Command(AddProductEvent);
+            AddProductCommand = new Command(AddProducto);
             ShakeCommand = new Command(ExecuteShake);
-            CloseCommand = new Command(AnimationClose);
+            CloseCommand = new Command(Close);
             BindingContext = this.vm;
             ListProducts.ItemTemplate.SetValue(BindableObject.BindingContextProperty, vm);
             App.home.internetService.ConnectionStateListener += internetService_ConnectionStateListener;

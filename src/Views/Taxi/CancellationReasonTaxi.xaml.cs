@@ -9,7 +9,7 @@ using Type = Velnobex.Views.Popups.Type;
 
 namespace Velnobex.Views.Taxi {
 	[XamlCompilation (XamlCompilationOptions.Compile)]
-	public partial class CancellationReasonTaxi {
+	public partial class CancellationReasonTaxi : Rg.Plugins.Popup.Pages.PopupPage {
 		bool HasComment;
 		bool action;
 		TaskCompletionSource<string> TaskCompletionSource = new TaskCompletionSource<string> ();

@@ -11,7 +11,7 @@ using Xamarin.Forms.Xaml;
 namespace Velnobex.Views.Taxi
 {
     [XamlCompilation(XamlCompilationOptions.Compile)]
-    public partial class PopUpReorderTrip
+    public partial class PopUpReorderTrip : Rg.Plugins.Popup.Pages.PopupPage
     {
         private bool CancelAction { get; set; }
         private bool ContinueAction { get; set; }

@@ -16,6 +16,7 @@ using Xamarin.Forms;
 using Xamarin.Forms.GoogleMaps;
 using Xamarin.Forms.Xaml;
 using static Velnobex.ViewModels.Taxi.ProgramTaxiViewModel;
+using Velnobex.ViewModels.Taxi;
 using Type = Velnobex.Views.Popups.Type;
 
 namespace Velnobex.Views.Taxi

@@ -3,7 +3,7 @@ using System.ComponentModel;
 using System.Runtime.CompilerServices;
 using Xamarin.Forms;
 using Velnobex.Clases;
-using Velnobex.Models.CreditCard;
+using static Velnobex.Models.CreditCard;
 
 namespace Velnobex.ViewModels.Taxi
 {

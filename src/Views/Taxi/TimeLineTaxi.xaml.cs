@@ -13,10 +13,8 @@ using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
 using Xamarin.Essentials;
-using Velnobex.Models.Taxi;
 using Velnobex.Services;
-using Velnobex.Views.Pedidos;
-using Velnobex.Services.HubManager;
+using static Velnobex.Services.HubManager;
 using System.Threading.Tasks;
 
 namespace Velnobex.Views.Taxi

@@ -3,7 +3,7 @@ using Rg.Plugins.Popup.Services;
 using Velnobex.Clases;
 using Velnobex.Controller;
 using Velnobex.Models;
-using Velnobex.Models.PosicionesTaxi;
+using static Velnobex.Models.PosicionesTaxi;
 using Velnobex.Services;
 using Velnobex.ViewModels;
 using System;
@@ -15,7 +15,7 @@ using Xamarin.Forms.GoogleMaps;
 using Acr.UserDialogs;
 using Rg.Plugins.Popup.Pages;
 using XamEffects;
-using Velnobex.Services.HubManager;
+using static Velnobex.Services.HubManager;
 
 namespace Velnobex.Views.Taxi
 {

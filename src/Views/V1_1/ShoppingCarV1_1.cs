@@ -15,7 +15,7 @@ using Velnobex.DAO;
 using Velnobex.Helpers;
 using Velnobex.Models;
 using Velnobex.Models.Carrito;
-using Velnobex.Models.CreditCard;
+using static Velnobex.Models.CreditCard;
 using Velnobex.Services;
 using Velnobex.ViewModels.Conekta;
 using Velnobex.Views;

@@ -11,7 +11,6 @@ using Velnobex.DAO;
 using Velnobex.Helpers;
 using Velnobex.Models;
 using Velnobex.Models.Carrito;
-using Velnobex.Models.RestModels;
 using Velnobex.ViewModels;
 using Velnobex.Views.Popups;
 using Velnobex.Views.Popups.ToolTips;

@@ -5,9 +5,7 @@ using Xamarin.Forms.Xaml;
 using XamEffects;
 using Xamarin.Essentials;
 using Velnobex.Models;
-using Velnobex.Custom;
 using Velnobex.ViewModels;
-using Velnobex.ApiVersion1;
 using Xamarin.Forms.Internals;
 using ZXing.QrCode.Internal;
 using Xamarin.Forms.GoogleMaps;
@@ -22,10 +20,6 @@ namespace Velnobex.Views
 	[XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class BusinessDetailPage2 : ContentPage
     {
-		public BusinessDetailPage2 ()
-		{
-			InitializeComponent ();
-		}
 
 		private DataTemplate CreateCategoryHeaderTemplate ()
 		{

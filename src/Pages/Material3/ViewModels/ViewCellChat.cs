@@ -28,7 +28,7 @@ namespace Velnobex.ViewModels
         public List<Integrante> integrantes { set; get; }
         public Integrante repartidor { set; get; }
         public string tipoUsuario { set; get; }
-        public ChatMensajes ultimoMensaje { set; get; }
+        public ChatMensajesInfo ultimoMensaje { set; get; }
         public bool IsFoto { set; get; }
         public bool IsText { get => !IsFoto; }
         public int ID { set; get; }

@@ -6,6 +6,7 @@ using Rg.Plugins.Popup.Services;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using Velnobex.Models;
+using Velnobex.Models.Carrito;
 using Velnobex.Clases;
 using Velnobex.DAO;
 using System.Threading.Tasks;

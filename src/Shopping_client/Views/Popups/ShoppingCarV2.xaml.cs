@@ -36,7 +36,7 @@ namespace Velnobex.Views.Popups
         PopupNavigation.Instance.RemovePageAsync(loader, true);
         if (this.VM.Sucursals.Count > 1)
         {
-          PopupNavigation.Instance.PushAsync(new AlertDialog("Tu pedido ha sido enviado al negocio", Velnobex.Clases.Type.Success, false), true);
+          PopupNavigation.Instance.PushAsync(new AlertDialog("Tu pedido ha sido enviado al negocio", Type.Success, false), true);
           this.VM.Sucursals.Remove(sucursal);
           this.ExcecuteEvent = true;
           if (this.VM.Sucursals.Count.Equals(0))
@@ -114,7 +114,7 @@ namespace Velnobex.Views.Popups
         else if (!transPedido.IsSuccess() && !string.IsNullOrWhiteSpace(transPedido.Log))
           text = transPedido.Log;
         PopupNavigation.Instance.RemovePageAsync(loader, true);
-        await PopupNavigation.Instance.PushAsync(new AlertDialog(text, Velnobex.Clases.Type.Warning, false), true);
+        await PopupNavigation.Instance.PushAsync(new AlertDialog(text, Type.Warning, false), true);
       }
     }
 
@@ -132,7 +132,7 @@ namespace Velnobex.Views.Popups
         string str = response["log"].ToString();
         if (string.IsNullOrWhiteSpace(str))
           return;
-        await PopupNavigation.Instance.PushAsync(new AlertDialog(str, Velnobex.Clases.Type.Error, false), true);
+        await PopupNavigation.Instance.PushAsync(new AlertDialog(str, Type.Error, false), true);
       }
       catch (Exception ex)
       {

@@ -13,7 +13,7 @@ using static Velnobex.Clases.Methods;
 namespace Velnobex.Views.Popups
 {
     [XamlCompilation(XamlCompilationOptions.Compile)]
-    public partial class PopUpAddProduct
+    public partial class PopUpAddProduct : Rg.Plugins.Popup.Pages.PopupPage
     {
         public event Action<Event> Evento
         {
@@ -94,7 +94,7 @@ namespace Velnobex.Views.Popups
             {
                 if (!_venderSinStock && cantidad >= _stock)
                 {
-                    PopupNavigation.Instance.PushAsync(new AlertDialog("Por el momento ya no hay más existencias de este producto en la tienda.", AlertDialog.Type.Warning), true);
+                    PopupNavigation.Instance.PushAsync(new AlertDialog("Por el momento ya no hay más existencias de este producto en la tienda.", Type.Warning), true);
                     return;
                 }
             }
@@ -102,7 +102,7 @@ namespace Velnobex.Views.Popups
             {
                 if (!_venderSinStock && cantidad >= _stock)
                 {
-                    PopupNavigation.Instance.PushAsync(new AlertDialog("Por el momento ya no hay más existencias de este producto en la tienda.", AlertDialog.Type.Warning), true);
+                    PopupNavigation.Instance.PushAsync(new AlertDialog("Por el momento ya no hay más existencias de este producto en la tienda.", Type.Warning), true);
                     return;
                 }
             }
@@ -173,7 +173,7 @@ namespace Velnobex.Views.Popups
                     }
                     else
                     {
-                        await PopupNavigation.Instance.PushAsync(new AlertDialog("Ocurrió un problema con el servidor", AlertDialog.Type.Error), true);
+                        await PopupNavigation.Instance.PushAsync(new AlertDialog("Ocurrió un problema con el servidor", Type.Error), true);
                     }
                 }
 
@@ -210,7 +210,7 @@ namespace Velnobex.Views.Popups
                         IsFavarite = true;
 
                         if (result.Result.StatusCode == 1505)
-                            await PopupNavigation.Instance.PushAsync(new AlertDialog("Este producto ya es tu favorito", AlertDialog.Type.Warning), true);
+                            await PopupNavigation.Instance.PushAsync(new AlertDialog("Este producto ya es tu favorito", Type.Warning), true);
                         else
                             IconFav.Text = (string)Application.Current.Resources["MB_HEART_FILL"];
                     }
@@ -219,7 +219,7 @@ namespace Velnobex.Views.Popups
                 {
                     IsFavarite = false;
 
-                    await PopupNavigation.Instance.PushAsync(new AlertDialog("Ocurrió un error, Inténtelo de nuevo", AlertDialog.Type.Error), true);
+                    await PopupNavigation.Instance.PushAsync(new AlertDialog("Ocurrió un error, Inténtelo de nuevo", Type.Error), true);
                 }
 
                 UpdateProductFavorite?.Invoke(IsFavarite);

@@ -1,12 +1,8 @@
 using FFImageLoading.Svg.Forms;
 using Rg.Plugins.Popup.Extensions;
-using Velnobex.Core.ApiRest.Controllers;
-using Velnobex.Core.ApiRest.Entidades;
-using Velnobex.Core.Controllers;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using SignalR = Velnobex.Core.Controllers.SignalRController;
 
 namespace Velnobex.Views.Popups
 {

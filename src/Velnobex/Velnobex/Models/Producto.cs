@@ -249,6 +249,10 @@ namespace Velnobex.Models
             {
                 return this._cant;
             }
+            set
+            {
+                this._cant = value;
+            }
         }
 
         private int _cant
@@ -357,6 +361,10 @@ namespace Velnobex.Models
             get
             {
                 return this.importe;
+            }
+            set
+            {
+                this.importe = value;
             }
         }
 

@@ -6,7 +6,7 @@ using System.Runtime.CompilerServices;
 using Velnobex.Clases;
 using Velnobex.DAO;
 using Velnobex.Models;
-using Velnobex.Models.CreditCard;
+using static Velnobex.Models.CreditCard;
 using Velnobex.Services;
 using Xamarin.Forms;
 

@@ -5,9 +5,8 @@ using System.IO;
 using PropertyChanged;
 using Rg.Plugins.Popup.Services;
 using Velnobex.Models;
-using Velnobex.Util;
 using Xamarin.Forms;
-using static Velnobex.ViewModels.Favors.ProductsFavorViewModel;
+using static Velnobex.ViewModels.ProductsFavorViewModel;
 
 namespace Velnobex.ViewModels.Favors
 {

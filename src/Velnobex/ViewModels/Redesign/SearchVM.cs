@@ -8,13 +8,10 @@ using Location = Xamarin.Essentials.Location;
 
 using Newtonsoft.Json;
 using Xamarin.Forms;
-using Velnobex.Views.Clientes.ClientesAutoServicio;
-using Velnobex.Views.Clientes;
 using Velnobex.Controller;
 using Velnobex.Clases;
 
 using Velnobex.Models;
-using Velnobex.Utils;
 using Velnobex.Services;
 using Xamarin.Forms.PancakeView;
 using LeoJHarris.FormsPlugin.Abstractions;

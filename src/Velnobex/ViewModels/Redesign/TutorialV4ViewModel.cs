@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.ComponentModel;
 
 using Velnobex.Clases;
-using Velnobex.Utils;
 using Xamarin.Essentials;
 using Velnobex.Views;
 using Acr.UserDialogs;

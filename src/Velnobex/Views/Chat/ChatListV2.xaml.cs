@@ -84,6 +84,17 @@ namespace Velnobex.Views.Chat
 
         #region Main Methods
 
+        public ChatListV2(DireccionCliente direccion)
+        {
+            this.direccion = direccion;
+            InitializeComponent();
+            BindingContext = _ViewModel = new ChatListV2ViewModel();
+            BackCommand = new Command(Back);
+            OpenWhatsAppCommand = new Command(OpenWhatsApp);
+            GetContactList(direccion);
+            NewMessagesListener();
+        }
+
 
         private async void GetContactList(DireccionCliente direccion)
         {

@@ -3,7 +3,6 @@ using System.Linq;
 using System.Threading.Tasks;
 using Velnobex.Clases;
 using Velnobex.Controller;
-using Velnobex.ExtraClass;
 using Velnobex.Interfaces;
 using Velnobex.Models;
 using Velnobex.Services;
@@ -13,7 +12,7 @@ using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.OpenWhatsApp;
 using Xamarin.Forms.Xaml;
-using HomePage = Velnobex.Views.Homepage.HomePage;
+using HomePage = Velnobex.Views.HomePage;
 
 namespace Velnobex.Views.Password
 {

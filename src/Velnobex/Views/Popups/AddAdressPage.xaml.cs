@@ -8,7 +8,6 @@ using Xamarin.Forms.Xaml;
 using Acr.UserDialogs;
 using Xamarin.Forms.GoogleMaps;
 using Velnobex.Views.Popups;
-using Velnobex.Settings;
 
 namespace Velnobex.Views.Popups
 {

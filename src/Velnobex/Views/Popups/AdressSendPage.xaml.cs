@@ -180,7 +180,7 @@ namespace Velnobex.Views.Popups
                 if (location == null)
                 {
                     PopupNavigation.Instance.RemovePageAsync(loader);
-                    await PopupNavigation.Instance.PushAsync(new AlertDialog("Error al obtener ubicación actual, inténtelo de nuevo", Models.Type.Error, false));
+                    await PopupNavigation.Instance.PushAsync(new AlertDialog("Error al obtener ubicación actual, inténtelo de nuevo", Type.Error, false));
 
                     return null;
                 }
@@ -200,7 +200,7 @@ namespace Velnobex.Views.Popups
             }
             catch(Exception e)
             {
-                await PopupNavigation.Instance.PushAsync(new AlertDialog("Error al obtener ubicación actual, inténtelo de nuevo", Models.Type.Error, false));
+                await PopupNavigation.Instance.PushAsync(new AlertDialog("Error al obtener ubicación actual, inténtelo de nuevo", Type.Error, false));
             }
 
             PopupNavigation.Instance.RemovePageAsync(loader);
@@ -246,11 +246,11 @@ namespace Velnobex.Views.Popups
 
                         SaveDefaultAddress(direccion);
                         direccion.direccion = direccion.calle + " #" + direccion.numeroExterior + " " + direccion.colonia + ".\n" + direccion.ciudad + ", " + direccion.estado + ".";
-                        await PopupNavigation.Instance.PushAsync(new AlertDialog("Dirección registrada correctamente", Models.Type.Success, false));
+                        await PopupNavigation.Instance.PushAsync(new AlertDialog("Dirección registrada correctamente", Type.Success, false));
                     }
                     else
                     {
-                        await PopupNavigation.Instance.PushAsync(new AlertDialog(res.Log, Models.Type.Error, false));
+                        await PopupNavigation.Instance.PushAsync(new AlertDialog(res.Log, Type.Error, false));
                     }
                 }
                 else
@@ -265,11 +265,11 @@ namespace Velnobex.Views.Popups
                             Methods.SaveClient(AppEnvironment.MiUsuario);
                         }
                         PopupNavigation.Instance.RemovePageAsync(this);
-                        await PopupNavigation.Instance.PushAsync(new AlertDialog("Dirección actualizada correctamente", Models.Type.Success, false));
+                        await PopupNavigation.Instance.PushAsync(new AlertDialog("Dirección actualizada correctamente", Type.Success, false));
                     }
                     else
                     {
-                        await PopupNavigation.Instance.PushAsync(new AlertDialog(res.Log, Models.Type.Error, false));
+                        await PopupNavigation.Instance.PushAsync(new AlertDialog(res.Log, Type.Error, false));
                     }
                 }
                 AddressSavedEvent?.Invoke(true);
@@ -286,37 +286,37 @@ namespace Velnobex.Views.Popups
         {
             if (string.IsNullOrEmpty(entryNombreDireccion.Text))
             {
-                PopupNavigation.Instance.PushAsync(new AlertDialog("Ingrese un nombre para su dirección", Models.Type.Error, false));
+                PopupNavigation.Instance.PushAsync(new AlertDialog("Ingrese un nombre para su dirección", Type.Error, false));
                 return true;
             }
             if (string.IsNullOrEmpty(entryCalle.Text))
             {
-                PopupNavigation.Instance.PushAsync(new AlertDialog("Ingrese calle", Models.Type.Error, false));
+                PopupNavigation.Instance.PushAsync(new AlertDialog("Ingrese calle", Type.Error, false));
                 return true;
             }
             if (string.IsNullOrEmpty(entryNumero.Text))
             {
-                PopupNavigation.Instance.PushAsync(new AlertDialog("Ingrese número", Models.Type.Error, false));
+                PopupNavigation.Instance.PushAsync(new AlertDialog("Ingrese número", Type.Error, false));
                 return true;
             }
             if (string.IsNullOrEmpty(entryColonia.Text))
             {
-                PopupNavigation.Instance.PushAsync(new AlertDialog("Ingrese colonia", Models.Type.Error, false));
+                PopupNavigation.Instance.PushAsync(new AlertDialog("Ingrese colonia", Type.Error, false));
                 return true;
             }
             if (string.IsNullOrEmpty(entryCiudad.Text))
             {
-                PopupNavigation.Instance.PushAsync(new AlertDialog("Ingrese ciudad", Models.Type.Error, false));
+                PopupNavigation.Instance.PushAsync(new AlertDialog("Ingrese ciudad", Type.Error, false));
                 return true;
             }
             if (string.IsNullOrEmpty(entryEstado.Text))
             {
-                PopupNavigation.Instance.PushAsync(new AlertDialog("Ingrese estado", Models.Type.Error, false));
+                PopupNavigation.Instance.PushAsync(new AlertDialog("Ingrese estado", Type.Error, false));
                 return true;
             }
             if (string.IsNullOrEmpty(entryCodigoPostal.Text))
             {
-                PopupNavigation.Instance.PushAsync(new AlertDialog("Ingrese código postal", Models.Type.Error, false));
+                PopupNavigation.Instance.PushAsync(new AlertDialog("Ingrese código postal", Type.Error, false));
                 return true;
             }
 

@@ -46,6 +46,14 @@ namespace Velnobex.Views.Popups
             Listener_UpdateTotalsEvent();
         }
 
+        public MyFavoritesPage(int id_usuario)
+        {
+            InitializeComponent();
+            BindingContext = vm = new MyFavoritesVM(id_usuario);
+            vm.GetFavoirteProducts(id_usuario);
+            Listener_UpdateTotalsEvent();
+        }
+
         async void Listener_UpdateTotalsEvent()
         {
             try

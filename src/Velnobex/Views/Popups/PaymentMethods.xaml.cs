@@ -24,12 +24,6 @@ namespace Velnobex.Views.Popups
         ListView listCards;
         Label lblAddNewCard;
 
-        public PaymentMethods()
-        {
-            InitializeComponent();
-            CloseWhenBackgroundIsClicked = true;
-            Padding = new Thickness(0, 40, 0, 0);
-        }
 
         static Color ResourceColor(string key)
         {
@@ -213,17 +207,7 @@ namespace Velnobex.Views.Popups
             Content = pancake;
         }
 
-        public async void SwipeGestureRecognizer_Swiped(object sender, SwipedEventArgs e)
-        {
-            Utils.VibrateDefault();
-            await Navigation.PopPopupAsync();
-        }
 
-        public async void SwipeGestureRecognizer_Swiped_1(object sender, SwipedEventArgs e)
-        {
-            Utils.VibrateDefault();
-            await Navigation.PopPopupAsync();
-        }
 
         protected override void OnAppearing()
         {
@@ -312,19 +296,6 @@ namespace Velnobex.Views.Popups
             Acr.UserDialogs.UserDialogs.Instance.Toast("Hubo un error, favor de intentarlo nuevamente.");
         }
 
-        private async void btnTryConnection_Clicked(object sender, EventArgs e)
-        {
-            var screenShot = ScreenShotService();
-            stackNoInternet.IsVisible = Connectivity.NetworkAccess != NetworkAccess.Internet;
-            stackMain.IsVisible = Connectivity.NetworkAccess == NetworkAccess.Internet;
-
-            var customWaitingBooleanProp = AnimationRotationView.CreateWaitingInteractionPromptView(screenShot);
-            await UserInteraction.WaitForInteractionAsAsync(customWaitingBooleanProp);
-            if (Connectivity.NetworkAccess == NetworkAccess.Internet)
-            {
-                ChecarTarjetas();
-            }
-        }
 
 
         ImageSource ScreenShotService()
@@ -333,42 +304,6 @@ namespace Velnobex.Views.Popups
             return screenshot;
         }
 
-        private async void AddTap_Tapped(object sender, EventArgs e)
-        {
-            if (Connectivity.NetworkAccess != NetworkAccess.Internet)
-            {
-                Acr.UserDialogs.UserDialogs.Instance.Toast("Encontramos un problema con tu conexión, por favor intentalo de nuevo.");
-                return;
-            }
-            Utils.VibrateDefault();
-            bool isPopUp2Open = ((App)App.Current).MainHandler.MainWindow.IsPopUp2Open;
 
-            if (isPopUp2Open)
-            {
-                await Navigation.PopPopupAsync();
-                return;
-            }
-
-            if (CrossMedia.Current.IsCameraAvailable)
-            {
-                Utils.IsDoingQRScan = true;
-                var cardPage = new AddCardPage();
-                var page = new QRScanningPage(true);
-
-                Utils.FormsScanner = page;
-                cardPage.PopPopupCalledFromScanner = page;
-                await Navigation.PushPopupAsync(cardPage);
-            }
-            else
-            {
-                await Navigation.PushPopupAsync(new AddCardPage());
-            }
-        }
-
-        private async void listCards_ItemSelected(object sender, SelectedItemChangedEventArgs e)
-        {
-            Utils.VibrateDefault();
-            await Navigation.PushPopupAsync(new SelectCardPage((OpenPay.Entities.Card)e.SelectedItem));
-        }
     }
 }

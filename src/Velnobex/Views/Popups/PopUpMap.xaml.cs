@@ -23,11 +23,8 @@ namespace Velnobex.Views.Popups
         public static readonly BindableProperty FocusOriginCommandProperty =
             BindableProperty.Create("FocusOriginCommand", typeof(ICommand), typeof(SearchPlacePage), default(ICommand), BindingMode.TwoWay);
 
-        public delegate void AddressSaved(bool saved, DireccionCliente direccion);
 
-        public delegate void AdressComplete(Address placemark, Xamarin.Forms.GoogleMaps.Position position, DireccionHelper direccionHelper);
 
-        public delegate void CancellTaskAdress();
 
         private DataTemplate CreateDireccionItemTemplate()
         {

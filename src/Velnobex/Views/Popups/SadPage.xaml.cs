@@ -1,7 +1,6 @@
 using System;
 using FFImageLoading;
 using Velnobex.Helpers;
-using Velnobex.Managers;
 using Velnobex.Models;
 using Rg.Plugins.Popup.Extensions;
 using Rg.Plugins.Popup.Services;
@@ -11,7 +10,7 @@ using Xamarin.Forms.Xaml;
 namespace Velnobex.Views.Popups
 {
     [XamlCompilation(XamlCompilationOptions.Compile)]
-    public partial class SadPage
+    public partial class SadPage : Rg.Plugins.Popup.Pages.PopupPage
     {
         string giro;
         public SadPage(string giro)

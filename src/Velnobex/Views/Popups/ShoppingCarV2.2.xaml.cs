@@ -6,7 +6,7 @@ using Velnobex.Clases;
 using Velnobex.Controller;
 using Velnobex.Models;
 using Velnobex.Models.Carrito;
-using Velnobex.Models.EntregaHelper;
+using static Velnobex.Models.EntregaHelper;
 using Velnobex.ViewModels;
 using Xamarin.Essentials;
 using Xamarin.Forms;
@@ -23,7 +23,7 @@ namespace Velnobex.Views.Popups
             {
                 if (!isMap)
                 {
-                    var direccionSelectect = AppEnvironment.LogInCliente.DireccionesCliente.Find(x => x.id_direccion_cliente == address.id_direccion_cliente);
+                    var direccionSelectect = AppEnvironment.LogInCliente.DireccionesCliente.Find(x => x.id_direccion == address.ID);
                     if (sucursalSelected.id_zona_urbana != direccionSelectect.id_zona_urbana)
                     {
                         var sucursal = Sucursals.Find(x => x.IdSucursal == sucursalSelected.IdSucursal);
@@ -42,7 +42,7 @@ namespace Velnobex.Views.Popups
                                 sucursal.idVehiculoSelected = -1;
                             }
                         }
-                        _ = PopupNavigation.Instance.PushAsync(new AlertDialog("La ubicación seleccionada no pertenece a la zona de cobertura de la sucursal.", AlertDialog.Type.Error, false));
+                        _ = PopupNavigation.Instance.PushAsync(new AlertDialog("La ubicación seleccionada no pertenece a la zona de cobertura de la sucursal.", Type.Error, false));
                         return;
                     }
                 }
@@ -89,7 +89,7 @@ namespace Velnobex.Views.Popups
                             }
                             if (getCosto.Result[0].valido == false)
                             {
-                                _ = PopupNavigation.Instance.PushAsync(new AlertDialog("La ubicación seleccionada no pertenece a la zona de cobertura de la sucursal.", AlertDialog.Type.Error, false));
+                                _ = PopupNavigation.Instance.PushAsync(new AlertDialog("La ubicación seleccionada no pertenece a la zona de cobertura de la sucursal.", Type.Error, false));
                             }
                             foreach (var item2 in sucursalSelected.VehiculosDeEntrega)
                             {
@@ -117,7 +117,7 @@ namespace Velnobex.Views.Popups
                 else
                 {
                     sucursalSelected.CostoEnvioValido = false;
-                    _ = PopupNavigation.Instance.PushAsync(new AlertDialog("No se pudo calcular el costo de envio.", AlertDialog.Type.Error, false));
+                    _ = PopupNavigation.Instance.PushAsync(new AlertDialog("No se pudo calcular el costo de envio.", Type.Error, false));
                     sucursalSelected.SelectedIndexPicker = -1;
                 }
             }

@@ -12,10 +12,6 @@ namespace Velnobex.Views.Popups
 	[XamlCompilation(XamlCompilationOptions.Compile)]
 	public partial class ShoppingCarV2 : Controls.PopUpRender
 	{
-		public ShoppingCarV2 ()
-		{
-            InitializeComponent();
-		}
 
 		private static bool PlatformHasShadow => Device.RuntimePlatform == Device.Android;
 

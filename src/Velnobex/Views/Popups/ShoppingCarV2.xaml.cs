@@ -9,14 +9,15 @@ using Velnobex.Controller;
 using Velnobex.DAO;
 using Velnobex.Models;
 using Velnobex.Models.Carrito;
-using Velnobex.Models.EntregaHelper;
-using Velnobex.Models.Factory;
+using static Velnobex.Models.EntregaHelper;
 using Velnobex.ViewModels;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.GoogleMaps;
 using Xamarin.Forms.Xaml;
 using IG = ImageCircle.Forms.Plugin.Abstractions;
+using Address = Plugin.Geolocator.Abstractions.Address;
+using Position = Xamarin.Forms.GoogleMaps.Position;
 
 namespace Velnobex.Views.Popups
 {
@@ -61,7 +62,7 @@ namespace Velnobex.Views.Popups
                         if (!isCoordinatesValid)
                         {
                             picker.SelectedItem = null;
-                            await PopupNavigation.Instance.PushAsync(new AlertDialog(mensajeError, Clases.Type.Error, false), true);
+                            await PopupNavigation.Instance.PushAsync(new AlertDialog(mensajeError, Type.Error, false), true);
                             await PopupNavigation.Instance.RemovePageAsync(loader, true);
                             ExcecuteEvent = true;
                             return;
@@ -132,7 +133,7 @@ namespace Velnobex.Views.Popups
                         }
                         else
                         {
-                            await PopupNavigation.Instance.PushAsync(new AlertDialog("Por el momento no tenemos cobertura en tu zona.", Clases.Type.Error, false), true);
+                            await PopupNavigation.Instance.PushAsync(new AlertDialog("Por el momento no tenemos cobertura en tu zona.", Type.Error, false), true);
                             picker.SelectedItem = null;
                             sucursalSelected.idVehiculoSelected = -1;
                             picker.Unfocus();
@@ -157,7 +158,7 @@ namespace Velnobex.Views.Popups
                         }
                         else
                         {
-                            await PopupNavigation.Instance.PushAsync(new AlertDialog("Por el momento no tenemos cobertura en tu zona.", Clases.Type.Error, false), true);
+                            await PopupNavigation.Instance.PushAsync(new AlertDialog("Por el momento no tenemos cobertura en tu zona.", Type.Error, false), true);
                             picker.SelectedItem = null;
                             picker.Unfocus();
                         }
@@ -186,7 +187,7 @@ namespace Velnobex.Views.Popups
             var response = await Services.CoordinatesService.PointIsInside(lat, lng, idSucursal);
             if (response.Error != null)
             {
-                await PopupNavigation.Instance.PushAsync(new AlertDialog("Por el momento no tenemos cobertura en tu zona.", Clases.Type.Error, false), true);
+                await PopupNavigation.Instance.PushAsync(new AlertDialog("Por el momento no tenemos cobertura en tu zona.", Type.Error, false), true);
                 return false;
             }
             return response.Result;
@@ -234,7 +235,7 @@ namespace Velnobex.Views.Popups
                 {
                     if (costosEnvio == null || costosEnvio.Value.costos.Count == 0)
                     {
-                        await PopupNavigation.Instance.PushAsync(new AlertDialog("Por el momento no tenemos cobertura en tu zona.", Clases.Type.Error, false), true);
+                        await PopupNavigation.Instance.PushAsync(new AlertDialog("Por el momento no tenemos cobertura en tu zona.", Type.Error, false), true);
                         this.ExcecuteEvent = true;
                         return;
                     }
@@ -255,7 +256,7 @@ namespace Velnobex.Views.Popups
                     if (costosEnvio == null && costosEnvio.Value.costos.Count == 0)
                     {
                         msjError = "Ocurrió un error, no se pudo calcular el costo del envio, espera unos minutos e intentalo nuevamente.";
-                        await PopupNavigation.Instance.PushAsync(new AlertDialog(msjError, Clases.Type.Error, false), true);
+                        await PopupNavigation.Instance.PushAsync(new AlertDialog(msjError, Type.Error, false), true);
                         this.ExcecuteEvent = true;
                         this.ActionTryConnect = false;
                         return;

@@ -9,11 +9,60 @@ using Rg.Plugins.Popup.Services;
 using Xamarin.Forms;
 using Xamarin.Forms.Skeleton;
 using Newtonsoft.Json;
+using Velnobex.Models;
 
 namespace Velnobex.Views.Popups
 {
     public partial class TimelinePage : PopupPage
     {
+        PedidoResumenCliente pedido;
+        VPedidoEstatus VPedidoEstatus;
+        int estatusActual;
+
+        public TimelinePage(PedidoResumenCliente pedido)
+        {
+            this.pedido = pedido;
+            InitializeComponent();
+            BindingContext = pedido;
+            LoadStatus();
+        }
+
+        // Descarga los estatus del pedido y marca cada paso en la línea de tiempo
+        async void LoadStatus()
+        {
+            var result = await Controller.InformacionController.GetStatusPedido(pedido.ID);
+            if (result.IsSuccess() && result.Result.IsSuccess())
+            {
+                foreach (var estatus in result.Result.Result)
+                {
+                    VPedidoEstatus = estatus;
+                    BindTimeLineIsVisible(estatus);
+                }
+            }
+            else
+            {
+                await PopupNavigation.Instance.PushAsync(new AlertDialog("Error al cargar timeline, inténtelo más tarde", Type.Error, false));
+            }
+        }
+
+        protected override void OnAppearing()
+        {
+            base.OnAppearing();
+            App.Vista = "Timeline";
+            MessagingCenter.Subscribe<string>(this, "status", (status) => LoadStatus());
+        }
+
+        protected override void OnDisappearing()
+        {
+            MessagingCenter.Unsubscribe<string>(this, "status");
+            base.OnDisappearing();
+        }
+
+        async void Close_Tapped(object sender, EventArgs e)
+        {
+            await PopupNavigation.Instance.RemovePageAsync(this);
+        }
+
         async void BindTimeLineIsVisible(VPedidoEstatus x)
         {
             if (this.VPedidoEstatus != null)

@@ -5,11 +5,9 @@ using Velnobex.Behaviors;
 using Velnobex.Converters;
 using Velnobex.Helpers;
 using Velnobex.Models;
-using Velnobex.Models.Others;
 using Velnobex.Services;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using static Velnobex.Helpers.Constantes;
 
 namespace Velnobex.Views.Redesign
 {

@@ -11,8 +11,6 @@ using Velnobex.DAO;
 using Velnobex.Helpers;
 using Velnobex.Models;
 using Velnobex.Models.Carrito;
-using Velnobex.Models.Filtros;
-using Velnobex.Models.Reservacion;
 using Velnobex.Services;
 using Velnobex.Views.Popups;
 using Xamarin.Essentials;
@@ -30,7 +28,7 @@ using Plugin.Media.Abstractions;
 using System.Net.Http;
 using Microsoft.AspNetCore.SignalR.Client;
 using LiteDB;
-using Velnobex.ViewModels.ShoppingCarViewModelV1_1;
+using static Velnobex.ViewModels.ShoppingCarViewModelV1_1;
 using System.Linq;
 using System.Windows.Input;
 using Velnobex.ViewModels.Redesign;
@@ -86,7 +84,7 @@ namespace Velnobex.Views.Redesign
 			this.girosComerciales = girosComerciales;
 			this.Direccion = Direccion;
 			this.id_actividad_comercial = id_actividad_comercial;
-			this.BindingContext = new BussinesTurnsVM(this.id_actividad_comercial, this.Direccion.latitud, this.Direccion.longitud, this.girosComerciales);
+			this.BindingContext = new BussinesTurnsVM(this.id_actividad_comercial, (double)this.Direccion.latitud, (double)this.Direccion.longitud, this.girosComerciales);
 			vm = this.BindingContext as BussinesTurnsVM;
 
 			ViewSucursalCommand = new Command(ViewSucursal);
@@ -178,7 +176,7 @@ namespace Velnobex.Views.Redesign
                     var result = tx.Result;
                     if (!result.Result.valido)
                     {
-                        await PopupNavigation.Instance.PushAsync(new AlertDialog(result.Log, Popups.Type.Error, false));
+                        await PopupNavigation.Instance.PushAsync(new AlertDialog(result.Log, Views.Popups.Type.Error, false));
                         OpenBannerAction = false;
                         return;
                     }
@@ -204,14 +202,14 @@ namespace Velnobex.Views.Redesign
             {
                 if (Carritos == null)
                 {
-                    await PopupNavigation.Instance.PushAsync(new AlertDialog("Lo sentimos, para poder usar un descuento primero debes agregar productos a tu carrito", Popups.Type.Car, false));
+                    await PopupNavigation.Instance.PushAsync(new AlertDialog("Lo sentimos, para poder usar un descuento primero debes agregar productos a tu carrito", Views.Popups.Type.Car, false));
                     IsBusy = false;
                     OpenBannerAction = false;
                     return;
                 }
                 else if (Carritos.Count == 0)
                 {
-                    await PopupNavigation.Instance.PushAsync(new AlertDialog("Lo sentimos, para poder usar un descuento primero debes agregar productos a tu carrito", Popups.Type.Car, false));
+                    await PopupNavigation.Instance.PushAsync(new AlertDialog("Lo sentimos, para poder usar un descuento primero debes agregar productos a tu carrito", Views.Popups.Type.Car, false));
                     IsBusy = false;
                     OpenBannerAction = false;
                     return;
@@ -234,7 +232,7 @@ namespace Velnobex.Views.Redesign
 
             if (ExistsCombos(Carritos))
             {
-                await PopupNavigation.Instance.PushAsync(new AlertDialog("No fue posible aplicar tu cupón. Tienes un combo agregado en tu carrito.", Popups.Type.Error, false));
+                await PopupNavigation.Instance.PushAsync(new AlertDialog("No fue posible aplicar tu cupón. Tienes un combo agregado en tu carrito.", Views.Popups.Type.Error, false));
                 IsBusy = false;
                 OpenBannerAction = false;
                 return;
@@ -245,7 +243,7 @@ namespace Velnobex.Views.Redesign
             if (cuponSelected.SucursalesParticipantes.Count.Equals(0))
             {
                 SetCupon(Carritos, cuponSelected);
-                await PopupNavigation.Instance.PushAsync(new AlertDialog("Descuento aplicado correctamente", Popups.Type.Success, false));
+                await PopupNavigation.Instance.PushAsync(new AlertDialog("Descuento aplicado correctamente", Views.Popups.Type.Success, false));
                 return;
             }
 
@@ -262,7 +260,7 @@ namespace Velnobex.Views.Redesign
             
             if (listSucursalesMatch.Count.Equals(0))
             {
-                await PopupNavigation.Instance.PushAsync(new AlertDialog("Lo sentimos, para poder usar este descuento primero debes agregar productos de las sucursales participantes", Popups.Type.Car, false));
+                await PopupNavigation.Instance.PushAsync(new AlertDialog("Lo sentimos, para poder usar este descuento primero debes agregar productos de las sucursales participantes", Views.Popups.Type.Car, false));
                 IsBusy = false;
                 OpenBannerAction = false;
                 return;
@@ -284,7 +282,7 @@ namespace Velnobex.Views.Redesign
                 CuponCarritoDAO.Instance.Collection.Update(entry);
             });
 
-            await PopupNavigation.Instance.PushAsync(new AlertDialog("Descuento aplicado correctamente", Popups.Type.Success, false));
+            await PopupNavigation.Instance.PushAsync(new AlertDialog("Descuento aplicado correctamente", Views.Popups.Type.Success, false));
             OpenBannerAction = false;
 
         }
@@ -347,7 +345,7 @@ namespace Velnobex.Views.Redesign
                     var result = JsonConvert.DeserializeObject<Transaction<object>>(JsonConvert.SerializeObject(tx.Result));
                     if (result.Result == null)
                     {
-                        await PopupNavigation.Instance.PushAsync(new AlertDialog(result.Log, Popups.Type.Error, false));
+                        await PopupNavigation.Instance.PushAsync(new AlertDialog(result.Log, Views.Popups.Type.Error, false));
                     }
                     else
                     {
@@ -361,7 +359,7 @@ namespace Velnobex.Views.Redesign
                             }
                             else
                             {
-                                await PopupNavigation.Instance.PushAsync(new AlertDialog("El combo no contiene productos", Popups.Type.Error, false));
+                                await PopupNavigation.Instance.PushAsync(new AlertDialog("El combo no contiene productos", Views.Popups.Type.Error, false));
                             }
                         }
                         else if (result.TipoPromo == 1)
@@ -374,7 +372,7 @@ namespace Velnobex.Views.Redesign
                             }
                             else
                             {
-                                await PopupNavigation.Instance.PushAsync(new AlertDialog("El descuento no contiene productos", Popups.Type.Error, false));
+                                await PopupNavigation.Instance.PushAsync(new AlertDialog("El descuento no contiene productos", Views.Popups.Type.Error, false));
                             }
                         }
                     }
@@ -400,14 +398,14 @@ namespace Velnobex.Views.Redesign
             {
                 if (alreadyAdded.stock != null && alreadyAdded.Cantidad == alreadyAdded.stock)
                 {
-                    PopupNavigation.Instance.PushAsync(new AlertDialog("Por el momento ya no hay más existencias de este producto en la tienda.", Popups.Type.Success, false));
+                    PopupNavigation.Instance.PushAsync(new AlertDialog("Por el momento ya no hay más existencias de este producto en la tienda.", Views.Popups.Type.Success, false));
                     return;
                 }
 
                 alreadyAdded.Cantidad += 1;
                 DescuentoShoppingCarDAO.Instance.Collection.Update(alreadyAdded);
             }
-            await PopupNavigation.Instance.PushAsync(new AlertDialog("Descuento agregado correctamente", Popups.Type.Success, false));
+            await PopupNavigation.Instance.PushAsync(new AlertDialog("Descuento agregado correctamente", Views.Popups.Type.Success, false));
         }
         async void AddProductoFromBanner(int? id_producto)
         {
@@ -431,7 +429,7 @@ namespace Velnobex.Views.Redesign
 
                         if (producto.sinExistencias)
                         {
-                            await PopupNavigation.Instance.PushAsync(new AlertDialog("El producto no se tiene existencias", Popups.Type.Error, false));
+                            await PopupNavigation.Instance.PushAsync(new AlertDialog("El producto no se tiene existencias", Views.Popups.Type.Error, false));
                             OpenBannerAction = false;
                             return;
                         }
@@ -461,7 +459,7 @@ namespace Velnobex.Views.Redesign
                             OpenBannerAction = false;
                             producto.action = false;
                             producto.sinExistencias = true;
-                            var page = new AlertDialog("Sin más productos en existencia", Popups.Type.Warning, false);
+                            var page = new AlertDialog("Sin más productos en existencia", Views.Popups.Type.Warning, false);
                             PopupNavigation.Instance.PushAsync(page);
                             await PopupNavigation.Instance.RemovePageAsync(loader);
                             return;
@@ -472,7 +470,7 @@ namespace Velnobex.Views.Redesign
                         if (!result_complementos.IsSuccess())
                         {
                             await PopupNavigation.Instance.RemovePageAsync(loader);
-                            var page = new AlertDialog("Ocurrió un error en el servidor, intenta nuevamente", Popups.Type.Warning, false);
+                            var page = new AlertDialog("Ocurrió un error en el servidor, intenta nuevamente", Views.Popups.Type.Warning, false);
                             PopupNavigation.Instance.PushAsync(page);
                             OpenBannerAction = false;
                             return;

@@ -50,17 +50,17 @@ namespace Velnobex.Views.Redesign
                 App.isPageOpen = true;
                 if (string.IsNullOrEmpty(entryActualContraseña.Text))
                 {
-                    await PopupNavigation.Instance.PushAsync(new AlertDialog("Introduzca su contraseña actual", Popups.Type.Warning), true);
+                    await PopupNavigation.Instance.PushAsync(new AlertDialog("Introduzca su contraseña actual", Views.Popups.Type.Warning), true);
                     return;
                 }
                 if (AppEnvironment.LogInCliente.MiUsuario.Usuario.contraseña != entryActualContraseña.Text)
                 {
-                    await PopupNavigation.Instance.PushAsync(new AlertDialog("Su contraseña actual es incorrecta.", Popups.Type.Error), true);
+                    await PopupNavigation.Instance.PushAsync(new AlertDialog("Su contraseña actual es incorrecta.", Views.Popups.Type.Error), true);
                     return;
                 }
                 if (string.IsNullOrEmpty(entryNuevaContraseña.Text) || entryNuevaContraseña.Text.Length < 6)
                 {
-                    await PopupNavigation.Instance.PushAsync(new AlertDialog("La nueva contraseña debe tener al menos 6 caracteres", Popups.Type.Warning), true);
+                    await PopupNavigation.Instance.PushAsync(new AlertDialog("La nueva contraseña debe tener al menos 6 caracteres", Views.Popups.Type.Warning), true);
                     return;
                 }
                 await PopupNavigation.Instance.PushAsync(confirm, true);
@@ -71,11 +71,11 @@ namespace Velnobex.Views.Redesign
         {
             switch (obj)
             {
-                case Popups.Evento.No:
+                case Evento.No:
                     await PopupNavigation.Instance.RemovePageAsync(confirm, true);
                     App.isPageOpen = false;
                     break;
-                case Popups.Evento.Si:
+                case Evento.Si:
                     UpdateUser();
                     break;
             }
@@ -101,11 +101,11 @@ namespace Velnobex.Views.Redesign
                 Xamarin.Essentials.Preferences.Set("pass", cuentaCliente.contraseña);
                 Navigation.RemovePage(this);
                 PopupNavigation.Instance.RemovePageAsync(confirm, true);
-                await PopupNavigation.Instance.PushAsync(new AlertDialog("Datos actualizados correctamente", Popups.Type.Success), true);
+                await PopupNavigation.Instance.PushAsync(new AlertDialog("Datos actualizados correctamente", Views.Popups.Type.Success), true);
             }
             else
             {
-                await PopupNavigation.Instance.PushAsync(new AlertDialog(result.Log, Popups.Type.Error), true);
+                await PopupNavigation.Instance.PushAsync(new AlertDialog(result.Log, Views.Popups.Type.Error), true);
             }
             await PopupNavigation.Instance.RemovePageAsync(loader, true);
         }

@@ -1,5 +1,4 @@
 using FFImageLoading.Forms;
-using Velnobex.CustomForms;
 using Velnobex.ViewModels;
 using Velnobex.ViewModels.Redesign;
 using XamEffects;
@@ -85,6 +84,11 @@ namespace Velnobex.Views.Redesign
             scroll.Content = branches;
             group.Children.Add(scroll);
             return group;
+        }
+
+        private object CreateBranchTemplate()
+        {
+            return new BranchTemplates.BranchItemTemplate { root = this }.LoadDataTemplate();
         }
 
         private object GetStaticResource(string key)

@@ -14,7 +14,7 @@ using Velnobex.DAO;
 using Velnobex.Helpers;
 using Velnobex.Models;
 using Velnobex.Models.Carrito;
-using Velnobex.Models.DisponibilidadSucursal;
+using static Velnobex.Models.DisponibilidadSucursal;
 using ZXing.Mobile;
 using Rg.Plugins.Popup.Pages;
 using System.Timers;

@@ -9,7 +9,7 @@ using Velnobex.DAO;
 using Velnobex.Helpers;
 using Velnobex.Models;
 using Velnobex.Models.Carrito;
-using Velnobex.Models.DisponibilidadSucursal;
+using static Velnobex.Models.DisponibilidadSucursal;
 using Velnobex.Services;
 using Velnobex.ViewModels;
 using Velnobex.Views.Popups;

@@ -15,11 +15,12 @@ using Xamarin.Forms;
 using Xamarin.Forms.GoogleMaps;
 using Xamarin.Forms.Xaml;
 using Position = Xamarin.Forms.GoogleMaps.Position;
+using Address = Plugin.Geolocator.Abstractions.Address;
 
 namespace Velnobex.Views.Taxi
 {
     [XamlCompilation(XamlCompilationOptions.Compile)]
-    public partial class DirectionsMapTaxi
+    public partial class DirectionsMapTaxi : Rg.Plugins.Popup.Pages.PopupPage
     {
         ViewModels.GoogleApiViewModel googleApiViewModel;
 

@@ -8,7 +8,7 @@ using Xamarin.Forms.Xaml;
 namespace Velnobex.Views.Taxi
 {
     [XamlCompilation(XamlCompilationOptions.Compile)]
-    public partial class SearchDriver
+    public partial class SearchDriver : Rg.Plugins.Popup.Pages.PopupPage
     {
         int IdTaxi;
         public SearchDriver(long idTaxiInserted = 0)

@@ -11,7 +11,6 @@ using Velnobex.Controller;
 using Velnobex.Interfaces;
 using Velnobex.Models;
 using Velnobex.Services;
-using Velnobex.Users.Views;
 using Velnobex.Views;
 using Velnobex.Views.Popups;
 using Xamarin.Essentials;

@@ -137,7 +137,7 @@ namespace Velnobex.Views.Popups
                 if (PorcentajeSelected == -1)
                 {
                     await PopupNavigation.Instance.PushAsync(new AlertDialog("Selecciona un porcentaje de propina",
-                        Enums.Type.Error));
+                        Type.Error));
                     action = false;
                     return;
                 }

@@ -15,7 +15,24 @@ namespace Velnobex.Helpers
         {
             FAILDED,
             SUCCESS,
-            ERROR
+            ERROR,
+            NONE,
+            UNKNOWN,
+            EMPTY,
+            FAILED,
+            USER_NOT_LOGGED,
+            CONNECTION_SERVICE_ERROR,
+            ErrorResponse,
+            NEED_LOGIN,
+            UNDIFINE,
+            ELEMENT_NOT_FOUND,
+            INVALID,
+            ERROR_WITH_INTERNET,
+            NOT_FOUND,
+            ERROR_NULL,
+            EXCEPTION,
+            NA,
+            OTROS
         }
 
 
@@ -96,7 +113,7 @@ namespace Velnobex.Helpers
         }
 
 
-        public static async Task<(bool isSuccess, string message, STATUS_CODE status)> AgregarItem(Producto producto = null, Combo combo = null)
+        public static async Task<(bool Success, string Message, STATUS_CODE Status)> AgregarItem(Producto producto = null, Combo combo = null)
         {
             CarritoDetalle carritoDetalle;
 
@@ -289,7 +306,7 @@ namespace Velnobex.Helpers
             return null;
         }
 
-        public static async Task<(bool isSuccess, Carrito carrito, STATUS_CODE status)> GetCarrito(Guid id_sucursal)
+        public static async Task<(bool Success, Carrito Data, STATUS_CODE Status)> GetCarrito(Guid id_sucursal)
         {
             try
             {

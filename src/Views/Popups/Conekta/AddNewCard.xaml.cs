@@ -216,7 +216,7 @@ namespace Velnobex.Views.Popups.Conekta
                 var param = response["param"].ToString();
                 var code = response["code"].ToString();
                 var message = response["message_to_purchaser"].ToString();
-                await Rg.Plugins.Popup.Services.PopupNavigation.Instance.PushAsync(new AlertDialog(message, Models.Type.Error));
+                await Rg.Plugins.Popup.Services.PopupNavigation.Instance.PushAsync(new AlertDialog(message, Type.Error));
             }
             catch (Exception ex)
             {
@@ -232,25 +232,25 @@ namespace Velnobex.Views.Popups.Conekta
             {
                 if (string.IsNullOrWhiteSpace(entryName.Text))
                 {
-                    await Rg.Plugins.Popup.Services.PopupNavigation.Instance.PushAsync(new AlertDialog("Ingresa un nombre", Models.Type.Warning));
+                    await Rg.Plugins.Popup.Services.PopupNavigation.Instance.PushAsync(new AlertDialog("Ingresa un nombre", Type.Warning));
                     entryName.Focus();
                     return true;
                 }
                 if (string.IsNullOrWhiteSpace(entryCard.Text))
                 {
-                    await Rg.Plugins.Popup.Services.PopupNavigation.Instance.PushAsync(new AlertDialog("Ingresa número de tarjeta", Models.Type.Warning));
+                    await Rg.Plugins.Popup.Services.PopupNavigation.Instance.PushAsync(new AlertDialog("Ingresa número de tarjeta", Type.Warning));
                     entryCard.Focus();
                     return true;
                 }
                 if (string.IsNullOrWhiteSpace(entryDate.Text))
                 {
-                    await Rg.Plugins.Popup.Services.PopupNavigation.Instance.PushAsync(new AlertDialog("Ingresa fecha de vencimiento de la tarjeta", Models.Type.Warning));
+                    await Rg.Plugins.Popup.Services.PopupNavigation.Instance.PushAsync(new AlertDialog("Ingresa fecha de vencimiento de la tarjeta", Type.Warning));
                     entryDate.Focus();
                     return true;
                 }
                 if (string.IsNullOrWhiteSpace(entryCvv.Text))
                 {
-                    await Rg.Plugins.Popup.Services.PopupNavigation.Instance.PushAsync(new AlertDialog("Ingresa el CVV de la tarjeta", Models.Type.Warning));
+                    await Rg.Plugins.Popup.Services.PopupNavigation.Instance.PushAsync(new AlertDialog("Ingresa el CVV de la tarjeta", Type.Warning));
                     entryCvv.Focus();
                     return true;
                 }

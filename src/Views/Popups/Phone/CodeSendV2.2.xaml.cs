@@ -3,7 +3,6 @@ using Sharpnado.Shadows;
 using System;
 using System.Timers;
 using Velnobex.Models;
-using Velnobex.Models.Public;
 using Velnobex.Services;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;

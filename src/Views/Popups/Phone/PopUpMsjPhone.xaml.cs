@@ -33,13 +33,13 @@ namespace Velnobex.Views.Popups.Phone
                     else
                     {
 
-                        await PopupNavigation.Instance.PushAsync(new AlertDialog(respuesta.Result.Log, AlertDialog.Type.Error, false));
+                        await PopupNavigation.Instance.PushAsync(new AlertDialog(respuesta.Result.Log, Type.Error, false));
                     }
 
                 }
                 else
                 {
-                    await PopupNavigation.Instance.PushAsync(new AlertDialog(respuesta.Log, AlertDialog.Type.Error, false));
+                    await PopupNavigation.Instance.PushAsync(new AlertDialog(respuesta.Log, Type.Error, false));
                 }
             }
             catch (Exception ex)

@@ -3,23 +3,21 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
-using Velnobex.Components;
 using Velnobex.ViewModels;
-using Velnobex.ViewModels.ShoppingCarViewModelV1_1;
+using static Velnobex.ViewModels.ShoppingCarViewModelV1_1;
 using Xamarin.Forms.Xaml;
 using Xamarin.Forms;
 using Velnobex.Controller;
-using static Velnobex.ViewModels.LoginViewModel;
 using Velnobex.Models;
 using Rg.Plugins.Popup.Services;
 using Plugin.Geolocator;
-using Velnobex.Models.Direcciones;
 using Velnobex.Clases;
 using Velnobex.Helpers;
 using Velnobex.DAO;
 using System.Collections.ObjectModel;
 using static Velnobex.Models.VehiculoInfo;
-using Velnobex.Models.EntregaHelper;
+using static Velnobex.Models.EntregaHelper;
+using SucursalInfo = Velnobex.ViewModels.ShoppingCarViewModelV1_1.SucursalInfo;
 
 namespace Velnobex.Views.Popups.ToolTips
 {
@@ -117,37 +115,37 @@ namespace Velnobex.Views.Popups.ToolTips
         {
             if (!EnvioIsValid(sucursal))
             {
-                await PopupNavigation.Instance.PushAsync(new AlertDialog("Lo sentimos, el envío no es valido.", AlertDialog.Type.Warning), true);
+                await PopupNavigation.Instance.PushAsync(new AlertDialog("Lo sentimos, el envío no es valido.", Type.Warning), true);
                 return false;
             }
             if (!sucursal.SucursalHorario.abierto)
             {
-                await PopupNavigation.Instance.PushAsync(new AlertDialog("Lo sentimos, el negocio se encuentra cerrado en este momento.", AlertDialog.Type.Warning), true);
+                await PopupNavigation.Instance.PushAsync(new AlertDialog("Lo sentimos, el negocio se encuentra cerrado en este momento.", Type.Warning), true);
                 return false;
             }
             if (!sucursal.disponible)
             {
-                await PopupNavigation.Instance.PushAsync(new AlertDialog("Lo sentimos, el negocio no se encuentra disponible en este momento.", AlertDialog.Type.Warning), true);
+                await PopupNavigation.Instance.PushAsync(new AlertDialog("Lo sentimos, el negocio no se encuentra disponible en este momento.", Type.Warning), true);
                 return false;
             }
             if (!sucursal.RecibirEnDomicilio.HasValue)
             {
-                await PopupNavigation.Instance.PushAsync(new AlertDialog("Seleccione un método de entrega.", AlertDialog.Type.Warning), true);
+                await PopupNavigation.Instance.PushAsync(new AlertDialog("Seleccione un método de entrega.", Type.Warning), true);
                 return false;
             }
             else if (sucursal.direccionCliente == null && sucursal.RecibirEnDomicilio.Value)
             {
-                await PopupNavigation.Instance.PushAsync(new AlertDialog("Seleccione una dirección de entrega.", AlertDialog.Type.Warning), true);
+                await PopupNavigation.Instance.PushAsync(new AlertDialog("Seleccione una dirección de entrega.", Type.Warning), true);
                 return false;
             }
             else if (sucursal.idVehiculoSelected == -1 && sucursal.RecibirEnDomicilio.Value)
             {
-                await PopupNavigation.Instance.PushAsync(new AlertDialog("Seleccione un vehículo de entrega.", AlertDialog.Type.Warning), true);
+                await PopupNavigation.Instance.PushAsync(new AlertDialog("Seleccione un vehículo de entrega.", Type.Warning), true);
                 return false;
             }
             else if (sucursal.PagoEnEfectivo == (int)PaymentMethod.Tarjeta && string.IsNullOrWhiteSpace(sucursal.CVV))
             {
-                await PopupNavigation.Instance.PushAsync(new AlertDialog("Ingresa el CVV de tu tarjeta.", AlertDialog.Type.Warning), true);
+                await PopupNavigation.Instance.PushAsync(new AlertDialog("Ingresa el CVV de tu tarjeta.", Type.Warning), true);
                 return false;
             }
             else if (sucursal.PagoEnEfectivo == (int)PaymentMethod.Efectivo &&
@@ -165,17 +163,17 @@ namespace Velnobex.Views.Popups.ToolTips
             }
             else if (sucursal.PagoEnEfectivo == (int)PaymentMethod.Ninguno)
             {
-                await PopupNavigation.Instance.PushAsync(new AlertDialog("Seleccione su método de pago.", AlertDialog.Type.Warning), true);
+                await PopupNavigation.Instance.PushAsync(new AlertDialog("Seleccione su método de pago.", Type.Warning), true);
                 return false;
             }
             else if (sucursal.PagoEnEfectivo == (int)PaymentMethod.Ninguno && VM.CardDB == null)
             {
-                await PopupNavigation.Instance.PushAsync(new AlertDialog("Seleccione su método de pago.", AlertDialog.Type.Warning), true);
+                await PopupNavigation.Instance.PushAsync(new AlertDialog("Seleccione su método de pago.", Type.Warning), true);
                 return false;
             }
             else if (sucursal.CostoEnvioValido == false)
             {
-                await PopupNavigation.Instance.PushAsync(new AlertDialog("No se pudo calcular el costo de envío.", AlertDialog.Type.Warning), true);
+                await PopupNavigation.Instance.PushAsync(new AlertDialog("No se pudo calcular el costo de envío.", Type.Warning), true);
                 return false;
             }
             return true;
@@ -282,7 +280,7 @@ namespace Velnobex.Views.Popups.ToolTips
                     var complementosResult = await InformacionController.GetComplementosProducto(product.IDServer);
                     if (!complementosResult.IsSuccess())
                     {
-                        await PopupNavigation.Instance.PushAsync(new AlertDialog("Ocurrió un error en el servidor, intenta nuevamente", AlertDialog.Type.Warning), true);
+                        await PopupNavigation.Instance.PushAsync(new AlertDialog("Ocurrió un error en el servidor, intenta nuevamente", Type.Warning), true);
                         detailPage = false;
                         return;
                     }

@@ -15,6 +15,7 @@ using Xamarin.Forms.GoogleMaps;
 using Xamarin.Forms.Xaml;
 using Velnobex.ViewModels;
 using static Velnobex.ViewModels.ShoppingCarViewModelV1_1;
+using SucursalInfo = Velnobex.ViewModels.ShoppingCarViewModelV1_1.SucursalInfo;
 
 namespace Velnobex.Views.Popups.ToolTips
 {

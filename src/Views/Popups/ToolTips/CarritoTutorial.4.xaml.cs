@@ -11,10 +11,9 @@ using Velnobex.Clases;
 using Velnobex.Controller;
 using Velnobex.DAO;
 using Velnobex.Models;
-using Velnobex.Models.EntregaHelper;
+using static Velnobex.Models.EntregaHelper;
 using Velnobex.ViewModels;
-using Velnobex.ViewModels.ShoppingCarViewModelV1_1;
-using Velnobex.Views.SubPage.Pedidos.V2;
+using static Velnobex.ViewModels.ShoppingCarViewModelV1_1;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
@@ -114,7 +113,7 @@ namespace Velnobex.Views.Popups.ToolTips {
                             message = transPedido.Log;
                         //mostrar pop up de error
                         PopupNavigation.Instance.RemovePageAsync(load);
-                        await PopupNavigation.Instance.PushAsync(new AlertDialog(message, AlertDialog.Type.Warning, false));
+                        await PopupNavigation.Instance.PushAsync(new AlertDialog(message, Type.Warning, false));
                     }
                     break;
                 default:

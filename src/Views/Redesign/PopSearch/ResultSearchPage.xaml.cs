@@ -10,13 +10,7 @@ using Acr.UserDialogs;
 using Velnobex.Services;
 using Velnobex.Models;
 using Velnobex.Helpers;
-using Velnobex.Views.Redesign.Popups.PageModels;
-using Velnobex.Pages.Usuarios.Modals;
 using Newtonsoft.Json;
-using Velnobex.Pages.CRUDs;
-using Velnobex.Pages.Carro.Venta_Detalle;
-using Velnobex.Views.Venta.Publico;
-using Velnobex.Views.Redesign.Product;
 using FFImageLoading.Forms;
 
 namespace Velnobex.Views.Redesign.Popups

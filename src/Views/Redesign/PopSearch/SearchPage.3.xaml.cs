@@ -1,9 +1,6 @@
 using Acr.UserDialogs;
 using BarcodeScanner.XF;
 using FFImageLoading.Svg.Forms;
-using Velnobex.DataBase;
-using Velnobex.DataBase.Model;
-using Velnobex.Utils;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
@@ -48,11 +45,5 @@ namespace Velnobex.Views.Redesign.Popups
             });
         }
 
-        private object FindResource(string key)
-        {
-            if (Resources != null && Resources.TryGetValue(key, out var value))
-                return value;
-            return Application.Current.Resources[key];
-        }
     }
 }

@@ -3,8 +3,6 @@ using FFImageLoading.Svg.Forms;
 using Rg.Plugins.Popup.Pages;
 using Rg.Plugins.Popup.Services;
 using SkiaSharp;
-using Velnobex.Api;
-using Velnobex.Common;
 using TogglySkia;
 using Xamarin.Forms;
 using Xamarin.Essentials;

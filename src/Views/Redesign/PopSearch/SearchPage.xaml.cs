@@ -623,7 +623,6 @@ namespace Velnobex.Views.Redesign.Popups {
 
         #region Events
 
-        public delegate void SwitchCategorieListener(object sender, EventArgs e);
 
         #endregion Events
     }

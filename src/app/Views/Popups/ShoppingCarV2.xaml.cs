@@ -5,22 +5,12 @@ using System.Linq.Expressions;
 using System.Net;
 using System.Runtime.CompilerServices;
 using Velnobex.Clases;
-using Velnobex.Clases.map;
 using Velnobex.Controls;
 using Velnobex.Controller;
 using Velnobex.DAO;
 using Velnobex.Interfaces;
 using Velnobex.Models;
-using Velnobex.Models.TipoYHorarioEntrega;
-using Velnobex.Pages.TPagos;
-using Velnobex.Service;
 using Velnobex.ViewModels;
-using Velnobex.ViewModels.Capacitacion;
-using Velnobex.Views.Capacitacion.MainCapacitacion;
-using Velnobex.Views.PagosViews;
-using Velnobex.Views.Popups.ClabeInterbancaria;
-using Velnobex.Views.Popups.ConfirmScan;
-using Velnobex.Views.Popups.Credenciales;
 using Velnobex.Views.Popups.Phone;
 using Xamarin.Essentials;
 using Xamarin.Forms;
@@ -77,7 +67,7 @@ namespace Velnobex.Views.Popups
                 {
                     if(disponibilidad.Result.StatusCode == 404)
                     {
-                        await Rg.Plugins.Popup.Services.PopupNavigation.Instance.PushAsync(new AlertDialog("Los pedidos en esté negocio no están disponibles por el momento.", AlertDialog.Type.Error));
+                        await Rg.Plugins.Popup.Services.PopupNavigation.Instance.PushAsync(new AlertDialog("Los pedidos en esté negocio no están disponibles por el momento.", Type.Error));
                     }    
                     if (!disponibilidad.Result.Result[0].status)
                     {
@@ -115,7 +105,7 @@ namespace Velnobex.Views.Popups
                                 var cuponValidated = result.Result.Result;
                                 if (!cuponValidated.valido)
                                 {
-                                    await Rg.Plugins.Popup.Services.PopupNavigation.Instance.PushAsync(new AlertDialog(result.Result.Log, AlertDialog.Type.Error));
+                                    await Rg.Plugins.Popup.Services.PopupNavigation.Instance.PushAsync(new AlertDialog(result.Result.Log, Type.Error));
                                     acceptedPage = false;
                                     return;
                                 }
@@ -312,7 +302,7 @@ namespace Velnobex.Views.Popups
                         await Rg.Plugins.Popup.Extensions.NavigationExtension.PushPopupAsync(Navigation, pageConfirmPedido, true);
                     }
                     else
-                        await Rg.Plugins.Popup.Services.PopupNavigation.Instance.PushAsync(new AlertDialog("No tiene productos agregados", AlertDialog.Type.Warning));
+                        await Rg.Plugins.Popup.Services.PopupNavigation.Instance.PushAsync(new AlertDialog("No tiene productos agregados", Type.Warning));
                 }
             }
             catch (Exception error)

@@ -37,7 +37,7 @@ namespace Velnobex.Views.Taxi
 
 
         public enum Evento{
-            Si,No,
+            Si,No,Cofirmar = Si,Yes = Si,
         }
         void btnConfirm_Clicked(System.Object sender, System.EventArgs e)
         {

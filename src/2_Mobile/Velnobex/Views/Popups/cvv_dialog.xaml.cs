@@ -8,7 +8,6 @@ using Rg.Plugins.Popup.Services;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
-using Velnobex.Abstractions;
 
 namespace Velnobex.Views.Popups
 {

@@ -8,6 +8,17 @@ namespace Velnobex.Views {
      ///Página de inicio de sesión, opción crear cuenta
     ///</summary>
     public partial class CreateAccountPage : ContentPage {
+        private CreateAccountPage @this;
+        private Frame frmApple;
+        private global::LeoJHarris.FormsPlugin.Abstractions.EnhancedEntry entryCorreo;
+        private global::LeoJHarris.FormsPlugin.Abstractions.EnhancedEntry entryNombre;
+        private global::LeoJHarris.FormsPlugin.Abstractions.EnhancedEntry entryApellidos;
+        private global::LeoJHarris.FormsPlugin.Abstractions.EnhancedEntry entrycontraseña;
+        private global::LeoJHarris.FormsPlugin.Abstractions.EnhancedEntry entryNumeroTelefono;
+        private global::LeoJHarris.FormsPlugin.Abstractions.EnhancedEntry entryReferenceCode;
+        private RadioButton rbAvisos;
+        private Button btnCreateAccount;
+
         private void InitializeComponent() {
             this.@this = this;
             NavigationPage.SetHasNavigationBar(this, false);

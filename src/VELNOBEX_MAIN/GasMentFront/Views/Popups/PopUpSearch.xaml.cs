@@ -2,7 +2,6 @@ using Rg.Plugins.Popup.Pages;
 using System;
 using Velnobex.Clases;
 using Velnobex.Controller;
-using Velnobex.DBConnections;
 using Velnobex.Models;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;

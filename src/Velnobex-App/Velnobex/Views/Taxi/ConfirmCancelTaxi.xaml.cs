@@ -8,7 +8,7 @@ namespace Velnobex.Views.Taxi
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class ConfirmCancelTaxi : Rg.Plugins.Popup.Pages.PopupPage
     {
-        public enum Evento { Si, No }
+        public enum Evento { Si, No, Confirm = Si }
         List<Action<Evento>> actions = new List<Action<Evento>>();
         public ConfirmCancelTaxi()
         {

@@ -6,7 +6,7 @@ using Velnobex.Clases;
 using System.Threading.Tasks;
 using Velnobex.ViewModels;
 using Velnobex.Models;
-using Velnobex.Models.CreditCard;
+using static Velnobex.Models.CreditCard;
 using Velnobex.Singleton;
 using Velnobex.OpenPay.Clases;
 using Velnobex.OpenPay;

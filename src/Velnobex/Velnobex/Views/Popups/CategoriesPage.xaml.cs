@@ -188,10 +188,10 @@ namespace Velnobex.Views.Popups
                             if (res2.Result.Result.MenuInfo != null)
                                 await PopupNavigation.Instance.PushAsync(new BusinessMenu(res2.Result.Result));
                             else
-                                await PopupNavigation.Instance.PushAsync(new AlertDialog("La sucursal seleccionada no cuenta con menú digital ni productos disponibles", Common.Type.Error, false));
+                                await PopupNavigation.Instance.PushAsync(new AlertDialog("La sucursal seleccionada no cuenta con menú digital ni productos disponibles", Type.Error, false));
                         }
                         else
-                            await PopupNavigation.Instance.PushAsync(new AlertDialog("La sucursal seleccionada no cuenta con menú digital ni productos disponibles", Common.Type.Error, false));
+                            await PopupNavigation.Instance.PushAsync(new AlertDialog("La sucursal seleccionada no cuenta con menú digital ni productos disponibles", Type.Error, false));
                     }
                 }
                 else

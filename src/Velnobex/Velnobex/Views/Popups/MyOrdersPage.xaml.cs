@@ -14,7 +14,7 @@ namespace Velnobex.Views.Popups
         public MyOrdersPage()
         {
             InitializeComponent();
-            BindingContext = new MyOrdersViewModel();
+            BindingContext = new MyOrdersVM();
 		}
 
         private DataTemplate CreateSegmentItemTemplate()

@@ -18,6 +18,7 @@ using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using static Velnobex.ViewModels.ShoppingCarViewModelV1_1;
+using SucursalInfo = Velnobex.ViewModels.ShoppingCarViewModelV1_1.SucursalInfo;
 
 namespace Velnobex.Views.Popups
 {
@@ -54,7 +55,7 @@ namespace Velnobex.Views.Popups
         private List<VehiculosDeEntregaInterfaz> VehiculosList;
         private List<Producto> Productos;
         private List<Models.RepartoCostosFijosLimites> RepartoCostosFijosLimites;
-        public ShoppingCarViewModelV1_1 VM;
+        public ViewModels.ShoppingCarViewModelV1_1 VM;
         private bool openCards;
         private bool acceptedPage;
         private bool detailPage;
@@ -122,7 +123,7 @@ namespace Velnobex.Views.Popups
         {
             InitializeComponent();
 
-            VM = BindingContext as ShoppingCarViewModelV1_1;
+            VM = BindingContext as ViewModels.ShoppingCarViewModelV1_1;
 
             HasKeyboardOffset = false;
             swipeiOS = false;
@@ -231,7 +232,7 @@ namespace Velnobex.Views.Popups
                             CuponCarrito cuponCarrito = CuponCarritoDAO.Instance.Collection.FindOne(x => x.id_sucursal == sucursalCupon.IdSucursal);
                             if (cuponCarrito != null)
                             {
-                                cuponCarrito.Cupon = new ShoppingCarViewModelV1_1.CuponHelper();
+                                cuponCarrito.Cupon = new ViewModels.ShoppingCarViewModelV1_1.CuponHelper();
                                 CuponCarritoDAO.Instance.Collection.Update(cuponCarrito);
                             }
 
@@ -337,7 +338,7 @@ namespace Velnobex.Views.Popups
 
                     if (!cupon.valido)
                     {
-                        await PopupNavigation.Instance.PushAsync(new AlertDialog(transa.Result.Log, global::Velnobex.Clases.Type.Error, false));
+                        await PopupNavigation.Instance.PushAsync(new AlertDialog(transa.Result.Log, Type.Error, false));
                         return;
                     }
 
@@ -359,7 +360,7 @@ namespace Velnobex.Views.Popups
                     {
                         if (!sucursalSelected.RecibirEnDomicilio.HasValue)
                         {
-                            await PopupNavigation.Instance.PushAsync(new AlertDialog("Seleccione un método de entrega para activar el cupón de costo de envío.", global::Velnobex.Clases.Type.Warning, false));
+                            await PopupNavigation.Instance.PushAsync(new AlertDialog("Seleccione un método de entrega para activar el cupón de costo de envío.", Type.Warning, false));
                             return false;
                         }
 
@@ -367,7 +368,7 @@ namespace Velnobex.Views.Popups
                         {
                             if (sucursalSelected.RecibirEnDomicilio.Value)
                             {
-                                await PopupNavigation.Instance.PushAsync(new AlertDialog("Seleccione una dirección de entrega para activar el cupón de costo de envío.", global::Velnobex.Clases.Type.Warning, false));
+                                await PopupNavigation.Instance.PushAsync(new AlertDialog("Seleccione una dirección de entrega para activar el cupón de costo de envío.", Type.Warning, false));
                                 return false;
                             }
 
@@ -377,7 +378,7 @@ namespace Velnobex.Views.Popups
                         {
                             if (sucursalSelected.RecibirEnDomicilio.Value)
                             {
-                                await PopupNavigation.Instance.PushAsync(new AlertDialog("Seleccione un vehículo de entrega para activar el cupón de costo de envío.", global::Velnobex.Clases.Type.Warning, false));
+                                await PopupNavigation.Instance.PushAsync(new AlertDialog("Seleccione un vehículo de entrega para activar el cupón de costo de envío.", Type.Warning, false));
                                 return false;
                             }
                         }
@@ -385,13 +386,13 @@ namespace Velnobex.Views.Popups
 
                         if (sucursalSelected.costoEnvio.Equals(0))
                         {
-                            await PopupNavigation.Instance.PushAsync(new AlertDialog("El costo de envío es gratis, no puedes aplicar este cupón", global::Velnobex.Clases.Type.Warning, false));
+                            await PopupNavigation.Instance.PushAsync(new AlertDialog("El costo de envío es gratis, no puedes aplicar este cupón", Type.Warning, false));
                             return false;
                         }
 
                         if (sucursalSelected.RecibirEnSucursal)
                         {
-                            await PopupNavigation.Instance.PushAsync(new AlertDialog("Seleccione una dirección de entrega para activar el cupón de costo de envío.", global::Velnobex.Clases.Type.Warning, false));
+                            await PopupNavigation.Instance.PushAsync(new AlertDialog("Seleccione una dirección de entrega para activar el cupón de costo de envío.", Type.Warning, false));
                             return false;
                         }
 

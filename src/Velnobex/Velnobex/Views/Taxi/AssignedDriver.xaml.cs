@@ -6,7 +6,7 @@ using Velnobex.Clases;
 using Velnobex.Controller;
 using Velnobex.Models;
 using Velnobex.Services;
-using Velnobex.Services.HubManager;
+using static Velnobex.Services.HubManager;
 using Velnobex.Views.Popups;
 using Xamarin.Essentials;
 using Xamarin.Forms;

@@ -1,4 +1,5 @@
 using System;
+using Velnobex.Clases;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 

@@ -14,7 +14,6 @@ using Xamarin.Forms.Xaml;
 using Velnobex.Clases;
 using Velnobex.Controller;
 using Velnobex.Controls;
-using Velnobex.Controls.Delegates;
 using Velnobex.DAO;
 using Velnobex.Helpers;
 using Velnobex.Models;
@@ -95,8 +94,8 @@ namespace Velnobex.Views.Popups
                         vehiculoSelected.icon = icon;
                         sucursalVehiculo.idVehiculoSelected = vehiculoSelected.idVehiculo;
                         sucursalVehiculo.costoVehiculo = vehiculoSelected.Costo;
-                        sucursalVehiculo.SubTotal = sucursalVehiculo.CarritoDetalles.Sum(x => x.Costo * x.Cantidad).ToString("C");
-                        sucursalVehiculo.Total = ((decimal)sucursalVehiculo.CarritoDetalles.Sum(x => x.Costo * x.Cantidad) + sucursalVehiculo.costoEnvio).ToString("C");
+                        sucursalVehiculo.SubTotal = sucursalVehiculo.CarritoDetalles.Sum(x => x.importe).ToString("C");
+                        sucursalVehiculo.Total = ((decimal)sucursalVehiculo.CarritoDetalles.Sum(x => x.importe) + sucursalVehiculo.costoEnvio).ToString("C");
                     }
                 }
             }

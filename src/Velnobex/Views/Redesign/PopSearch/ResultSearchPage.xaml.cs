@@ -3,11 +3,20 @@ using ImageCircle.Forms.Plugin.Abstractions;
 using Rg.Plugins.Popup.Pages;
 using Xamarin.Forms;
 using Xamarin.Forms.Internals;
+using Velnobex.ViewModels.Redesign;
 
 namespace Velnobex.Views.Redesign.Popups
 {
     public partial class ResultSearchPage : PopupPage
     {
+        ResultSearchVM vm;
+
+        public ResultSearchPage(decimal latitud, decimal longitud, int? id_actividad_comercial = null)
+        {
+            InitializeComponent();
+            BindingContext = vm = new ResultSearchVM((double)latitud, (double)longitud, id_actividad_comercial);
+        }
+
         private sealed partial class ResultItemTemplate
         {
             internal object LoadDataTemplate()

@@ -310,183 +310,23 @@ namespace Velnobex.Views.Popups.Phone
 			return null;
 		}
 
-		void entryDigit1_Focused(object sender, FocusEventArgs e)
-		{
-			if (entryDigit1.Text != null) entryDigit = GetEntry(entryDigit1);
-            UnfocusDigits();
-			entryDigit1.Focus();
-		}
 
-		void entryDigit1_TextChanged(object sender, TextChangedEventArgs e)
-		{
-			if (entryDigit1.Text != null && entryDigit1.Text.Length > 1)
-			{
-				entryDigit1.Text = e.OldTextValue;
-				return;
-			}
 
-			if (entryDigit1.Text != null && entryDigit1.Text.Length == 1 && IsNumeric(entryDigit1.Text))
-			{
-				if (entryDigit2.IsFocused == false)
-				{
-					entryDigit2.Text = "";
-					UnfocusDigits();
-					entryDigit2.Focus();
-				}
-			}
-		}
 
-		void entryDigit1_Unfocused(object sender, FocusEventArgs e)
-		{
-			if (entryDigit1.IsFocused) entryDigit1.Unfocus();
-		}
 
-		void entryDigit2_Focused(object sender, FocusEventArgs e)
-		{
-			if (entryDigit2.Text != null) entryDigit = GetEntry(entryDigit2);
-			UnfocusDigits();
-			entryDigit2.Focus();
-		}
 
-		void entryDigit2_TextChanged(object sender, TextChangedEventArgs e)
-		{
-			if (entryDigit2.Text != null && entryDigit2.Text.Length > 1)
-			{
-				entryDigit2.Text = e.OldTextValue;
-				return;
-			}
 
-			if (entryDigit2.Text != null && entryDigit2.Text.Length == 1 && IsNumeric(entryDigit2.Text))
-			{
-				if (entryDigit3.IsFocused == false)
-				{
-					entryDigit3.Text = "";
-					UnfocusDigits();
-					entryDigit3.Focus();
-				}
-			}
-		}
 
-		void entryDigit2_Unfocused(object sender, FocusEventArgs e)
-		{
-			if (entryDigit2.IsFocused) entryDigit2.Unfocus();
-		}
 
-		void entryDigit3_Focused(object sender, FocusEventArgs e)
-		{
-			if (entryDigit3.Text != null) entryDigit = GetEntry(entryDigit3);
-			UnfocusDigits();
-			entryDigit3.Focus();
-		}
 
-		void entryDigit3_TextChanged(object sender, TextChangedEventArgs e)
-		{
-			if (entryDigit3.Text != null && entryDigit3.Text.Length > 1)
-			{
-				entryDigit3.Text = e.OldTextValue;
-				return;
-			}
 
-			if (entryDigit3.Text != null && entryDigit3.Text.Length == 1 && IsNumeric(entryDigit3.Text))
-			{
-				if (entryDigit4.IsFocused == false)
-				{
-					entryDigit4.Text = "";
-					UnfocusDigits();
-					entryDigit4.Focus();
-				}
-			}
-		}
 
-		void entryDigit3_Unfocused(object sender, FocusEventArgs e)
-		{
-			if (entryDigit3.IsFocused) entryDigit3.Unfocus();
-		}
 
-		void entryDigit4_Focused(object sender, FocusEventArgs e)
-		{
-			if (entryDigit4.Text != null) entryDigit = GetEntry(entryDigit4);
-			UnfocusDigits();
-			entryDigit4.Focus();
-		}
 
-		void entryDigit4_TextChanged(object sender, TextChangedEventArgs e)
-		{
-			if (entryDigit4.Text != null && entryDigit4.Text.Length > 1)
-			{
-				entryDigit4.Text = e.OldTextValue;
-				return;
-			}
 
-			if (entryDigit4.Text != null && entryDigit4.Text.Length == 1 && IsNumeric(entryDigit4.Text))
-			{
-				if (entryDigit5.IsFocused == false)
-				{
-					entryDigit5.Text = "";
-					UnfocusDigits();
-					entryDigit5.Focus();
-				}
-			}
-		}
 
-		void entryDigit4_Unfocused(object sender, FocusEventArgs e)
-		{
-			if (entryDigit4.IsFocused) entryDigit4.Unfocus();
-		}
 
-		void entryDigit5_Focused(object sender, FocusEventArgs e)
-		{
-			if (entryDigit5.Text != null) entryDigit = GetEntry(entryDigit5);
-			UnfocusDigits();
-			entryDigit5.Focus();
-		}
 
-		void entryDigit5_TextChanged(object sender, TextChangedEventArgs e)
-		{
-			if (entryDigit5.Text != null && entryDigit5.Text.Length > 1)
-			{
-				entryDigit5.Text = e.OldTextValue;
-				return;
-			}
-
-			if (entryDigit5.Text != null && entryDigit5.Text.Length == 1 && IsNumeric(entryDigit5.Text))
-			{
-				if (entryDigit6.IsFocused == false)
-				{
-					entryDigit6.Text = "";
-					UnfocusDigits();
-					entryDigit6.Focus();
-				}
-			}
-		}
-
-		void entryDigit5_Unfocused(object sender, FocusEventArgs e)
-		{
-			if (entryDigit5.IsFocused) entryDigit5.Unfocus();
-		}
-
-		void entryDigit6_Focused(object sender, FocusEventArgs e)
-		{
-			if (entryDigit6.Text != null) entryDigit = GetEntry(entryDigit6);
-			UnfocusDigits();
-			entryDigit6.Focus();
-		}
-
-		void entryDigit6_TextChanged(object sender, TextChangedEventArgs e)
-		{
-			if (entryDigit6.Text != null && entryDigit6.Text.Length > 1)
-			{
-				entryDigit6.Text = e.OldTextValue;
-				return;
-			}
-
-			if (entryDigit6.Text != null && entryDigit6.Text.Length == 1 && IsNumeric(entryDigit6.Text)) this.entryDigit = entryDigit6;
-		}
-
-		void entryDigit6_Unfocused(object sender, FocusEventArgs e)
-		{
-			if (entryDigit6.IsFocused) entryDigit6.Unfocus();
-		}
 		#endregion
 
 		#region "VALIDATION"

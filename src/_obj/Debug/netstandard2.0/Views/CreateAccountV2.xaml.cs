@@ -6,6 +6,16 @@ namespace Velnobex.Views {
     [global::Xamarin.Forms.Xaml.XamlFilePathAttribute("Views/CreateAccountV2.xaml")]
     [global::Xamarin.Forms.Xaml.XamlCompilationAttribute(global::Xamarin.Forms.Xaml.XamlCompilationOptions.Compile)]
     public partial class CreateAccountV2 : global::Xamarin.Forms.ContentPage {
+        private global::Velnobex.Views.CreateAccountV2 @this;
+        private global::LeoJHarris.FormsPlugin.Abstractions.EnhancedEntry entryCorreo;
+        private global::LeoJHarris.FormsPlugin.Abstractions.EnhancedEntry entryNombre;
+        private global::LeoJHarris.FormsPlugin.Abstractions.EnhancedEntry entrycontraseña;
+        private global::Xamarin.Forms.Button buttonCodeReference;
+        private global::Xamarin.Forms.StackLayout stackCodeReference;
+        private global::LeoJHarris.FormsPlugin.Abstractions.EnhancedEntry entryReferenceCode;
+        private global::Xamarin.Forms.RadioButton rbAvisos;
+        private global::Xamarin.Forms.Button btnCreateAccount;
+
         private void InitializeComponent() {
             global::Xamarin.Forms.ResourceDictionary resources = global::Xamarin.Forms.Application.Current.Resources;
             global::Velnobex.ViewModels.LoginFacebookVM loginFacebookVM = new global::Velnobex.ViewModels.LoginFacebookVM();

@@ -15,7 +15,7 @@ using Xamarin.Forms.Xaml;
 namespace Velnobex.Views.Popups.Phone
 {
     [XamlCompilation(XamlCompilationOptions.Compile)]
-    public partial class RequestPhoneV2
+    public partial class RequestPhoneV2 : Rg.Plugins.Popup.Pages.PopupPage
     {
         bool GetCodeAction = false;
         bool BackAction = false;

@@ -2,7 +2,6 @@ using FFImageLoading.Forms;
 using FFImageLoading.Svg.Forms;
 using Rg.Plugins.Popup.Extensions;
 using Rg.Plugins.Popup.Pages;
-using Velnobex.config;
 using Velnobex.Models;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;

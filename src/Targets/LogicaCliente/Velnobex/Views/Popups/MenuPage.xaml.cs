@@ -7,13 +7,14 @@ using System.Threading.Tasks;
 using System.Windows.Input;
 using LiteDB;
 using Rg.Plugins.Popup.Services;
+using Velnobex.Clases;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
 namespace Velnobex.Views.Popups
 {
     [XamlCompilation(XamlCompilationOptions.Compile)]
-    public partial class MenuPage
+    public partial class MenuPage : Rg.Plugins.Popup.Pages.PopupPage
     {
         private MyOrdersPage orderPage;
         private ShippingAddressesPage adressPage;
@@ -104,6 +105,18 @@ namespace Velnobex.Views.Popups
         private Plugin.Geolocator.Abstractions.Position position = null;
         private Services.NetworkService NetworkService;
         private Models.DireccionCliente direccionCliente;
+
+        public MenuPage(Models.DireccionCliente direccionCliente)
+        {
+            this.direccionCliente = direccionCliente;
+            InitializeComponent();
+            OpenCodeCommand = new Command(OpenCodeReference);
+            HelpCommand = new Command(OpenHelp);
+            CloseSesionCommand = new Command(CloseSesion);
+            NetworkService = Services.NetworkService.Instance;
+            setValuesUser();
+            RenderViews();
+        }
 
         void setValuesUser()
         {

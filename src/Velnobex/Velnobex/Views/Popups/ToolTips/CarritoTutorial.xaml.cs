@@ -5,21 +5,15 @@ using System.Linq;
 using System.Threading.Tasks;
 using Velnobex.Clases;
 using Velnobex.Controller;
-using Velnobex.CustomComponents;
-using Velnobex.CustomComponents.DynamicGrid;
-using Velnobex.CustomComponents.SkeletonComponents;
-using Velnobex.CustomComponents.UIChild;
 using Velnobex.Models;
-using Velnobex.Models.DataLocal;
-using Velnobex.Models.EntregaHelper;
+using static Velnobex.Models.EntregaHelper;
 using Velnobex.ViewModels;
-using Velnobex.ViewModels.ToolTips;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using static Velnobex.Models.DataTimeVelnobex;
 using static Velnobex.ViewModels.ShoppingCarViewModelV1_1;
 using Color = Xamarin.Forms.Color;
 using Location = Xamarin.Essentials.Location;
+using SucursalInfo = Velnobex.ViewModels.ShoppingCarViewModelV1_1.SucursalInfo;
 
 namespace Velnobex.Views.Popups.ToolTips
 {

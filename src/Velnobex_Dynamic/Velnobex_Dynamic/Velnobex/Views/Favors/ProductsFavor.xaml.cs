@@ -1,20 +1,14 @@
 using LeoJHarris.FormsPlugin.Abstractions;
 using Velnobex.ViewModels;
-using Velnobex.Views.Profile.Payments;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using static Velnobex.WebService.Response;
 
 namespace Velnobex.Views.Favors
 {
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class ProductsFavor : ContentPage
     {
-        public ProductsFavor()
-        {
-            InitializeComponent();
-        }
 
         private DataTemplate CreateCoincidenciaTemplate()
         {

@@ -1,0 +1,42 @@
+using System.Linq;
+using Xamarin.Forms;
+
+namespace Velnobex.Behaviors
+{
+    public static class ListViewBehavior
+    {
+        public static readonly BindableProperty DynamicHeightEnabledProperty =
+            BindableProperty.CreateAttached("DynamicHeightEnabled", typeof(bool), typeof(ListViewBehavior), false, propertyChanged: OnDynamicHeightEnabledChanged);
+
+        public static bool GetDynamicHeightEnabled(BindableObject view) => (bool)view.GetValue(DynamicHeightEnabledProperty);
+
+        public static void SetDynamicHeightEnabled(BindableObject view, bool value) => view.SetValue(DynamicHeightEnabledProperty, value);
+
+        static void OnDynamicHeightEnabledChanged(BindableObject bindable, object oldValue, object newValue)
+        {
+            if (!(bindable is ListView listView))
+                return;
+            if ((bool)newValue)
+            {
+                listView.PropertyChanged += ListView_PropertyChanged;
+                UpdateHeight(listView);
+            }
+            else
+                listView.PropertyChanged -= ListView_PropertyChanged;
+        }
+
+        static void ListView_PropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)
+        {
+            if (e.PropertyName == ListView.ItemsSourceProperty.PropertyName || e.PropertyName == ListView.RowHeightProperty.PropertyName)
+                UpdateHeight((ListView)sender);
+        }
+
+        // El alto de la lista sigue a sus renglones cuando tienen alto fijo
+        static void UpdateHeight(ListView listView)
+        {
+            if (listView.RowHeight <= 0 || listView.ItemsSource == null)
+                return;
+            listView.HeightRequest = listView.ItemsSource.Cast<object>().Count() * listView.RowHeight;
+        }
+    }
+}

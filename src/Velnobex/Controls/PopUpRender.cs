@@ -1,0 +1,8 @@
+using Rg.Plugins.Popup.Pages;
+
+namespace Velnobex.Controls
+{
+    public class PopUpRender : PopupPage
+    {
+    }
+}

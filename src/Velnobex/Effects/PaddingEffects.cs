@@ -1,0 +1,11 @@
+using Xamarin.Forms;
+
+namespace Velnobex.Effects
+{
+    public class PaddingEffects : RoutingEffect
+    {
+        public PaddingEffects() : base("Velnobex.PaddingEffects")
+        {
+        }
+    }
+}

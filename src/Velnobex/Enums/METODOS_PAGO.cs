@@ -1,0 +1,7 @@
+namespace Velnobex.Enums
+{
+    public enum METODOS_PAGO
+    {
+        Tarjeta = 1
+    }
+}

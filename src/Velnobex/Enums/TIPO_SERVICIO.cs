@@ -1,0 +1,8 @@
+namespace Velnobex.Enums
+{
+    public enum TIPO_SERVICIO
+    {
+        MERCADO = 4,
+        PROGRAMA_PUNTOS = 6
+    }
+}

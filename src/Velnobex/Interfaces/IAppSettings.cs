@@ -1,0 +1,7 @@
+namespace Velnobex.Interfaces
+{
+    public interface IAppSettings
+    {
+        void OpenAppSettings();
+    }
+}

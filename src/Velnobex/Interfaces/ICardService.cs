@@ -1,0 +1,9 @@
+namespace Velnobex.Interfaces
+{
+    public interface ICardService
+    {
+        void StartCapture();
+        void GetCardNumber();
+        void GetCardHolderName();
+    }
+}

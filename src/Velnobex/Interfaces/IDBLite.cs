@@ -1,0 +1,7 @@
+namespace Velnobex.Interfaces
+{
+    public interface IDBLite
+    {
+        string DatabasePath();
+    }
+}

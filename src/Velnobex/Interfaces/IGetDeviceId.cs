@@ -1,0 +1,8 @@
+namespace Velnobex.Interfaces
+{
+    public interface IGetDeviceId
+    {
+        string GetID();
+        void SetIdFirebase(string token, int idUsuario);
+    }
+}

@@ -1,0 +1,7 @@
+namespace Velnobex.Interfaces
+{
+    public interface IMensajes
+    {
+        void LongAlert(string message);
+    }
+}

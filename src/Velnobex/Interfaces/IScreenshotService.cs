@@ -1,0 +1,9 @@
+using Xamarin.Forms;
+
+namespace Velnobex.Interfaces
+{
+    public interface IScreenshotService
+    {
+        ImageSource Capture();
+    }
+}

@@ -1,0 +1,8 @@
+namespace Velnobex.Models
+{
+    public class ArticuloRegistro
+    {
+        public string nombre { get; set; }
+        public int cantidad { get; set; }
+    }
+}

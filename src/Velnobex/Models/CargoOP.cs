@@ -1,0 +1,6 @@
+namespace Velnobex.Models
+{
+    public class CargoOP
+    {
+    }
+}

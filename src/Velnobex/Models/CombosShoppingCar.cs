@@ -1,0 +1,9 @@
+namespace Velnobex.Models
+{
+    public class CombosShoppingCar : ComboShoppingCar
+    {
+        public CombosShoppingCar() { }
+
+        public CombosShoppingCar(Combo result) : base(result) { }
+    }
+}

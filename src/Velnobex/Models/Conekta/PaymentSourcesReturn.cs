@@ -1,0 +1,6 @@
+namespace Velnobex.Models.Conekta
+{
+    public class PaymentSourcesReturn
+    {
+    }
+}

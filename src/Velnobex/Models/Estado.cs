@@ -1,0 +1,7 @@
+namespace Velnobex.Models
+{
+    public class Estado
+    {
+        public string estado { get; set; }
+    }
+}

@@ -1,0 +1,11 @@
+using System.Collections.Generic;
+using Newtonsoft.Json;
+
+namespace Velnobex.Models.Google
+{
+    public class GooglePlaceAutoCompleteResult
+    {
+        [JsonProperty("predictions")]
+        public List<GooglePlaceAutoCompletePrediction> AutoCompletePlaces { get; set; }
+    }
+}

@@ -1,0 +1,10 @@
+using System;
+
+namespace Velnobex.Models
+{
+    public class HistoricoVelnobexPuntosInfo
+    {
+        public DateTime fecha { get; set; }
+        public int valor { get; set; }
+    }
+}

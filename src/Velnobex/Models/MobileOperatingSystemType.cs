@@ -1,0 +1,9 @@
+namespace Velnobex.Models
+{
+    public enum MobileOperatingSystemType
+    {
+        ANDROID = 1,
+        IOS = 2,
+        Android = ANDROID
+    }
+}

@@ -1,0 +1,8 @@
+namespace Velnobex.Models
+{
+    public enum TIPO_CODIGO
+    {
+        CUPON,
+        COMBO
+    }
+}

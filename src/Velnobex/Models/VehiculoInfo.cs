@@ -1,0 +1,10 @@
+namespace Velnobex.Models
+{
+    public class VehiculoInfo
+    {
+        public enum VehiculoServer
+        {
+            VehiculoPersonalizado = 1
+        }
+    }
+}

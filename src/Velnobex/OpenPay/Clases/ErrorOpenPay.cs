@@ -1,0 +1,7 @@
+namespace Velnobex.OpenPay.Clases
+{
+    public class ErrorOpenPay
+    {
+        public string Causa { get; set; }
+    }
+}

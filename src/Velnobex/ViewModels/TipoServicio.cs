@@ -1,0 +1,8 @@
+namespace Velnobex.ViewModels
+{
+    public enum TipoServicio
+    {
+        ENVIO = 2,
+        FAVOR = 3
+    }
+}

@@ -1,0 +1,7 @@
+namespace Velnobex.Views.Popups
+{
+    public enum CalificacionConfirm
+    {
+        Accept
+    }
+}

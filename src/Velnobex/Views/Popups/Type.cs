@@ -1,0 +1,11 @@
+namespace Velnobex.Views.Popups
+{
+    public enum Type
+    {
+        Success,
+        Warning,
+        Error,
+        Car,
+        Ticket
+    }
+}

@@ -1,0 +1,48 @@
+using System;
+using Rg.Plugins.Popup.Pages;
+using Rg.Plugins.Popup.Services;
+using Velnobex.Models;
+using Velnobex.ViewModels;
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+
+namespace Velnobex.Views.Popups
+{
+    [XamlCompilation(XamlCompilationOptions.Compile)]
+    public partial class VelnobexPoints : PopupPage
+    {
+        VelnobexPointsViewModel vm;
+
+        public VelnobexPoints()
+        {
+            InitializeComponent();
+            vm = new VelnobexPointsViewModel();
+            BindingContext = vm;
+        }
+
+        protected override void OnAppearing()
+        {
+            base.OnAppearing();
+            vm.GetInfo();
+        }
+
+        // Abre el premio seleccionado para canjearlo
+        private async void Regalos_ItemSelected(object sender, SelectedItemChangedEventArgs e)
+        {
+            if (!(e.SelectedItem is VelnobexPremios regalo))
+                return;
+            ((ListView)sender).SelectedItem = null;
+            await PopupNavigation.Instance.PushAsync(new PopUpCanjearRegalo(regalo), true);
+        }
+
+        private async void Help_Tapped(object sender, EventArgs e)
+        {
+            await PopupNavigation.Instance.PushAsync(new PopUpHelpVelnobexPoints(), true);
+        }
+
+        private async void Close_Tapped(object sender, EventArgs e)
+        {
+            await PopupNavigation.Instance.RemovePageAsync(this, true);
+        }
+    }
+}

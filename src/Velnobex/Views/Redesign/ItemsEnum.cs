@@ -1,0 +1,7 @@
+namespace Velnobex.Views.Redesign
+{
+    public enum ItemsEnum
+    {
+        InternetAvailable
+    }
+}

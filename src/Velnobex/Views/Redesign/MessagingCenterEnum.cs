@@ -1,0 +1,8 @@
+namespace Velnobex.Views.Redesign
+{
+    public enum MessagingCenterEnum
+    {
+        RefreshListHome,
+        UpdateIconChat
+    }
+}

@@ -1,0 +1,7 @@
+namespace Velnobex.Views.Taxi
+{
+    public enum CompanyTypes
+    {
+        Taxi = 4
+    }
+}
