@@ -13,6 +13,7 @@ namespace Velnobex.Views
     {
         private sealed partial class ts
         {
+            internal object[] parentValues;
             internal object LoadDataTemplate()
             {
                 var cell = new ViewCell();

@@ -22,12 +22,12 @@ namespace Velnobex.Views
                 {
                     if (PopupNavigation.Instance.PopupStack.FirstOrDefault(x => x.GetType() == typeof(HorarioSucursal)) == null)
                     {
-                        await PopupNavigation.Instance.PushAsync(new HorarioSucursal(vm.Sucursal.HorarioSemanal));
+                        await PopupNavigation.Instance.PushAsync(new HorarioSucursal(new Sucursal { HorarioSemanal = vm.Sucursal.HorarioSemanal, sucursal = vm.Sucursal.sucursal }));
                     }
                 }
                 else
                 {
-                    AppResources.InfoToast(ToastType.Info, AppResources.SinHorario);
+                    Clases.Methods.Toast(AppResources.SinHorario);
                 }
             }
             catch (Exception) {}

@@ -495,7 +495,7 @@ namespace Velnobex.Views
             var idProduct = producto == null ? iD : producto.ID;
             var prod = ProductoDAO.Instance.Collection.FindOne(x => x.IDServer == idProduct);
 
-            addProduct = new PopUpAddProduct(nombre, stock, venderSinStock, iD, false);
+            addProduct = new PopUpAddProduct(nombre, stock, venderSinStock, iD, false, sucursal.ID);
             await PopupNavigation.Instance.PushAsync(addProduct, true);
             addProduct.Evento += (ev) =>
             {

@@ -14,6 +14,14 @@ namespace Velnobex.Views
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class BusinessMenu : PopupPage
     {
+        private BusinessMenu @this;
+        private Label lblIndicator;
+        private StackLayout stackGallery;
+        private CustomWebView pdfView;
+        private StackLayout stackPDF;
+        private SegmentedControl segment;
+        private StackLayout stackNormalMenu;
+
         private void InitializeComponent()
         {
             T Resource<T>(string key) => (T)Application.Current.Resources[key];

@@ -10,6 +10,7 @@ namespace Velnobex.Views
     {
         private sealed partial class tr
         {
+            internal object[] parentValues;
             internal object LoadDataTemplate() // <DataTemplate>, Views/HomePage.xaml: 241:50
             {
                 var stackCategoria = new StackLayout

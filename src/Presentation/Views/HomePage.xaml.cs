@@ -26,6 +26,7 @@ using Velnobex.Models;
 using Velnobex.Views.Popups.ToolTips;
 using Plugin.Media.Abstractions;
 using Plugin.Media;
+using Velnobex.Services;
 
 namespace Velnobex.Views
 {

@@ -38,6 +38,12 @@ namespace Velnobex.Controls
                 ScrollTo(first, ScrollToPosition.Start, false);
         }
 
+        // Suelta los elementos de la lista al cerrar la página
+        public void OnDestroy()
+        {
+            ItemsSource = null;
+        }
+
         // Lleva la lista al último mensaje
         public void ScrollToLast()
         {

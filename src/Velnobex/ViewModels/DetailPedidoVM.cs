@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.ComponentModel;
 using System.Runtime.CompilerServices;
 using Velnobex.Models;
@@ -211,6 +212,54 @@ namespace Velnobex.ViewModels
             }
         }
 
+
+        // Llena el resumen del pedido y devuelve sus productos, combos y descuentos para la lista
+        public List<Producto> SetInfo(PedidoResumenCliente pedidoResumen, PedidoInfo pedidoInfo)
+        {
+            PedidoPago = pedidoInfo.PedidoPago;
+            Pedido = $"Pedido {pedidoResumen.ID}";
+            Direccion = pedidoInfo.direccion;
+            MetodoEntrega = pedidoInfo.entregaDomicilio ? "A domicilio" : "En sucursal";
+            MetodoPago = pedidoInfo.PedidoPago?.IsCardPayment == true ? pedidoInfo.PedidoPago.Card : "Efectivo";
+            CostoEnvio = (pedidoInfo.PedidoPago?.costoEnvio ?? 0).ToString("C");
+            Propina = (pedidoInfo.PedidoPago?.propina ?? 0).ToString("C");
+            PropinaBool = (pedidoInfo.PedidoPago?.propina ?? 0) > 0;
+            CuponAplicado = pedidoInfo.cupones?.FirstOrDefault();
+            HasCupon = CuponAplicado != null;
+
+            var productos = new List<Producto>();
+            pedidoInfo.Productos?.ForEach(p => productos.Add(new Producto
+            {
+                nombre = p.nombreProducto,
+                descripcion = p.descripcion,
+                foto = p.foto,
+                cantidad = p.cantidad,
+                costo = p.costo_final,
+                HasComplementos = !string.IsNullOrEmpty(p.ComplementosString),
+                DetalleComplementos = string.IsNullOrEmpty(p.ComplementosString) ? null : new List<ComplementoDetalle>
+                {
+                    new ComplementoDetalle { Titulo = "Complementos", ComplementosString = p.ComplementosString, costo = p.costo_complementos }
+                }
+            }));
+            pedidoInfo.Combos?.ForEach(c => productos.Add(new Producto
+            {
+                nombre = c.nombreCombo,
+                descripcion = c.descripcion,
+                foto = c.foto,
+                cantidad = c.cantidad,
+                costo = c.precioCombo
+            }));
+            pedidoInfo.Descuentos?.ForEach(d => productos.Add(new Producto
+            {
+                nombre = d.nombreDescuento,
+                descripcion = d.descripcion,
+                foto = d.foto,
+                cantidad = d.cantidad
+            }));
+            CostoPedido = productos.Sum(p => p.costo * p.cantidad).ToString("C");
+            Total = (pedidoInfo.PedidoPago?.totalPagado ?? pedidoResumen.total).ToString("C");
+            return productos;
+        }
 
         public DetailPedidoVM()
         {

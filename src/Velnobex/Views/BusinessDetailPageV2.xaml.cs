@@ -234,7 +234,7 @@ namespace Velnobex.Views
             collection = new CollectionView
             {
                 ItemsLayout = new LinearItemsLayout(ItemsLayoutOrientation.Horizontal) { ItemSpacing = 15 },
-                ItemTemplate = new DataTemplate(new CombosTemplate { root = this }.LoadDataTemplate)
+                ItemTemplate = CreateComboImageTemplate()
             };
             collection.SetBinding(ItemsView.ItemsSourceProperty, "Combos");
 
@@ -255,7 +255,7 @@ namespace Velnobex.Views
             segment.SelectedItemChanged += segment_SelectedItemChangedInfoBar;
             segment.SetBinding(SegmentedControl.ItemsSourceProperty, "Groups");
             segment.SetValue(SegmentedControl.SelectionIndicatorProperty, "IsSelected");
-            segment.SetValue(SegmentedControl.ItemTemplateProperty, new DataTemplate(new GroupsTemplate { root = this }.LoadDataTemplate));
+            segment.SetValue(SegmentedControl.ItemTemplateProperty, CreateCategoryItemTemplate());
 
             var segmentStack = new StackLayout
             {
@@ -299,8 +299,8 @@ namespace Velnobex.Views
                 SeparatorVisibility = SeparatorVisibility.None,
                 BackgroundColor = (Color)resources["BackgroundGrayVelnobex"],
                 Header = gridMain,
-                GroupHeaderTemplate = new DataTemplate(new CategoryHeaderTemplate { root = this }.LoadDataTemplate),
-                ItemTemplate = new DataTemplate(new ProductTemplate { root = this }.LoadDataTemplate)
+                GroupHeaderTemplate = CreateCategoryHeaderTemplate(),
+                ItemTemplate = new DataTemplate(new oz { root = this }.LoadDataTemplate)
             };
             Grid.SetRow(listMain, 1);
             listMain.SetBinding(Xamarin.Forms.ListView.ItemsSourceProperty, "Categorias", BindingMode.TwoWay);
@@ -352,7 +352,7 @@ namespace Velnobex.Views
             };
             segment2.SetBinding(SegmentedControl.ItemsSourceProperty, "Groups");
             segment2.SetValue(SegmentedControl.SelectionIndicatorProperty, "IsSelected");
-            segment2.SetValue(SegmentedControl.ItemTemplateProperty, new DataTemplate(new InfoBarGroupsTemplate { root = this }.LoadDataTemplate));
+            segment2.SetValue(SegmentedControl.ItemTemplateProperty, CategoryTabTemplate);
 
             infoBar = new Frame
             {

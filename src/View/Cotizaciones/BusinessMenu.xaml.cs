@@ -75,7 +75,7 @@ namespace Velnobex.Views
                 {
                     WidthRequest = 80,
                     ItemsLayout = LinearItemsLayout.Horizontal,
-                    ItemTemplate = StarTemplate()
+                    ItemTemplate = CreateStarTemplate()
                 };
                 stars.SetBinding(ItemsView.ItemsSourceProperty, "Stars");
                 rating.Children.Add(stars);

@@ -45,6 +45,8 @@ namespace Velnobex.Views.Favors
 		private EnhancedEntry entryCostoEstimado;
 		private CustomEditor entryComentarios;
 		private Button btnContinuar;
+		private ProductsFavor products;
+		private StackLayout Productos;
 
 		public ProductsFavor ()
 		{
@@ -57,6 +59,10 @@ namespace Velnobex.Views.Favors
 
 		private void InitializeComponent()
 		{
+			products = this;
+			Xamarin.Forms.Internals.INameScope nameScope = new Xamarin.Forms.Internals.NameScope();
+			Xamarin.Forms.Internals.NameScope.SetNameScope(this, nameScope);
+			nameScope.RegisterName("products", this);
 			NavigationPage.SetHasNavigationBar(this, false);
 
 			var root = new StackLayout();
@@ -226,7 +232,7 @@ namespace Velnobex.Views.Favors
 
 			var coincidenciasLayout = new StackLayout();
 			coincidenciasLayout.SetBinding(BindableLayout.ItemsSourceProperty, new Binding("ArticulosCoincidencia"));
-			BindableLayout.SetItemTemplate(coincidenciasLayout, new DataTemplate(LoadCoincidenciaTemplate));
+			BindableLayout.SetItemTemplate(coincidenciasLayout, CreateCoincidenciaTemplate());
 			expanderCoincidencias.Content = coincidenciasLayout;
 			form.Children.Add(expanderCoincidencias);
 
@@ -256,9 +262,9 @@ namespace Velnobex.Views.Favors
 			actionsLayout.Children.Add(cancelEdition);
 			form.Children.Add(actionsLayout);
 
-			var productosLayout = new StackLayout { Margin = new Thickness(0, 15, 0, 0) };
+			var productosLayout = Productos = new StackLayout { Margin = new Thickness(0, 15, 0, 0) };
 			productosLayout.SetBinding(BindableLayout.ItemsSourceProperty, new Binding("Productos"));
-			BindableLayout.SetItemTemplate(productosLayout, new DataTemplate(LoadProductoTemplate));
+			BindableLayout.SetItemTemplate(productosLayout, new DataTemplate(new ProductTemplate { parentValues = new object[] { this } }.LoadDataTemplate));
 			form.Children.Add(productosLayout);
 
 			var costoFrame = new Frame

@@ -179,7 +179,7 @@ namespace Velnobex.Views.Favors
             stackFavor.Children.Add(QuestionLabel("¿Dónde debemos entregar?", RegularStyle, true));
             stackFavor.Children.Add(AnswerLabel("DireccionDestino"));
             stackFavor.Children.Add(CreateProductsExpander("¿Qué vamos a comprar?", RegularStyle,
-                new Thickness(2, 10, 2, 10), LoadFavorProductTemplate, true));
+                new Thickness(2, 10, 2, 10), new ang { parentValues = new object[] { this } }.LoadDataTemplate, true));
 
             return stackFavor;
         }
@@ -207,7 +207,7 @@ namespace Velnobex.Views.Favors
             comments.TextColor = Color.Black;
             stackEnvio.Children.Add(comments);
             stackEnvio.Children.Add(CreateProductsExpander("¿Qué vamos a transportar?", BoldStyle,
-                new Thickness(2), LoadEnvioProductTemplate, false));
+                new Thickness(2), CreateItemView, false));
 
             return stackEnvio;
         }

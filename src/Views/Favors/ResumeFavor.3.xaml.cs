@@ -7,6 +7,7 @@ namespace Velnobex.Views.Favors {
     using Velnobex.Services;
     using Velnobex.ViewModels;
     using Xamarin.Essentials;
+    using Xamarin.Forms;
     using Xamarin.Forms.GoogleMaps;
     using Xamarin.Forms.PancakeView;
     using Xamarin.Forms.Xaml;

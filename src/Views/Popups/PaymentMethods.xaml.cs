@@ -90,6 +90,15 @@ namespace Velnobex.Views.Popups
         }
         #endregion
         #region Methods
+        protected override async void OnAppearing()
+        {
+            base.OnAppearing();
+            stackNoInternet.IsVisible = Connectivity.NetworkAccess != NetworkAccess.Internet;
+            stackMain.IsVisible = Connectivity.NetworkAccess == NetworkAccess.Internet;
+            if (Connectivity.NetworkAccess == NetworkAccess.Internet)
+                await RefreshList();
+        }
+
         public async System.Threading.Tasks.Task RefreshList() 
         {
             await _payMethodsVM.GetCards();
@@ -122,9 +131,9 @@ namespace Velnobex.Views.Popups
 
                         if (e == Evento.Si)
                         {
-                            Navigation.PushAsync(loader);
+                            Navigation.PushPopupAsync(loader);
                             string result = payMethods.DeleteCard(SingletonClass.getInstance.id_OpenPay, info.CardId.Trim());
-                            Navigation.RemovePageAsync(loader);
+                            Navigation.RemovePopupPageAsync(loader);
                             if (result == null)
                             {
                                 PopupNavigation.Instance.PushAsync(new AlertDialog(AppResources.ErrorEliminarTarjeta, Type.Error));

@@ -8,6 +8,7 @@ namespace Velnobex.Views.Popups
     {
         private sealed partial class axv
         {
+            internal PopUpPromotions root;
             internal object LoadDataTemplate()
             {
                 var cell = new ViewCell();
@@ -17,12 +18,12 @@ namespace Velnobex.Views.Popups
                 frame.BorderColor = (Color)FindResource("GreySkyVelnobex");
                 frame.SetValue(View.MarginProperty, new Thickness(0d));
                 frame.SetValue(Frame.HasShadowProperty, false);
-                frame.SetValue(Layout.PaddingProperty, new Thickness(2d));
+                frame.SetValue(Xamarin.Forms.Layout.PaddingProperty, new Thickness(2d));
                 frame.SetValue(Frame.CornerRadiusProperty, 0f);
 
                 var contentLayout = new StackLayout();
                 contentLayout.SetValue(StackLayout.OrientationProperty, StackOrientation.Horizontal);
-                contentLayout.SetValue(Layout.PaddingProperty, new Thickness(15d, 0d, 15d, 0d));
+                contentLayout.SetValue(Xamarin.Forms.Layout.PaddingProperty, new Thickness(15d, 0d, 15d, 0d));
 
                 var infoLayout = new StackLayout();
                 infoLayout.SetValue(StackLayout.SpacingProperty, -10.0);

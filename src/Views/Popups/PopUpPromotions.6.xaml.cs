@@ -10,6 +10,7 @@ namespace Velnobex.Views.Popups
     {
         private sealed partial class PromotionItemTemplate
         {
+            internal PopUpPromotions root;
             internal object LoadDataTemplate()
             {
                 var frame = new Frame
@@ -106,9 +107,7 @@ namespace Velnobex.Views.Popups
                 descriptions.SetBinding(BindableLayout.ItemsSourceProperty, "CuponDescripcion");
                 descriptions.Margin = new Thickness(0, 12, 0, 0);
 
-                var descriptionTemplate = new DescriptionItemTemplate();
-                descriptionTemplate.root = root;
-                BindableLayout.SetItemTemplate(descriptions, new DataTemplate(descriptionTemplate.LoadDataTemplate));
+                BindableLayout.SetItemTemplate(descriptions, new DataTemplate(root.CreateCouponTypeView));
 
                 detail.Children.Add(descriptions);
                 expander.Content = detail;

@@ -261,10 +261,8 @@ namespace Velnobex.Views.Popups
 
         private async void AddCombo(Combo combo)
         {
-            Combos combos = Combos.Create();
-            if (combos == null) return;
             ComboShoppingCar comboShoppingCar = new ComboShoppingCar(combo);
-            if (combos.ValidateProducts(comboShoppingCar.Productos))
+            if (comboShoppingCar.Productos?.Count > 0)
             {
                 ComboShoppingCar comboShoppingCarFind = ComboShoppingCarDAO.Instance.Collection.FindOne(x => x.ID == comboShoppingCar.ID);
                 if (comboShoppingCarFind == null)
@@ -275,7 +273,7 @@ namespace Velnobex.Views.Popups
                 {
                     if (comboShoppingCarFind.stock != null && comboShoppingCarFind.Cantidad == comboShoppingCarFind.stock)
                     {
-                        PopupNavigation.Instance.PushAsync(new AlertDialog(StaticValues.Alert_Not_Available_Products, Type.Success, false), true);
+                        PopupNavigation.Instance.PushAsync(new AlertDialog("Por el momento ya no hay más existencias de este producto en la tienda.", Type.Success, false), true);
                         return;
                     }
 
@@ -283,11 +281,11 @@ namespace Velnobex.Views.Popups
                     ComboShoppingCarDAO.Instance.Collection.Update(comboShoppingCarFind);
                 }
                 PopupNavigation.Instance.RemovePageAsync(this, true);
-                await PopupNavigation.Instance.PushAsync(new AlertDialog(StaticValues.Alert_Added_To_Cart, Type.Success, false), true);
+                await PopupNavigation.Instance.PushAsync(new AlertDialog("Producto agregado correctamente", Type.Success, false), true);
             }
             else
             {
-                await PopupNavigation.Instance.PushAsync(new AlertDialog(StaticValues.Alert_Not_Available_Products_Rules, Type.Error, false), true);
+                await PopupNavigation.Instance.PushAsync(new AlertDialog("Los productos de este combo no están disponibles.", Type.Error, false), true);
             }
         }
 

@@ -162,7 +162,7 @@ namespace Velnobex.Views.Popups
                 {
                     var datos_envio = new DatosEnvio()
                     {
-                        coordenadas = new Coordenadas { latitud = AddressSelected.Latitud, longitud = AddressSelected.Longitud },
+                        coordenadas = new Coordenadas { latitud = (decimal)AddressSelected.Latitud, longitud = (decimal)AddressSelected.Longitud },
                         sucursales = Sucursals.Select(y => new Sucursal
                         {
                             id_sucursal = y.IdSucursal,
@@ -201,7 +201,7 @@ namespace Velnobex.Views.Popups
                                         itemVehiculos.BackGroundFrameVehiculo = Color.White;
                                         itemVehiculos.BorderColorFrameVehiculo = (Color)Application.Current.Resources["GrayVelnobex"];
                                         itemVehiculos.EnabledVehiculo = false;
-                                        itemVehiculos.Costo = $"No disponible";
+                                        itemVehiculos.CostoInterfaz = $"No disponible";
                                     }
                                 }
 
@@ -239,9 +239,9 @@ namespace Velnobex.Views.Popups
                                     foreach (var itemCosto in itemSucursal.vehiculos)
                                     {
                                         var vehiculo = vehiculosSucursal.First(x => x.idVehiculo == itemCosto.id_tipo_vehiculo);
-                                        vehiculo.Costo = itemCosto.costo_envio.ToString("C");
+                                        vehiculo.CostoInterfaz = itemCosto.costo_envio.ToString("C");
                                         vehiculo.EnabledVehiculo = true;
-                                        vehiculo.Envio = itemCosto.tiempo;
+                                        vehiculo.Tiempo = itemCosto.tiempo;
                                         vehiculo.Descripcion = itemCosto.vehicle_description;
                                         vehiculo.TextColorCostoVehiculo = (Color)Application.Current.Resources["GrayVelnobex"];
                                         vehiculo.TextColorTiempoVehiculo = (Color)Application.Current.Resources["GrayVelnobex"];
@@ -300,17 +300,17 @@ namespace Velnobex.Views.Popups
                 {
                     case 3://bicicleta
                         SucursalSelected.idVehiculoSelected = 3;
-                        SucursalSelected.StrDescription = vehicleSelected.Description;
+                        SucursalSelected.StrDescription = vehicleSelected.Descripcion;
                         opcionVehiculo = 3;
                         break;
                     case 4://moto
                         SucursalSelected.idVehiculoSelected = 4;
-                        SucursalSelected.StrDescription = vehicleSelected.Description;
+                        SucursalSelected.StrDescription = vehicleSelected.Descripcion;
                         opcionVehiculo = 4;
                         break;
                     case 5://carro
                         SucursalSelected.idVehiculoSelected = 5;
-                        SucursalSelected.StrDescription = vehicleSelected.Description;
+                        SucursalSelected.StrDescription = vehicleSelected.Descripcion;
                         opcionVehiculo = 5;
                         break;
                 }
@@ -349,12 +349,12 @@ namespace Velnobex.Views.Popups
                         {
                             if (vehicleSelected.id_estado_entrega_vehiculo != 1 && vehicleSelected.id_estado_entrega_vehiculo != 3)
                             {
-                                SucursalSelected.DuracionEnvio = vehicleSelected.Envio;
-                                costo = vehicleSelected.Costo.Trim() == "No disponible" ? 0 : Convert.ToDecimal(vehicleSelected.Costo.Trim().Replace("$", "").Replace(" MXN", ""));
+                                SucursalSelected.DuracionEnvio = vehicleSelected.Tiempo;
+                                costo = vehicleSelected.CostoInterfaz.Trim() == "No disponible" ? 0 : Convert.ToDecimal(vehicleSelected.CostoInterfaz.Trim().Replace("$", "").Replace(" MXN", ""));
                                 //suma del costo de envio
                                 SucursalSelected.costoEnvio = costo;
                                 // actualzia el costo de envio en el contenedor de total
-                                SucursalSelected.CostoEnvio = vehicleSelected.Costo;
+                                SucursalSelected.CostoEnvio = vehicleSelected.CostoInterfaz;
                                 SucursalSelected.tip = "0";
                                 SucursalSelected.ShowTip = true;
                                 SucursalSelected.EnabledTip = true;
@@ -373,10 +373,10 @@ namespace Velnobex.Views.Popups
                     }
                     else
                     {
-                        SucursalSelected.DuracionEnvio = vehicleSelected.Envio;
-                        costo = vehicleSelected.Costo.Trim() == "No disponible" ? 0 : Convert.ToDecimal(vehicleSelected.Costo.Trim().Replace("$", "").Replace(" MXN", ""));
+                        SucursalSelected.DuracionEnvio = vehicleSelected.Tiempo;
+                        costo = vehicleSelected.CostoInterfaz.Trim() == "No disponible" ? 0 : Convert.ToDecimal(vehicleSelected.CostoInterfaz.Trim().Replace("$", "").Replace(" MXN", ""));
                         SucursalSelected.costoEnvio = costo;
-                        SucursalSelected.CostoEnvio = vehicleSelected.Costo;
+                        SucursalSelected.CostoEnvio = vehicleSelected.CostoInterfaz;
                         SucursalSelected.tip = "0";
                         SucursalSelected.ShowTip = true;
                         SucursalSelected.EnabledTip = true;

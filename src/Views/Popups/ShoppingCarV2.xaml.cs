@@ -28,7 +28,7 @@ using Plugin.Permissions.Abstractions;
 using Velnobex.Clases.Card;
 using Velnobex.ViewModels.ShoppingCarViewModelV1_1;
 using Rg.Plugins.Popup.Pages;
-using static Velnobex.Views.Popups.ShoppingCarV1_1;
+using static Velnobex.ViewModels.ShoppingCarViewModelV1_1;
 using static Velnobex.Models.Carrito.Complemento;
 using Velnobex.ViewModels.Cupon;
 using Velnobex.Popups.ViewModels;

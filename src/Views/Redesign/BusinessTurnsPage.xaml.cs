@@ -212,7 +212,7 @@ namespace Velnobex.Views.Redesign
 
                 if (sucursal.menu)
                 {
-                    var transMenu = await InformacionController.GetMenu(codigoVinculacion: sucursal.codigoVinculacion);
+                    var transMenu = await InformacionController.GetMenu(sucursal.codigoVinculacion);
                     if (transMenu.IsSuccess() && transMenu.Result.IsSuccess())
                     {
                         if (transMenu.Result.Result.MenuInfo != null)
@@ -292,7 +292,7 @@ namespace Velnobex.Views.Redesign
 
                 if (sucursal == null)
                     return;
-                var location = new Location(sucursal.latitud.Value, sucursal.longitud.Value);
+                var location = new Location((double)sucursal.latitud, (double)sucursal.longitud);
                 var options = new MapLaunchOptions { Name = "Maps", NavigationMode = NavigationMode.Driving };
                 await Map.OpenAsync(location, options);
             }

@@ -24,7 +24,7 @@ namespace Velnobex.Views.Redesign
                         Orientation = StackOrientation.Horizontal,
                         Padding = new Thickness(0, 3)
                     };
-                    var nameScope = new NameScope();
+                    INameScope nameScope = new NameScope();
                     NameScope.SetNameScope(layout, nameScope);
 
                     var frame = new Frame

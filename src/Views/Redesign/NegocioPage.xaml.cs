@@ -394,7 +394,7 @@ namespace Velnobex.Views.Redesign
 
         private void Categoria_Tapped(object sender, EventArgs e)
         {
-            if ((sender as BindableObject)?.BindingContext is LstProductsGroups group)
+            if ((sender as BindableObject)?.BindingContext is ViewModels.Redesign.LstProductsGroups group)
                 Categorias.ItemSelected = group.Categoria;
         }
 

@@ -307,7 +307,7 @@ namespace Velnobex.Views.Redesign
             SetValuesHeader();
             PullCategories();
             SetGesture();
-            NetworkService = new NetworkService();
+            NetworkService = NetworkService.Instance;
             NetworkService_NetworkListenerEvent();
             NetworkService.NetworkListenerEvent += NetworkService_NetworkListenerEvent;
             vm = new ProductsVM(this.sucursal);
@@ -339,7 +339,7 @@ namespace Velnobex.Views.Redesign
         private async void Search_Tapped(object sender, EventArgs e) { 
             OpenSearch = false;
             OpenSearch = true;
-            await PopupNavigation.Instance.PushAsync(new SearchProductPage(sucursal, sucursal.Categorias.Select(c => c.categoria).ToList()), true);
+            await PopupNavigation.Instance.PushAsync(new Popups.SearchPage(sucursal.Productos, Giros: sucursal.Categorias.Select(c => c.categoria).ToList()), true);
             OpenSearch = false;
         }
 

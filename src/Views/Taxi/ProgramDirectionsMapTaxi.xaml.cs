@@ -145,8 +145,8 @@ namespace Velnobex.Views.Taxi
         {
             try
             {
-                TripTime = (int)((double.Parse(obj.Time) / 60) * 1.5);
-                TripKm = Convert.ToInt32(double.Parse(obj.Distance));
+                TripTime = (int)(((double)obj.time / 60) * 1.5);
+                TripKm = Convert.ToInt32(obj.km);
 
                 TaskCompletionSource<bool> tc = new TaskCompletionSource<bool>();
 

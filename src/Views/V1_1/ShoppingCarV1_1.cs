@@ -171,6 +171,8 @@ namespace Velnobex.ViewModels
 
         public string TotalSucursal { get; set; } = string.Empty;
         public string NumeroProductosSucursal { get; set; } = string.Empty;
+        public bool IsEditableEnvio { get; set; }
+        public string ShowMesageEnvio { get; set; } = string.Empty;
 
         public string SetText()
         {
@@ -686,6 +688,67 @@ namespace Velnobex.ViewModels
             }
         }
 
+        public async Task<(List<EntregaHelper.EntregaCostoEnvioV2> costos, int? zonaUrbana)?> GetPriceSend(IEnumerable<CarritoDetalle> articulos, Guid idSucursal, SucursalInfo sucursal, (double latitud, double longitud) direccion)
+        {
+            try
+            {
+                var orden = new EntregaHelper.EntregaDistancia
+                {
+                    id_sucursal = idSucursal,
+                    clienteLatitud = (decimal)direccion.latitud,
+                    clienteLongitud = (decimal)direccion.longitud,
+                    sucursalLatitud = sucursal.latitud,
+                    sucursalLongitud = sucursal.longitud,
+                    MontoPedido = (decimal)articulos.Sum(x => x.importe),
+                    TipoVehiculo = 0
+                };
+
+                var resultado = await InformacionController.GetCostoEnvio2(orden);
+                if (!resultado.IsSuccess())
+                {
+                    sucursal.CostoEnvioValido = false;
+                    return null;
+                }
+
+                foreach (var itemCosto in resultado.Result)
+                {
+                    var vehiculo = sucursal.VehiculosDeEntrega.Find(x => x.idVehiculo == itemCosto.id_tipo_vehiculo);
+                    if (vehiculo == null) continue;
+
+                    vehiculo.EnvioIsValid = itemCosto.valido;
+                    if (!itemCosto.valido)
+                    {
+                        vehiculo.EnabledVehiculo = false;
+                        vehiculo.OpacityVehiculo = 0.5M;
+                        continue;
+                    }
+
+                    sucursal.CostoEnvioValido = true;
+                    vehiculo.Tiempo = $"{(int)(vehiculo.TiempoKM * itemCosto.distanciaEnvio) + 1 + (sucursal.TiemposPreparacion?.minutes ?? 0)}min";
+                    vehiculo.EnabledVehiculo = itemCosto.isEnabled;
+                    vehiculo.OpacityVehiculo = (itemCosto.isEnabled && vehiculo.disponible) ? 1 : 0.3M;
+                    vehiculo.eta = vehiculo.TiempoKM * itemCosto.distanciaEnvio;
+                    vehiculo.distanciaCliente = itemCosto.distanciaEnvio;
+                    vehiculo.CostoInterfaz = itemCosto.costoEnvio.ToString("C");
+                    if (sucursal.idVehiculoSelected == vehiculo.idVehiculo)
+                    {
+                        sucursal.costoEnvio = itemCosto.costoEnvio;
+                        sucursal.CostoEnvio = itemCosto.costoEnvio.ToString("C");
+                    }
+                }
+
+                var zona = await InformacionController.ValidateCoordinatesZone(orden.clienteLatitud, orden.clienteLongitud);
+                var zonaUrbana = zona.IsSuccess() ? zona.Result.Result : null;
+
+                return (resultado.Result, zonaUrbana);
+            }
+            catch (Exception e)
+            {
+                await CoreController.SendLogError(Methods.GetInfoDevice(e.Message, "ShoppingCarVM.cs", "GetPriceSend"));
+                return null;
+            }
+        }
+
         public InfoCard SetFavoriteCard()
         {
             try
@@ -865,6 +928,7 @@ namespace Velnobex.ViewModels
                         vehiculo.OpacityVehiculo = 0.5M;
                         vehiculo.disponible = true;
                         vehiculo.CostoInterfaz = r != null ? r.costo.ToString() : "N/A";
+                        vehiculo.Vehiculo = itemVehi.tipoVehiculo;
                     }
                 }
             }
@@ -1045,6 +1109,20 @@ namespace Velnobex.ViewModels
             public bool NonExistentCoupon { get; set; }
             public string PagaCon { get; set; }
             public int NumeroPagaCon { get; set; }
+            public DireccionClienteInterfaz DireccionCliente { get; set; } = new DireccionClienteInterfaz();
+            public bool EnabledSwitch { get; set; }
+            public bool EnabledCash { get; set; } = true;
+            public int recibirPago { get; set; }
+            public Color CashColor { get; set; }
+            public ImageSource ImageCash { get; set; }
+            public bool DomicilioTapp { get; set; }
+            public bool IsSelected { get; set; }
+            public int tipSelectedIndex { get; set; }
+            public string StrDescription { get; set; }
+            public List<int> EstadosEntregaVehiculos => VehiculosDeEntrega.Select(x => x.id_estado_entrega_vehiculo).ToList();
+            public string DuracionEnvio { get; set; }
+            public bool EnabledTip { get; set; }
+            public int opcionSeleccionada { get; set; }
 
             public SucursalInfo()
             {
@@ -1136,6 +1214,24 @@ namespace Velnobex.ViewModels
             }
         }
 
+        public class DireccionClienteInterfaz
+        {
+            public string Direccion { get; set; }
+            public string Referencia { get; set; }
+            public string ApodoDireccion { get; set; }
+            public List<ClienteDireccionInterfaz> ClientesDireccion { get; set; } = new List<ClienteDireccionInterfaz>();
+        }
+
+        public class ClienteDireccionInterfaz
+        {
+            public int id_direccion { get; set; }
+            public bool isClose { get; set; }
+            public string apodo_direccion { get; set; }
+            public string calle { get; set; }
+            public string num_exterior { get; set; }
+            public string referencia { get; set; }
+        }
+
         public class CuponHelper
         {
             public string nombreCupon { get; set; }
@@ -1183,6 +1279,16 @@ namespace Velnobex.ViewModels
             public bool disponible { get; set; }
 
             public bool EnvioIsValid { get; set; }
+
+            public string Vehiculo { get; set; }
+
+            public string Descripcion { get; set; }
+
+            public int id_estado_entrega_vehiculo { get; set; }
+
+            public bool IsVisible { get; set; } = true;
+
+            public Guid IdSocio { get; set; }
 
             public event PropertyChangedEventHandler PropertyChanged;
 

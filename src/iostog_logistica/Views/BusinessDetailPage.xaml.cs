@@ -140,7 +140,7 @@ namespace Velnobex.Views
 			}
 			catch (Exception e)
 			{
-				string error = Methods.GetInfoDevice(e.Message,"BusinessDetailPage.xaml.cs","Listener_UpdateTotalsEvent");
+				var error = Methods.GetInfoDevice(e.Message,"BusinessDetailPage.xaml.cs","Listener_UpdateTotalsEvent");
 				await CoreController.SendLogError(error);
 			}
 		}
@@ -366,7 +366,7 @@ namespace Velnobex.Views
 			}
 			catch (Exception e)
 			{
-				string error = Methods.GetInfoDevice(e.Message, "BusinessDetailPage.xaml.cs", "OpenShoppingCar");
+				var error = Methods.GetInfoDevice(e.Message, "BusinessDetailPage.xaml.cs", "OpenShoppingCar");
 				await CoreController.SendLogError(error);
 			}
 		}
@@ -485,7 +485,7 @@ namespace Velnobex.Views
 			}
 			catch (Exception e)
 			{
-				string error = Methods.GetInfoDevice(e.Message,"BusinessDetailPage.xaml.cs","AddProducto");
+				var error = Methods.GetInfoDevice(e.Message,"BusinessDetailPage.xaml.cs","AddProducto");
 				await CoreController.SendLogError(error);
 				App.isPageOpen = false;
 			}
@@ -538,7 +538,7 @@ namespace Velnobex.Views
 				ViewDetailProducto = false;
 					listMain.SelectedItem = null;
 					App.isPageOpen = false;
-					string error = Methods.GetInfoDevice(e.Message, "BusinessDetailPage.xaml.cs", "DetalleProducto");
+					var error = Methods.GetInfoDevice(e.Message, "BusinessDetailPage.xaml.cs", "DetalleProducto");
 				await CoreController.SendLogError(error);
 				}
 			}

@@ -6,6 +6,7 @@ namespace Velnobex.Views {
     public partial class BusinessDetailPage2 : ContentPage {
         
         private sealed partial class oz {
+            internal BusinessDetailPage2 root;
             
             internal object LoadDataTemplate() {
                 var cell = new ViewCell();

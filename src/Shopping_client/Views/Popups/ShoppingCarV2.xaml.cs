@@ -146,12 +146,12 @@ namespace Velnobex.Views.Popups
       {
         foreach (PedidoNuevoProducto producto in pedido.Productos)
         {
-          aa<string, int, int> item = new aa<string, int, int>(producto.nombreProducto, Convert.ToInt32(producto.precioUnitarioFinal * 100M), producto.cantidad);
+          var item = new { name = producto.nombreProducto, unit_price = Convert.ToInt32(producto.precioUnitarioFinal * 100M), quantity = producto.cantidad };
           objectList.Add((object) item);
         }
         foreach (PedidoNuevoCombo combo in pedido.Combos)
         {
-          aa<string, int, int> item = new aa<string, int, int>(combo.nombreCombo, Convert.ToInt32(combo.precioCombo * 100M), combo.cantidad);
+          var item = new { name = combo.nombreCombo, unit_price = Convert.ToInt32(combo.precioCombo * 100M), quantity = combo.cantidad };
           objectList.Add((object) item);
         }
         if (pedido.entregaDomicilio)
@@ -170,13 +170,13 @@ namespace Velnobex.Views.Popups
           }
           if (flag)
           {
-            aa<string, int, int> item = new aa<string, int, int>("Envío", Convert.ToInt32(pedido.PedidoPago.costoEnvio * 100M), 1);
+            var item = new { name = "Envío", unit_price = Convert.ToInt32(pedido.PedidoPago.costoEnvio * 100M), quantity = 1 };
             objectList.Add((object) item);
           }
         }
         if (!string.IsNullOrEmpty(propina))
         {
-          aa<string, int, int> item = new aa<string, int, int>("Propina repartidor", Convert.ToInt32(propina) * 100, 1);
+          var item = new { name = "Propina repartidor", unit_price = Convert.ToInt32(propina) * 100, quantity = 1 };
           objectList.Add((object) item);
         }
       }
@@ -287,7 +287,7 @@ namespace Velnobex.Views.Popups
       pedidoNuevo.direccion = sucursal.RecibirEnDomicilio.Value ? direccion.calle + " " + direccion.numeroExterior + " " + direccion.colonia + " " + direccion.ciudad + ", " + direccion.estado + " " + direccion.CP : "N/A";
       pedidoNuevo.entregaDomicilio = sucursal.RecibirEnDomicilio.Value;
       pedidoNuevo.id_sucursal = sucursal.IdSucursal;
-      pedidoNuevo.id_socio = new int?(0);
+      pedidoNuevo.id_socio = 0;
       pedidoNuevo.Combos = new List<PedidoNuevoCombo>();
       pedidoNuevo.Descuentos = new List<PedidoNuevoDescuento>();
       pedidoNuevo.PedidoPago = new PedidoNuevoPago();

@@ -282,7 +282,7 @@ namespace Velnobex.Views.Redesign
             if (!EditPhoneAction)
             {
                 EditPhoneAction = true;
-                var requestPhone = new Popups.Phone.RequestPhoneV2();
+                var requestPhone = new Views.Popups.Phone.RequestPhoneV2();
                 requestPhone.Disappearing += RequestPhone_Disappearing;
                 requestPhone.valid += RequestPhone_valid;
                 await PopupNavigation.Instance.PushAsync(requestPhone, true);

@@ -408,7 +408,7 @@ namespace Velnobex.Views.Password
         {
             try
             {
-                Chat.Open("+52" + telefonoContacto, "Hola tengo problemas con mi cuenta, me pueden ayudar.");
+                Xamarin.Forms.OpenWhatsApp.Chat.Open("+52" + telefonoContacto, "Hola tengo problemas con mi cuenta, me pueden ayudar.");
             }
             catch (Exception ex)
             {

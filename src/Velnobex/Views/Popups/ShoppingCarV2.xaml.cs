@@ -229,7 +229,7 @@ namespace Velnobex.Views.Popups
                 this.VM.IsEditableEnvio = true;
                 var precioEnvio = selectedIndex;
                 var addressConvert = ClienteDAO.Instance.ConvertAddressToDouble(address);
-                var costosEnvio = await this.VM.GetPriceSend(sucursalSelected.Articulos, sucursalSelected.IdSucursal, sucursalSelected, addressConvert);
+                var costosEnvio = await this.VM.GetPriceSend(sucursalSelected.CarritoDetalles, sucursalSelected.IdSucursal, sucursalSelected, addressConvert);
 
                 if (Rg.Plugins.Popup.Services.PopupNavigation.PopupStack.Count == this.countStack)
                 {

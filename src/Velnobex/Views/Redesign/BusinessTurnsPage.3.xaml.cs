@@ -36,7 +36,7 @@ namespace Velnobex.Views.Redesign
 
                 if (aux != null && aux.comboCarrito.stock <= 0)
                 {
-                    PopupNavigation.Instance.PushAsync(new Popups.AlertDialog("Por el momento ya no hay más existencias de este producto en la tienda.", Views.Popups.Type.Success, false));
+                    PopupNavigation.Instance.PushAsync(new Views.Popups.AlertDialog("Por el momento ya no hay más existencias de este producto en la tienda.", Views.Popups.Type.Success, false));
                     return;
                 }
 
@@ -44,7 +44,7 @@ namespace Velnobex.Views.Redesign
 
                 if (statusCode && codeStatus == CarritoHelper.STATUS_CODE.SUCCESS)
                 {
-                    await PopupNavigation.Instance.PushAsync(new Popups.AlertDialog("Producto agregado correctamente", Views.Popups.Type.Success, false));
+                    await PopupNavigation.Instance.PushAsync(new Views.Popups.AlertDialog("Producto agregado correctamente", Views.Popups.Type.Success, false));
                 }
                 else if (!statusCode && codeStatus == CarritoHelper.STATUS_CODE.USER_NOT_LOGGED)
                 {

@@ -142,7 +142,7 @@ namespace Velnobex.Views.Redesign
                 switch (banner.id_tipo_publicidad)
                 {
                     case 2:
-                        OpenSucursalFromBanner(banner.id_sucursal);
+                        OpenSucursalFromBanner(banner.id_sucursal, null);
                         break;
                     case 3:
                         AddProductoFromBanner(banner.id_producto);

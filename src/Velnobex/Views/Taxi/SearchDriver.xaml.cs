@@ -29,7 +29,7 @@ namespace Velnobex.Views.Taxi
         {
             try
             {
-                await PopupNavigation.Instance.PushAsync(new AssignedDriver(IdTaxi, filter:false, qr: qr));
+                await PopupNavigation.Instance.PushAsync(new AssignedDriver(IdTaxi, isTimeline:false, codeQr: qr));
                 await PopupNavigation.Instance.RemovePageAsync(this);
             }
             catch (Exception e)

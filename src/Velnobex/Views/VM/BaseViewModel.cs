@@ -11,6 +11,12 @@ namespace Velnobex.ViewModels
     {
         public event PropertyChangedEventHandler PropertyChanged;
 
+        internal void SetValue<T>(ref T property, T value, [CallerMemberName] string name = null)
+        {
+            property = value;
+            OnPropertyChanged(name);
+        }
+
         public void OnPropertyChanged([CallerMemberName] string property = null)
         {
             PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(property));

@@ -78,7 +78,7 @@ namespace Velnobex.Views.Popups.Phone
                         var escapedTxt = Uri.EscapeDataString(NameCliente);
                         NameCliente = escapedTxt;
                     }
-                    OpenWhatsApp.Chat.Open("+52"+ telefonoContacto, NameCliente);
+                    Xamarin.Forms.OpenWhatsApp.Chat.Open("+52"+ telefonoContacto, NameCliente);
                     OpenWAAction = false;
                 }
             }

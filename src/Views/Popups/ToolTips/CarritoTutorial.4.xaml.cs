@@ -49,10 +49,10 @@ namespace Velnobex.Views.Popups.ToolTips {
                     var transPedido = await CoreController.AddPedidoV3(pedidos,300);
                     if(transPedido.IsSuccess() && transPedido.Result.IsSuccess()){
                         //Eliminos los productos
-                        ProductoDAO.Instance.Collection.Delete(x => x.id_sucursal == sucursal.IdSucursal);
-                        ComboShoppingCarDAO.Instance.Collection.Delete(x => x.id_sucursal == sucursal.IdSucursal);
-                        DescuentoShoppingCarDAO.Instance.Collection.Delete(x => x.id_sucursal == sucursal.IdSucursal);
-                        SucursalCarritoDAO.Instance.Collection.Delete(x => x.IdSucursal == sucursal.IdSucursal);
+                        ProductoDAO.Instance.Collection.Delete(x => x.id_sucursal == Sucursal.IdSucursal);
+                        ComboShoppingCarDAO.Instance.Collection.Delete(x => x.id_sucursal == Sucursal.IdSucursal);
+                        DescuentoShoppingCarDAO.Instance.Collection.Delete(x => x.id_sucursal == Sucursal.IdSucursal);
+                        SucursalCarritoDAO.Instance.Collection.Delete(x => x.IdSucursal == Sucursal.IdSucursal);
                         PopupNavigation.Instance.RemovePageAsync(load);
 
 

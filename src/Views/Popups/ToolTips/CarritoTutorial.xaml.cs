@@ -486,25 +486,10 @@ namespace Velnobex.Views.Popups.ToolTips
                             return;
                         }
 
-                        var pageConfirmPedido = new PopUpDetailsPedido(pedidos, sucursal);
+                        pageConfirmPedido = new PopUpDetailsPedido(pedidos, sucursal);
 
                         await Navigation.PushPopupAsync(pageConfirmPedido, true);
-                        pageConfirmPedido.Confirm += async (eventoInterno) =>
-                        {
-                            Models.AnalyticsItems analyticsItems = new Models.AnalyticsItems();
-                            analyticsItems.Eventos.IdSucursal = sucursal.IdSucursal;
-                            analyticsItems.Eventos.TipoNegocio = 1;
-                            analyticsItems.Eventos.AttempName = Global.FirstView.Spot.Value;
-                            analyticsItems.Eventos.AttempDate = DateTime.Now;
-                            analyticsItems.Eventos.AttempOrderId = 1;
-                            analyticsItems.Eventos.AttempOrderRevenue = Convert.ToDouble(pedidos.Sum(pedido => pedido.ImporteTotal));
-                            analyticsItems.Eventos.AttempOrderTime = DateTime.Now;
-                            analyticsItems.Eventos.Success = eventoInterno.PagoExitoso;                            
-                            analyticsItems.Eventos.SpecifyErrorDescription = eventoInterno.issueDescription;
-                            await CoreController.SendAttempEvento(analyticsItems);
-
-                            Console.WriteLine();
-                        };
+                        pageConfirmPedido.Confirm += ConfirmPedido;
                     }
                     else
                     {

@@ -130,6 +130,14 @@ namespace Velnobex.Views.Redesign.Popups {
             PrepareUI();
         }
 
+        // Muestra la búsqueda de productos (si se recibieron) o la de negocios con sus giros
+        private void PrepareUI() {
+            vm.UpdateViewEvent += Vm_UpdateViewEvent;
+            searchProducts.IsVisible = Productos != null;
+            searchSucursals.IsVisible = Productos == null;
+            ListCategorias.ItemsSource = Giros;
+        }
+
         private void Vm_UpdateViewEvent() {
             if (string.IsNullOrEmpty(vm.FilterSucursal) || string.IsNullOrEmpty(vm.FilterSucursal)) {
                 if (ListCategorias.ItemsSource == null) {

@@ -50,7 +50,7 @@ namespace Velnobex.Views.Popups
                     acceptedPage = false;
                     return;
                 }
-                var _sucursal = obj as SucursalInfo;
+                var _sucursal = obj as ShoppingCarViewModelV1_1.SucursalInfo;
 
                 if (_sucursal == null)
                 {
@@ -172,7 +172,7 @@ namespace Velnobex.Views.Popups
                         pageConfirmPedido.Disappearing += PageConfirmPedido_Disappearing;
                         pageConfirmPedido.Confirm += async (helper) =>
                         {
-                            SucursalInfo data = helper.s != null ? (SucursalInfo)helper.s : sucursal;
+                            ShoppingCarViewModelV1_1.SucursalInfo data = helper.s != null ? (ShoppingCarViewModelV1_1.SucursalInfo)helper.s : sucursal;
                             var couponsByBrunch = new CouponSimpleHelper();
 
                             if (data.cuponHelper != null)
@@ -317,7 +317,7 @@ namespace Velnobex.Views.Popups
         {
             try
             {
-                if (obj is SucursalInfo _sucursal)
+                if (obj is ShoppingCarViewModelV1_1.SucursalInfo _sucursal)
                 {
                     TapMap = true;
 

@@ -40,6 +40,30 @@ namespace Velnobex.Views.Taxi
             };
         }
 
+        public static readonly BindableProperty CalculateCommandProperty = BindableProperty.Create(
+            propertyName: "CalculateCommand",
+            returnType: typeof(System.Windows.Input.ICommand),
+            declaringType: typeof(ProgramDirectionsMapTaxi),
+            defaultValue: default(System.Windows.Input.ICommand));
+
+        public static readonly BindableProperty UpdateCommandProperty = BindableProperty.Create(
+            propertyName: "UpdateCommand",
+            returnType: typeof(System.Windows.Input.ICommand),
+            declaringType: typeof(ProgramDirectionsMapTaxi),
+            defaultValue: default(System.Windows.Input.ICommand));
+
+        private ProgramDirectionsMapTaxi direction;
+        private StackLayout NoInternet;
+        private Button TryConnection;
+        private StackLayout ContentMain;
+        private Label lblFecha;
+        private Label lblDirectionOrigin;
+        private Label lblDirectionDestino;
+        private Label btnReCalulate;
+        private Xamarin.Forms.GoogleMaps.Map map;
+        private Lottie.Forms.AnimationView anim;
+        private Button btnContinuar;
+
         private void InitializeComponent()
         {
             bool isIOS = Device.RuntimePlatform == Device.iOS;

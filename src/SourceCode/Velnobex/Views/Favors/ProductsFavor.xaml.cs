@@ -5,6 +5,7 @@ namespace Velnobex.Views.Favors
 {
 	public partial class ProductsFavor : ContentPage {
 		private sealed partial class ProductTemplate {
+			internal object[] parentValues;
 			internal object LoadDataTemplate () {
 				var frame = new Frame ();
 				var grid = new Grid ();

@@ -169,7 +169,7 @@ namespace Velnobex.Views.Popups
         private void ShowDetails(object obj)
         {
             if (obj == null) return;
-            PopUpRender popUp;
+            PopupPage popUp;
             CarritoDetalle detalle = (( obj) as CarritoDetalle);
             List<ProductoCombo> combos = new List<ProductoCombo>();
             foreach (ProductosCombo producto in detalle.comboCarrito.productosCombo)

@@ -19,6 +19,20 @@ namespace Velnobex.Views.Popups.Conekta
 {
     public partial class AddNewCard : PopUpRender
     {
+        private AddNewCard addCard;
+        private Label lblTitle;
+        private StackLayout stackNoInternet;
+        private Button btnTryConnection;
+        private StackLayout stackMain;
+        private EnhancedEntry entryName;
+        private EnhancedEntry entryCard;
+        private AnimationView anim2;
+        private Image ImgCard;
+        private EnhancedEntry entryDate;
+        private EnhancedEntry entryCvv;
+        private Button btnSave;
+        private Label lblCancel;
+
         private void InitializeComponent()
         {
             var cardConverter = new CardNumberToImageConverter

@@ -484,7 +484,7 @@ namespace Velnobex.Views.Popups.ToolTips
         {
             try
             {
-                var sucursalSelected = obj as SucursalInfo;
+                var sucursalSelected = obj as ShoppingCarViewModelV1_1.SucursalInfo;
 
                 var direccionActual = Methods.GetMyAdress(AppEnvironment.MiUsuario.id_usuario);
 
@@ -536,7 +536,7 @@ namespace Velnobex.Views.Popups.ToolTips
         {
             try
             {
-                var sucursalCupon = obj as SucursalInfo;
+                var sucursalCupon = obj as ShoppingCarViewModelV1_1.SucursalInfo;
 
                 if (sucursalCupon == null)
                 {
@@ -584,7 +584,7 @@ namespace Velnobex.Views.Popups.ToolTips
                 ScanAction = true;
                 try
                 {
-                    var sucursalSelected = obj as SucursalInfo;
+                    var sucursalSelected = obj as ShoppingCarViewModelV1_1.SucursalInfo;
 
                     var permisos = await Methods.RequestAsync_Fixed<Permissions.Camera>();
                     if (permisos != PermissionStatus.Granted)

@@ -4,6 +4,13 @@ using Rg.Plugins.Popup.Pages;
 using Xamarin.Forms;
 using Xamarin.Forms.Internals;
 using Velnobex.ViewModels.Redesign;
+using System;
+using System.Linq;
+using Rg.Plugins.Popup.Services;
+using Velnobex.Clases;
+using Velnobex.Controller;
+using Velnobex.Models;
+using Velnobex.Views.Popups;
 
 namespace Velnobex.Views.Redesign.Popups
 {
@@ -17,8 +24,74 @@ namespace Velnobex.Views.Redesign.Popups
             BindingContext = vm = new ResultSearchVM((double)latitud, (double)longitud, id_actividad_comercial);
         }
 
+        private async void TapGestureRecognizer_Tapped(object sender, EventArgs e)
+        {
+            await PopupNavigation.Instance.RemovePageAsync(this, true);
+        }
+
+        private async void SwipeGestureRecognizer_Swiped(object sender, SwipedEventArgs e)
+        {
+            if (e.Direction == SwipeDirection.Right)
+                await PopupNavigation.Instance.RemovePageAsync(this, true);
+        }
+
+        private void CleanFilter_Tapped(object sender, EventArgs e)
+        {
+            vm.Filtro = string.Empty;
+        }
+
+        // Cambia entre la lista de productos y la de negocios
+        private void Switch_List(object sender, EventArgs e)
+        {
+            vm.ShowProducts = !vm.ShowProducts;
+            vm.ShowSucursals = !vm.ShowProducts;
+        }
+
+        private void Coincidences_ItemSelected(object sender, SelectedItemChangedEventArgs e)
+        {
+            if (e.SelectedItem is BusquedaCoincidencias coincidencia)
+                vm.FindConincidenceCommand.Execute(coincidencia);
+        }
+
+        private void Product_SelectionChanged(object sender, SelectionChangedEventArgs e)
+        {
+            if (e.CurrentSelection.FirstOrDefault() is ProductosSearchResponse producto)
+                OpenSucursal(producto.id_sucursal);
+        }
+
+        private void Sucursal_SelectionChanged(object sender, SelectionChangedEventArgs e)
+        {
+            if (e.CurrentSelection.FirstOrDefault() is SucursalSearchResponse sucursal)
+                OpenSucursal(sucursal.ID);
+        }
+
+        // Abre la página del negocio del resultado seleccionado
+        private async void OpenSucursal(Guid idSucursal)
+        {
+            var loader = Methods.Loader();
+            try
+            {
+                await PopupNavigation.Instance.PushAsync(loader, true);
+                var transSucursal = await InformacionController.GetSucursalInfo(idSucursal);
+                var tran = await InformacionController.GetDistanceBySuc(vm.Latitud, vm.Longitud, idSucursal);
+                if (transSucursal.IsSuccess() && tran.IsSuccess())
+                {
+                    await PopupNavigation.Instance.RemovePageAsync(this, true);
+                    await Application.Current.MainPage.Navigation.PushAsync(new NegocioPage(transSucursal.Result, tran.Result.Result));
+                }
+                else
+                    await PopupNavigation.Instance.PushAsync(new AlertDialog("Ocurrió un error al descargar los datos de la sucursal, reintenta más tarde", Views.Popups.Type.Error, false), true);
+            }
+            catch (Exception ex)
+            {
+                await CoreController.SendLogError(Methods.GetInfoDevice(ex.Message, "ResultSearchPage.xaml.cs", nameof(OpenSucursal)));
+            }
+            await PopupNavigation.Instance.RemovePageAsync(loader, true);
+        }
+
         private sealed partial class ResultItemTemplate
         {
+            internal object[] parentValues;
             internal object LoadDataTemplate()
             {
                 var card = new Frame

@@ -330,31 +330,6 @@ namespace Velnobex.Views.Popups.Phone
 		#endregion
 
 		#region "VALIDATION"
-		async void ValidatePhoneCode()
-		{
-			try
-			{
-				UserDialogs.Instance.ShowLoading();
-				// VALIDACION
-
-                if (SetCode() != "")
-				{
-					Response objResponse = await ServerManager.SendFactorSMS(App.User.ID, SetCode());
-					if (objResponse.Status)
-					{
-						UserDialogs.Instance.HideLoading();
-						await PopupNavigation.Instance.PopAsync(true);
-                    }
-					else DeleteDigits();
-				}
-				UserDialogs.Instance.HideLoading();
-			}
-			catch (Exception)
-			{
-				UserDialogs.Instance.Alert("Error en la aplicación. Intente nuevamente");
-				UserDialogs.Instance.HideLoading();
-			}
-		}
 		private bool ValidateDigits()
 		{
             if (entryDigit1.Text == null || entryDigit1.Text == "")

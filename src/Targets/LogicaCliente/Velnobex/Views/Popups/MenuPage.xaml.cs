@@ -547,10 +547,10 @@ namespace Velnobex.Views.Popups
                         PopupNavigation.Instance.RemovePageAsync(this, true);
                     }
 
-                    var config = new Acr.UserDialogs.ActionSheetConfig().SetUseBottomSheet();
+                    var config = new Acr.UserDialogs.ActionSheetConfig().SetUseBottomSheet(true);
                     config.Message = "Opciones";
                     config.Title = "Escoge una opción";
-                    config.SetCancel(cancelText: "Cancelar");
+                    config.SetCancel("Cancelar");
                     config.Add("Escanear QR con cámara", OpenCameraQR, "camera_icon.png");
                     config.Add("Escanear QR con imagen", OpenGalery, "photo_icon.png");
                     Acr.UserDialogs.UserDialogs.Instance.ActionSheet(config);

@@ -7,6 +7,7 @@ namespace Velnobex.Views.Favors
     {
         private sealed partial class ang
         {
+            internal object[] parentValues;
             internal object LoadDataTemplate()
             {
                 var card = new Frame();

@@ -1,0 +1,8 @@
+using Xamarin.Forms;
+
+namespace Velnobex.Controls
+{
+    public class ZoomGestureContainer : ContentView
+    {
+    }
+}
