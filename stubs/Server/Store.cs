@@ -3,7 +3,7 @@ using Velnobex.Backend.Models;
 
 namespace Velnobex.Backend
 {
-    public class Store
+    public partial class Store
     {
         public const int TipoUsuarioCliente = 2;    // the userType the client passes to Valida/SesionActiva
         public const int TipoUsuarioInvitado = 4;

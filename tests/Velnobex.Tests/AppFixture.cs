@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using Microsoft.AspNetCore.Builder;
@@ -32,11 +33,24 @@ namespace Velnobex.Tests
             UiLoop.Start();
         }
 
-        // Creates the App as the host does and sends start, then waits until the app is idle.
-        public App Start()
+        // Creates the App as the host does and sends start, then waits until the app is idle. Each start is a new
+        // launch on a phone with nobody logged in: no saved session, no popups, online, Android.
+        public App Start(Action before = null)
         {
             var app = UiLoop.RunAsync(() =>
             {
+                foreach (var popup in PopupNavigation.Instance.PopupStack.ToList())
+                    PopupNavigation.Instance.RemovePageAsync(popup, false);
+                Velnobex.Clases.AppEnvironment.LogInCliente = null;
+                Velnobex.Clases.AppEnvironment.MiUsuario = null;
+                Velnobex.Clases.AppEnvironment.UserInvitado = false;
+                Xamarin.Essentials.Preferences.Clear();
+                Xamarin.Essentials.StandIn.Network.Access = Xamarin.Essentials.NetworkAccess.Internet;
+                Device.RuntimePlatform = Device.Android;
+                Dialogs.Clear();
+                Opened.Uris.Clear();
+                UiLoop.ClearErrors();
+                before?.Invoke();
                 var created = new App();
                 created.SendStart();
                 return created;
@@ -64,6 +78,45 @@ namespace Velnobex.Tests
             while (page is NavigationPage navigation && navigation.CurrentPage != null)
                 page = navigation.CurrentPage;
             return page;
+        });
+
+        // A named part of a page: its field (pages that build their UI in C# keep their parts only in fields).
+        public static T Part<T>(object page, string name) where T : class
+        {
+            for (var type = page.GetType(); type != null; type = type.BaseType)
+            {
+                var field = type.GetField(name, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Public);
+                if (field != null)
+                    return (T)field.GetValue(page);
+            }
+            return null;
+        }
+
+        // Every element under root, depth first.
+        public static IEnumerable<Element> Descendants(Element root)
+        {
+            foreach (var child in root.LogicalChildren)
+            {
+                yield return child;
+                foreach (var descendant in Descendants(child))
+                    yield return descendant;
+            }
+        }
+
+        // The user taps a view (its first tap recognizer) or clicks a button.
+        public void Tap(View view) => On(() =>
+        {
+            if (view is Button button)
+                button.SendClicked();
+            else
+                view.GestureRecognizers.OfType<TapGestureRecognizer>().First().SendTapped(view);
+        });
+
+        // The message of the alert popup on top (AlertDialog), or null.
+        public string Alert() => On(() =>
+        {
+            var alert = PopupNavigation.Instance.PopupStack.OfType<Velnobex.Views.Popups.AlertDialog>().LastOrDefault();
+            return alert == null ? null : Part<Label>(alert, "lblMessage").Text;
         });
 
         public void Dispose()

@@ -1,0 +1,159 @@
+using System.Linq;
+using Rg.Plugins.Popup.Services;
+using Velnobex.Clases;
+using Velnobex.DAO;
+using Velnobex.Views;
+using Velnobex.Views.Popups;
+using Velnobex.Views.Redesign;
+using Xamarin.Essentials;
+using Xamarin.Forms;
+using Xamarin.Forms.StandIn;
+using Xunit;
+
+namespace Velnobex.Tests
+{
+    [Collection("app")]
+    public class SessionTests
+    {
+        const string Correo = "cliente@velnobex.test";
+        const string Contraseña = "Velnobex123";
+
+        private readonly AppFixture app;
+
+        public SessionTests(AppFixture fixture) => app = fixture;
+
+        void LogIn(string correo, string contraseña)
+        {
+            var login = (LoginPage)app.Shown();
+            app.On(() =>
+            {
+                AppFixture.Part<Entry>(login, "entryUsuario").Text = correo;
+                AppFixture.Part<Entry>(login, "entrycontraseña").Text = contraseña;
+                AppFixture.Part<Button>(login, "btnlogin").SendClicked();
+            });
+        }
+
+        int Sesiones(int idUsuario)
+        {
+            lock (app.Store.Sync)
+                return app.Store.Sesiones.Count(s => s.id_usuario == idUsuario);
+        }
+
+        // Job 4: log in with e-mail and password → Home; the session is saved on the phone and on the server.
+        [Fact]
+        public void Log_in_with_email_and_password_shows_home()
+        {
+            app.Start();
+            LogIn(Correo, Contraseña);
+
+            Assert.IsType<Home>(app.Shown());
+            Assert.Equal(Correo, AppEnvironment.MiUsuario.Usuario.correo);
+            Assert.Equal(Contraseña, Preferences.Get("pass", null));
+            Assert.NotNull(app.On(() => ClienteDAO.Instance.Collection.FindOne(c => c.id_usuario == AppEnvironment.MiUsuario.id_usuario)));
+            lock (app.Store.Sync)
+                Assert.Contains(app.Store.Sesiones, s => s.Token == AppEnvironment.LogInCliente.MiSesion.Token && s.id_usuario == 1);
+        }
+
+        // The login's checks: each shows the app's message and keeps the user on LoginPage.
+        [Theory]
+        [InlineData("", Contraseña, "Ingrese un correo electrónico")]
+        [InlineData("cliente@", Contraseña, "El formato del correo electrónico no es valido")]
+        [InlineData("nadie@velnobex.test", Contraseña, "El correo ingresado no esta registrado.")]
+        [InlineData(Correo, "otra", "La contraseña es incorrecta.")]
+        public void Log_in_rejects_bad_input_with_the_apps_message(string correo, string contraseña, string mensaje)
+        {
+            app.Start();
+            LogIn(correo, contraseña);
+
+            Assert.Equal(mensaje, app.Alert());
+            Assert.Null(AppEnvironment.MiUsuario);
+            Assert.IsType<LoginPage>(app.On(() => Application.Current.MainPage.Navigation.NavigationStack.Last()));
+        }
+
+        // Job 2: on iOS with a saved session the app opens NoConnectionPage; "Volver a intentar" logs in again → Home.
+        [Fact]
+        public void Retry_on_no_connection_page_logs_in_with_the_saved_session()
+        {
+            app.Start(() =>
+            {
+                Device.RuntimePlatform = Device.iOS;
+                Preferences.Set("email", Correo);
+                Preferences.Set("pass", Contraseña);
+            });
+            var page = Assert.IsType<NoConnectionPage>(app.Shown());
+
+            app.Tap(page.FindByName<Button>("btnTryConnection"));
+
+            Assert.IsType<Home>(app.Shown());
+            Assert.Equal(Correo, AppEnvironment.MiUsuario.Usuario.correo);
+        }
+
+        // Still offline, the retry button sends nothing and the page stays.
+        [Fact]
+        public void Retry_while_offline_sends_nothing()
+        {
+            app.Start(() =>
+            {
+                Device.RuntimePlatform = Device.iOS;
+                Preferences.Set("email", Correo);
+                Preferences.Set("pass", Contraseña);
+            });
+            var page = Assert.IsType<NoConnectionPage>(app.Shown());
+            int before = Sesiones(1);
+
+            app.On(() => Xamarin.Essentials.StandIn.Network.Access = NetworkAccess.None);
+            app.Tap(page.FindByName<Button>("btnTryConnection"));
+
+            Assert.Same(page, app.Shown());
+            Assert.Equal(before, Sesiones(1));
+            Assert.Null(AppEnvironment.MiUsuario);
+        }
+
+        // Job 3: the server says the version is outdated → logging in shows PopUpActualizacion, whose button opens the store.
+        [Fact]
+        public void Outdated_version_asks_to_update_from_the_store()
+        {
+            lock (app.Store.Sync)
+                app.Store.Socios.Single().versiones.Single(v => v.os == 1).minima = "9.0.0";
+            try
+            {
+                app.Start();
+                LogIn(Correo, Contraseña);
+
+                var popup = Assert.IsType<PopUpActualizacion>(app.Shown());
+                app.Tap(app.On(() => AppFixture.Descendants(popup.FindByName<StackLayout>("stackVersion")).OfType<Button>().First()));
+
+                Assert.Contains("https://play.google.com/store/apps/details?id=" + AppInfo.PackageName, Opened.Uris);
+                Assert.Null(AppEnvironment.MiUsuario);
+            }
+            finally
+            {
+                lock (app.Store.Sync)
+                    app.Store.Socios.Single().versiones.Single(v => v.os == 1).minima = "1.0.0";
+            }
+        }
+
+        // Jobs 5 and 13: enter as guest (iOS) → Home as a guest; the cart asks for an account (PopUpInvitado)
+        // → "Crear Cuenta" leaves guest mode: CreateAccountV2 over LoginPage.
+        [Fact]
+        public void Guest_enters_home_and_is_asked_to_log_in_for_the_cart()
+        {
+            app.Start(() => Device.RuntimePlatform = Device.iOS);
+            var login = (LoginPage)app.Shown();
+            app.Tap(app.On(() => AppFixture.Descendants(login).OfType<Button>().First(b => b.Text == "Ingresar como invitado")));
+
+            var home = Assert.IsType<Home>(app.Shown());
+            Assert.True(AppEnvironment.UserInvitado);
+            lock (app.Store.Sync)
+                Assert.Contains(app.Store.Sesiones, s => s.Invitado && s.Token == AppEnvironment.LogInCliente.MiSesion.Token);
+
+            app.Tap(app.On(() => (View)home.FindByName<Frame>("indicartoCar").Parent));
+            var invitado = Assert.IsType<PopUpInvitado>(app.Shown());
+            app.Tap(invitado.FindByName<Button>("btnLogin"));
+
+            Assert.IsType<CreateAccountV2>(app.Shown());
+            Assert.IsType<LoginPage>(app.On(() => Application.Current.MainPage.Navigation.NavigationStack.Reverse().Skip(1).First()));
+            Assert.False(AppEnvironment.UserInvitado);
+        }
+    }
+}
