@@ -23,6 +23,8 @@ namespace Velnobex.ViewModels
             }
         }
 
+        public bool HasVigenciaAnuncio => !string.IsNullOrEmpty(Anuncio?.VigenciaAnuncio);
+
         public AnunciosVM()
         {
             if (AppEnvironment.LogInCliente.Anuncio != null)

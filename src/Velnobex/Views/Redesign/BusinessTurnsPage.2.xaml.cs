@@ -23,29 +23,6 @@ namespace Velnobex.Views.Redesign
 		private CarouselView cvBanners;
 		private IndicatorView indicatorPublicidad;
 
-		public BusinessTurnsPage()
-		{
-			InitializeComponent();
-			this.SetValue(NavigationPage.HasBackButtonProperty, false);
-
-			Logic();
-		}
-
-        public void Logic()
-        {
-			if (Preferences.Get(ItemsEnum.InternetAvailable.ToString(), false))
-            {
-				BindingContext = new BusinessTurnsVM() { Page = Navigation };
-			}
-            else
-            {
-				NoInternet.IsVisible = true;
-				cvBanners.Remove();
-				lstSuc.Remove();
-				ContentMain.IsEnabled = false;
-            }
-        }
-
 		private void InitializeComponent()
 		{
 			ImageSource Svg(string path) =>
