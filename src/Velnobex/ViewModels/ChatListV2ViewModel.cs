@@ -40,7 +40,7 @@ namespace Velnobex.ViewModels
         }
 
         // Arma la celda del chat: título según el servicio, foto del negocio o repartidor y último mensaje
-        static ViewCellChat ToViewCellChat(ChatInfo chat)
+        protected static ViewCellChat ToViewCellChat(ChatInfo chat)
         {
             var item = new ViewCellChat
             {
@@ -96,7 +96,7 @@ namespace Velnobex.ViewModels
         }
 
         public event PropertyChangedEventHandler PropertyChanged;
-        void OnPropertyChanged([CallerMemberName] string property = null)
+        protected void OnPropertyChanged([CallerMemberName] string property = null)
         {
             PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(property));
         }
