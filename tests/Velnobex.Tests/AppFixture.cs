@@ -70,7 +70,17 @@ namespace Velnobex.Tests
         public T On<T>(Func<T> func) => UiLoop.RunAsync(func).GetAwaiter().GetResult();
 
         // The page the user sees: the top popup, else the top modal page, else the current page of the navigation pages.
-        public Page Shown() => On(() =>
+        public Page Shown() => On(Top);
+
+        // Waits (up to 10 s) until the page the user sees is a T, and returns it.
+        public T Shows<T>() where T : Page
+        {
+            UiLoop.WaitUntil(() => Top() is T, TimeSpan.FromSeconds(10));
+            Idle();
+            return Assert.IsType<T>(Shown());
+        }
+
+        static Page Top()
         {
             Page page = PopupNavigation.Instance.PopupStack.LastOrDefault();
             page ??= Application.Current.MainPage?.Navigation.ModalStack.LastOrDefault();
@@ -78,7 +88,7 @@ namespace Velnobex.Tests
             while (page is NavigationPage navigation && navigation.CurrentPage != null)
                 page = navigation.CurrentPage;
             return page;
-        });
+        }
 
         // A named part of a page: its field (pages that build their UI in C# keep their parts only in fields).
         public static T Part<T>(object page, string name) where T : class
@@ -112,12 +122,16 @@ namespace Velnobex.Tests
                 view.GestureRecognizers.OfType<TapGestureRecognizer>().First().SendTapped(view);
         });
 
-        // The message of the alert popup on top (AlertDialog), or null.
-        public string Alert() => On(() =>
+        // The message of the alert popup on top (AlertDialog; waits up to 10 s for one), or null.
+        public string Alert()
         {
-            var alert = PopupNavigation.Instance.PopupStack.OfType<Velnobex.Views.Popups.AlertDialog>().LastOrDefault();
-            return alert == null ? null : Part<Label>(alert, "lblMessage").Text;
-        });
+            UiLoop.WaitUntil(() => PopupNavigation.Instance.PopupStack.OfType<Velnobex.Views.Popups.AlertDialog>().Any(), TimeSpan.FromSeconds(10));
+            return On(() =>
+            {
+                var alert = PopupNavigation.Instance.PopupStack.OfType<Velnobex.Views.Popups.AlertDialog>().LastOrDefault();
+                return alert == null ? null : Part<Label>(alert, "lblMessage").Text;
+            });
+        }
 
         public void Dispose()
         {

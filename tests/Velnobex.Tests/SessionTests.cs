@@ -24,7 +24,7 @@ namespace Velnobex.Tests
 
         void LogIn(string correo, string contraseña)
         {
-            var login = (LoginPage)app.Shown();
+            var login = app.Shows<LoginPage>();
             app.On(() =>
             {
                 AppFixture.Part<Entry>(login, "entryUsuario").Text = correo;
@@ -46,7 +46,7 @@ namespace Velnobex.Tests
             app.Start();
             LogIn(Correo, Contraseña);
 
-            Assert.IsType<Home>(app.Shown());
+            app.Shows<Home>();
             Assert.Equal(Correo, AppEnvironment.MiUsuario.Usuario.correo);
             Assert.Equal(Contraseña, Preferences.Get("pass", null));
             Assert.NotNull(app.On(() => ClienteDAO.Instance.Collection.FindOne(c => c.id_usuario == AppEnvironment.MiUsuario.id_usuario)));
@@ -80,11 +80,11 @@ namespace Velnobex.Tests
                 Preferences.Set("email", Correo);
                 Preferences.Set("pass", Contraseña);
             });
-            var page = Assert.IsType<NoConnectionPage>(app.Shown());
+            var page = app.Shows<NoConnectionPage>();
 
             app.Tap(page.FindByName<Button>("btnTryConnection"));
 
-            Assert.IsType<Home>(app.Shown());
+            app.Shows<Home>();
             Assert.Equal(Correo, AppEnvironment.MiUsuario.Usuario.correo);
         }
 
@@ -98,7 +98,7 @@ namespace Velnobex.Tests
                 Preferences.Set("email", Correo);
                 Preferences.Set("pass", Contraseña);
             });
-            var page = Assert.IsType<NoConnectionPage>(app.Shown());
+            var page = app.Shows<NoConnectionPage>();
             int before = Sesiones(1);
 
             app.On(() => Xamarin.Essentials.StandIn.Network.Access = NetworkAccess.None);
@@ -120,7 +120,7 @@ namespace Velnobex.Tests
                 app.Start();
                 LogIn(Correo, Contraseña);
 
-                var popup = Assert.IsType<PopUpActualizacion>(app.Shown());
+                var popup = app.Shows<PopUpActualizacion>();
                 app.Tap(app.On(() => AppFixture.Descendants(popup.FindByName<StackLayout>("stackVersion")).OfType<Button>().First()));
 
                 Assert.Contains("https://play.google.com/store/apps/details?id=" + AppInfo.PackageName, Opened.Uris);
@@ -139,19 +139,19 @@ namespace Velnobex.Tests
         public void Guest_enters_home_and_is_asked_to_log_in_for_the_cart()
         {
             app.Start(() => Device.RuntimePlatform = Device.iOS);
-            var login = (LoginPage)app.Shown();
+            var login = app.Shows<LoginPage>();
             app.Tap(app.On(() => AppFixture.Descendants(login).OfType<Button>().First(b => b.Text == "Ingresar como invitado")));
 
-            var home = Assert.IsType<Home>(app.Shown());
+            var home = app.Shows<Home>();
             Assert.True(AppEnvironment.UserInvitado);
             lock (app.Store.Sync)
                 Assert.Contains(app.Store.Sesiones, s => s.Invitado && s.Token == AppEnvironment.LogInCliente.MiSesion.Token);
 
             app.Tap(app.On(() => (View)home.FindByName<Frame>("indicartoCar").Parent));
-            var invitado = Assert.IsType<PopUpInvitado>(app.Shown());
+            var invitado = app.Shows<PopUpInvitado>();
             app.Tap(invitado.FindByName<Button>("btnLogin"));
 
-            Assert.IsType<CreateAccountV2>(app.Shown());
+            app.Shows<CreateAccountV2>();
             Assert.IsType<LoginPage>(app.On(() => Application.Current.MainPage.Navigation.NavigationStack.Reverse().Skip(1).First()));
             Assert.False(AppEnvironment.UserInvitado);
         }

@@ -18,7 +18,7 @@ namespace Velnobex.Tests
         {
             app.Start();
 
-            Assert.IsType<LoginPage>(app.Shown());
+            app.Shows<LoginPage>();
             Assert.Equal(app.Store.Socios.Single().id_socio, AppEnvironment.IdSocio);
         }
     }
