@@ -106,6 +106,11 @@ namespace Velnobex.ViewModels
 				Item = "Contacto",
 				Descripcion = "Conoce nuestras formas de contacto"
 			});
+			LstMenu.Add(new MenuApp
+			{
+				Item = "Ayuda",
+				Descripcion = "Aprende a usar la aplicación"
+			});
 			#endregion
 		}
 		#region Implementations

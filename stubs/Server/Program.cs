@@ -43,6 +43,10 @@ namespace Velnobex.Backend
             Informacion.Map(app);
             Usuarios.Map(app);
             Core.Map(app);
+            Social.Map(app);
+            Telefono.Map(app);
+            Registro.Map(app);
+            Home.Map(app);
             StubRoutes.Map(app);
             return app;
         }

@@ -32,6 +32,7 @@ namespace Velnobex.Backend
             }
             foreach (var cuenta in store.Cuentas)
                 foreach (var d in cuenta.direcciones) d.id_cliente = cuenta.id_usuario;
+            store.CargarHome(seed);
             return store;
         }
 

@@ -101,7 +101,7 @@ namespace Velnobex.Tests
             var page = app.Shows<NoConnectionPage>();
             int before = Sesiones(1);
 
-            app.On(() => Xamarin.Essentials.StandIn.Network.Access = NetworkAccess.None);
+            app.On(() => { Xamarin.Essentials.StandIn.Network.Access = NetworkAccess.None; });
             app.Tap(page.FindByName<Button>("btnTryConnection"));
 
             Assert.Same(page, app.Shown());

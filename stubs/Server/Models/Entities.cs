@@ -104,7 +104,7 @@ namespace Velnobex.Backend.Models
         public Guid? Token { get; set; }
     }
 
-    public class SeedData
+    public partial class SeedData
     {
         public List<Socio> socios { get; set; } = new();
         public List<Cuenta> cuentas { get; set; } = new();

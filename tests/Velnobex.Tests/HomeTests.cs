@@ -1,0 +1,324 @@
+using System;
+using System.Linq;
+using Rg.Plugins.Popup.Services;
+using Velnobex.Backend;
+using Velnobex.Backend.Models;
+using Velnobex.Clases;
+using Velnobex.Views;
+using Velnobex.Views.Popups;
+using Velnobex.Views.Redesign;
+using Velnobex.Views.Redesign.Popups;
+using Xamarin.Essentials;
+using Xamarin.Forms;
+using Xunit;
+
+namespace Velnobex.Tests
+{
+    [Collection("app")]
+    public class HomeTests
+    {
+        const string Correo = "cliente@velnobex.test";
+        const string Contraseña = "Velnobex123";
+        static readonly Guid TacosElGuero = Guid.Parse("a0000000-0000-4000-8000-000000000001");
+        static readonly Guid Farmacia = Guid.Parse("a0000000-0000-4000-8000-000000000009");
+
+        private readonly AppFixture app;
+
+        public HomeTests(AppFixture fixture) => app = fixture;
+
+        void LogIn(string correo, string contraseña)
+        {
+            var login = (LoginPage)app.Shown();
+            app.On(() =>
+            {
+                AppFixture.Part<Entry>(login, "entryUsuario").Text = correo;
+                AppFixture.Part<Entry>(login, "entrycontraseña").Text = contraseña;
+                AppFixture.Part<Button>(login, "btnlogin").SendClicked();
+            });
+        }
+
+        // A customer of the seed's partner whose favourite address is at (lat, lng).
+        string Cliente(decimal lat, decimal lng)
+        {
+            var correo = $"home-{Guid.NewGuid():N}@velnobex.test";
+            lock (app.Store.Sync)
+            {
+                var seed = app.Store.Cuentas.Single(c => c.id_usuario == 1);
+                app.Store.AgregarCuenta(new Cuenta
+                {
+                    id_socio = seed.id_socio, correo = correo, contraseña = Contraseña, nombre = "Luis", apellidos = "Pérez", celular = "5599999999",
+                    registroManual = true, activada = true, habilitada = true, status = 1,
+                    direcciones = { new Direccion { ID = 900 + app.Store.Cuentas.Count, nombre = "Casa", calle = "Calle Lejana", numeroExterior = "1", colonia = "Centro", ciudad = "Mérida", estado = "Yucatán", latitud = lat, longitud = lng, favorita = true, id_zona_urbana = 3 } },
+                });
+            }
+            return correo;
+        }
+
+        Home HomeOf(string correo)
+        {
+            app.Start();
+            LogIn(correo, Contraseña);
+            return Assert.IsType<Home>(app.Shown());
+        }
+
+        // Job 17: Home greets the user, shows the favourite address, the banners and the activities with the businesses that
+        // deliver there (nearest first, 7 at most with "Ver todos"), the Favor/Taxi tiles of the partner's configuration.
+        [Fact]
+        public void Home_shows_greeting_address_banners_and_nearby_businesses()
+        {
+            var home = HomeOf(Correo);
+
+            Assert.Equal("Hola, Ana", AppFixture.Part<Label>(home, "lblSaludo").Text);
+            Assert.StartsWith("Av. Álvaro Obregón 120, Roma Norte", AppFixture.Part<Label>(home, "lblDireccion").Text);
+            var vm = home.vm;
+            Assert.Equal(new long[] { 1, 2, 5 }, vm.Publicidad.Select(p => p.ID).OrderBy(x => x).ToArray());
+            Assert.Equal(new[] { "Restaurantes", "Salud" }, vm.ActividadesComerciales.Select(a => a.Actividad).ToArray());
+            var restaurantes = vm.ActividadesComerciales[0];
+            Assert.Equal(7, restaurantes.Sucursales.Count);
+            Assert.True(restaurantes.AvailableViewAll);
+            Assert.Equal("Tacos El Güero", restaurantes.Sucursales[0].sucursal);
+            Assert.DoesNotContain(vm.ActividadesComerciales.SelectMany(a => a.Sucursales), s => s.sucursal == "Tacos Monterrey");
+            Assert.True(vm.VisibleFavor);
+            Assert.True(vm.VisibleTaxi);
+        }
+
+        // Coverage: a customer far from every business sees no activities and no business banners, only the informative one.
+        [Fact]
+        public void Home_far_from_every_business_shows_no_business()
+        {
+            var home = HomeOf(Cliente(20.9674m, -89.5926m));
+
+            Assert.Empty(home.vm.ActividadesComerciales);
+            Assert.Equal(new long[] { 3 }, home.vm.Publicidad.Select(p => p.ID).ToArray());
+        }
+
+        // Offline: the content is hidden and the "Sin conexión" view is shown (its retry button only shakes while offline);
+        // back online, Home comes back.
+        [Fact]
+        public void Home_offline_shows_the_no_connection_view()
+        {
+            var home = HomeOf(Correo);
+
+            app.On(() => { Xamarin.Essentials.StandIn.Network.Access = NetworkAccess.None; });
+            Assert.False(AppFixture.Part<StackLayout>(home, "ContentHome").IsVisible);
+            Assert.True(AppFixture.Part<StackLayout>(home, "NoInternet").IsVisible);
+            app.Tap(app.On(() => AppFixture.Descendants(AppFixture.Part<StackLayout>(home, "NoInternet")).OfType<Button>().Single()));
+            Assert.True(AppFixture.Part<StackLayout>(home, "NoInternet").IsVisible);
+            Assert.Empty(Xamarin.Forms.StandIn.UiLoop.Errors);
+
+            app.On(() => { Xamarin.Essentials.StandIn.Network.Access = NetworkAccess.Internet; });
+            Assert.True(AppFixture.Part<StackLayout>(home, "ContentHome").IsVisible);
+        }
+
+        // Job 15: the side menu shows the user and logs out: LoginPage alone, Preferences cleared, session ended on the server.
+        [Fact]
+        public void Log_out_from_the_menu_leaves_login_page_alone()
+        {
+            var home = HomeOf(Correo);
+            var token = AppEnvironment.LogInCliente.MiSesion.Token;
+
+            app.Tap(AppFixture.Part<View>(home, "imgUser"));
+            var menu = Assert.IsType<MenuPage>(app.Shown());
+            Assert.Equal("Ana López", AppFixture.Part<Label>(menu, "lblUserName").Text);
+            Assert.Contains(((ViewModels.MenuVM)menu.BindingContext).LstMenu, m => m.Item == "Ayuda");
+
+            app.On(() => menu.CloseSesionCommand.Execute(null));
+
+            Assert.IsType<LoginPage>(app.Shown());
+            Assert.Single(app.On(() => Application.Current.MainPage.Navigation.NavigationStack.ToList()));
+            Assert.Empty(app.On(() => PopupNavigation.Instance.PopupStack.ToList()));
+            Assert.Null(Preferences.Get("email", null));
+            Assert.Null(AppEnvironment.MiUsuario);
+            lock (app.Store.Sync)
+                Assert.False(app.Store.Sesiones.Single(s => s.Token == token).Activa);
+        }
+
+        // No favourite address: Home asks for one (AddAdressPage opens by itself).
+        [Fact]
+        public void Home_without_a_favourite_address_opens_add_address()
+        {
+            var correo = Cliente(19.42m, -99.16m);
+            lock (app.Store.Sync)
+                app.Store.Cuentas.Single(c => c.correo == correo).direcciones.Clear();
+
+            app.Start();
+            LogIn(correo, Contraseña);
+
+            Assert.IsType<AddAdressPage>(app.Shown());
+            Assert.Equal("Pulsa para obtener tu ubicación", app.On(() => AppFixture.Part<Label>(Application.Current.MainPage.Navigation.NavigationStack.OfType<Home>().Last(), "lblDireccion").Text));
+        }
+
+        // Job 18: a business with products opens NegocioPage; one with only a digital menu opens BusinessMenu.
+        [Fact]
+        public void Business_from_the_home_list_opens_its_page_or_its_menu()
+        {
+            var home = HomeOf(Correo);
+            var sucursales = home.vm.ActividadesComerciales.SelectMany(a => a.Sucursales).ToList();
+
+            app.On(() => home.SucursalCommand.Execute(sucursales.Single(s => s.ID == TacosElGuero)));
+            Assert.IsType<NegocioPage>(app.Shown());
+
+            app.On(() => { Application.Current.MainPage.Navigation.PopAsync(); });
+            app.On(() => home.SucursalCommand.Execute(sucursales.Single(s => s.ID == Farmacia)));
+            Assert.IsType<BusinessMenu>(app.Shown());
+        }
+
+        // Job 20: "Ver todos" opens BusinessTurnsPage with the activity's nearby businesses, 10 a page; scrolling to the end
+        // (the list asks once on its first load, which the page ignores) brings the next page.
+        [Fact]
+        public void View_all_lists_the_activitys_businesses_page_by_page()
+        {
+            var correo = Cliente(20.6597m, -103.3496m);
+            lock (app.Store.Sync)
+            {
+                var socio = app.Store.Socios.Single().id_socio;
+                for (int i = 1; i <= 12; i++)
+                    app.Store.Negocios.Add(new Negocio { ID = Guid.NewGuid(), id_socio = socio, sucursal = $"Birria {i:00}", id_actividad_comercial = 1, id_giroComercial = 1, latitud = 20.6597m + i * 0.002m, longitud = -103.3496m, radioEntrega = 5, menuDigital = false });
+            }
+            var home = HomeOf(correo);
+            var restaurantes = Assert.Single(home.vm.ActividadesComerciales);
+            Assert.True(restaurantes.AvailableViewAll);
+
+            app.On(() => home.ViewAllCommand.Execute(restaurantes));
+            var page = Assert.IsType<BusinessTurnsPage>(app.Shown());
+            var vm = (ViewModels.Redesign.BussinesTurnsVM)page.BindingContext;
+            Assert.Equal("Restaurantes", AppFixture.Part<Label>(page, "lblCategoria").Text);
+            Assert.Equal(Enumerable.Range(1, 10).Select(i => $"Birria {i:00}"), vm.Sucursales.Select(s => s.sucursal));
+
+            app.On(() => vm.PaginationCommand.Execute(null));
+            app.On(() => vm.PaginationCommand.Execute(null));
+            Assert.Equal(12, vm.Sucursales.Count);
+        }
+
+        // Job 21: typing suggests nearby businesses and products; searching lists them; choosing a business opens it.
+        [Fact]
+        public void Search_suggests_lists_and_opens_a_business()
+        {
+            var home = HomeOf(Correo);
+            app.On(() => home.SearchCommand.Execute(null));
+            var page = Assert.IsType<ResultSearchPage>(app.Shown());
+            var vm = (ViewModels.Redesign.ResultSearchVM)page.BindingContext;
+            var entry = app.On(() => page.FindByName<Entry>("entrySearch"));
+
+            app.On(() => { entry.Text = "pastor"; });
+            Assert.Equal(new[] { "Taco al pastor", "Gringa de pastor" }, vm.Coincidencias.Select(c => c.DescInfo));
+
+            app.On(() => entry.ReturnCommand.Execute(null));
+            Assert.Equal(new[] { "Taco al pastor", "Gringa de pastor" }, vm.Productos.Select(p => p.nombre));
+
+            app.On(() => { entry.Text = "tacos"; });
+            app.On(() => entry.ReturnCommand.Execute(null));
+            var sucursal = Assert.Single(vm.Sucursales);
+            Assert.Equal("Tacos El Güero", sucursal.sucursal);
+
+            app.On(() => { page.FindByName<CollectionView>("lstSuc").SelectedItem = sucursal; });
+            Assert.IsType<NegocioPage>(app.Shown());
+        }
+
+        // Search input check: empty text or text with # % / ( ) is not sent.
+        [Theory]
+        [InlineData("")]
+        [InlineData("tacos#")]
+        [InlineData("tacos%")]
+        [InlineData("tacos/")]
+        [InlineData("(tacos")]
+        [InlineData("tacos)")]
+        public void Search_is_not_sent_for_empty_text_or_reserved_characters(string texto)
+        {
+            var home = HomeOf(Correo);
+            app.On(() => home.SearchCommand.Execute(null));
+            var page = Assert.IsType<ResultSearchPage>(app.Shown());
+            var vm = (ViewModels.Redesign.ResultSearchVM)page.BindingContext;
+            var entry = app.On(() => page.FindByName<Entry>("entrySearch"));
+
+            int antes;
+            lock (app.Store.Sync) antes = app.Store.Busquedas.Count;
+
+            app.On(() => { entry.Text = texto; entry.ReturnCommand.Execute(null); });
+
+            Assert.False(vm.ExistData);
+            lock (app.Store.Sync) Assert.Equal(antes, app.Store.Busquedas.Count);
+        }
+
+        // Job 22: the tutorial from Home ("?") pages through its slides and closes; the menu's "Ayuda" opens it too.
+        [Fact]
+        public void Tutorial_opens_from_home_and_from_the_menu_help()
+        {
+            var home = HomeOf(Correo);
+            app.On(() => home.ActiveTutoCommand.Execute(null));
+            var tutorial = Assert.IsType<TutorialV4>(app.Shown());
+            var boton = AppFixture.Part<Button>(tutorial, "btnAction");
+            for (int i = 0; i < 3; i++)
+                app.Tap(boton);
+            Assert.Equal("Cerrar", boton.Text);
+            app.Tap(boton);
+            Assert.Same(home, app.Shown());
+
+            app.Tap(AppFixture.Part<View>(home, "imgUser"));
+            var menu = Assert.IsType<MenuPage>(app.Shown());
+            var lista = app.On(() => AppFixture.Descendants(menu).OfType<ListView>().Single());
+            app.On(() => { lista.SelectedItem = ((ViewModels.MenuVM)menu.BindingContext).LstMenu.Single(m => m.Item == "Ayuda"); });
+            Assert.IsType<TutorialV4>(app.Shown());
+        }
+
+        // Job 19 (business banner): the banner of a business opens its page.
+        [Fact]
+        public void Business_banner_opens_the_business()
+        {
+            var home = HomeOf(Correo);
+
+            app.On(() => home.OpenBannerCommamd.Execute(home.vm.Publicidad.Single(p => p.id_tipo_publicidad == 2)));
+
+            var negocio = Assert.IsType<NegocioPage>(app.Shown());
+            Assert.Equal(TacosElGuero, AppFixture.Part<Models.SucursalInfo>(negocio, "sucursal").ID);
+        }
+
+        // A guest's Home is centred on the partner's first business: it lists the businesses that deliver there. Logging out
+        // from the menu ends the guest's session on the server.
+        [Fact]
+        public void Guest_home_lists_nearby_businesses_and_log_out_ends_the_guest_session()
+        {
+            app.Start(() => Device.RuntimePlatform = Device.iOS);
+            var login = (LoginPage)app.Shown();
+            app.Tap(app.On(() => AppFixture.Descendants(login).OfType<Button>().First(b => b.Text == "Ingresar como invitado")));
+
+            var home = Assert.IsType<Home>(app.Shown());
+            Assert.Contains(home.vm.ActividadesComerciales.SelectMany(a => a.Sucursales), s => s.ID == TacosElGuero);
+            var token = AppEnvironment.LogInCliente.MiSesion.Token;
+
+            app.Tap(AppFixture.Part<View>(home, "imgUser"));
+            var menu = Assert.IsType<MenuPage>(app.Shown());
+            Assert.Equal("Invitado", AppFixture.Part<Label>(menu, "lblUserName").Text);
+            app.On(() => menu.CloseSesionCommand.Execute(null));
+
+            Assert.IsType<LoginPage>(app.Shown());
+            Assert.False(AppEnvironment.UserInvitado);
+            lock (app.Store.Sync)
+                Assert.False(app.Store.Sesiones.Single(s => s.Token == token).Activa);
+        }
+
+        // Job 19 (product banner) out of delivery hours: the zone takes no orders now → PopUpNoServiceDelivery.
+        [Fact]
+        public void Product_banner_out_of_delivery_hours_says_there_is_no_service()
+        {
+            var home = HomeOf(Correo);
+            Zona zona;
+            lock (app.Store.Sync)
+            {
+                zona = app.Store.Zonas.Single(z => z.idZona == 1);
+                (zona.horaInicio, zona.horaFin) = (DateTime.Now.TimeOfDay.Add(TimeSpan.FromHours(1)), DateTime.Now.TimeOfDay.Add(TimeSpan.FromHours(2)));
+            }
+            try
+            {
+                app.On(() => home.OpenBannerCommamd.Execute(home.vm.Publicidad.Single(p => p.id_tipo_publicidad == 3)));
+
+                Assert.IsType<PopUpNoServiceDelivery>(app.Shown());
+            }
+            finally
+            {
+                lock (app.Store.Sync)
+                    (zona.horaInicio, zona.horaFin) = (TimeSpan.Zero, new TimeSpan(23, 59, 59));
+            }
+        }
+    }
+}
