@@ -70,7 +70,7 @@ namespace Velnobex.Views
 
                         SavePreferences();
                         Clases.Methods.SaveClient(AppEnvironment.MiUsuario);
-                        await Navigation.PushAsync(new HomePage());
+                        await Navigation.PushAsync(new Redesign.Home());
                     }
                     else
                     {

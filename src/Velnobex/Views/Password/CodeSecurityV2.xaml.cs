@@ -12,7 +12,7 @@ using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.OpenWhatsApp;
 using Xamarin.Forms.Xaml;
-using HomePage = Velnobex.Views.HomePage;
+using HomePage = Velnobex.Views.Redesign.Home;
 
 namespace Velnobex.Views.Password
 {
