@@ -34,9 +34,13 @@ namespace Velnobex.Tests
         }
 
         // Creates the App as the host does and sends start, then waits until the app is idle. Each start is a new
-        // launch on a phone with nobody logged in: no saved session, no popups, online, Android.
+        // launch on a phone with nobody logged in: no saved session, no popups, online, Android; and no session open on
+        // the server (a login that finds one would push LogOut to this process's hub connection, into a later test).
         public App Start(Action before = null)
         {
+            Idle();
+            lock (Store.Sync)
+                Store.Sesiones.Clear();
             var app = UiLoop.RunAsync(() =>
             {
                 foreach (var popup in PopupNavigation.Instance.PopupStack.ToList())

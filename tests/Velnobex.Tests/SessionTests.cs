@@ -133,6 +133,25 @@ namespace Velnobex.Tests
             }
         }
 
+        // Job 3, retry: offline at the start, LoginPage shows the popup's no-internet view; "retry" keeps it open while
+        // offline and closes it once back online, after which the login works.
+        [Fact]
+        public void No_internet_popup_retries_once_back_online()
+        {
+            app.Start(() => Xamarin.Essentials.StandIn.Network.Access = NetworkAccess.None);
+            var popup = app.Shows<PopUpActualizacion>();
+            Assert.True(app.On(() => popup.FindByName<StackLayout>("stackInternet").IsVisible));
+
+            app.Tap(popup.FindByName<Button>("btnInternet"));
+            Assert.Same(popup, app.Shown());
+
+            app.On(() => { Xamarin.Essentials.StandIn.Network.Access = NetworkAccess.Internet; });
+            app.Tap(popup.FindByName<Button>("btnInternet"));
+            LogIn(Correo, Contraseña);
+
+            app.Shows<Home>();
+        }
+
         // Jobs 5 and 13: enter as guest (iOS) → Home as a guest; the cart asks for an account (PopUpInvitado)
         // → "Crear Cuenta" leaves guest mode: CreateAccountV2 over LoginPage.
         [Fact]
