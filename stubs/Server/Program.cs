@@ -47,6 +47,9 @@ namespace Velnobex.Backend
             Telefono.Map(app);
             Registro.Map(app);
             Home.Map(app);
+            Productos.Map(app);
+            Perfil.Map(app);
+            Direcciones.Map(app);
             StubRoutes.Map(app);
             return app;
         }

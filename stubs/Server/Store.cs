@@ -33,6 +33,9 @@ namespace Velnobex.Backend
             foreach (var cuenta in store.Cuentas)
                 foreach (var d in cuenta.direcciones) d.id_cliente = cuenta.id_usuario;
             store.CargarHome(seed);
+            store.CargarNegocio(seed);
+            store.CargarPerfil(seed);
+            store.CargarDirecciones(seed);
             return store;
         }
 

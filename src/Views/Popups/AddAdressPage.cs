@@ -74,6 +74,7 @@ namespace Velnobex.Views.Popups
         public AddAdressPage()
         {
             InitializeComponent();
+            lstAdress.ItemTemplate = CreateAddressItemTemplate();
 
             vm = (BindingContext as AddressVM);
 

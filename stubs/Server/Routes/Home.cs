@@ -32,6 +32,7 @@ namespace Velnobex.Backend.Routes
             n.ID, n.id_socio, n.sucursal, n.telefono, n.direccion, n.id_zona_urbana, n.calificacion, n.foto, radioEntrega = n.radioEntrega,
             n.latitud, n.longitud, menu = n.menuDigital, activa = true, disponible = Store.Abierto(n, Ahora()),
             Horario = new { dia = Ahora().DayOfWeek.ToString(), abierto = Store.Abierto(n, Ahora()), horaInicio = n.horaInicio, horaFin = n.horaFin, numeroDia = (int)Ahora().DayOfWeek },
+            HorarioSemanal = Store.HorarioSemanal(n),
             Categorias = n.categorias, Productos = n.productos, Combos = new List<object>(), Descuentos = new List<object>(),
         };
 
@@ -121,7 +122,7 @@ namespace Velnobex.Backend.Routes
                 if (n == null) return Json.Env(null, 404, "No existe un negocio con ese código.");
                 if (!n.menuDigital) return Json.Env(Info(n), 200, "La sucursal no cuenta con menú digital.");
                 var info = JObject.FromObject(Info(n));
-                info["MenuInfo"] = new JObject { ["Pages"] = new JArray(), ["pdf_url"] = null };
+                info["MenuInfo"] = store.MenuDe(n.ID) ?? new JObject { ["Pages"] = new JArray(), ["pdf_url"] = null };
                 return Json.Env(info);
             });
 

@@ -1,6 +1,7 @@
 using System;
 using Rg.Plugins.Popup.Pages;
 using Rg.Plugins.Popup.Services;
+using Velnobex.Clases;
 using Velnobex.Models;
 using Velnobex.ViewModels;
 using Xamarin.Forms;
@@ -32,7 +33,19 @@ namespace Velnobex.Views.Popups
             if (!(e.SelectedItem is VelnobexPremios regalo))
                 return;
             ((ListView)sender).SelectedItem = null;
-            await PopupNavigation.Instance.PushAsync(new PopUpCanjearRegalo(regalo), true);
+            var canjear = new PopUpCanjearRegalo(regalo);
+            canjear.actionCanjear += (isCanjeable, premio) => Canjear(canjear, premio);
+            await PopupNavigation.Instance.PushAsync(canjear, true);
+        }
+
+        // Canjea el premio con los puntos del cliente y actualiza el saldo
+        private async void Canjear(PopUpCanjearRegalo canjear, VelnobexPremios regalo)
+        {
+            var resp = await Controller.CoreController.ReclamarPremio(regalo.ID);
+            await PopupNavigation.Instance.RemovePageAsync(canjear, true);
+            var ok = resp.IsSuccess() && resp.Result.Result;
+            await PopupNavigation.Instance.PushAsync(new AlertDialog(resp.Result?.Log ?? resp.Log, ok ? Type.Success : Type.Error), true);
+            vm.GetInfo();
         }
 
         private async void Help_Tapped(object sender, EventArgs e)
