@@ -55,6 +55,16 @@ namespace Velnobex.ViewModels
 				Descripcion = "Tienes n pedidos"
 			});
 
+			LstMenu.Add(new MenuApp
+			{
+				Item = "Direcciones de envío",
+				Descripcion = "Administra tus direcciones"
+			});
+			LstMenu.Add(new MenuApp
+			{
+				Item = "Ver menú del negocio",
+				Descripcion = "Escanea el código QR del negocio"
+			});
 			if (ConfiguracionesApp != null && ConfiguracionesApp.listaServicios != null && ConfiguracionesApp.listaServicios.Find(x => x.idTipoServicio == (int)Enums.TIPO_SERVICIO.MERCADO) != null)
 			{
                 LstMenu.Add(new MenuApp
@@ -63,6 +73,15 @@ namespace Velnobex.ViewModels
                     Descripcion = "Tienes n pedidos"
                 });
             }
+
+			if (ConfiguracionesApp != null && ConfiguracionesApp.listaServicios != null && ConfiguracionesApp.listaServicios.Find(x => x.idTipoServicio == 2) != null)
+			{
+				LstMenu.Add(new MenuApp
+				{
+					Item = "Mis viajes",
+					Descripcion = "Tus viajes en taxi"
+				});
+			}
 
             if (!AppEnvironment.UserInvitado && !String.IsNullOrWhiteSpace(ConektaSDK.Conekta.PublicKey))
 			{
@@ -110,6 +129,11 @@ namespace Velnobex.ViewModels
 			{
 				Item = "Ayuda",
 				Descripcion = "Aprende a usar la aplicación"
+			});
+			LstMenu.Add(new MenuApp
+			{
+				Item = "Cerrar sesión",
+				Descripcion = "Salir de tu cuenta"
 			});
 			#endregion
 		}

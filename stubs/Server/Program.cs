@@ -50,6 +50,13 @@ namespace Velnobex.Backend
             Productos.Map(app);
             Perfil.Map(app);
             Direcciones.Map(app);
+            CarritoRoutes.Map(app);
+            PedidosRoutes.Map(app);
+            TarjetasRoutes.Map(app);
+            PromocionesRoutes.Map(app);
+            FavoresRoutes.Map(app);
+            TaxiRoutes.Map(app);
+            ChatRoutes.Map(app);
             StubRoutes.Map(app);
             return app;
         }

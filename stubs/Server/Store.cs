@@ -36,6 +36,13 @@ namespace Velnobex.Backend
             store.CargarNegocio(seed);
             store.CargarPerfil(seed);
             store.CargarDirecciones(seed);
+            store.CargarChat(seed);
+            store.CargarTaxi(seed);
+            store.CargarFavores(seed);
+            store.CargarPromociones(seed);
+            store.CargarTarjetas(seed);
+            store.CargarPedidos(seed);
+            store.CargarCarrito(seed);
             return store;
         }
 
