@@ -1,5 +1,5 @@
 // Stand-in for the Velnobex backend (not the real server): a business's weekly opening hours (SucursalInfo.HorarioSemanal)
-// built from the hours the store holds, digital menus (seed key menus: gallery pages or a PDF), the customers' carts (one per user and business, lines of products) and their
+// built from the hours the store holds, digital menus (seed key menus: gallery pages or a PDF), the customers' carts (one per user and business, lines of products or combos) and their
 // favourite products.
 using Newtonsoft.Json.Linq;
 
@@ -9,6 +9,7 @@ namespace Velnobex.Backend
     {
         public long ID { get; set; }
         public long id_producto { get; set; }
+        public int? id_combo { get; set; }          // a combo line (id_producto 0)
         public int cantidad { get; set; }
         public string comentario { get; set; }
         public List<long> complementos { get; set; } = new();
@@ -119,11 +120,12 @@ namespace Velnobex.Backend
         // What one unit of the line costs: the product's price plus its chosen options.
         public decimal PrecioLinea(CarritoLinea l)
         {
+            if (l.id_combo != null) return Combo(l.id_combo.Value)?.precioCombo ?? 0;
             var (p, _) = Producto(l.id_producto);
             return Precio(p) + Grupos(p).SelectMany(Opciones).Where(o => l.complementos.Contains((long)o["ID"])).Sum(o => (decimal?)o["costo"] ?? 0);
         }
 
-        public List<JObject> OpcionesElegidas(CarritoLinea l) =>
+        public List<JObject> OpcionesElegidas(CarritoLinea l) => l.id_combo != null ? new List<JObject>() :
             Grupos(Producto(l.id_producto).Producto).SelectMany(g => Opciones(g).Where(o => l.complementos.Contains((long)o["ID"]))
                 .Select(o => new JObject { ["id_complemento"] = g["ID"], ["id_complemento_resp"] = o["ID"], ["nombre"] = g["nombre"], ["descripcion"] = o["Nombre"], ["costo"] = o["costo"] })).ToList();
     }

@@ -287,6 +287,69 @@ namespace Velnobex.Tests
             finally { Phone.Places.Remove(BellasArtes); Phone.Location = null; }
         }
 
+        // Job 60: the menu's "Direcciones de envío" lists the user's addresses; "Agregar una dirección" opens the full form;
+        // each field is checked in turn ("Ingrese calle"…); once complete, the address is located by the phone's geocoder,
+        // saved on the server and listed; editing it updates it.
+        [Fact]
+        public void Shipping_addresses_form_checks_and_saves_a_new_address()
+        {
+            var cuenta = Cliente(Casa("Casa"));
+            var lugar = new Placemark { Location = new Location(19.4352, -99.1412), FeatureName = "Av. Juárez 1, Centro, 06050, Ciudad de México, CDMX" };
+            app.Start();
+            LogIn(cuenta.correo, Contraseña);
+            var home = Assert.IsType<Home>(app.Shown());
+            Phone.Places.Add(lugar);
+            try
+            {
+                app.Tap(AppFixture.Part<View>(home, "imgUser"));
+                var menu = Assert.IsType<MenuPage>(app.Shown());
+                var lista = app.On(() => AppFixture.Descendants(menu).OfType<ListView>().Single());
+                app.On(() => { lista.SelectedItem = ((ViewModels.MenuVM)menu.BindingContext).LstMenu.Single(m => m.Item == "Direcciones de envío"); });
+                var page = app.Shows<ShippingAddressesPage>();
+                var vm = (ViewModels.AddressVM)page.BindingContext;
+                Assert.Equal(new[] { "Casa" }, vm.Direcciones.Select(d => d.nombre));
+
+                app.Tap(app.On(() => AppFixture.Descendants(page).OfType<Button>().Single(b => b.Text == "Agregar una dirección")));
+                var form = app.Shows<AdressSendPage>();
+                var guardar = AppFixture.Part<Button>(form, "btnSave");
+                void Campo(string nombre, string texto) => app.On(() => { AppFixture.Part<Entry>(form, nombre).Text = texto; });
+
+                Campo("entryNombreDireccion", "Oficina");
+                app.Tap(guardar);
+                Assert.Equal("Ingrese calle", app.Alert());
+                app.On(() => { PopupNavigation.Instance.PopAsync(); });
+                Campo("entryCalle", "Av. Juárez");
+                Campo("entryNumero", "1");
+                Campo("entryColonia", "Centro");
+                Campo("entryCiudad", "Ciudad de México");
+                Campo("entryEstado", "CDMX");
+                app.Tap(guardar);
+                Assert.Equal("Ingrese código postal", app.Alert());
+                app.On(() => { PopupNavigation.Instance.PopAsync(); });
+                Campo("entryCodigoPostal", "06050");
+                app.Tap(guardar);
+
+                Assert.Equal("Dirección registrada correctamente", app.Alert());
+                lock (app.Store.Sync)
+                {
+                    var nueva = app.Store.Cuentas.Single(c => c.correo == cuenta.correo).direcciones.Single(d => d.nombre == "Oficina");
+                    Assert.Equal(("Av. Juárez", "1", "06050", 19.4352m, false), (nueva.calle, nueva.numeroExterior, nueva.CP, nueva.latitud, nueva.favorita));
+                }
+                Assert.Equal(new[] { "Casa", "Oficina" }, vm.Direcciones.Select(d => d.nombre));
+
+                app.On(() => { PopupNavigation.Instance.PopAsync(); });
+                app.On(() => page.EditAddressCommand.Execute(vm.Direcciones.Single(d => d.nombre == "Oficina")));
+                var edicion = app.Shows<AdressSendPage>();
+                Assert.Equal(("Actualizar dirección", "06050"), (AppFixture.Part<Button>(edicion, "btnSave").Text, AppFixture.Part<Entry>(edicion, "entryCodigoPostal").Text));
+                app.On(() => { AppFixture.Part<Entry>(edicion, "entryNumero").Text = "3"; });
+                app.Tap(AppFixture.Part<Button>(edicion, "btnSave"));
+                Assert.Equal("Dirección actualizada correctamente", app.Alert());
+                lock (app.Store.Sync)
+                    Assert.Equal("3", app.Store.Cuentas.Single(c => c.correo == cuenta.correo).direcciones.Single(d => d.nombre == "Oficina").numeroExterior);
+            }
+            finally { Phone.Places.Remove(lugar); }
+        }
+
         // Job 89 (scan a QR code): sign-up's referral code → QR icon → "Cámara" → ScannerPage; the user shows the code of a
         // customer (seed: Ana, ANA150) → the scanner closes, the code is in the field and the server accepts it.
         [Fact]

@@ -285,6 +285,73 @@ namespace Velnobex.Tests
             }
         }
 
+        // The side menu's "Ver menú del negocio" → "Escanear QR con cámara" → ScannerPage; the user shows a code to the camera.
+        void Escanear(Home home, string codigo)
+        {
+            app.Tap(AppFixture.Part<View>(home, "imgUser"));
+            var menu = Assert.IsType<MenuPage>(app.Shown());
+            var lista = app.On(() => AppFixture.Descendants(menu).OfType<ListView>().Single());
+            Xamarin.Forms.StandIn.Dialogs.Answers.Enqueue("Escanear QR con cámara");
+            app.On(() => { lista.SelectedItem = ((ViewModels.MenuVM)menu.BindingContext).LstMenu.Single(m => m.Item == "Ver menú del negocio"); });
+            var scanner = Assert.IsType<ScannerPage>(app.Shown());
+            Assert.True(app.On(() => AppFixture.Descendants(scanner).OfType<GoogleVisionBarCodeScanner.CameraView>().Single().SendDetected(codigo)));
+            app.Idle();
+        }
+
+        // Job 30: scanning a business's QR (Farmacia Obregón, which has a digital menu) opens its menu; the server records
+        // the consultation. An unknown code says so.
+        [Fact]
+        public void Scanning_a_business_qr_opens_its_menu()
+        {
+            var home = Entrar();
+            int antes;
+            lock (app.Store.Sync) antes = app.Store.ConsultasMenu.Count;
+
+            Escanear(home, "NEG09");
+
+            var menu = app.Shows<BusinessMenu>();
+            Assert.DoesNotContain(app.On(() => PopupNavigation.Instance.PopupStack.ToList()), p => p is ScannerPage);
+            lock (app.Store.Sync)
+            {
+                var consulta = Assert.Single(app.Store.ConsultasMenu.Skip(antes));
+                Assert.Equal((Farmacia, 1), ((Guid)consulta["id_sucursal_negocio"], (int)consulta["id_cliente"]));
+            }
+
+            app.On(() => { PopupNavigation.Instance.PopAllAsync(); });
+            Escanear(home, "NOEXISTE");
+            Assert.Equal("Código de sucursal inválido", app.Alert());
+        }
+
+        // Job 36: a business without a digital menu scanned by its QR opens the legacy BusinessDetailPage with its products;
+        // "Agregar" opens PopUpAddProduct and the product goes into the server cart; once the cart holds the whole stock the
+        // page says there are no more.
+        [Fact]
+        public void Scanned_business_without_menu_opens_the_legacy_page_and_adds_to_the_cart()
+        {
+            var home = Entrar();
+            lock (app.Store.Sync) app.Store.Carritos.RemoveAll(c => c.id_usuario == 1);
+
+            Escanear(home, "NEG01");
+
+            var page = app.Shows<BusinessDetailPage>();
+            var vm = (ViewModels.DetailsBusinessVM)page.BindingContext;
+            Assert.Equal("Tacos El Güero", vm.NombreSucursal);
+            var gringa = vm.TabCategorias.SelectMany(g => g).Single(p => p.nombre == "Gringa de pastor");
+
+            app.On(() => page.AddProductCommand.Execute(gringa));
+            var add = Assert.IsType<PopUpAddProduct>(app.Shown());
+            app.Tap(app.On(() => AppFixture.Descendants(add).OfType<Button>().Single(b => b.Text == "Agregar al carrito")));
+            Assert.Equal("Producto agregado correctamente", app.Alert());
+            lock (app.Store.Sync)
+                Assert.Equal((102L, 1), app.Store.Carritos.Single(c => c.id_usuario == 1).Lineas.Select(l => (l.id_producto, l.cantidad)).Single());
+
+            app.On(() => { PopupNavigation.Instance.PopAsync(); });
+            lock (app.Store.Sync) app.Store.AgregarAlCarrito(1, 102, 29, "", new System.Collections.Generic.List<long>(), DateTime.Now);
+            app.On(() => page.AddProductCommand.Execute(gringa));
+            Assert.Equal("Sin más productos en existencia", app.Alert());
+            lock (app.Store.Sync) app.Store.Carritos.RemoveAll(c => c.id_usuario == 1);
+        }
+
         // The product's cell (as the list's template makes it) pressed "Agregar": PopUpAddProduct opens.
         PopUpAddProduct Agregar(NegocioPage page, SucursalProducto producto)
         {

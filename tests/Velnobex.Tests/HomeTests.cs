@@ -273,6 +273,49 @@ namespace Velnobex.Tests
             Assert.Equal(TacosElGuero, AppFixture.Part<Models.SucursalInfo>(negocio, "sucursal").ID);
         }
 
+        // Job 19 (coupon banner): the coupon of a banner needs products in the cart, and is refused while the cart holds a
+        // combo; with products only, it is applied.
+        [Fact]
+        public void Coupon_banner_checks_the_cart()
+        {
+            var socio = app.Store.Socios.Single().id_socio;
+            lock (app.Store.Sync)
+            {
+                app.Store.Banners.Add(new Banner { ID = 92, id_socio = socio, id_tipo_publicidad = 5, id_sucursal = TacosElGuero, codigoCupon = "DESC10" });
+                app.Store.Carritos.RemoveAll(c => c.id_usuario == 1);
+            }
+            try
+            {
+                var home = HomeOf(Correo);
+                var banner = home.vm.Publicidad.Single(p => p.ID == 92);
+
+                app.On(() => home.OpenBannerCommamd.Execute(banner));
+                Assert.Equal("Lo sentimos, para poder usar un descuento primero debes agregar productos a tu carrito", app.Alert());
+                app.On(() => { PopupNavigation.Instance.PopAsync(); });
+
+                lock (app.Store.Sync) Assert.Null(app.Store.AgregarComboAlCarrito(1, 1, 1, "", DateTime.Now));
+                app.On(() => home.OpenBannerCommamd.Execute(banner));
+                Assert.Equal("No fue posible aplicar tu cupón. Tienes un combo agregado en tu carrito.", app.Alert());
+                app.On(() => { PopupNavigation.Instance.PopAsync(); });
+
+                lock (app.Store.Sync)
+                {
+                    app.Store.Carritos.RemoveAll(c => c.id_usuario == 1);
+                    Assert.Null(app.Store.AgregarAlCarrito(1, 101, 1, "", new System.Collections.Generic.List<long>(), DateTime.Now));
+                }
+                app.On(() => home.OpenBannerCommamd.Execute(banner));
+                Assert.Equal("Descuento aplicado correctamente", app.Alert());
+            }
+            finally
+            {
+                lock (app.Store.Sync)
+                {
+                    app.Store.Banners.RemoveAll(b => b.ID == 92);
+                    app.Store.Carritos.RemoveAll(c => c.id_usuario == 1);
+                }
+            }
+        }
+
         // A guest's Home is centred on the partner's first business: it lists the businesses that deliver there. Logging out
         // from the menu ends the guest's session on the server.
         [Fact]

@@ -234,7 +234,7 @@ namespace Velnobex.ViewModels
                 descripcion = p.descripcion,
                 foto = p.foto,
                 cantidad = p.cantidad,
-                costo = p.costo_final,
+                costo = p.precio + p.costo_complementos,
                 HasComplementos = !string.IsNullOrEmpty(p.ComplementosString),
                 DetalleComplementos = string.IsNullOrEmpty(p.ComplementosString) ? null : new List<ComplementoDetalle>
                 {

@@ -530,7 +530,7 @@ namespace Velnobex.Views.Favors
                     return false;
                 }
 
-                TypePago = _ViewModel.TypePagoEfectivo;
+                if (TypePago.Equals(-1)) TypePago = _ViewModel.TypePagoEfectivo;
                 return true;
             }
             catch (Exception ex)

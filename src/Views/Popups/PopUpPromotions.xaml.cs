@@ -205,7 +205,7 @@ namespace Velnobex.Views.Popups
                         Combo comboValidado = JsonConvert.DeserializeObject<Combo>(JsonConvert.SerializeObject(res.Result));
                         if (comboValidado.Productos.Count > 0)
                         {
-                            AddCombo(comboValidado);
+                            AddItemPromotion(comboValidado);
                         }
                         else
                         {

@@ -1,4 +1,4 @@
-// Stand-in for the Conekta Xamarin SDK (not the real package): Card and Token.Create, which validates the card and answers a Conekta-shaped token or error (no service is called).
+// Stand-in for the Conekta Xamarin SDK (not the real package): Card and Token.Create, which validates the card and answers a Conekta-shaped token or error (no service is called); each token id is new and carries the card's bin, last four digits and expiry.
 using System;
 using System.Globalization;
 using System.Linq;
@@ -86,8 +86,9 @@ namespace ConektaSDK
                     "The card has expired.", "La tarjeta ha expirado."));
 
             using var sha = SHA256.Create();
-            var hash = sha.ComputeHash(Encoding.UTF8.GetBytes($"{number}|{month:00}|{year}|{card.Name.Trim()}|{Conekta.PublicKey}"));
-            var id = "tok_" + string.Concat(hash.Take(8).Select(b => b.ToString("x2"))) + number.Substring(number.Length - 4);
+            var hash = sha.ComputeHash(Encoding.UTF8.GetBytes($"{number}|{month:00}|{year}|{card.Name.Trim()}|{Conekta.PublicKey}|{Guid.NewGuid()}"));
+            // what a payment source shows of the card travels in the token: bin, last four digits, expiry
+            var id = "tok_" + string.Concat(hash.Take(8).Select(b => b.ToString("x2"))) + number.Substring(0, 6) + number.Substring(number.Length - 4) + $"{month:00}{year}";
             return Task.FromResult(new JObject
             {
                 ["id"] = id,

@@ -109,7 +109,10 @@ namespace Velnobex.Backend.Routes
             {
                 var n = Guid.TryParse(id, out var g) ? store.Negocio(g) : null;
                 if (n == null) return Json.HttpError(404, "No existe la sucursal indicada.");
-                lock (store.Sync) return Json.Bare(Info(n));
+                JObject info;
+                lock (store.Sync) info = JObject.FromObject(Info(n));
+                store.AgregarPagoYEntrega(info, n);
+                return Json.Bare(info);
             }
             app.MapGet("/api/Informacion/Cliente/InformacionSucursal/{idSocio}/{id}", (string idSocio, string id, Store store) => InfoSucursal(id, store));
             app.MapGet("/api/Informacion/Cliente/InformacionSucursal/{id}", (string id, Store store) => InfoSucursal(id, store));

@@ -1,5 +1,5 @@
 // Stand-in for the Velnobex backend (not the real server): a business's products (complements, stock) and the customer's
-// carts as the business page adds to them; the caller is the session named by the `token` header.
+// carts (product and combo lines) as the business page and the promotions add to them; the caller is the session named by the `token` header.
 using Newtonsoft.Json.Linq;
 
 namespace Velnobex.Backend.Routes
@@ -9,13 +9,14 @@ namespace Velnobex.Backend.Routes
         static DateTime Ahora() => DateTime.Now;
 
         // Carrito as the client reads it: its lines with the product's name, price and quantity.
-        static object Carrito(CarritoCliente c, Store store) => new
+        internal static object Carrito(CarritoCliente c, Store store) => new
         {
             c.ID, c.id_usuario, c.id_sucursal, c.fechaCreacion, c.fechaEdicion, nuevo = false,
             carritoDetalle = c.Lineas.Select(l =>
             {
+                if (l.id_combo != null) return LineaCombo(c, l, store);
                 var (p, _) = store.Producto(l.id_producto);
-                return new
+                return (object)new
                 {
                     l.ID, id_carrito = c.ID, l.id_producto, nuevo = false,
                     producto = new
@@ -28,6 +29,23 @@ namespace Velnobex.Backend.Routes
                 };
             }).ToList(),
         };
+
+        // A combo line as the client reads it: no producto, the combo in comboCarrito (stock: the business's stock of the combo).
+        static object LineaCombo(CarritoCliente c, CarritoLinea l, Store store)
+        {
+            var combo = store.Combo(l.id_combo.Value);
+            var json = store.ComboJson(combo);
+            return new
+            {
+                l.ID, id_carrito = c.ID, id_producto = (long?)null, l.id_combo, nuevo = false,
+                comboCarrito = new
+                {
+                    ID = combo.ID, id_detalle = l.ID, combo.nombre, combo.descripcion, combo.foto, precioCombo = combo.precioCombo, precioRegular = json["precioRegular"],
+                    stock = json["stock"], vigenciaInicio = c.fechaCreacion, vigenciaFin = (DateTime?)null, combo.exclusivo, l.cantidad, Comentario = l.comentario, nuevo = false,
+                    productosCombo = json["Productos"],
+                },
+            };
+        }
 
         public static void Map(WebApplication app)
         {
@@ -73,6 +91,13 @@ namespace Velnobex.Backend.Routes
                 var (body, ok, error) = await Json.ReadBody<JObject>(ctx.Request);
                 if (!ok || body == null) return Json.HttpError(400, error ?? "Falta el producto.");
                 if (sesion.id_usuario == null) return Json.Env(new List<object>(), 401, "Inicia sesión para agregar productos a tu carrito.");
+                var idCombo = (long?)body["id_combo"];
+                if (idCombo != null)
+                {
+                    var combo = body["comboCarrito"] as JObject;
+                    var porque = store.AgregarComboAlCarrito(sesion.id_usuario.Value, idCombo.Value, (int?)combo?["cantidad"] ?? 0, (string)combo?["Comentario"], Ahora());
+                    return porque == null ? Json.Env(new List<object>()) : Json.Env(new List<object>(), 409, porque);
+                }
                 var idProducto = (long?)body["id_producto"];
                 if (idProducto == null) return Json.Env(new List<object>(), 400, "Falta el producto.");
                 var producto = body["producto"] as JObject;
@@ -80,6 +105,16 @@ namespace Velnobex.Backend.Routes
                 var motivo = store.AgregarAlCarrito(sesion.id_usuario.Value, idProducto.Value, (int?)producto?["cantidad"] ?? 0, (string)producto?["comentario"] ?? "", complementos, Ahora());
                 return motivo == null ? Json.Env(new List<object>()) : Json.Env(new List<object>(), 409, motivo);
             });
+            // Transaction<Transaction<bool>>: sets how many of a combo line of the caller's carts.
+            app.MapPut("/api/Core/Cliente/UpdateCantidadComboCarrito/{idDetalle}/{cantidad}", (HttpContext ctx, long idDetalle, int cantidad, Store store) =>
+            {
+                var sesion = Auth.SesionOf(ctx, store);
+                if (sesion == null) return Auth.NoSession();
+                if (sesion.id_usuario == null) return Json.Env(false, 401, "Inicia sesión para cambiar tu carrito.");
+                var porque = store.CambiarCantidadCombo(sesion.id_usuario.Value, idDetalle, cantidad);
+                return porque == null ? Json.Env(true) : Json.Env(false, 409, porque);
+            });
+
             // Transaction<Transaction<bool>>: marks a product as the caller's favourite (once).
             app.MapPost("/api/Core/ProductosFavoritos/Cliente", async (HttpContext ctx, Store store) =>
             {

@@ -1,5 +1,6 @@
 using System;
 using Rg.Plugins.Popup.Services;
+using Velnobex.Clases;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
@@ -20,15 +21,15 @@ namespace Velnobex.Views.Favors
         {
             if (OpenPage) return;
             OpenPage = true;
-            await Navigation.PopAsync();
+            Methods.GotoHome();
             await PopupNavigation.Instance.PushAsync(new MyFavors(), true);
         }
 
-        async void Home_Tapped(object sender, EventArgs e)
+        void Home_Tapped(object sender, EventArgs e)
         {
             if (OpenPage) return;
             OpenPage = true;
-            await Navigation.PopAsync();
+            Methods.GotoHome();
         }
     }
 }

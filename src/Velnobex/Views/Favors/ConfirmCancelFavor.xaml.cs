@@ -17,9 +17,10 @@ namespace Velnobex.Views.Favors
             lblMessage.Text = mensaje;
         }
 
-        // Confirma la cancelación; quien abrió el popup regresa al inicio
-        void btnConfirm_Clicked(object sender, EventArgs e)
+        // Confirma la cancelación y se cierra; quien abrió el popup regresa al inicio
+        async void btnConfirm_Clicked(object sender, EventArgs e)
         {
+            await PopupNavigation.Instance.RemovePageAsync(this, true);
             ConfirmTappedEvent?.Invoke();
         }
 

@@ -49,7 +49,9 @@ namespace Velnobex.Views.Popups
         public MyFavoritesPage(int id_usuario)
         {
             InitializeComponent();
-            BindingContext = vm = new MyFavoritesVM(id_usuario);
+            BindingContext = vm = new MyFavoritesVM(id_cliente = id_usuario);
+            AddProductCommand = new Command(AddProducto);
+            cvFavoritos.ItemTemplate = LoadDataTemplate();
             vm.GetFavoirteProducts(id_usuario);
             Listener_UpdateTotalsEvent();
         }

@@ -299,7 +299,10 @@ namespace Velnobex.Views.Redesign
                         validateType = true;
                         return;
                     }
-                    if (Application.Current.MainPage.Navigation.NavigationStack.ToList().Find(x => x.GetType() == typeof(DirectionsShipping)) == null)
+                    var servicios = Velnobex.DAO.ConfiguracionesAppDAO.Instance.Collection.FindOne(x => x.ID == Clases.AppEnvironment.IdSocio)?.listaServicios;
+                    if (servicios?.Exists(x => x.idTipoServicio == 3 && x.activo) == true && servicios.Exists(x => x.idTipoServicio == 4 && x.activo))
+                        await Navigation.PushAsync(new FavorsMain());
+                    else if (Application.Current.MainPage.Navigation.NavigationStack.ToList().Find(x => x.GetType() == typeof(DirectionsShipping)) == null)
                     {
                         await PopupNavigation.Instance.PushAsync(new DirectionsShipping(), true);
                         validateType = true;

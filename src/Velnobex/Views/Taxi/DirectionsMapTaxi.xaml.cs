@@ -24,7 +24,7 @@ namespace Velnobex.Views.Taxi
     {
         ViewModels.GoogleApiViewModel googleApiViewModel;
 
-        public static readonly BindableProperty CalculateCommandProperty = BindableProperty.Create(nameof(CalculateCommand), typeof(ICommand), typeof(MainPage));
+        public static readonly BindableProperty CalculateCommandProperty = BindableProperty.Create(nameof(CalculateCommand), typeof(ICommand), typeof(MainPage), null, BindingMode.TwoWay);
         public ICommand CalculateCommand
         {
             get => (ICommand)GetValue(CalculateCommandProperty);

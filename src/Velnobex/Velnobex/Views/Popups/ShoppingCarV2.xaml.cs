@@ -114,7 +114,7 @@ namespace Velnobex.Views.Popups
         public bool sucursalTapp;
         public bool swipeiOS;
 
-        public int countStack = 2;
+        public int countStack = 1;
 
         private List<AreasCobertura> AreasCobertura = new List<AreasCobertura>();
         private List<ZonaUrbana> ZonasUrbanas = new List<ZonaUrbana>();

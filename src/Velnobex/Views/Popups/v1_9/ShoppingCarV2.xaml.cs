@@ -43,7 +43,7 @@ namespace Velnobex.Views.Popups
                         return;
                     }
 
-                    var sucursalVehiculo = Sucursals.Find(x => x.idVehiculoSelected == vehiculoSelected.idVehiculo);
+                    var sucursalVehiculo = Sucursals.Find(x => x.IdSucursal == vehiculoSelected.IdSucursal);
                     if (sucursalVehiculo != null)
                     {
                         foreach (var vehiculos in sucursalVehiculo.VehiculosDeEntrega.Where(x => x.EnvioIsValid).ToList())

@@ -38,7 +38,7 @@ namespace Velnobex.Views.Popups
 
                         if (res.IsProduct)
                         {
-                            if (res.producto.cantidad > res.producto.stock)
+                            if (res.producto.cantidad >= res.producto.stock)
                             {
                                 if (!res.producto.venderSinStock)
                                 {
