@@ -167,7 +167,7 @@ namespace Velnobex.Tests
             }
         }
 
-        // Job 33: the heart in PopUpAddProduct marks the product as the user's favourite on the server.
+        // Job 33: the heart in PopUpAddProduct marks the product as the user's favourite on the server; tapped again, unmarks it.
         [Fact]
         public void Heart_marks_the_product_as_favourite()
         {
@@ -185,8 +185,13 @@ namespace Velnobex.Tests
             {
                 var favorito = Assert.Single(app.Store.ProductosFavoritos, f => f.id_cliente == usuario);
                 Assert.Equal((101L, TacosElGuero), (favorito.id_producto, favorito.id_sucursal));
-                app.Store.ProductosFavoritos.RemoveAll(f => f.id_cliente == usuario);
             }
+
+            app.Tap(corazon);
+
+            Assert.Equal((string)Application.Current.Resources["MB_HEART_EMPTY"], corazon.Text);
+            lock (app.Store.Sync)
+                Assert.DoesNotContain(app.Store.ProductosFavoritos, f => f.id_cliente == usuario);
         }
 
         // Job 28: the search icon opens the business's product search; typing filters its products by name.

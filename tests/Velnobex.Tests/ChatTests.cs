@@ -18,6 +18,11 @@ using Xamarin.Essentials.StandIn;
 using Xamarin.Forms;
 using Xamarin.Forms.StandIn;
 using Xunit;
+using ServicioArticulo = Velnobex.Backend.Models.ServicioArticulo;
+using ServicioCliente = Velnobex.Backend.Models.ServicioCliente;
+using ServicioDireccion = Velnobex.Backend.Models.ServicioDireccion;
+using Taxista = Velnobex.Backend.Models.Taxista;
+using ViajeTaxi = Velnobex.Backend.Models.ViajeTaxi;
 
 namespace Velnobex.Tests
 {
@@ -231,21 +236,37 @@ namespace Velnobex.Tests
             Assert.IsType<ChatPage>(app.Shown());
         }
 
-        // A service chat (a favor's, made on its first request with the courier) is listed by its service; the customer's answer
-        // goes through the service route (ChatMensajeRegistro) and is kept.
+        // A favor of the customer, moved by the courier through the given statuses.
+        ServicioCliente Favor(int idCliente, params int[] estatus)
+        {
+            var s = app.Store.AgregarServicio(new ServicioCliente
+            {
+                id_cliente = idCliente, id_zona_urbana = 1, id_tipo_servicio = Store.TipoFavor, comentario = "",
+                Articulos = { new ServicioArticulo { nombre = "Pan de caja", cantidad = 1 } },
+                DireccionOrigen = new ServicioDireccion { calle = "Av. Álvaro Obregón", numeroExterior = "120", latitud = 19.4194m, longitud = -99.1617m },
+                DireccionDestino = new ServicioDireccion { calle = "Av. Juárez", numeroExterior = "1", latitud = 19.4352m, longitud = -99.1412m },
+            });
+            foreach (var e in estatus) Assert.Null(app.Store.CambiarEstatus(s, e));
+            return s;
+        }
+
+        // A service chat (a favor's, made on its first request with the courier who took it) is listed by its service; the customer's
+        // answer goes through the service route (ChatMensajeRegistro) and is kept.
         [Fact]
         public void Service_chat_is_listed_by_its_service_and_answered()
         {
             ChatServidor chat;
             lock (app.Store.Sync)
             {
-                chat = app.Store.ChatDeServicio(1, 3, 90000 + app.Store.Chats.Count);
-                app.Store.AgregarMensaje(chat, new ChatMensaje { id_remitente = 900, mensaje = "Ya compré lo que pediste" });
+                var favor = Favor(1, 3);
+                chat = app.Store.ChatDeServicio(1, Store.TipoFavor, favor.id_servicio, out _);
+                Assert.Equal((favor.id_servicio, app.Store.RepartidorChat), (chat.id_servicio, Assert.Single(chat.integrantes)));
+                app.Store.AgregarMensaje(chat, new ChatMensaje { id_remitente = app.Store.RepartidorChat.ID, mensaje = "Ya compré lo que pediste" });
             }
             var lista = Mensajes(Entrar());
             UiLoop.WaitUntil(() => ((ChatListV2ViewModel)lista.BindingContext).Chats.Any(c => c.id_chat == chat.ID), TimeSpan.FromSeconds(10));
             var celda = app.On(() => ((ChatListV2ViewModel)lista.BindingContext).Chats.Single(c => c.id_chat == chat.ID));
-            Assert.Equal(($"Favor {chat.id_servicio}", $"{app.Url}/images/repartidores/900.png"), (celda.TituloChat, celda.FotoChat));
+            Assert.Equal(($"Favor {chat.id_servicio}", $"{app.Url}/{app.Store.RepartidorChat.foto}"), (celda.TituloChat, celda.FotoChat));
 
             var page = Abrir(lista, chat);
             app.On(() => { AppFixture.Part<Editor>(page, "chatTextInput").Text = "Gracias"; });
@@ -268,7 +289,8 @@ namespace Velnobex.Tests
         }
 
         // The server's rules: messages after ultimoId in order; unread count and seen marks (only of the customer's own chats);
-        // empty, closed and foreign chats refused; a service chat is made once, on its first request.
+        // empty, closed and foreign chats refused; service and order chats only for the customer's own service (with the courier/driver
+        // who took it) or order (with its business), made once, on their first request.
         [Fact]
         public void Server_keeps_order_seen_marks_and_refuses_bad_messages()
         {
@@ -314,13 +336,58 @@ namespace Velnobex.Tests
             Assert.Equal("No puedes responder a esta conversación, ya no se encuentra disponible", (string)enCerrado["log"]);
             lock (app.Store.Sync) Assert.Equal((3, 1, 1), (chat.mensajes.Count, cerrado.mensajes.Count, ajeno.mensajes.Count));
 
-            var servicio = 70000 + chat.ID;
-            var favor = Pide(HttpMethod.Get, $"/api/Informacion/Cliente/Favor/Chat/{servicio}")["result"];
-            Assert.Equal((int)favor["ID"], (int)Pide(HttpMethod.Get, $"/api/Informacion/Cliente/Favor/Chat/{servicio}")["result"]["ID"]);
-            Assert.Equal((3, "Repartidor", true), ((int)favor["id_tipo_servicio"], (string)favor["Integrantes"][0]["tipoUsuario"], (bool)favor["activo"]));
-            var taxi = Pide(HttpMethod.Get, $"/api/Informacion/Cliente/TaxiServicio/Chat/{servicio}")["result"];
-            Assert.NotEqual((int)favor["ID"], (int)taxi["ID"]);
-            Assert.Equal(4, (int)taxi["id_tipo_servicio"]);
+            // Service chats: only for the customer's own service that a courier/driver took, with that courier/driver; made once.
+            ServicioCliente tomado, sinRepartidor, otro;
+            ViajeTaxi viaje, sinTaxista;
+            Taxista taxista;
+            lock (app.Store.Sync)
+            {
+                tomado = Favor(1, 3);
+                sinRepartidor = Favor(1);
+                otro = Favor(2, 3);
+                taxista = app.Store.Taxistas.Last();
+                viaje = app.Store.AgregarViaje(new ViajeTaxi { id_cliente = 1, id_estatus = Store.TaxiTerminado, id_taxista = taxista.id });
+                sinTaxista = app.Store.AgregarViaje(new ViajeTaxi { id_cliente = 1, id_estatus = Store.TaxiCancelado });
+            }
+            var favor = Pide(HttpMethod.Get, $"/api/Informacion/Cliente/Favor/Chat/{tomado.id_servicio}")["result"];
+            Assert.Equal((int)favor["ID"], (int)Pide(HttpMethod.Get, $"/api/Informacion/Cliente/Favor/Chat/{tomado.id_servicio}")["result"]["ID"]);
+            Assert.Equal((3, app.Store.RepartidorChat.ID, "Repartidor", true), ((int)favor["id_tipo_servicio"], (int)favor["Integrantes"][0]["ID"], (string)favor["Integrantes"][0]["tipoUsuario"], (bool)favor["activo"]));
+            var taxi = Pide(HttpMethod.Get, $"/api/Informacion/Cliente/TaxiServicio/Chat/{viaje.id}")["result"];
+            Assert.Equal((4, taxista.id, "Repartidor"), ((int)taxi["id_tipo_servicio"], (int)taxi["Integrantes"].Single()["ID"], (string)taxi["Integrantes"][0]["tipoUsuario"]));
+            lock (app.Store.Sync) Assert.Equal($"{taxista.nombre} {taxista.apellidos}", app.Store.Chats.Single(c => c.ID == (int)taxi["ID"]).integrantes.Single().nombre);
+            foreach (var (ruta, error) in new[]
+            {
+                ($"Favor/Chat/{otro.id_servicio}", "No existe el servicio indicado."), ($"Envio/Chat/{tomado.id_servicio}", "No existe el servicio indicado."),
+                ("Favor/Chat/999999", "No existe el servicio indicado."), ($"Favor/Chat/{sinRepartidor.id_servicio}", "El servicio aún no tiene repartidor asignado."),
+                ($"TaxiServicio/Chat/{sinTaxista.id}", "El viaje aún no tiene taxista asignado."), ($"TaxiServicio/Chat/{tomado.id_servicio}", "No existe el servicio indicado."),
+            })
+            {
+                var r = Pide(HttpMethod.Get, "/api/Informacion/Cliente/" + ruta);
+                Assert.Equal((404, error), ((int)r["statusCode"], (string)r["log"]));
+            }
+            lock (app.Store.Sync) Assert.DoesNotContain(app.Store.Chats, c => c.id_servicio == otro.id_servicio && c.id_tipo_servicio == 3 || c.id_servicio == sinRepartidor.id_servicio && c.id_tipo_servicio == 3);
+
+            // Order chats: only for the customer's own order, with its business.
+            long idPedido;
+            lock (app.Store.Sync)
+                idPedido = app.Store.AgregarPedido(1, Newtonsoft.Json.Linq.JObject.FromObject(new { id_sucursal = TacosElGuero, Productos = new[] { new { id_producto = 101, cantidad = 1 } } }));
+            try
+            {
+                var pedido = Pide(HttpMethod.Get, $"/api/Informacion/Cliente/Chat/PedidoChats/{idPedido}/{TacosElGuero}").Single();
+                lock (app.Store.Sync)
+                {
+                    var guardado = app.Store.Chats.Single(c => c.ID == (int)pedido["ID"]);
+                    Assert.Equal((1, (int?)idPedido, (Guid?)TacosElGuero, "Tacos El Güero", "Administrador Negocio"),
+                        (guardado.id_cliente, guardado.id_pedido, guardado.id_sucursal, guardado.nombreNegocio, guardado.integrantes.Single().tipoUsuario));
+                }
+                foreach (var ruta in new[] { $"{idPedido}/{Guid.Parse("a0000000-0000-4000-8000-000000000002")}", $"{idPedido + 100000}/{TacosElGuero}" })
+                {
+                    var req = new HttpRequestMessage(HttpMethod.Get, $"{app.Url}/api/Informacion/Cliente/Chat/PedidoChats/{ruta}");
+                    req.Headers.Add("token", token);
+                    Assert.True(404 == (int)http.SendAsync(req).Result.StatusCode, ruta);
+                }
+            }
+            finally { lock (app.Store.Sync) app.Store.Pedidos.RemoveAll(p => p.ID == idPedido); }
         }
     }
 }

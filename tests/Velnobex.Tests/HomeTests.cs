@@ -4,6 +4,7 @@ using Rg.Plugins.Popup.Services;
 using Velnobex.Backend;
 using Velnobex.Backend.Models;
 using Velnobex.Clases;
+using Velnobex.DAO;
 using Velnobex.Views;
 using Velnobex.Views.Popups;
 using Velnobex.Views.Redesign;
@@ -313,6 +314,56 @@ namespace Velnobex.Tests
                     app.Store.Banners.RemoveAll(b => b.ID == 92);
                     app.Store.Carritos.RemoveAll(c => c.id_usuario == 1);
                 }
+            }
+        }
+
+        // Job 19 (combo and discount banners): a banner's short code, redeemed on the server, adds its combo or discount to the
+        // phone's lists; the same banner again adds one more, a discount up to its stock.
+        [Fact]
+        public void Combo_and_discount_banners_add_to_the_phones_lists()
+        {
+            var socio = app.Store.Socios.Single().id_socio;
+            var desc20 = app.Store.Descuentos.Single(d => d.codigo_corto == "DESC20");
+            var stock = desc20.stock;
+            lock (app.Store.Sync)
+            {
+                app.Store.Banners.Add(new Banner { ID = 93, id_socio = socio, id_tipo_publicidad = 4, id_sucursal = TacosElGuero, codigoCortoCombo = "COMBO1" });
+                app.Store.Banners.Add(new Banner { ID = 94, id_socio = socio, id_tipo_publicidad = 4, id_sucursal = TacosElGuero, codigoCortoCombo = "DESC20" });
+                app.Store.Carritos.RemoveAll(c => c.id_usuario == 1);
+                desc20.stock = 2;
+            }
+            CombosShoppingCarDAO.Instance.Collection.DeleteAll();
+            DescuentoShoppingCarDAO.Instance.Collection.DeleteAll();
+            try
+            {
+                var home = HomeOf(Correo);
+                string Abrir(long id)
+                {
+                    app.On(() => home.OpenBannerCommamd.Execute(home.vm.Publicidad.Single(p => p.ID == id)));
+                    var texto = app.Alert();
+                    app.On(() => { PopupNavigation.Instance.PopAsync(); });
+                    return texto;
+                }
+
+                Assert.Equal(new[] { "Combo agregado correctamente", "Combo agregado correctamente" }, new[] { Abrir(93), Abrir(93) });
+                var combo = CombosShoppingCarDAO.Instance.Collection.FindAll().Single();
+                Assert.Equal((1, "Combo Pastor", 2), (combo.ID, combo.nombre, combo.Cantidad));
+
+                Assert.Equal("Descuento agregado correctamente", Abrir(94));
+                Assert.Equal("Descuento agregado correctamente", Abrir(94));
+                Assert.Equal("Por el momento ya no hay más existencias de este producto en la tienda.", Abrir(94));
+                var descuento = DescuentoShoppingCarDAO.Instance.Collection.FindAll().Single();
+                Assert.Equal((1, "Gringa al 20%", 2), (descuento.ID, descuento.nombre, descuento.Cantidad));
+            }
+            finally
+            {
+                lock (app.Store.Sync)
+                {
+                    app.Store.Banners.RemoveAll(b => b.ID == 93 || b.ID == 94);
+                    desc20.stock = stock;
+                }
+                CombosShoppingCarDAO.Instance.Collection.DeleteAll();
+                DescuentoShoppingCarDAO.Instance.Collection.DeleteAll();
             }
         }
 

@@ -73,11 +73,11 @@ namespace Velnobex.Tests
             return page;
         }
 
-        // The countdown popup: the user sends the request without waiting.
+        // The countdown popup (3 s): the user sends the request without waiting, unless it already went.
         void Cuenta_Regresiva()
         {
-            var timer = app.Shows<PopUpTimerPedido>();
-            app.On(() => AppFixture.Part<Button>(timer, "btnAccept").SendClicked());
+            UiLoop.WaitUntil(() => app.Shown() is PopUpTimerPedido || app.Shown() is SearchDriver, Espera);
+            app.On(() => { if (PopupNavigation.Instance.PopupStack.LastOrDefault() is PopUpTimerPedido timer) AppFixture.Part<Button>(timer, "btnAccept").SendClicked(); });
         }
 
         // An amount as the app shows it (its culture).
@@ -458,12 +458,10 @@ namespace Velnobex.Tests
             var linea = app.Shows<TimeLineTaxi>();
             var vm = (Velnobex.ViewModels.Taxi.TimeLineTaxiViewModel)linea.BindingContext;
             string[] Marcados() => app.On(() => vm.Estatus.Where(e => e.Hora != "").Select(e => e.nombreEstatus).ToArray());
-            Assert.True(UiLoop.WaitUntil(() => Marcados().Length == 2, Espera));
-            Assert.Equal(new[] { "Buscando taxista", "Taxista asignado" }, Marcados());
+            Assert.True(UiLoop.WaitUntil(() => Marcados().SequenceEqual(new[] { "Buscando taxista", "Taxista asignado" }), Espera));
             Taxista($"{viaje.id}/estatus/3");
             Taxista($"{viaje.id}/estatus/4");
-            Assert.True(UiLoop.WaitUntil(() => Marcados().Length == 4, Espera));
-            Assert.Equal("El taxista llegó a tu dirección", Marcados().Last());
+            Assert.True(UiLoop.WaitUntil(() => Marcados() is var m && m.Length == 4 && m[3] == "El taxista llegó a tu dirección", Espera));
 
             Toca(linea, "OpenChat_Tapped");
             var chat = app.Shows<Velnobex.Views.Chat.Chat>();
@@ -491,8 +489,9 @@ namespace Velnobex.Tests
             lock (app.Store.Sync) Assert.Equal((Backend.Store.TaxiCancelado, "Incumplimiento de tiempo"), (viaje.id_estatus, viaje.comentarioRechazo));
             Assert.Equal(System.Net.HttpStatusCode.Conflict, http.PostAsync($"{app.Url}/stub/taxi/{viaje.id}/estatus/3", null).Result.StatusCode);
         }
-        // Job 67: "Programar" → ProgramTaxi: no date, no day, no hour are refused; tomorrow 10:00, Casa → Oficina → map → summary → cash →
-        // countdown → "Servicio programado exitosamente." over Home; the server keeps the trip as scheduled for that time.
+        // Job 67: "Programar" → ProgramTaxi: no date, no day, no hour are refused; tomorrow 10:00, Casa → Oficina → map with the route → summary
+        // (2 km, 5 min, $45) → cash → countdown → "Servicio programado exitosamente." over Home; the server keeps the trip as scheduled for that
+        // time with the route's metres and seconds and its price.
         [Fact]
         public void Job67_scheduling_a_taxi()
         {
@@ -521,10 +520,13 @@ namespace Velnobex.Tests
             Toca(app.Shows<ProgramTaxi>(), "btnContinuar_Clicked");
 
             var mapa = app.Shows<ProgramDirectionsMapTaxi>();
+            Assert.True(UiLoop.WaitUntil(() => AppFixture.Part<Xamarin.Forms.GoogleMaps.Map>(mapa, "map").Polylines.Count == 1, Espera));
             app.On(() => AppFixture.Part<Button>(mapa, "btnContinuar").SendClicked());
             var resumen = app.Shows<ProgramResumeTaxi>();
             UiLoop.WaitUntil(() => !string.IsNullOrEmpty(Texto(resumen, "totalPagar")), Espera);
             Assert.Equal(("Av. Álvaro Obregón 10 Centro", "Av. Juárez 10 Centro"), (Texto(resumen, "lblOrigen"), Texto(resumen, "lblDestino")));
+            Assert.Equal(("2 kilometros", "5 minutos"), (Texto(resumen, "lblDistancia"), Texto(resumen, "lblTiempo")));
+            Assert.Equal((C(35m), C(10m), C(45m)), (Texto(resumen, "lblCostoBase"), Texto(resumen, "lblCostoAdicional"), Texto(resumen, "totalPagar")));
             Toca(resumen, "Efectivo_Tapped");
             Toca(resumen, "btnContinuar_Clicked");
             Cuenta_Regresiva();
@@ -534,6 +536,9 @@ namespace Velnobex.Tests
             {
                 var viaje = app.Store.Viajes.Single(v => v.id_cliente == cuenta.id_usuario);
                 Assert.Equal((Backend.Store.TaxiProgramado, DateTime.Today.AddDays(1).AddHours(10).ToUniversalTime(), "Av. Juárez"), (viaje.id_estatus, viaje.fechaProgramada, viaje.Destino.calle));
+                Assert.Equal((45m, 45m), (viaje.Pago.costoTotal, viaje.Pago.costoEstimadoTotal));
+                Assert.InRange(viaje.kmDestinoCliente, 2700, 2900);
+                Assert.InRange(viaje.tiempoAproximado, 300, 360);
             }
         }
     }

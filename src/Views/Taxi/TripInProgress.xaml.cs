@@ -23,7 +23,7 @@ namespace Velnobex.Views.Taxi
 	{
 		#region Propiedades
 
-		public static readonly BindableProperty CalculateCommandProperty = BindableProperty.Create("CalculateCommand", typeof(ICommand), typeof(MainPage), null, BindingMode.OneWay, null, null, null, null, null);
+		public static readonly BindableProperty CalculateCommandProperty = BindableProperty.Create("CalculateCommand", typeof(ICommand), typeof(MainPage), null, BindingMode.TwoWay, null, null, null, null, null);
 		public ICommand CalculateCommand
 		{
 			get { return (ICommand)GetValue(CalculateCommandProperty); }

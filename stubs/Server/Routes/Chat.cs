@@ -110,7 +110,7 @@ namespace Velnobex.Backend.Routes
                 }
             });
 
-            // Transaction<List<ChatInfo>> (single-wrapped): the chats of an order with its business (made on the first request).
+            // Transaction<List<ChatInfo>> (single-wrapped): the chat of the customer's order with its business (made on the first request).
             app.MapGet("/api/Informacion/Cliente/Chat/PedidoChats/{idPedido}/{idSucursal}", (HttpContext ctx, int idPedido, Guid idSucursal, Store store) =>
             {
                 var cuenta = Cliente(ctx, store);
@@ -118,19 +118,23 @@ namespace Velnobex.Backend.Routes
                 lock (store.Sync)
                 {
                     var chat = store.ChatDePedido(cuenta.id_usuario, idPedido, idSucursal);
-                    if (chat == null) return Json.HttpError(404, "El negocio no existe.");
+                    if (chat == null) return Json.HttpError(404, "El pedido no existe.");
                     return Json.Bare(new[] { Info(store, chat) });
                 }
             });
 
-            // Transaction<Transaction<ChatInfo>>: the chat of an envío (2), favor (3) or taxi trip (4), made on its first request.
+            // Transaction<Transaction<ChatInfo>>: the chat of the customer's envío (2), favor (3) or taxi trip (4) with its courier/driver, made on
+            // its first request; 404 for an unknown or foreign service or one nobody took yet.
             foreach (var (ruta, tipo) in new[] { ("Envio", 2), ("Favor", 3), ("TaxiServicio", 4) })
                 app.MapGet($"/api/Informacion/Cliente/{ruta}/Chat/{{idServicio}}", (HttpContext ctx, long idServicio, Store store) =>
                 {
                     var cuenta = Cliente(ctx, store);
                     if (cuenta == null) return Auth.NoSession();
                     lock (store.Sync)
-                        return Json.Env(Info(store, store.ChatDeServicio(cuenta.id_usuario, tipo, idServicio)));
+                    {
+                        var chat = store.ChatDeServicio(cuenta.id_usuario, tipo, idServicio, out var error);
+                        return chat == null ? Json.Env(null, 404, error) : Json.Env(Info(store, chat));
+                    }
                 });
 
             // Transaction<Transaction<bool>>: a message to an order or administrator chat (also photos of any chat).

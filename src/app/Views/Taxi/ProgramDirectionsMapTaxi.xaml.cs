@@ -40,18 +40,6 @@ namespace Velnobex.Views.Taxi
             };
         }
 
-        public static readonly BindableProperty CalculateCommandProperty = BindableProperty.Create(
-            propertyName: "CalculateCommand",
-            returnType: typeof(System.Windows.Input.ICommand),
-            declaringType: typeof(ProgramDirectionsMapTaxi),
-            defaultValue: default(System.Windows.Input.ICommand));
-
-        public static readonly BindableProperty UpdateCommandProperty = BindableProperty.Create(
-            propertyName: "UpdateCommand",
-            returnType: typeof(System.Windows.Input.ICommand),
-            declaringType: typeof(ProgramDirectionsMapTaxi),
-            defaultValue: default(System.Windows.Input.ICommand));
-
         private ProgramDirectionsMapTaxi direction;
         private StackLayout NoInternet;
         private Button TryConnection;
