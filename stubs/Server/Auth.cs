@@ -20,6 +20,13 @@ namespace Velnobex.Backend
             return t == null ? null : store.SesionActiva(t.Value);
         }
 
+        // The customer's account of that session, or null (none, or a guest's).
+        public static Cuenta CuentaOf(HttpContext ctx, Store store)
+        {
+            var s = SesionOf(ctx, store);
+            return s?.id_usuario == null ? null : store.CuentaPorId(s.id_usuario.Value);
+        }
+
         public static IResult NoSession() => Json.HttpError(401, "Tu sesión no es válida o ya terminó, inicia sesión de nuevo.");
     }
 }

@@ -12,8 +12,8 @@ namespace Velnobex.Backend
 
         public List<TarifaTaxi> TarifasTaxi { get; } = new();
         public List<Taxista> Taxistas { get; } = new();
-        public List<EstatusTaxiInfo> EstatusTaxi { get; } = new();
-        public List<TipoCalificacionTaxi> CalificacionesTaxi { get; } = new();
+        public List<EstatusFavor> EstatusTaxi { get; } = new();
+        public List<TipoCalificacionFavor> CalificacionesTaxi { get; } = new();
         public List<ViajeTaxi> Viajes { get; } = new();
 
         long nextViaje = 5001;     // trip ids apart from the favors' service ids
@@ -80,7 +80,7 @@ namespace Velnobex.Backend
             lock (Sync)
             {
                 var t = Taxistas.FirstOrDefault(x => x.id == v.id_taxista);
-                object Dir(DireccionTaxi d, int tipo) => new
+                object Dir(DireccionServicioRegistro d, int tipo) => new
                 {
                     id = tipo, d.pais, d.calle, d.colonia, d.numeroInterior, d.numeroExterior, d.ciudad, d.estado, d.codigoPostal, d.CP,
                     d.latitud, d.longitud, d.referencia, id_servicio = v.id, id_tipo_direccion = tipo,
@@ -115,8 +115,8 @@ namespace Velnobex.Backend.Models
     {
         public List<TarifaTaxi> tarifas { get; set; } = new();
         public List<Taxista> taxistas { get; set; } = new();
-        public List<EstatusTaxiInfo> estatus { get; set; } = new();
-        public List<TipoCalificacionTaxi> calificaciones { get; set; } = new();
+        public List<EstatusFavor> estatus { get; set; } = new();
+        public List<TipoCalificacionFavor> calificaciones { get; set; } = new();
     }
 
     public class TarifaTaxi
@@ -158,36 +158,6 @@ namespace Velnobex.Backend.Models
         public VehiculoTaxi vehiculo { get; set; } = new();
     }
 
-    public class EstatusTaxiInfo
-    {
-        public int id_estatus { get; set; }
-        public string descripcion { get; set; }
-    }
-
-    public class TipoCalificacionTaxi
-    {
-        public int ID { get; set; }
-        public string tipo { get; set; }
-    }
-
-    public class DireccionTaxi
-    {
-        public int? id_direccion { get; set; }
-        public string pais { get; set; }
-        public string calle { get; set; }
-        public string colonia { get; set; }
-        public string numeroInterior { get; set; }
-        public string numeroExterior { get; set; }
-        public string ciudad { get; set; }
-        public string estado { get; set; }
-        public int codigoPostal { get; set; }
-        public string CP { get; set; }
-        public decimal latitud { get; set; }
-        public decimal longitud { get; set; }
-        public string referencia { get; set; }
-        public int? idZona { get; set; }
-    }
-
     public class PagoTaxi
     {
         public int id_metodo_pago { get; set; }
@@ -206,8 +176,8 @@ namespace Velnobex.Backend.Models
         public DateTime? fechaProgramada { get; set; }
         public int tiempoAproximado { get; set; }
         public decimal kmDestinoCliente { get; set; }
-        public DireccionTaxi DireccionOrigen { get; set; }
-        public DireccionTaxi DireccionDestino { get; set; }
+        public DireccionServicioRegistro DireccionOrigen { get; set; }
+        public DireccionServicioRegistro DireccionDestino { get; set; }
         public PagoTaxi Pago { get; set; }
     }
 
@@ -250,8 +220,8 @@ namespace Velnobex.Backend.Models
         public bool sinQr { get; set; }                  // the passenger went on without a valid QR
         public int? id_taxista { get; set; }
         public long? reordenDe { get; set; }             // the trip this one repeats
-        public DireccionTaxi Origen { get; set; } = new();
-        public DireccionTaxi Destino { get; set; } = new();
+        public DireccionServicioRegistro Origen { get; set; } = new();
+        public DireccionServicioRegistro Destino { get; set; } = new();
         public PagoTaxi Pago { get; set; } = new();
         public List<EstatusViaje> Historial { get; set; } = new();
         public List<PosicionTaxi> PosicionesTaxista { get; set; } = new();

@@ -367,7 +367,7 @@ namespace Velnobex.Tests
             {
                 var casa = cuenta.direcciones[0];
                 var oficina = cuenta.direcciones[1];
-                DireccionTaxi Dir(Direccion d) => new DireccionTaxi { calle = d.calle, numeroExterior = d.numeroExterior, colonia = d.colonia, ciudad = d.ciudad, estado = d.estado, latitud = d.latitud, longitud = d.longitud, id_direccion = d.ID };
+                DireccionServicioRegistro Dir(Direccion d) => new DireccionServicioRegistro { calle = d.calle, numeroExterior = d.numeroExterior, colonia = d.colonia, ciudad = d.ciudad, estado = d.estado, latitud = d.latitud, longitud = d.longitud, id_direccion = d.ID };
                 var v = app.Store.AgregarViaje(new ViajeTaxi
                 {
                     id_cliente = cuenta.id_usuario, id_socio = cuenta.id_socio, id_estatus = estatus, kmDestinoCliente = 2780, tiempoAproximado = 334, Origen = Dir(casa), Destino = Dir(oficina),

@@ -19,11 +19,6 @@ namespace Velnobex.Backend.Routes
 
         const string Cerrado = "No puedes responder a esta conversación, ya no se encuentra disponible";
 
-        static Velnobex.Backend.Models.Cuenta Cliente(HttpContext ctx, Store store)
-        {
-            var s = Auth.SesionOf(ctx, store);
-            return s == null || s.Invitado || s.id_usuario == null ? null : store.CuentaPorId(s.id_usuario.Value);
-        }
 
         // ChatMensajesInfo as the client reads it.
         static object Mensaje(Store store, ChatServidor chat, ChatMensaje m)
@@ -58,7 +53,7 @@ namespace Velnobex.Backend.Routes
         // The customer sends a message (text, location or uploaded photos) to one of their chats.
         static async Task<IResult> Enviar(HttpContext ctx, Store store)
         {
-            var cuenta = Cliente(ctx, store);
+            var cuenta = Auth.CuentaOf(ctx, store);
             if (cuenta == null) return Auth.NoSession();
             var (body, ok, _) = await Json.ReadBody<MensajeEntrante>(ctx.Request);
             if (!ok || body == null) return Json.Env(false, 400, "La solicitud no es válida.");
@@ -81,7 +76,7 @@ namespace Velnobex.Backend.Routes
             // Transaction<Transaction<List<ChatInfo>>>: the customer's chats, the latest message first.
             app.MapGet("/api/Informacion/Cliente/Chats", (HttpContext ctx, Store store) =>
             {
-                var cuenta = Cliente(ctx, store);
+                var cuenta = Auth.CuentaOf(ctx, store);
                 if (cuenta == null) return Auth.NoSession();
                 lock (store.Sync)
                     return Json.Env(store.Chats.Where(c => c.id_cliente == cuenta.id_usuario)
@@ -91,7 +86,7 @@ namespace Velnobex.Backend.Routes
             // Transaction<Transaction<int>>: messages of the customer's chats they have not seen.
             app.MapGet("/api/Informacion/Cliente/Chats/MensajesNuevos", (HttpContext ctx, Store store) =>
             {
-                var cuenta = Cliente(ctx, store);
+                var cuenta = Auth.CuentaOf(ctx, store);
                 if (cuenta == null) return Auth.NoSession();
                 lock (store.Sync)
                     return Json.Env(store.Chats.Where(c => c.id_cliente == cuenta.id_usuario).Sum(c => store.MensajesNuevos(c, cuenta.id_usuario)));
@@ -100,7 +95,7 @@ namespace Velnobex.Backend.Routes
             // Transaction<List<ChatMensajesInfo>> (single-wrapped): the messages after idUltimoMensaje, oldest first.
             app.MapGet("/api/Informacion/Cliente/Chat/Mensajes/{idChat}/{idUltimoMensaje}", (HttpContext ctx, int idChat, int idUltimoMensaje, Store store) =>
             {
-                var cuenta = Cliente(ctx, store);
+                var cuenta = Auth.CuentaOf(ctx, store);
                 if (cuenta == null) return Auth.NoSession();
                 lock (store.Sync)
                 {
@@ -113,7 +108,7 @@ namespace Velnobex.Backend.Routes
             // Transaction<List<ChatInfo>> (single-wrapped): the chat of the customer's order with its business (made on the first request).
             app.MapGet("/api/Informacion/Cliente/Chat/PedidoChats/{idPedido}/{idSucursal}", (HttpContext ctx, int idPedido, Guid idSucursal, Store store) =>
             {
-                var cuenta = Cliente(ctx, store);
+                var cuenta = Auth.CuentaOf(ctx, store);
                 if (cuenta == null) return Auth.NoSession();
                 lock (store.Sync)
                 {
@@ -128,7 +123,7 @@ namespace Velnobex.Backend.Routes
             foreach (var (ruta, tipo) in new[] { ("Envio", 2), ("Favor", 3), ("TaxiServicio", 4) })
                 app.MapGet($"/api/Informacion/Cliente/{ruta}/Chat/{{idServicio}}", (HttpContext ctx, long idServicio, Store store) =>
                 {
-                    var cuenta = Cliente(ctx, store);
+                    var cuenta = Auth.CuentaOf(ctx, store);
                     if (cuenta == null) return Auth.NoSession();
                     lock (store.Sync)
                     {
@@ -146,7 +141,7 @@ namespace Velnobex.Backend.Routes
             // Transaction<Transaction<bool>>: the customer saw these messages (JSON array of ids) of their chats.
             app.MapPut("/api/Core/Chat/Cliente/MensajeVisto", async (HttpContext ctx, Store store) =>
             {
-                var cuenta = Cliente(ctx, store);
+                var cuenta = Auth.CuentaOf(ctx, store);
                 if (cuenta == null) return Auth.NoSession();
                 var (ids, ok, _) = await Json.ReadBody<List<int>>(ctx.Request);
                 if (!ok) return Json.Env(false, 400, "La solicitud no es válida.");
@@ -159,7 +154,7 @@ namespace Velnobex.Backend.Routes
             // Transaction<Transaction<string>>: a chat photo (multipart "file"); answers its relative path. Only PNG or JPEG images are kept.
             app.MapPost("/api/Archivos/Chats/{filename}", async (HttpContext ctx, string filename, Store store) =>
             {
-                var cuenta = Cliente(ctx, store);
+                var cuenta = Auth.CuentaOf(ctx, store);
                 if (cuenta == null) return Auth.NoSession();
                 if (!ctx.Request.HasFormContentType) return Json.Env(null, 400, "La solicitud no es válida.");
                 var file = (await ctx.Request.ReadFormAsync()).Files.GetFile("file");

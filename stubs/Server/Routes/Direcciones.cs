@@ -32,7 +32,7 @@ namespace Velnobex.Backend.Routes
             // Transaction<Transaction<bool>>: adds an address of the logged-in customer.
             app.MapPost("/api/Core/DireccionesEnvio/Cliente/{idSocio}", async (HttpContext ctx, string idSocio, Store store) =>
             {
-                var cuenta = CuentaDe(ctx, store);
+                var cuenta = Auth.CuentaOf(ctx, store);
                 if (cuenta == null) return Auth.NoSession();
                 var (d, ok, _) = await Json.ReadBody<Direccion>(ctx.Request);
                 if (!ok || d == null) return Json.Env(false, 400, "La dirección no es válida.");
@@ -49,7 +49,7 @@ namespace Velnobex.Backend.Routes
             // Transaction<Transaction<bool>>: updates one of the customer's addresses (also its favourite flag).
             app.MapPut("/api/Core/DireccionesEnvio/Cliente", async (HttpContext ctx, Store store) =>
             {
-                var cuenta = CuentaDe(ctx, store);
+                var cuenta = Auth.CuentaOf(ctx, store);
                 if (cuenta == null) return Auth.NoSession();
                 var (d, ok, _) = await Json.ReadBody<Direccion>(ctx.Request);
                 if (!ok || d == null) return Json.Env(false, 400, "La dirección no es válida.");
@@ -71,7 +71,7 @@ namespace Velnobex.Backend.Routes
             // Transaction<Transaction<bool>>: deletes an address; the favourite one stays.
             app.MapDelete("/api/Core/DireccionesEnvio/Cliente/{id}", (HttpContext ctx, int id, Store store) =>
             {
-                var cuenta = CuentaDe(ctx, store);
+                var cuenta = Auth.CuentaOf(ctx, store);
                 if (cuenta == null) return Auth.NoSession();
                 lock (store.Sync)
                 {
@@ -138,10 +138,5 @@ namespace Velnobex.Backend.Routes
             sb.Append((char)(v + 63));
         }
 
-        static Cuenta CuentaDe(HttpContext ctx, Store store)
-        {
-            var s = Auth.SesionOf(ctx, store);
-            return s?.id_usuario == null ? null : store.CuentaPorId(s.id_usuario.Value);
-        }
     }
 }

@@ -58,7 +58,7 @@ namespace Velnobex.Backend.Routes
             // Transaction<Transaction<List<string>>>: item names for a purchase favor that contain the text typed.
             app.MapGet("/api/Informacion/Cliente/Favor/Busqueda/Articulos/V2/{busqueda}", (HttpContext ctx, string busqueda, Store store) =>
             {
-                var cuenta = Cliente(ctx, store);
+                var cuenta = Auth.CuentaOf(ctx, store);
                 if (cuenta == null) return Auth.NoSession();
                 var q = Normal(busqueda);
                 lock (store.Sync)
@@ -70,7 +70,7 @@ namespace Velnobex.Backend.Routes
             // Transaction<Transaction<string>>: an item photo of a favor (multipart "file"); answers its relative path.
             app.MapPost("/api/Archivos/Articulos/{filename}", async (HttpContext ctx, string filename, Store store) =>
             {
-                var cuenta = Cliente(ctx, store);
+                var cuenta = Auth.CuentaOf(ctx, store);
                 if (cuenta == null) return Auth.NoSession();
                 if (!ctx.Request.HasFormContentType) return Json.Env(null, 400, "La solicitud no es válida.");
                 var file = (await ctx.Request.ReadFormAsync()).Files.GetFile("file");
@@ -96,7 +96,7 @@ namespace Velnobex.Backend.Routes
             foreach (var tipo in new[] { Store.TipoEnvio, Store.TipoFavor })
                 app.MapPost($"/api/Core/Cliente/{Rutas[tipo]}", async (HttpContext ctx, Store store) =>
                 {
-                    var cuenta = Cliente(ctx, store);
+                    var cuenta = Auth.CuentaOf(ctx, store);
                     if (cuenta == null) return Auth.NoSession();
                     var (r, ok, _) = await Json.ReadBody<ServicioRegistro>(ctx.Request);
                     if (!ok || r == null) return Json.Env(false, 400, "La solicitud no es válida.");
@@ -107,7 +107,7 @@ namespace Velnobex.Backend.Routes
             // Transaction<Transaction<PaginationClass<List<ServicioClienteInfo>>>>: the customer's envíos and favores, 1 in progress, 2 past, 3 cancelled.
             app.MapGet("/api/Informacion/Cliente/Servicio/Favor/Envio/{filtro}", (HttpContext ctx, int filtro, Store store) =>
             {
-                var cuenta = Cliente(ctx, store);
+                var cuenta = Auth.CuentaOf(ctx, store);
                 if (cuenta == null) return Auth.NoSession();
                 if (filtro < 1 || filtro > 3) return Json.Env(null, 400, "El filtro no es válido.");
                 lock (store.Sync)
@@ -133,7 +133,7 @@ namespace Velnobex.Backend.Routes
                 // Transaction<Transaction<List<VServicioEstatus>>>: the statuses the service went through.
                 app.MapGet($"/api/Informacion/Cliente/{ruta}/Estatus/{{idServicio}}", (HttpContext ctx, long idServicio, Store store) =>
                 {
-                    var cuenta = Cliente(ctx, store);
+                    var cuenta = Auth.CuentaOf(ctx, store);
                     if (cuenta == null) return Auth.NoSession();
                     lock (store.Sync)
                     {
@@ -150,7 +150,7 @@ namespace Velnobex.Backend.Routes
                 // Transaction<Transaction<ServicioEstatusActual>>: the service's current status.
                 app.MapGet($"/api/Informacion/Cliente/{ruta}/EstatusActual/{{idServicio}}", (HttpContext ctx, long idServicio, Store store) =>
                 {
-                    var cuenta = Cliente(ctx, store);
+                    var cuenta = Auth.CuentaOf(ctx, store);
                     if (cuenta == null) return Auth.NoSession();
                     lock (store.Sync)
                     {
@@ -166,7 +166,7 @@ namespace Velnobex.Backend.Routes
                 // Transaction<Transaction<bool>>: the customer rates a concluded service, every category once.
                 app.MapPost($"/api/Core/Cliente/{ruta}/Calificar", async (HttpContext ctx, Store store) =>
                 {
-                    var cuenta = Cliente(ctx, store);
+                    var cuenta = Auth.CuentaOf(ctx, store);
                     if (cuenta == null) return Auth.NoSession();
                     var (c, ok, _) = await Json.ReadBody<CalificacionesFavor>(ctx.Request);
                     if (!ok || c == null) return Json.Env(false, 400, "La solicitud no es válida.");
@@ -315,11 +315,6 @@ namespace Velnobex.Backend.Routes
         static ServicioCliente Servicio(Store store, Cuenta cuenta, int tipo, long id) =>
             store.Servicios.FirstOrDefault(s => s.id_servicio == id && s.id_cliente == cuenta.id_usuario && s.id_tipo_servicio == tipo);
 
-        static Cuenta Cliente(HttpContext ctx, Store store)
-        {
-            var s = Auth.SesionOf(ctx, store);
-            return s?.id_usuario == null ? null : store.CuentaPorId(s.id_usuario.Value);
-        }
 
         static bool Num(string t, out double v) => double.TryParse(t, NumberStyles.Float, CultureInfo.InvariantCulture, out v);
 

@@ -8,11 +8,6 @@ namespace Velnobex.Backend.Routes
     {
         static double D(string s) => double.Parse(s, CultureInfo.InvariantCulture);
 
-        static Velnobex.Backend.Models.Cuenta Cliente(HttpContext ctx, Store store)
-        {
-            var s = Auth.SesionOf(ctx, store);
-            return s == null || s.Invitado || s.id_usuario == null ? null : store.CuentaPorId(s.id_usuario.Value);
-        }
 
         public static void Map(WebApplication app)
         {
@@ -86,7 +81,7 @@ namespace Velnobex.Backend.Routes
             // relative path. Only PNG or JPEG images are kept.
             app.MapPost("/api/Archivos/Clientes/{filename}", async (HttpContext ctx, string filename, Store store) =>
             {
-                var cuenta = Cliente(ctx, store);
+                var cuenta = Auth.CuentaOf(ctx, store);
                 if (cuenta == null) return Auth.NoSession();
                 if (!filename.StartsWith(cuenta.id_usuario + "_")) return Json.Env(null, 403, "No puedes modificar otra cuenta.");
                 if (!ctx.Request.HasFormContentType) return Json.Env(null, 400, "La solicitud no es válida.");
@@ -106,7 +101,7 @@ namespace Velnobex.Backend.Routes
             // Transaction<Transaction<bool>>: sets the customer's photo to an uploaded one (path with "/" sent as "-").
             app.MapPut("/api/Core/ActualizarFoto/Cliente/{foto}", (HttpContext ctx, string foto, Store store) =>
             {
-                var cuenta = Cliente(ctx, store);
+                var cuenta = Auth.CuentaOf(ctx, store);
                 if (cuenta == null) return Auth.NoSession();
                 lock (store.Sync)
                 {
@@ -127,14 +122,14 @@ namespace Velnobex.Backend.Routes
             // Transaction<Transaction<int>>: the logged-in customer's reward points.
             app.MapGet("/api/Informacion/Cliente/VelnobexPuntos/Total", (HttpContext ctx, Store store) =>
             {
-                var cuenta = Cliente(ctx, store);
+                var cuenta = Auth.CuentaOf(ctx, store);
                 return cuenta == null ? Auth.NoSession() : Json.Env(cuenta.totalVelnobexPuntos);
             });
 
             // Transaction<Transaction<List<HistoricoVelnobexPuntosInfo>>>: the points earned, newest first.
             app.MapGet("/api/Informacion/Cliente/VelnobexPuntos/Historico", (HttpContext ctx, Store store) =>
             {
-                var cuenta = Cliente(ctx, store);
+                var cuenta = Auth.CuentaOf(ctx, store);
                 if (cuenta == null) return Auth.NoSession();
                 lock (store.Sync)
                     return Json.Env(store.MovimientosPuntos.Where(m => m.id_usuario == cuenta.id_usuario && m.valor > 0)
@@ -154,7 +149,7 @@ namespace Velnobex.Backend.Routes
             // Transaction<Transaction<bool>>: redeems a gift with the customer's points (enough points and stock needed).
             app.MapPost("/api/Core/Cliente/VelnobexPuntos/ReclamarPremio/{idPremio}", (HttpContext ctx, int idPremio, Store store) =>
             {
-                var cuenta = Cliente(ctx, store);
+                var cuenta = Auth.CuentaOf(ctx, store);
                 if (cuenta == null) return Auth.NoSession();
                 lock (store.Sync)
                 {

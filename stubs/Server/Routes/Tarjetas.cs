@@ -8,11 +8,6 @@ namespace Velnobex.Backend.Routes
 {
     public static class TarjetasRoutes
     {
-        static Cuenta Cliente(HttpContext ctx, Store store)
-        {
-            var s = Auth.SesionOf(ctx, store);
-            return s == null || s.Invitado || s.id_usuario == null ? null : store.CuentaPorId(s.id_usuario.Value);
-        }
 
         // OpenPay-shaped answers the client reads as ApiResponse / ApiResponseCard.
         static IResult Op(object result, int statusCode = 200, string log = null) => Json.Bare(new { result, statusCode, log });
@@ -39,7 +34,7 @@ namespace Velnobex.Backend.Routes
             // Transaction<Transaction<object>>: the customer's Conekta account (inner 404: none yet, the app creates it).
             app.MapGet("/api/Conekta/customer/{idSuc}", (HttpContext ctx, string idSuc, Store store) =>
             {
-                var cuenta = Cliente(ctx, store);
+                var cuenta = Auth.CuentaOf(ctx, store);
                 if (cuenta == null) return Auth.NoSession();
                 lock (store.Sync)
                 {
@@ -51,7 +46,7 @@ namespace Velnobex.Backend.Routes
             // Transaction<Transaction<object>>: creates the customer's Conekta account (name, phone, e-mail as the app sends them).
             app.MapPost("/api/Conekta/customer", async (HttpContext ctx, Store store) =>
             {
-                var cuenta = Cliente(ctx, store);
+                var cuenta = Auth.CuentaOf(ctx, store);
                 if (cuenta == null) return Auth.NoSession();
                 var (body, ok, _) = await Json.ReadBody<JObject>(ctx.Request);
                 if (!ok || body == null) return Json.Env(null, 400, "Datos del cliente inválidos.");
@@ -76,7 +71,7 @@ namespace Velnobex.Backend.Routes
             // Transaction<Transaction<object>>: the default card; the body is a ValueTuple {Item1: customer, Item2: card, Item3: IdSuc}.
             app.MapPut("/api/Conekta/customer", async (HttpContext ctx, Store store) =>
             {
-                var cuenta = Cliente(ctx, store);
+                var cuenta = Auth.CuentaOf(ctx, store);
                 if (cuenta == null) return Auth.NoSession();
                 var (body, ok, _) = await Json.ReadBody<JObject>(ctx.Request);
                 if (!ok || body == null) return Json.Env(null, 400, "Datos inválidos.");
@@ -94,7 +89,7 @@ namespace Velnobex.Backend.Routes
             // Transaction<Transaction<object>>: adds a card from a Conekta token {token, type:"card", id_sucursal}; the first one is the default.
             app.MapPost("/api/Conekta/customer/PaymentSource/{idCliente}", async (HttpContext ctx, string idCliente, Store store) =>
             {
-                var cuenta = Cliente(ctx, store);
+                var cuenta = Auth.CuentaOf(ctx, store);
                 if (cuenta == null) return Auth.NoSession();
                 var (body, ok, _) = await Json.ReadBody<JObject>(ctx.Request);
                 if (!ok || body == null) return Json.Env(null, 400, "Datos inválidos.");
@@ -119,7 +114,7 @@ namespace Velnobex.Backend.Routes
             // Transaction<Transaction<object>>: deletes a card; if it was the default, the oldest remaining one becomes the default.
             app.MapDelete("/api/Conekta/customer/PaymentSource/{idCliente}/{idCard}/{idSuc}", (HttpContext ctx, string idCliente, string idCard, string idSuc, Store store) =>
             {
-                var cuenta = Cliente(ctx, store);
+                var cuenta = Auth.CuentaOf(ctx, store);
                 if (cuenta == null) return Auth.NoSession();
                 lock (store.Sync)
                 {
@@ -167,7 +162,7 @@ namespace Velnobex.Backend.Routes
             // Transaction<ApiResponse>: the customer's OpenPay account (Log = its id); an existing account is handed back.
             app.MapPost("/api/Core/PagoOP/Cliente/AgregarCliente", async (HttpContext ctx, Store store) =>
             {
-                var cuenta = Cliente(ctx, store);
+                var cuenta = Auth.CuentaOf(ctx, store);
                 if (cuenta == null) return Auth.NoSession();
                 var (body, ok, _) = await Json.ReadBody<JObject>(ctx.Request);
                 if (!ok || body == null) return Op(null, 400, "Datos del cliente inválidos.");
@@ -183,7 +178,7 @@ namespace Velnobex.Backend.Routes
             // Transaction<ApiResponseCard>: saves the card of an OpenPay token {Id, Favorite}; the first card or a Favorite one is the favourite.
             app.MapPut("/api/Core/PagoOP/Tarjetas/{idClienteOP}/AgregarTarjetaFromToken", async (HttpContext ctx, string idClienteOP, Store store) =>
             {
-                var cuenta = Cliente(ctx, store);
+                var cuenta = Auth.CuentaOf(ctx, store);
                 if (cuenta == null) return Auth.NoSession();
                 var (body, ok, _) = await Json.ReadBody<JObject>(ctx.Request);
                 if (!ok || body == null) return Op(null, 400, "Datos inválidos.");
@@ -213,7 +208,7 @@ namespace Velnobex.Backend.Routes
             // The customer's OpenPay cards, a bare List<CardOP> (the app reads the body with its own HttpClient).
             app.MapGet("/api/Core/PagoOP/Tarjetas/{openpayId}", (HttpContext ctx, string openpayId, Store store) =>
             {
-                var cuenta = Cliente(ctx, store);
+                var cuenta = Auth.CuentaOf(ctx, store);
                 if (cuenta == null) return Auth.NoSession();
                 lock (store.Sync)
                 {
@@ -226,7 +221,7 @@ namespace Velnobex.Backend.Routes
             // Transaction<ApiResponse>: edits a card's holder and expiry (AddCardOP; the number can't change); the CVV is checked.
             app.MapPost("/api/Core/PagoOP/Tarjetas/EditarTarjeta", async (HttpContext ctx, Store store) =>
             {
-                var cuenta = Cliente(ctx, store);
+                var cuenta = Auth.CuentaOf(ctx, store);
                 if (cuenta == null) return Auth.NoSession();
                 var (body, ok, _) = await Json.ReadBody<JObject>(ctx.Request);
                 if (!ok || body == null) return Op(null, 400, "Datos inválidos.");
@@ -250,7 +245,7 @@ namespace Velnobex.Backend.Routes
             // ApiResponse (bare): deletes a card; Result = the deleted card's id.
             app.MapPost("/api/Core/PagoOP/Tarjetas/EliminarTarjeta/{openpayId}/{idCard}", (HttpContext ctx, string openpayId, string idCard, Store store) =>
             {
-                var cuenta = Cliente(ctx, store);
+                var cuenta = Auth.CuentaOf(ctx, store);
                 if (cuenta == null) return Auth.NoSession();
                 lock (store.Sync)
                 {

@@ -268,7 +268,7 @@ namespace Velnobex.Backend.Routes
 
         // A new trip of the session's customer: both addresses, at least 300 m apart, the origin covered, priced by today's rate and paid
         // with a method the partner takes for taxis within its limits.
-        static (ViajeTaxi, string) NuevoViaje(Store store, SesionServidor s, DireccionTaxi o, DireccionTaxi d, decimal metros, int segundos, int metodo, string pagaCon)
+        static (ViajeTaxi, string) NuevoViaje(Store store, SesionServidor s, DireccionServicioRegistro o, DireccionServicioRegistro d, decimal metros, int segundos, int metodo, string pagaCon)
         {
             if (o == null || d == null || o.latitud == 0 && o.longitud == 0 || d.latitud == 0 && d.longitud == 0) return (null, "Selecciona las direcciones de origen y destino.");
             if (Store.DistanciaKm((double)o.latitud, (double)o.longitud, (double)d.latitud, (double)d.longitud) < 0.3)
