@@ -190,6 +190,7 @@ namespace Velnobex.Backend
                     EstatusPedidos = socio?.estatusPedidos.ToList() ?? new(),
                     GirosComerciales = socio?.girosComerciales.ToList() ?? new(),
                     MisTarjetas = c.tarjetasOpenPay.ToList(),
+                    Anuncio = c.anuncio,
                 };
         }
     }

@@ -195,7 +195,7 @@ namespace Velnobex.Views
 			}
 		}
 
-		async void ShowPageFromNotification()
+		internal static async void ShowPageFromNotification()
 		{
 			if (!App.NotificationAction) return;
 			if (App.CodePage == null) return;
@@ -239,7 +239,7 @@ namespace Velnobex.Views
 						{
 							Device.BeginInvokeOnMainThread(() =>
 							{
-								Navigation.PushAsync(new Chat.Chat(requestChat, false));
+								Application.Current.MainPage.Navigation.PushAsync(new Chat.Chat(requestChat, false));
 							});
 						}
 
@@ -279,11 +279,19 @@ namespace Velnobex.Views
 
 						break;
 					}
+
+				case "3":
+					Device.BeginInvokeOnMainThread(() => PopupNavigation.Instance.PushAsync(new PopUpNotification(App.Image, App.TitleNotif, App.SubtituloAnuncio)));
+					break;
+
+				case "4":
+					Device.BeginInvokeOnMainThread(() => PopupNavigation.Instance.PushAsync(new PopUpDescCupon(App.IdCupon)));
+					break;
 			}
 			App.NotificationAction = false;
 		}
 
-		private async Task<ViewCellChat> GetChatPedido(int id_pedido, Guid id_sucursal)
+		private static async Task<ViewCellChat> GetChatPedido(int id_pedido, Guid id_sucursal)
 		{
 			var loader = Methods.Loader();
 			try

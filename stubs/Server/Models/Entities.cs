@@ -51,6 +51,7 @@ namespace Velnobex.Backend.Models
         public string tokenDispositivo { get; set; }
         public List<Direccion> direcciones { get; set; } = new();
         public List<OpenPayTarjetas> tarjetasOpenPay { get; set; } = new();
+        public JObject anuncio { get; set; }  // an announcement of the partner for this client, sent at each login (Anuncio)
     }
 
     public class SesionServidor

@@ -57,6 +57,17 @@ namespace Velnobex.Backend.Routes
                         .Skip((pagina - 1) * elementos).Take(elementos).Select(p => Resumen(p, store.Negocios.FirstOrDefault(n => n.ID == p.id_sucursal))).ToList());
             });
 
+            // Transaction<PedidoResumenCliente> (bare): one of the caller's orders of that business (an order's push opens it).
+            app.MapGet("/api/Informacion/Cliente/Pedido/{idPedido:long}/{idSucursal:guid}", (HttpContext ctx, long idPedido, Guid idSucursal, Store store) =>
+            {
+                var sesion = Auth.SesionOf(ctx, store);
+                if (sesion == null) return Auth.NoSession();
+                var p = store.Pedido(idPedido);
+                if (p == null || p.id_usuario != sesion.id_usuario || p.id_sucursal != idSucursal) return Json.HttpError(404, "El pedido no existe.");
+                lock (store.Sync)
+                    return Json.Bare(Resumen(p, store.Negocios.FirstOrDefault(n => n.ID == p.id_sucursal)));
+            });
+
             // Transaction<Transaction<List<VPedidoEstatus>>>: the order's status steps in order, with the pick-up time once accepted.
             app.MapGet("/api/Informacion/Cliente/Pedidos/PedidoEstatus/{idPedido:long}", (HttpContext ctx, long idPedido, Store store) =>
             {

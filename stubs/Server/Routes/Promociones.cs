@@ -95,6 +95,34 @@ namespace Velnobex.Backend.Routes
                 }
             });
 
+            // Transaction<Transaction<List<NotificacionCupon>>>: a coupon as its push notification shows it: name, code, type, value,
+            // uses left for the caller, and three lines (benefits, "Vigencia: …", participating businesses).
+            app.MapGet("/api/Informacion/Administrador/Cupones/InfoCuponNotificacion/{idCupon:int}", (HttpContext ctx, int idCupon, Store store) =>
+            {
+                var sesion = Auth.SesionOf(ctx, store);
+                if (sesion == null) return Auth.NoSession();
+                lock (store.Sync)
+                {
+                    var c = store.Checkout.cupones.FirstOrDefault(x => x.ID == idCupon);
+                    if (c == null) return Json.Env(new List<object>(), 404, "El cupón no existe.");
+                    var usos = c.cantidadDisponible - store.CuponesUsados.Count(u => u.idCupon == c.ID);
+                    var valor = c.id_tipo_monto == 2 ? $"{c.valor * 100:0.##}%" : $"${c.valor:0.00}";
+                    string[] lineas =
+                    {
+                        $"{valor} de descuento en {(c.id_tipo_cupon_aplicable switch { 2 => "el costo de envío", 3 => "el total de tu compra", _ => "el subtotal de tu compra" })}"
+                            + (c.aplicableMontoMaximo ? $", hasta ${c.montoMaximo:0.00}" : "") + (c.montoMinimoCompra > 0 ? $", en compras desde ${c.montoMinimoCompra:0.00}" : ""),
+                        c.vigencia == null ? "" : $"Vigencia: {c.vigencia:dd/MM/yyyy}",
+                        string.Join(", ", c.sucursales.Select(id => store.Negocio(id)?.sucursal)),
+                    };
+                    return Json.Env(new List<object> { new
+                    {
+                        idCupon = c.ID, nombreCupon = c.nombre, c.codigo, idTipoCupon = (int)c.id_tipo_monto, nombreTipoCupon = c.id_tipo_monto == 2 ? "Porcentaje" : "Monto",
+                        c.valor, exclusivoUsuario = c.canjeable, existenciasUsuario = Math.Max(0, usos),
+                        infoNotificacionCupon = lineas.Select((d, i) => new { idCupon = c.ID, id_tipo_descripcion = i + 1, nombreDescripcion = new[] { "Beneficios", "Vigencia", "Sucursales" }[i], descripcion = d }),
+                    } });
+                }
+            });
+
             // Transaction<Combo>: a business's combo (bare).
             app.MapGet("/api/Informacion/Cliente/Combo/{idSucursal}/{idCombo}", (HttpContext ctx, Guid idSucursal, int idCombo, Store store) =>
             {

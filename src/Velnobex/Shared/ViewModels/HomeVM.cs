@@ -448,7 +448,7 @@ namespace Velnobex.ViewModels
             }
         }
 
-        public async void ShowAnuncio()
+        public static async void ShowAnuncio()
         {
             await PopupNavigation.Instance.PushAsync(new AnuncioPage(), true);
         }

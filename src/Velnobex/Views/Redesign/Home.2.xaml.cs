@@ -425,6 +425,9 @@ namespace Velnobex.Views.Redesign
             GetNumMsjs();
 
             DataUserAsync();
+            if (AppEnvironment.LogInCliente?.Anuncio != null)
+                ViewModels.HomeVM.ShowAnuncio();
+            HomePage.ShowPageFromNotification();
             base.OnAppearing();
         }
 
