@@ -29,10 +29,9 @@ namespace Velnobex.Tests
 
         public NotificationTests(AppFixture fixture) => app = fixture;
 
-        // Launch from a push (the platform sets App's fields), log in, and wait for what Home opens.
-        T Abrir<T>(string push) where T : Page
+        void Entrar(Action antes = null)
         {
-            app.Start(() => Velnobex.Platform.Phone.Push(push));
+            app.Start(antes);
             var login = (LoginPage)app.Shown();
             app.On(() =>
             {
@@ -40,6 +39,12 @@ namespace Velnobex.Tests
                 AppFixture.Part<Entry>(login, "entrycontraseña").Text = Contraseña;
                 AppFixture.Part<Button>(login, "btnlogin").SendClicked();
             });
+        }
+
+        // Launch from a push (the platform sets App's fields), log in, and wait for what Home opens.
+        T Abrir<T>(string push) where T : Page
+        {
+            Entrar(() => Velnobex.Platform.Phone.Push(push));
             var page = app.Shows<T>();
             Assert.False(App.NotificationAction);
             return page;
@@ -56,14 +61,7 @@ namespace Velnobex.Tests
             });
             try
             {
-                app.Start();
-                var login = (LoginPage)app.Shown();
-                app.On(() =>
-                {
-                    AppFixture.Part<Entry>(login, "entryUsuario").Text = Correo;
-                    AppFixture.Part<Entry>(login, "entrycontraseña").Text = Contraseña;
-                    AppFixture.Part<Button>(login, "btnlogin").SendClicked();
-                });
+                Entrar();
                 var anuncio = app.Shows<AnuncioPage>();
                 var vm = (AnunciosVM)anuncio.BindingContext;
                 Assert.Equal(("Nuevo: Taxi", "Hasta el 31/12/2026", 1, true), (vm.Anuncio.TituloAnuncio, vm.Anuncio.VigenciaAnuncio, vm.Anuncio.Banners.Count, vm.HasVigenciaAnuncio));
