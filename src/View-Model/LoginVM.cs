@@ -218,7 +218,6 @@ namespace Velnobex.ViewModels
                 var reponse = await EmailIsSocialVelnobex(appleUser.Email);
                 if (reponse.Item1 && reponse.Item2 == APPLE)
                 {
-                    await PopupNavigation.Instance.RemovePageAsync(loader);
                     LoginApple(appleUser);
                     return;
                 }
@@ -311,6 +310,7 @@ namespace Velnobex.ViewModels
                 await UpdatePhone();
                 Methods.SaveClient(AppEnvironment.MiUsuario);
 
+                await PopupNavigation.Instance.RemovePageAsync(loader);
                 await Application.Current.MainPage.Navigation.PushAsync(new Views.Redesign.Home());
             }
             catch(Exception ex)
@@ -520,8 +520,8 @@ namespace Velnobex.ViewModels
                     if (option == (int)DialogTask.Tasks.LOGIN)
                     {
                         OnLoginGoogleCommand.Execute(null);
-                        LoginCompleteEvent?.Invoke();
                     }
+                    LoginCompleteEvent?.Invoke();
                 }
                 else if (response.Item1 && response.Item2 == FACEBOOK)
                 {
@@ -529,16 +529,16 @@ namespace Velnobex.ViewModels
                     if (option == (int)DialogTask.Tasks.LOGIN)
                     {
                         OnLoginFacebookCommand.Execute(null);
-                        LoginCompleteEvent?.Invoke();
                     }
+                    LoginCompleteEvent?.Invoke();
                 }else if (response.Item1 && response.Item2 == APPLE)
                 {
                     int option = await new DialogTask("Tu correo ya fue registrado con Apple ID.", "Iniciar Sesión", DialogTask.Tasks.LOGIN).ShowDialog();
                     if (option == (int)DialogTask.Tasks.LOGIN)
                     {
                         SignInWithAppleCommand.Execute(null);
-                        LoginCompleteEvent?.Invoke();
                     }
+                    LoginCompleteEvent?.Invoke();
                 }
                 else if (!response.Item1)
                 {
@@ -755,6 +755,7 @@ namespace Velnobex.ViewModels
                     foto = AppEnvironment.LogInCliente.MiUsuario.foto,
                     celular = string.IsNullOrEmpty(Telefono) ? AppEnvironment.MiUsuario.Usuario.celular : Telefono.Trim()
                 };
+                Telefono = null;
 
                 var response = await CoreController.UpdateAccount(cuentaCliente);
                 if (response.IsSuccess())

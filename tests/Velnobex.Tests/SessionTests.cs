@@ -1,8 +1,11 @@
+using System;
 using System.Linq;
+using Velnobex.Backend.Models;
 using Rg.Plugins.Popup.Services;
 using Velnobex.Clases;
 using Velnobex.DAO;
 using Velnobex.Views;
+using Velnobex.Views.Password;
 using Velnobex.Views.Popups;
 using Velnobex.Views.Redesign;
 using Xamarin.Essentials;
@@ -39,14 +42,46 @@ namespace Velnobex.Tests
                 return app.Store.Sesiones.Count(s => s.id_usuario == idUsuario);
         }
 
-        // Job 4: log in with e-mail and password → Home; the session is saved on the phone and on the server.
+        // Job 4: log in with e-mail and password → Home; the session is saved on the phone and on the server. Earlier in the same
+        // run another account was activated (job 11) with its phone: that phone is not written into this user's record.
         [Fact]
         public void Log_in_with_email_and_password_shows_home()
         {
+            var correo = $"alta-{Guid.NewGuid():N}@velnobex.test";
+            var celular = "55" + new Random().Next(10000000, 100000000);
+            Cuenta cuenta;
+            lock (app.Store.Sync)
+                cuenta = app.Store.AgregarCuenta(new Cuenta
+                {
+                    id_socio = app.Store.Socios.Single().id_socio, correo = correo, contraseña = "Activa123", nombre = "Carla", apellidos = "",
+                    celular = "", activada = false, codigoVelnobex = app.Store.NuevoCodigoReferencia(),
+                });
+            app.Start(() =>
+            {
+                Device.RuntimePlatform = Device.iOS;
+                Preferences.Set("email", correo);
+                Preferences.Set("pass", "Activa123");
+            });
+            app.Tap(app.Shows<NoConnectionPage>().FindByName<Button>("btnTryConnection"));
+            var activacion = app.Shows<CodeSecurityV2>();
+            app.On(() => { activacion.FindByName<Entry>("entryTelefono").Text = celular; });
+            app.Tap(activacion.FindByName<Button>("btnGetCode"));
+            string codigo;
+            lock (app.Store.Sync) codigo = app.Store.Codigos.Single(c => c.correo == correo).codigo;
+            app.On(() =>
+            {
+                for (int i = 0; i < codigo.Length; i++)
+                    AppFixture.Part<Entry>(activacion, "entryDigit" + (i + 1)).Text = codigo[i].ToString();
+            });
+            Assert.Equal((true, celular), (cuenta.activada, cuenta.celular));
+            string suyo = app.Store.CuentaPorCorreo(Correo, Guid.Empty).celular;
+
             app.Start();
             LogIn(Correo, Contraseña);
 
             app.Shows<Home>();
+            Assert.Equal(suyo, app.Store.CuentaPorCorreo(Correo, Guid.Empty).celular);
+            Assert.Equal(suyo, AppEnvironment.MiUsuario.Usuario.celular);
             Assert.Equal(Correo, AppEnvironment.MiUsuario.Usuario.correo);
             Assert.Equal(Contraseña, Preferences.Get("pass", null));
             Assert.NotNull(app.On(() => ClienteDAO.Instance.Collection.FindOne(c => c.id_usuario == AppEnvironment.MiUsuario.id_usuario)));
@@ -86,6 +121,7 @@ namespace Velnobex.Tests
 
             app.Shows<Home>();
             Assert.Equal(Correo, AppEnvironment.MiUsuario.Usuario.correo);
+            Assert.Empty(UiLoop.Errors);
         }
 
         // Still offline, the retry button sends nothing and the page stays.
@@ -134,11 +170,16 @@ namespace Velnobex.Tests
         }
 
         // Job 3, retry: offline at the start, LoginPage shows the popup's no-internet view; "retry" keeps it open while
-        // offline and closes it once back online, after which the login works.
+        // offline and closes it once back online. The server does not answer then: the lost-connection view, whose
+        // "REINTENTAR" closes it once the server answers again, after which the login works.
         [Fact]
         public void No_internet_popup_retries_once_back_online()
         {
-            app.Start(() => Xamarin.Essentials.StandIn.Network.Access = NetworkAccess.None);
+            app.Start();
+            var servidor = Velnobex.Services.APIService.API_URL;
+            Environment.SetEnvironmentVariable("VELNOBEX_API_URL", "http://127.0.0.1:1");
+            try { app.Start(() => Xamarin.Essentials.StandIn.Network.Access = NetworkAccess.None); }
+            finally { Environment.SetEnvironmentVariable("VELNOBEX_API_URL", servidor); }
             var popup = app.Shows<PopUpActualizacion>();
             Assert.True(app.On(() => popup.FindByName<StackLayout>("stackInternet").IsVisible));
 
@@ -147,6 +188,12 @@ namespace Velnobex.Tests
 
             app.On(() => { Xamarin.Essentials.StandIn.Network.Access = NetworkAccess.Internet; });
             app.Tap(popup.FindByName<Button>("btnInternet"));
+            var conexion = app.Shows<PopUpActualizacion>();
+            Assert.True(app.On(() => conexion.FindByName<StackLayout>("stackProblemaV").IsVisible));
+
+            app.On(() => { Velnobex.Services.APIService.URL = servidor; });
+            app.Tap(conexion.FindByName<Button>("btnConexion"));
+            Assert.IsType<LoginPage>(app.Shown());
             LogIn(Correo, Contraseña);
 
             app.Shows<Home>();

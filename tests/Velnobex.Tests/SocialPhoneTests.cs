@@ -135,7 +135,8 @@ namespace Velnobex.Tests
         }
 
         // Jobs 8 and 9: Apple with a new e-mail → a friend's referral code → account created (Apple type, referred) → Home; signing
-        // in again (Apple gives no e-mail the second time) finds the account by its Apple id and ends the earlier session.
+        // in again (Apple gives no e-mail the second time) finds the account by its Apple id and ends the earlier session. Once the
+        // account has an address, Home is shown with no loader over it; Apple handing back the e-mail again signs in too.
         [Fact]
         public void Apple_sign_up_with_referral_code_then_sign_in_again()
         {
@@ -154,17 +155,27 @@ namespace Velnobex.Tests
             var primera = AppEnvironment.LogInCliente.MiSesion.Token;
             lock (app.Store.Sync)
                 Assert.Contains(app.Store.Referidos, r => r.id_usuario == cuenta.id_usuario && r.id_usuario_referente == referente.id_usuario);
+            DarDireccion(cuenta);
 
             app.Start();
             login = Assert.IsType<LoginPage>(app.Shown());
             AppleSignIn.Next = new AppleAccount { UserId = appleId, IsAvailable = true };
             app.On(() => TocarApple(login));
 
-            Assert.IsType<Home>(Pagina());
+            Assert.IsType<Home>(app.Shown());
             Assert.Equal(cuenta.id_usuario, AppEnvironment.MiUsuario.id_usuario);
             lock (app.Store.Sync)
                 Assert.Equal(AppEnvironment.LogInCliente.MiSesion.Token, app.Store.Sesiones.Single(s => s.Activa && s.id_usuario == cuenta.id_usuario).Token);
             Assert.NotEqual(primera, AppEnvironment.LogInCliente.MiSesion.Token);
+
+            app.Start();
+            login = Assert.IsType<LoginPage>(app.Shown());
+            AppleSignIn.Next = new AppleAccount { UserId = appleId, Email = correo, IsAvailable = true };
+            app.On(() => TocarApple(login));
+
+            Assert.IsType<Home>(app.Shown());
+            Assert.Equal(cuenta.id_usuario, AppEnvironment.MiUsuario.id_usuario);
+            Assert.Empty(UiLoop.Errors);
         }
 
         // The server rejects a referral code no account has: the app shows its message and no account is made.
@@ -183,7 +194,8 @@ namespace Velnobex.Tests
             Assert.Null(AppEnvironment.MiUsuario);
         }
 
-        // The typed e-mail's account type picks the sign-in the app offers; closing the offer leaves the user on LoginPage.
+        // The typed e-mail's account type picks the sign-in the app offers; closing the offer leaves the user on LoginPage, whose
+        // "Iniciar Sesión" takes a login again.
         [Theory]
         [InlineData(1, "Tu correo ya fue registrado con Apple ID.")]
         [InlineData(2, "Tu correo ya fue registrado con Google.")]
@@ -201,6 +213,14 @@ namespace Velnobex.Tests
 
             Assert.Same(login, app.Shown());
             Assert.Null(AppEnvironment.MiUsuario);
+            app.On(() =>
+            {
+                AppFixture.Part<Entry>(login, "entryUsuario").Text = CorreoSemilla;
+                AppFixture.Part<Entry>(login, "entrycontraseña").Text = "Velnobex123";
+            });
+            app.Tap(AppFixture.Part<Button>(login, "btnlogin"));
+            Assert.IsType<Home>(Pagina());
+            Assert.Equal(CorreoSemilla, AppEnvironment.MiUsuario.Usuario.correo);
         }
 
         // A Facebook profile whose e-mail has a password account: the app asks for the password and puts the e-mail on LoginPage.
@@ -223,11 +243,9 @@ namespace Velnobex.Tests
             lock (app.Store.Sync) Assert.Equal(cuentas, app.Store.Cuentas.Count);
         }
 
-        // A password account with an address and no phone, made on the server as a test set-up; the user logs in → Home.
-        Cuenta EntrarSinTelefono()
+        // The seed account's first address, given to an account on the server as a test set-up.
+        void DarDireccion(Cuenta cuenta)
         {
-            var correo = NuevoCorreo("tel");
-            var cuenta = AgregarCuenta(correo, "Secreta1", 0);
             lock (app.Store.Sync)
             {
                 var casa = Newtonsoft.Json.JsonConvert.DeserializeObject<Velnobex.Backend.Models.Direccion>(Newtonsoft.Json.JsonConvert.SerializeObject(Cuenta(CorreoSemilla).direcciones.First()));
@@ -235,6 +253,14 @@ namespace Velnobex.Tests
                 casa.id_cliente = cuenta.id_usuario;
                 cuenta.direcciones.Add(casa);
             }
+        }
+
+        // A password account with an address and no phone, made on the server as a test set-up; the user logs in → Home.
+        Cuenta EntrarSinTelefono()
+        {
+            var correo = NuevoCorreo("tel");
+            var cuenta = AgregarCuenta(correo, "Secreta1", 0);
+            DarDireccion(cuenta);
             app.Start();
             var login = Assert.IsType<LoginPage>(app.Shown());
             app.On(() =>

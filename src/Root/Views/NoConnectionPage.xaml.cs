@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.Windows.Input;
 using Rg.Plugins.Popup.Services;
 using Velnobex.Clases;
@@ -109,7 +110,8 @@ namespace Velnobex.Views
                 await Navigation.PushAsync(new LoginPage());
                 Navigation.RemovePage(this);
             }
-            await PopupNavigation.Instance.RemovePageAsync(loader, true);
+            if (PopupNavigation.Instance.PopupStack.Contains(loader))
+                await PopupNavigation.Instance.RemovePageAsync(loader, true);
         }
 
         private async System.Threading.Tasks.Task<bool> IsValidVersionApp()

@@ -88,7 +88,7 @@ namespace Velnobex.Services
 
         public HubConnectionState ValidatePing()
         {
-            SocketConnection.InvokeAsync("Ping", AppEnvironment.LogInCliente.MiSesion.Token.ToString());
+            SocketConnection.InvokeAsync("Ping", AppEnvironment.LogInCliente?.MiSesion.Token.ToString());
             return SocketConnection.State;
         }
 
