@@ -5,6 +5,7 @@ using Rg.Plugins.Popup.Services;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
+using System.Linq;
 using System.Threading.Tasks;
 using Velnobex.Clases;
 using Velnobex.Controller;
@@ -234,7 +235,8 @@ namespace Velnobex.ViewModels
             {
             }
 
-            await PopupNavigation.Instance.RemovePageAsync(loader);
+            if (PopupNavigation.Instance.PopupStack.Contains(loader))
+                await PopupNavigation.Instance.RemovePageAsync(loader);
         }
 
         private async void MyLocation()

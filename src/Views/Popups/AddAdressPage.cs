@@ -317,7 +317,8 @@ namespace Velnobex.Views.Popups
 
                     DireccionClienteDAO.Instance.Collection.Update(FavoriteAddress);
                 }
-                await PopupNavigation.Instance.RemovePageAsync(loaders);
+                if (PopupNavigation.Instance.PopupStack.Contains(loaders))
+                    await PopupNavigation.Instance.RemovePageAsync(loaders);
             }
             catch (Exception e)
             {
