@@ -107,6 +107,7 @@ namespace Velnobex.Tests
 
                 var home = Assert.IsType<Home>(app.Shown());
                 Assert.StartsWith("Av. Juárez", AppFixture.Part<Label>(home, "lblDireccion").Text);
+                Assert.Empty(Xamarin.Forms.StandIn.UiLoop.Errors);
                 lock (app.Store.Sync)
                 {
                     var d = Assert.Single(cuenta.direcciones);
@@ -151,6 +152,7 @@ namespace Velnobex.Tests
 
             Assert.Same(home, app.Shown());
             Assert.StartsWith("Av. Constitución 400", AppFixture.Part<Label>(home, "lblDireccion").Text);
+            Assert.Empty(Xamarin.Forms.StandIn.UiLoop.Errors);
             Assert.Contains(home.vm.ActividadesComerciales.SelectMany(a => a.Sucursales), n => n.sucursal == "Tacos Monterrey");
             lock (app.Store.Sync)
                 Assert.Equal(new[] { ("Casa", false), ("Oficina", true) }, cuenta.direcciones.Select(d => (d.nombre, d.favorita)).OrderBy(x => x.nombre));
@@ -224,6 +226,7 @@ namespace Velnobex.Tests
 
                 Assert.Same(home, app.Shown());
                 Assert.StartsWith("Av. Juárez 1 Centro", AppFixture.Part<Label>(home, "lblDireccion").Text);
+                Assert.Empty(Xamarin.Forms.StandIn.UiLoop.Errors);
                 lock (app.Store.Sync)
                     Assert.Equal(new[] { ("Aquí", true, (int?)1), ("Casa", false, (int?)1) }, cuenta.direcciones.Select(d => (d.nombre, d.favorita, d.id_zona_urbana)).OrderBy(x => x.nombre));
             }
@@ -289,11 +292,12 @@ namespace Velnobex.Tests
 
         // Job 60: the menu's "Direcciones de envío" lists the user's addresses; "Agregar una dirección" opens the full form;
         // each field is checked in turn ("Ingrese calle"…); once complete, the address is located by the phone's geocoder,
-        // saved on the server and listed; editing it updates it.
+        // saved on the server and listed; editing it updates it; deleting another address leaves the rest listed; "Establecer como favorita" makes
+        // it the favourite.
         [Fact]
         public void Shipping_addresses_form_checks_and_saves_a_new_address()
         {
-            var cuenta = Cliente(Casa("Casa"));
+            var cuenta = Cliente(Casa("Casa"), Casa("Gimnasio", 19.4200m, -99.1700m));
             var lugar = new Placemark { Location = new Location(19.4352, -99.1412), FeatureName = "Av. Juárez 1, Centro, 06050, Ciudad de México, CDMX" };
             app.Start();
             LogIn(cuenta.correo, Contraseña);
@@ -307,7 +311,7 @@ namespace Velnobex.Tests
                 app.On(() => { lista.SelectedItem = ((ViewModels.MenuVM)menu.BindingContext).LstMenu.Single(m => m.Item == "Direcciones de envío"); });
                 var page = app.Shows<ShippingAddressesPage>();
                 var vm = (ViewModels.AddressVM)page.BindingContext;
-                Assert.Equal(new[] { "Casa" }, vm.Direcciones.Select(d => d.nombre));
+                Assert.Equal(new[] { "Casa", "Gimnasio" }, vm.Direcciones.Select(d => d.nombre));
 
                 app.Tap(app.On(() => AppFixture.Descendants(page).OfType<Button>().Single(b => b.Text == "Agregar una dirección")));
                 var form = app.Shows<AdressSendPage>();
@@ -335,7 +339,7 @@ namespace Velnobex.Tests
                     var nueva = app.Store.Cuentas.Single(c => c.correo == cuenta.correo).direcciones.Single(d => d.nombre == "Oficina");
                     Assert.Equal(("Av. Juárez", "1", "06050", 19.4352m, false), (nueva.calle, nueva.numeroExterior, nueva.CP, nueva.latitud, nueva.favorita));
                 }
-                Assert.Equal(new[] { "Casa", "Oficina" }, vm.Direcciones.Select(d => d.nombre));
+                Assert.Equal(new[] { "Casa", "Gimnasio", "Oficina" }, vm.Direcciones.Select(d => d.nombre));
 
                 app.On(() => { PopupNavigation.Instance.PopAsync(); });
                 app.On(() => page.EditAddressCommand.Execute(vm.Direcciones.Single(d => d.nombre == "Oficina")));
@@ -346,6 +350,30 @@ namespace Velnobex.Tests
                 Assert.Equal("Dirección actualizada correctamente", app.Alert());
                 lock (app.Store.Sync)
                     Assert.Equal("3", app.Store.Cuentas.Single(c => c.correo == cuenta.correo).direcciones.Single(d => d.nombre == "Oficina").numeroExterior);
+
+                // Swipe "Eliminar" on Gimnasio and confirm; then "Establecer como favorita" on Oficina's row.
+                app.On(() => { foreach (var popup in PopupNavigation.Instance.PopupStack.Where(p => p is AlertDialog || p is AdressSendPage).ToList()) PopupNavigation.Instance.RemovePageAsync(popup); });
+                Assert.Same(page, app.Shown());
+                var filas = AppFixture.Descendants(page).OfType<CollectionView>().Single();
+                SwipeView Fila(string nombre) => app.On(() =>
+                {
+                    var fila = (SwipeView)filas.ItemTemplate.CreateContent();
+                    fila.BindingContext = filas.ItemsSource.Cast<Velnobex.Models.DireccionCliente>().Single(d => d.nombre == nombre);
+                    return fila;
+                });
+                app.On(() => Fila("Gimnasio").RightItems.OfType<SwipeItemView>().First().OnInvoked());
+                var confirm = Assert.IsType<ConfirmDialog>(app.Shown());
+                Assert.Equal("¿Está seguro de eliminar esta dirección?", AppFixture.Part<Label>(confirm, "lblMessage").Text);
+                app.Tap(AppFixture.Descendants(confirm).OfType<Button>().Single(b => b.Text == "Si"));
+                Assert.Same(page, app.Shown());
+                Assert.Equal(new[] { "Casa", "Oficina" }, filas.ItemsSource.Cast<Velnobex.Models.DireccionCliente>().Select(d => d.nombre));
+
+                bool Favorita(string nombre) => app.On(() => AppFixture.Descendants(Fila(nombre)).OfType<RadioButton>().Single().IsChecked);
+                app.Tap(app.On(() => AppFixture.Descendants(Fila("Oficina")).OfType<RadioButton>().Single()));
+                Assert.Equal((true, false), (Favorita("Oficina"), Favorita("Casa")));
+                lock (app.Store.Sync)
+                    Assert.Equal(new[] { ("Casa", false), ("Oficina", true) }, cuenta.direcciones.Select(d => (d.nombre, d.favorita)));
+                Assert.Empty(Xamarin.Forms.StandIn.UiLoop.Errors);
             }
             finally { Phone.Places.Remove(lugar); }
         }

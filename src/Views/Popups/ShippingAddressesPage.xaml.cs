@@ -227,6 +227,7 @@ namespace Velnobex.Views.Popups
                 {
                     PopupNavigation.Instance.RemovePageAsync(loader);
 
+                    direcciones = vm.Direcciones;
                     direcciones.Remove(direccionCliente);
                     vm.Direcciones = null;
                     vm.Direcciones = direcciones;
