@@ -56,6 +56,12 @@ namespace Velnobex.Tests
         Page Menu(Cuenta cuenta, string item)
         {
             LogIn(cuenta.correo, Contraseña);
+            return Abrir(item);
+        }
+
+        // From Home: the photo opens the side menu; an item is chosen.
+        Page Abrir(string item)
+        {
             var home = Assert.IsType<Home>(app.Shown());
             app.Tap(AppFixture.Part<View>(home, "imgUser"));
             var menu = Assert.IsType<MenuPage>(app.Shown());
@@ -83,6 +89,8 @@ namespace Velnobex.Tests
             var fecha = AppFixture.Part<DatePicker>(perfil, "dateNacimiento");
             Assert.Equal(new DateTime(1985, 3, 2), fecha.Date);
             Assert.Equal(DateTime.Now.AddYears(-13).Date, fecha.MaximumDate.Date);
+            Assert.All(new[] { "entryActualContraseña", "entryNuevaContraseña", "entryConfirmContraseña" },
+                n => Assert.False(((View)AppFixture.Part<Entry>(perfil, n).Parent).IsVisible));
 
             app.On(() => { fecha.Date = new DateTime(1990, 5, 4); });
             app.Tap(app.On(() => AppFixture.Descendants(perfil).OfType<Button>().Single(b => b.Text == "Guardar")));
@@ -94,7 +102,8 @@ namespace Velnobex.Tests
             Assert.Equal(Contraseña, cuenta.contraseña);
         }
 
-        // Job 80: "Cambiar contraseña" → EditPasswordPage; the new password is stored and the next login needs it.
+        // Job 80: "Cambiar contraseña" → EditPasswordPage; the new password is stored and the next login needs it; the profile
+        // opened again still shows and saves the birth date.
         [Fact]
         public void Change_password_then_log_in_with_the_new_one()
         {
@@ -112,6 +121,14 @@ namespace Velnobex.Tests
 
             Assert.Equal("Datos actualizados correctamente", app.Alert());
             Assert.Equal("Nueva123", cuenta.contraseña);
+            Aceptar();
+            Tap(perfil, "Regresar");
+            perfil = Assert.IsType<MyProfilePage>(Abrir("Mi perfil"));
+            Assert.Equal(new DateTime(1985, 3, 2), AppFixture.Part<DatePicker>(perfil, "dateNacimiento").Date);
+            app.Tap(app.On(() => AppFixture.Descendants(perfil).OfType<Button>().Single(b => b.Text == "Guardar")));
+            Confirmar();
+            Assert.Equal("Datos actualizados correctamente", app.Alert());
+            Assert.Equal(new DateTime(1985, 3, 2), cuenta.fechaNacimiento);
             LogIn(cuenta.correo, "Nueva123");
             Assert.IsType<Home>(app.Shown());
         }
@@ -161,13 +178,19 @@ namespace Velnobex.Tests
             Assert.True(Abierto("https://velnobex.example/legal/privacidad"));
         }
 
-        // Job 87: "Contacto" offers the WhatsApp of the customer's zone (with a greeting), the partner's networks and its web site.
+        // Job 87: "Contacto" offers the partner's support e-mail, the WhatsApp of the customer's zone (with a greeting), the
+        // partner's networks and its web site.
         [Fact]
         public void Contact_opens_whatsapp_networks_and_site()
         {
             var contacto = Assert.IsType<PopUpContacto>(Menu(Cliente(), "Contacto"));
             var vm = (ViewModels.ContactoVM)contacto.BindingContext;
             Assert.True(UiLoop.WaitUntil(() => vm.ConocenosVisible, TimeSpan.FromSeconds(10)));
+            var correo = AppFixture.Part<Label>(contacto, "lblMail");
+            Assert.Equal("soporte@velnobex.test", correo.Text);
+            Assert.True(((View)correo.Parent).IsVisible);
+            app.Tap((View)correo.Parent);
+            Assert.True(Abierto("mailto:soporte@velnobex.test"));
             Assert.Equal(new[] { "Facebook" }, app.On(() => vm.Links.Select(l => l.descripcion).ToArray()));
 
             app.On(() => vm.OpenWhatsAppCommand.Execute(null));
@@ -230,26 +253,6 @@ namespace Velnobex.Tests
             Assert.IsType<DeleteAccount>(app.On(() => Application.Current.MainPage.Navigation.NavigationStack.Last()));
         }
 
-        // The partner's points program (service 6) on for the test's duration.
-        IDisposable ProgramaPuntos()
-        {
-            var servicio = new ServicioServicios { idTipoServicio = 6, descripcion = "Recompensas", activo = true };
-            lock (app.Store.Sync)
-            {
-                var socio = app.Store.Socios.Single();
-                servicio.IdSocio = socio.id_socio;
-                socio.servicios.Add(servicio);
-            }
-            return new Quitar(() => { lock (app.Store.Sync) app.Store.Socios.Single().servicios.Remove(servicio); });
-        }
-
-        sealed class Quitar : IDisposable
-        {
-            readonly Action accion;
-            public Quitar(Action accion) => this.accion = accion;
-            public void Dispose() => accion();
-        }
-
         // "Mis recompensas" with the customer's points loaded; a gift chosen opens PopUpCanjearRegalo.
         PopUpCanjearRegalo Regalo(VelnobexPoints puntos, string nombre)
         {
@@ -263,8 +266,11 @@ namespace Velnobex.Tests
             return Assert.IsType<PopUpCanjearRegalo>(app.Shown());
         }
 
-        // Job 81: "Mis recompensas" shows the points and their history; a gift the points cover is redeemed: the server takes the
-        // points and one of the stock, and the page shows the new balance.
+        // The colour of the gift's label showing that text (the gift's points: green when the points cover it, else red).
+        Color ColorDe(PopUpCanjearRegalo canjear, string texto) => app.On(() => AppFixture.Descendants(canjear).OfType<Label>().Single(l => l.Text == texto).TextColor);
+
+        // Job 81: "Mis recompensas" (the seed partner's points program, service 5) shows the points and their history; a gift the
+        // points cover is redeemed: the server takes the points and one of the stock, and the page shows the new balance.
         [Fact]
         public void Rewards_show_the_points_and_redeem_a_gift()
         {
@@ -272,23 +278,21 @@ namespace Velnobex.Tests
             app.Store.MoverPuntos(cuenta, 120);
             int stock;
             lock (app.Store.Sync) stock = app.Store.Premios.Single(p => p.ID == 1).stock;
-            using (ProgramaPuntos())
-            {
-                var puntos = Assert.IsType<VelnobexPoints>(Menu(cuenta, "Mis recompensas"));
-                var vm = (ViewModels.VelnobexPointsViewModel)puntos.BindingContext;
-                var canjear = Regalo(puntos, "Café gratis");
-                Assert.Equal("120", vm.TotalPoints);
-                Assert.Equal("+120", Assert.Single(vm.InfoVelnobexPointsList).numero);
-                Assert.Equal("70", ((ViewModels.CanjearRegaloViewModel)canjear.BindingContext).VelnobexPuntosRestantes);
+            var puntos = Assert.IsType<VelnobexPoints>(Menu(cuenta, "Mis recompensas"));
+            var vm = (ViewModels.VelnobexPointsViewModel)puntos.BindingContext;
+            var canjear = Regalo(puntos, "Café gratis");
+            Assert.Equal("120", vm.TotalPoints);
+            Assert.Equal("+120", Assert.Single(vm.InfoVelnobexPointsList).numero);
+            Assert.Equal("70", ((ViewModels.CanjearRegaloViewModel)canjear.BindingContext).VelnobexPuntosRestantes);
+            Assert.Equal(Color.FromHex("#00A86B"), ColorDe(canjear, "50"));
 
-                app.Tap(app.On(() => AppFixture.Descendants(canjear).OfType<Button>().Last()));
+            app.Tap(app.On(() => AppFixture.Descendants(canjear).OfType<Button>().Last()));
 
-                Assert.Equal("Canjeaste Café gratis.", app.Alert());
-                Assert.Equal(70, cuenta.totalVelnobexPuntos);
-                lock (app.Store.Sync) Assert.Equal(stock - 1, app.Store.Premios.Single(p => p.ID == 1).stock);
-                Assert.True(UiLoop.WaitUntil(() => vm.TotalPoints == "70", TimeSpan.FromSeconds(10)));
-                Assert.DoesNotContain(app.On(() => PopupNavigation.Instance.PopupStack.ToList()), p => p is PopUpCanjearRegalo);
-            }
+            Assert.Equal("Canjeaste Café gratis.", app.Alert());
+            Assert.Equal(70, cuenta.totalVelnobexPuntos);
+            lock (app.Store.Sync) Assert.Equal(stock - 1, app.Store.Premios.Single(p => p.ID == 1).stock);
+            Assert.True(UiLoop.WaitUntil(() => vm.TotalPoints == "70", TimeSpan.FromSeconds(10)));
+            Assert.DoesNotContain(app.On(() => PopupNavigation.Instance.PopupStack.ToList()), p => p is PopUpCanjearRegalo);
         }
 
         // A gift worth more than the customer's points cannot be redeemed: its button does nothing and no points are taken.
@@ -297,21 +301,19 @@ namespace Velnobex.Tests
         {
             var cuenta = Cliente();
             app.Store.MoverPuntos(cuenta, 120);
-            using (ProgramaPuntos())
-            {
-                var canjear = Regalo(Assert.IsType<VelnobexPoints>(Menu(cuenta, "Mis recompensas")), "Envío gratis");
-                Assert.False(((ViewModels.CanjearRegaloViewModel)canjear.BindingContext).IsCanjeable);
+            var canjear = Regalo(Assert.IsType<VelnobexPoints>(Menu(cuenta, "Mis recompensas")), "Envío gratis");
+            Assert.False(((ViewModels.CanjearRegaloViewModel)canjear.BindingContext).IsCanjeable);
+            Assert.Equal(Color.FromHex("#FC7065"), ColorDe(canjear, "200"));
 
-                app.Tap(app.On(() => AppFixture.Descendants(canjear).OfType<Button>().Last()));
+            app.Tap(app.On(() => AppFixture.Descendants(canjear).OfType<Button>().Last()));
 
-                Assert.Same(canjear, app.Shown());
-                Assert.Empty(app.On(() => PopupNavigation.Instance.PopupStack.OfType<AlertDialog>().ToList()));
-                Assert.Equal(120, cuenta.totalVelnobexPuntos);
-            }
+            Assert.Same(canjear, app.Shown());
+            Assert.Empty(app.On(() => PopupNavigation.Instance.PopupStack.OfType<AlertDialog>().ToList()));
+            Assert.Equal(120, cuenta.totalVelnobexPuntos);
         }
 
-        // Job 82: "Ver código de invitado" shows the customer's code and its QR and opens the program rules. (Sharing needs the
-        // embedded images Velnobex.Svg.plantillaQR/header/footer.png, which the repo lacks.)
+        // Job 82: "Ver código de invitado" shows the customer's code and its QR, shares an image whose QR reads that code, and
+        // opens the program rules.
         [Fact]
         public void Referral_code_is_shown_shared_and_its_rules_opened()
         {
@@ -328,6 +330,16 @@ namespace Velnobex.Tests
             Assert.Equal(cuenta.codigoVelnobex, AppFixture.Part<Label>(codigo, "CodeReference").Text);
             Assert.NotNull(AppFixture.Part<ImageButton>(codigo, "qr").Source);
 
+            app.On(() => codigo.ShareCommand.Execute(null));
+            Assert.True(UiLoop.WaitUntil(() => Abierto("share:"), TimeSpan.FromSeconds(10)));
+            var imagen = app.On(() => { lock (Opened.Uris) return Opened.Uris.Single(u => u.StartsWith("share:")).Substring(6); });
+            using (var bitmap = SkiaSharp.SKBitmap.Decode(imagen).Copy(SkiaSharp.SKColorType.Bgra8888))
+            {
+                var fuente = new ZXing.RGBLuminanceSource(bitmap.Bytes, bitmap.Width, bitmap.Height, ZXing.RGBLuminanceSource.BitmapFormat.BGRA32);
+                Assert.Equal(cuenta.codigoVelnobex, new ZXing.QrCode.QRCodeReader().decode(new ZXing.BinaryBitmap(new ZXing.Common.HybridBinarizer(fuente))).Text);
+            }
+            Assert.Empty(UiLoop.Errors);
+
             Assert.True(UiLoop.WaitUntil(() => codigo.BasesVisible, TimeSpan.FromSeconds(10)));
             Tap(codigo, "Consulta las bases");
             Assert.True(Abierto("https://velnobex.example/legal/recompensas"));
@@ -337,14 +349,11 @@ namespace Velnobex.Tests
         [Fact]
         public void Rewards_help_opens_and_closes()
         {
-            using (ProgramaPuntos())
-            {
-                var puntos = Assert.IsType<VelnobexPoints>(Menu(Cliente(), "Mis recompensas"));
-                Tap(puntos, "?");
-                var ayuda = Assert.IsType<PopUpHelpVelnobexPoints>(app.Shown());
-                app.Tap(app.On(() => AppFixture.Descendants(ayuda).OfType<View>().First(v => v.GestureRecognizers.OfType<TapGestureRecognizer>().Any())));
-                Assert.Same(puntos, app.Shown());
-            }
+            var puntos = Assert.IsType<VelnobexPoints>(Menu(Cliente(), "Mis recompensas"));
+            Tap(puntos, "?");
+            var ayuda = Assert.IsType<PopUpHelpVelnobexPoints>(app.Shown());
+            app.Tap(app.On(() => AppFixture.Descendants(ayuda).OfType<View>().First(v => v.GestureRecognizers.OfType<TapGestureRecognizer>().Any())));
+            Assert.Same(puntos, app.Shown());
         }
 
         // A file the user picks on the stand-in phone.

@@ -3,6 +3,6 @@ namespace Velnobex.Enums
     public enum TIPO_SERVICIO
     {
         MERCADO = 4,
-        PROGRAMA_PUNTOS = 6
+        PROGRAMA_PUNTOS = 5
     }
 }

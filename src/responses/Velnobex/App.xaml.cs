@@ -119,6 +119,12 @@ namespace Velnobex
                     ConfiguracionesAppDAO.Instance.Collection.FindAll().ToList();
                 }
                 #endregion
+                if (AppEnvironment.SocioInfo == null)
+                {
+                    var socioInfo = await InformacionController.GetSocio();
+                    if (socioInfo.IsSuccess() && socioInfo.Result.IsSuccess())
+                        AppEnvironment.SocioInfo = socioInfo.Result.Result[0];
+                }
             }
             catch (Exception ex)
             {

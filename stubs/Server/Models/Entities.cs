@@ -15,6 +15,7 @@ namespace Velnobex.Backend.Models
     {
         public Guid id_socio { get; set; }
         public string nombre { get; set; }
+        public string correo { get; set; }    // the support e-mail (InformacionSocio)
         public string packageName { get; set; }
         public string appleId { get; set; }
         public bool deliveryActiva { get; set; } = true;

@@ -16,6 +16,16 @@ namespace Velnobex.Backend.Routes
                 return Json.Env(socios.Select(s => new ApplicationInfo { id_socio = s.id_socio, appleId = s.appleId, nombre = s.nombre, packageName = s.packageName }).ToList());
             });
 
+            // Transaction<Transaction<List<Socio>>>: the partner's own data (name and support e-mail).
+            app.MapGet("/api/Informacion/InformacionSocio/{idSocio}", (string idSocio, Store store) =>
+            {
+                var socio = Guid.TryParse(idSocio, out var id) ? store.Socio(id) : null;
+                if (socio == null)
+                    return Json.Env(new List<object>(), 404, "No existe el socio indicado.");
+                lock (store.Sync)
+                    return Json.Env(new List<object> { new { ID = socio.id_socio, socio.nombre, socio.correo } });
+            });
+
             // Transaction<Transaction<bool>>: true when the app's version may still be used on that system (1 Android, 2 iOS).
             app.MapGet("/api/Informacion/Cliente/App/UltimaVersion/{sistemaO}/{lastVersion}", (string sistemaO, string lastVersion, Store store) =>
             {

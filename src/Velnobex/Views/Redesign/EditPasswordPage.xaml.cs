@@ -89,6 +89,7 @@ namespace Velnobex.Views.Redesign
             {
                 contraseña = entryNuevaContraseña.Text,
                 id_usuario = AppEnvironment.LogInCliente.MiUsuario.id_usuario,
+                fechaNacimiento = AppEnvironment.MiUsuario.fechaNacimiento,
                 foto = AppEnvironment.LogInCliente.MiUsuario.foto,
                 celular = AppEnvironment.LogInCliente.MiUsuario.Usuario.celular
             };
