@@ -44,7 +44,7 @@ namespace Velnobex.Tests
                     registroManual = true, activada = true, habilitada = true, status = 1,
                 };
                 var id = app.Store.Cuentas.SelectMany(c => c.direcciones).Select(x => x.ID).DefaultIfEmpty(0).Max();
-                cuenta.direcciones.Add(new Direccion { ID = ++id, nombre = "Casa", calle = "Av. Álvaro Obregón", numeroExterior = "120", colonia = "Roma Norte", ciudad = "Ciudad de México", estado = "CDMX", latitud = 19.4194m, longitud = -99.1617m, id_zona_urbana = 1, favorita = true });
+                cuenta.direcciones.Add(new Direccion { ID = ++id, nombre = "Casa", calle = "Av. Álvaro Obregón", numeroExterior = "120", numeroInterior = "3", colonia = "Roma Norte", ciudad = "Ciudad de México", estado = "CDMX", latitud = 19.4194m, longitud = -99.1617m, id_zona_urbana = 1, favorita = true });
                 cuenta.direcciones.Add(new Direccion { ID = ++id, nombre = "Oficina", calle = "Av. Juárez", numeroExterior = "1", colonia = "Centro", ciudad = "Ciudad de México", estado = "CDMX", latitud = 19.4352m, longitud = -99.1412m, id_zona_urbana = 1 });
                 cuenta.direcciones.Add(new Direccion { ID = ++id, nombre = "Monterrey", calle = "Zaragoza", numeroExterior = "1000", colonia = "Centro", ciudad = "Monterrey", estado = "N.L.", latitud = 25.6694m, longitud = -100.3098m, id_zona_urbana = 2 });
                 return app.Store.AgregarCuenta(cuenta);
@@ -155,6 +155,7 @@ namespace Velnobex.Tests
             Assert.Equal(new[] { "Llaves de la casa" }, s.Articulos.Select(a => a.nombre));
             Assert.Equal("Tocar el timbre", s.comentario);
             Assert.Equal((cuenta.direcciones[0].ID, cuenta.direcciones[1].ID), ((int)s.DireccionOrigen.id_direccion, (int)s.DireccionDestino.id_direccion));
+            Assert.Equal(("120", "3"), (s.DireccionOrigen.numeroExterior, s.DireccionOrigen.numeroInterior));
             Assert.Equal((1, "Marta"), (s.ClienteProporciona.id_tipo_persona, s.ClienteProporciona.nombre));
             Assert.Equal((2, "Luis Pérez", "Hermano"), (s.ClienteRecibe.id_tipo_persona, s.ClienteRecibe.nombre, s.ClienteRecibe.parentesco));
             Assert.Equal((0, costo, 10m, costo + 10), (s.Pago.id_metodo_pago, s.Pago.costoEnvio, s.Pago.comisionVelnobex.Value, s.Pago.costoTotalFavor));
@@ -209,6 +210,7 @@ namespace Velnobex.Tests
             ServicioCliente s;
             lock (app.Store.Sync) s = app.Store.Servicios.Single(x => x.id_cliente == cuenta.id_usuario);
             Assert.Equal(Store.TipoFavor, s.id_tipo_servicio);
+            Assert.Equal(("120", "3"), (s.DireccionOrigen.numeroExterior, s.DireccionOrigen.numeroInterior));
             var articulo = s.Articulos.Single();
             Assert.Equal(("Leche", 2), (articulo.nombre, articulo.cantidad));
             lock (app.Store.Sync) Assert.True(app.Store.FotosArticulos.ContainsKey(articulo.foto));
@@ -264,6 +266,7 @@ namespace Velnobex.Tests
         {
             var cuenta = Cliente();
             var curso = Servicio(cuenta, Store.TipoEnvio, 3);
+            lock (app.Store.Sync) curso.Articulos.Add(new ServicioArticulo { nombre = "Sobre", cantidad = 1 });
             var pasado = Servicio(cuenta, Store.TipoFavor, 3, 4, 5, 6, 9);
             var cancelado = Servicio(cuenta, Store.TipoEnvio);
             Assert.Null(app.Store.CambiarEstatus(cancelado, Store.EstatusCancelado));
@@ -277,6 +280,10 @@ namespace Velnobex.Tests
             var dvm = (Velnobex.ViewModels.Favors.DetailsFavorViewModel)detalle.BindingContext;
             Assert.Equal(("Recolección:", "Av. Juárez 1 Centro", "Yo", "Luis/Hermano", 60m), (dvm.TituloOrigen, dvm.Destino, dvm.ClienteProporciona, dvm.ClienteRecibe, dvm.CostoFavor));
             Assert.True(AppFixture.Part<StackLayout>(detalle, "stackEnvio").IsVisible);
+            static bool Visible(Element e) => e is Page || ((VisualElement)e).IsVisible && Visible(e.Parent);
+            var textos = app.On(() => AppFixture.Descendants(detalle).OfType<Label>().Where(l => Visible(l) && l.FontFamily != "fontelloFavores").Select(l => l.Text).ToList());
+            Assert.Equal(new[] { "Entrega:", "Av. Juárez 1 Centro", "Objetos transportados:", "2", "Paquete", "Sobre" }, textos.SkipWhile(t => t != "Entrega:").Take(6));
+            Assert.DoesNotContain(textos, t => t != null && t.StartsWith("Costo estimado"));
             app.On(() => detalle.BackCommand.Execute(null));
             app.Shows<MyFavors>();
 

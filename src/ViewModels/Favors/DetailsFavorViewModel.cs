@@ -267,6 +267,7 @@ namespace Velnobex.ViewModels.Favors
         {
             Fecha = infoFavor.Fecha.ToShortDateString();
             TituloOrigen = infoFavor.IdTipoServicio.Equals(3L) ? "Compra:" : "Recolección:";
+            TituloDestino = infoFavor.TitleDestino;
             Origen = infoFavor.Origen;
             Destino = infoFavor.Destino;
             TituloNumeroObjetos = infoFavor.TitleNumeroObjetos;
