@@ -259,17 +259,34 @@ namespace Velnobex.Tests
             Assert.True(UiLoop.WaitUntil(() => mapa.Pins.Any(p => p.Label == "Taxista" && Math.Abs(p.Position.Latitude - 19.425) < 1e-6 && Math.Abs(p.Position.Longitude + 99.155) < 1e-6), Espera));
             Assert.Equal("1 minuto(s)", Texto(camino, "lblTime"));
             lock (app.Store.Sync) Assert.Equal((Backend.Store.TaxiEnCamino, 300001), (viaje.id_estatus, viaje.id_taxista));
+
+            // He drives on: the pin follows his next position (hub TaxiServicioPosicion).
+            Taxista($"{viaje.id}/posicion/19.421/-99.160");
+            Assert.True(UiLoop.WaitUntil(() => app.On(() => mapa.Pins.Any(p => p.Label == "Taxista" && Math.Abs(p.Position.Latitude - 19.421) < 1e-6 && Math.Abs(p.Position.Longitude + 99.160) < 1e-6)), Espera));
+            Assert.Empty(UiLoop.Errors);
         }
 
-        // Job 69: the driver arrives (status 4); "Escanear" → ScannerPage → the driver's QR validates → QRConfirmation; the server records
-        // the code as read and the trip as validated.
+        // Job 69: the driver arrives (status 4); "Escanear" → ScannerPage → another code → QrRejected; "Volver a escanear" with another code
+        // → a new QrRejected; again with the driver's QR → QRConfirmation; the server records the codes as read and the trip as validated.
         [Fact]
         public void Job69_validating_the_drivers_qr()
         {
             var cuenta = Cliente();
-            var pagina = Escanea(cuenta, v => v.qr, out var viaje);
-            Assert.IsType<QRConfirmation>(pagina);
-            lock (app.Store.Sync) Assert.Equal((Backend.Store.TaxiQrValidado, viaje.qr), (viaje.id_estatus, viaje.QrLeidos.Single()));
+            var rechazado = Assert.IsType<QrRejected>(Escanea(cuenta, v => "OTRO-CODIGO", out var viaje));
+            Page Reescanea(Page pagina, string qr)
+            {
+                Toca(pagina, "TapGestureRecognizer_Tapped");
+                var scanner = app.Shows<ScannerPage>();
+                Assert.True(app.On(() => AppFixture.Descendants(scanner).OfType<GoogleVisionBarCodeScanner.CameraView>().Single().SendDetected(qr)));
+                Assert.True(UiLoop.WaitUntil(() => app.Shown() is QRConfirmation || app.Shown() is QrRejected q && q != pagina, Espera), app.Shown()?.GetType().Name);
+                app.Idle();
+                Assert.DoesNotContain(pagina, app.On(() => PopupNavigation.Instance.PopupStack.ToList()));
+                return app.Shown();
+            }
+            rechazado = Assert.IsType<QrRejected>(Reescanea(rechazado, "OTRO-CODIGO-2"));
+            Assert.IsType<QRConfirmation>(Reescanea(rechazado, viaje.qr));
+            lock (app.Store.Sync) Assert.Equal((Backend.Store.TaxiQrValidado, $"OTRO-CODIGO OTRO-CODIGO-2 {viaje.qr}"), (viaje.id_estatus, string.Join(" ", viaje.QrLeidos)));
+            Assert.Empty(UiLoop.Errors);
         }
 
         // A QR that is not the trip's → QrRejected → "cancel" → PopUpReorderTrip → reorder: the trip is cancelled and the same trip asked
@@ -467,6 +484,14 @@ namespace Velnobex.Tests
             var chat = app.Shows<Velnobex.Views.Chat.Chat>();
             app.On(() => PopupNavigation.Instance.RemovePageAsync(chat, false));
             Assert.Same(linea, app.Shown());
+            app.Idle();
+
+            // Back on the timeline, it follows the trip to its end.
+            Taxista($"{viaje.id}/estatus/5");
+            Taxista($"{viaje.id}/estatus/6");
+            Taxista($"{viaje.id}/terminar");
+            Assert.True(UiLoop.WaitUntil(() => Marcados() is var m && m.Length == 7 && m[6] == "Viaje terminado", Espera), string.Join(", ", Marcados()));
+            Assert.Empty(UiLoop.Errors);
         }
 
         // The driver's statuses go in order (the server refuses a jump); the customer cancels from AssignedDriver with a reason; a cancelled

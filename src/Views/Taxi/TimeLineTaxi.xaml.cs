@@ -251,6 +251,7 @@ namespace Velnobex.Views.Taxi
         {
             try
             {
+                App.Vista = "TimeLineTaxi";
                 _ViewModel.LoadTimeline(IdTaxi);
                 OpenChatAction = false;
             }

@@ -118,10 +118,15 @@ namespace Velnobex.Views.Taxi
                             var transQR = await InformacionController.ValidateCodeQRTaxi(resultText, IdTaxi);
                             if (transQR.IsSuccess() && transQR.Result.IsSuccess())
                             {
+                                await PopupNavigation.Instance.RemovePageAsync(this);
                                 // Si entra a la condición, significa que pertenece a la misma solicitud del taxista
                                 if (transQR.Result.Result)
                                 {
-                                    await Navigation.PushAsync(new QRConfirmation(IdTaxi));
+                                    await PopupNavigation.Instance.PushAsync(new QRConfirmation(IdTaxi));
+                                }
+                                else
+                                {
+                                    await PopupNavigation.Instance.PushAsync(new QrRejected(IdTaxi));
                                 }
                             }
                             else

@@ -244,7 +244,7 @@ namespace Velnobex.Views.Taxi
         }
         protected override void OnDisappearing()
         {
-            App.Vista = "";
+            if (App.Vista == "TaxistaAsignado") App.Vista = "";
             MessagingCenter.Unsubscribe<InfoEstatus>(this, "TaxistaCambioEstatusAsigned");
             base.OnDisappearing();
         }
