@@ -240,8 +240,9 @@ namespace Velnobex.Tests
         }
 
         // Job 46: from the cart's card payment, the card list is empty; two cards are added (the first becomes the favourite); back in
-        // the list both show; the first is edited (new expiry); tapping the other asks "¿Desea habilitar esta tarjeta?"; the other is
-        // deleted after the user first refuses, then confirms.
+        // the list both show; the first is edited (new expiry), after which "Agregar" still opens; tapping the other asks "¿Desea
+        // habilitar esta tarjeta?" and "Si" makes it the favourite; the other is deleted after the user first refuses, then confirms
+        // (the dialog closes each time).
         [Fact]
         public void OpenPay_cards_while_paying_are_added_edited_picked_and_deleted()
         {
@@ -274,10 +275,16 @@ namespace Velnobex.Tests
             Responder("Si");
             Assert.Same(page, app.Shown());
             Assert.Equal(("11", "32"), (Guardadas()[0].ExpirationMonth, Guardadas()[0].ExpirationYear));
+            app.Tap(AppFixture.Part<Label>(page, "lblAddNewCard"));
+            app.Shows<OpenPayAddNewCard>();
+            app.On(() => Rg.Plugins.Popup.Popup.SendBackPressed());
 
             TocarFila(page, "4444", null);
             Assert.Equal("¿Desea habilitar esta tarjeta?", AppFixture.Part<Label>(Assert.IsType<ConfirmDialog>(app.Shown()), "lblMessage").Text);
-            app.On(() => Rg.Plugins.Popup.Popup.SendBackPressed());
+            Responder("Si");
+            Assert.Same(page, app.Shown());
+            Assert.Equal(new[] { ("424242XXXXXX4242", false), ("555555XXXXXX4444", true) }, Lista(page).Select(c => (c.NumberCard, c.Selected)));
+            Assert.Equal(new[] { false, true }, Guardadas().Select(t => t.favorita));
 
             page = Reabrir();
             TocarFila(page, "4444", "Eliminar");
@@ -285,11 +292,13 @@ namespace Velnobex.Tests
             Assert.Equal(("Tarjeta de crédito", "555555XXXXXX4444"), app.On(() => (((Velnobex.ViewModels.DeleteCardViewModel)borrar.BindingContext).TypeCard, ((Velnobex.ViewModels.DeleteCardViewModel)borrar.BindingContext).NumberCard)));
             Tocar(borrar, "No, no quiero eliminarla");
             Assert.Equal(2, Guardadas().Count);
-            app.On(() => Rg.Plugins.Popup.Popup.SendBackPressed());
+            Assert.Same(page, app.Shown());
             TocarFila(page, "4444", "Eliminar");
             Responder("SÍ, ELIMINARLA");
+            Assert.Same(page, app.Shown());
             Assert.Equal(new[] { "424242XXXXXX4242" }, Guardadas().Select(t => t.CardNumber));
             Assert.Equal(new[] { "424242XXXXXX4242" }, Lista(page).Select(c => c.NumberCard));
+            Assert.Empty(Xamarin.Forms.StandIn.UiLoop.Errors);
         }
 
         // The checks OpenPay's AddNewCard makes before asking to save; a card OpenPay's tokenisation refuses (its description shown,

@@ -150,8 +150,24 @@ namespace Velnobex.Tests
             Assert.Equal(new[] { "Gringa de pastor" }, s.CarritoDetalles.Select(d => d.nombre));
             Assert.Equal("$1,350.00", s.Total);
 
-            Ejecutar(car.DetailCommand, gringa);
-            Assert.IsType<ProductDetailPage>(app.Shown());
+            // "Editar" on the line: the product page shows the line at its unit price ($45 × 30); "Agregar" saves it, the cart
+            // re-opens with its confirmation on top and nothing under it, so delivery is priced again.
+            var lineas = Vista(car);
+            var editar = app.On(() => AppFixture.Descendants(lineas).OfType<Button>().Single(b => b.Text == "Editar" && b.BindingContext == gringa));
+            Assert.True(editar.IsVisible);
+            app.Tap(editar);
+            var detalle = app.Shows<ProductDetailPage>();
+            Assert.Equal("$1,350.00", app.On(() => AppFixture.Descendants(detalle).OfType<Label>().First(l => l.Text != null && l.Text.StartsWith("$")).Text));
+            app.Tap(Boton(detalle, "Agregar"));
+            Assert.Equal("Producto agregado correctamente", app.Alert());
+            app.Tap(app.On(() => AppFixture.Part<Button>(PopupNavigation.Instance.PopupStack.Last(), "btnAccept")));
+            var nuevo = Assert.IsType<ShoppingCarV2>(Assert.Single(app.On(() => PopupNavigation.Instance.PopupStack.ToList())));
+            Assert.Equal(30, Cantidad(c, Gringa));
+            s = Bloque(nuevo);
+            Ejecutar(nuevo.DomicilioCommand, s);
+            Direccion(nuevo, Vista(nuevo), "Casa");
+            Assert.Equal(("$27.64", "$1,377.64"), (s.CostoEnvio, s.Total));
+            Assert.Empty(UiLoop.Errors);
         }
 
         // Job 39: home delivery to a saved address prices each vehicle by distance (flag-fall + rate per km from the seed)
@@ -169,6 +185,24 @@ namespace Velnobex.Tests
             Direccion(car, vista, "Casa");
             var moto = s.VehiculosDeEntrega.Single(v => v.idVehiculo == 4);
             Assert.Equal(("$27.64", 4, "$27.64", "$77.64"), (moto.CostoInterfaz, s.idVehiculoSelected, s.CostoEnvio, s.Total));
+            Assert.Equal("$77.64", app.On(() => AppFixture.Part<Label>(car, "lblTotal").Text));
+
+            // "Abrir mapa": the map opens at the phone's position (the Zócalo); Continuar, name it, save: priced as the Oficina.
+            var zocalo = new Xamarin.Essentials.Placemark { Location = new Xamarin.Essentials.Location(19.4326, -99.1332), Thoroughfare = "Plaza de la Constitución", SubThoroughfare = "1", SubLocality = "Centro", Locality = "Ciudad de México", AdminArea = "CDMX", PostalCode = "06000", CountryName = "México", CountryCode = "MX" };
+            Xamarin.Essentials.StandIn.Phone.Places.Add(zocalo);
+            Direccion(car, vista, "Abrir mapa");
+            var mapa = app.Shows<PopUpMap>();
+            app.Tap(app.On(() => AppFixture.Descendants(mapa).OfType<Button>().Single(b => b.Text == "Continuar")));
+            Xamarin.Essentials.StandIn.Phone.Places.Remove(zocalo);
+            var confirmar = Assert.IsType<PopUpConfirmAddress>(app.Shown());
+            app.On(() => { AppFixture.Part<Entry>(confirmar, "entryNombre").Text = "Mapa"; });
+            app.Tap(AppFixture.Part<Button>(confirmar, "btnSave"));
+            var km0 = Backend.Store.DistanciaKm(19.4234, -99.1617, 19.4326, -99.1332);
+            var envio = 25 + 6 * Math.Round((decimal)km0, 2);
+            Assert.StartsWith("Ubicación mapa", Bloque(car).Direcciones[1]);
+            Assert.Equal(("$" + envio.ToString("0.00"), "$" + (50 + envio).ToString("0.00")), (s.CostoEnvio, app.On(() => AppFixture.Part<Label>(car, "lblTotal").Text)));
+            Assert.IsType<ShoppingCarV2>(app.Shown());
+            Assert.Empty(UiLoop.Errors);
 
             Direccion(car, vista, "Oficina");
             var km = Backend.Store.DistanciaKm(19.4234, -99.1617, 19.4326, -99.1332);
@@ -204,6 +238,8 @@ namespace Velnobex.Tests
             app.On(() => { s.codigoCupon = "DESC10"; });
             Ejecutar(car.ValidateCuponCommand, s);
             Assert.Equal((true, 20m, 210m, "10% en tu pedido"), (s.hasCupon, s.Descuento, s.totalConDescuento, s.cuponHelper.nombreCupon));
+            Assert.Equal(new[] { "Descuento: $20.00", "Total con descuento: $210.00" }, app.On(() => AppFixture.Descendants(vista).OfType<Label>()
+                .Where(l => l.IsVisible && l.Text != null && (l.Text.StartsWith("Descuento") || l.Text.StartsWith("Total con"))).Select(l => l.Text).ToArray()));
 
             Ejecutar(car.DeleteCuponCommand, s);
             var confirmar = Assert.IsType<ConfirmDialog>(app.Shown());
@@ -292,6 +328,7 @@ namespace Velnobex.Tests
             app.On(() => { s.tip = "15"; });
 
             Pedir(car);
+            app.Tap(Boton(app.Shows<PaymentSPEI>(), "Realizar compra"));
             var aceptado = app.Shows<AcceptedPage>();
             Assert.NotNull(Boton(aceptado, "Sigue su estatus"));
             lock (app.Store.Sync)
@@ -301,6 +338,35 @@ namespace Velnobex.Tests
                 Assert.Equal(new[] { ("Taco al pastor", 2), ("Gringa de pastor", 1) }, p.Productos.Select(l => (l.nombreProducto, l.cantidad)));
                 Assert.DoesNotContain(app.Store.Carritos, x => x.id_usuario == c.id_usuario);
             }
+        }
+
+        // Job 44: a transfer order is sent, then PaymentSPEI shows the SPEI account of the business's zone; its copy icon puts the
+        // CLABE on the clipboard with the platform's toast; "Realizar compra" goes on to AcceptedPage.
+        [Fact]
+        public void Transfer_order_shows_the_SPEI_account()
+        {
+            var c = Cliente((Gringa, 2));
+            var car = AbrirCarrito(c);
+            var s = Bloque(car);
+            Ejecutar(car.DomicilioCommand, s);
+            Direccion(car, Vista(car), "Casa");
+            Ejecutar(car.TransferenciaCommand, s);
+            app.On(() => { s.tip = "0"; });
+
+            Pedir(car);
+            var spei = app.Shows<PaymentSPEI>();
+            var textos = app.On(() => AppFixture.Descendants(spei).OfType<Label>().Select(l => l.Text).ToList());
+            Assert.Contains("Velnobex Servicios SA de CV", textos);
+            Assert.Contains("012180001234567891", textos);
+            Assert.Contains("BBVA", textos);
+            app.Tap(app.On(() => AppFixture.Descendants(spei).OfType<Label>().Single(l => l.GestureRecognizers.Count > 0 && l.Parent is StackLayout)));
+            Assert.Equal("012180001234567891", Xamarin.Essentials.Clipboard.GetTextAsync().Result);
+            Assert.Equal(("toast", "CLABE copiada con éxito"), (Dialogs.History.Last().Kind, Dialogs.History.Last().Message));
+            lock (app.Store.Sync) Assert.Equal(10, app.Store.Pedidos.Single(x => x.id_usuario == c.id_usuario).tipoPago);
+
+            app.Tap(Boton(spei, "Realizar compra"));
+            app.Shows<AcceptedPage>();
+            Assert.Empty(UiLoop.Errors);
         }
 
         // The checks before sending: no address, no payment method, a cash order over the cash maximum, and (on the server)

@@ -36,12 +36,14 @@ namespace Velnobex.Views.Popups
         private async void Confirm_Clicked(object o, EventArgs e)
         {
             actions.ForEach(x => x?.Invoke(Evento.Si));
+            await Rg.Plugins.Popup.Services.PopupNavigation.Instance.RemovePageAsync(this);
         }
 
 
         private async void Cancel_Clicked(object o, EventArgs e)
         {
             actions.ForEach(x => x?.Invoke(Evento.No));
+            await Rg.Plugins.Popup.Services.PopupNavigation.Instance.RemovePageAsync(this);
         }
     }
 }

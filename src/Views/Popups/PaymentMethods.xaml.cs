@@ -185,6 +185,7 @@ namespace Velnobex.Views.Popups
                 page.Animation = scaleIn;
 
                 Navigation.PushPopupAsync(page, true);
+                page.Disappearing += Page_Disappearing;
             }
         }
 
@@ -200,6 +201,16 @@ namespace Velnobex.Views.Popups
                     var page = new ConfirmDialog("¿Desea habilitar esta tarjeta?");
                     isPageOpen = true;
                     Navigation.PushPopupAsync(page, true);
+                    page.Confirm += async (e) =>
+                    {
+                        isPageOpen = false;
+                        await Navigation.RemovePopupPageAsync(page);
+                        if (e == Evento.Si && await payMethods.EditFavorite(c.CardId, true))
+                        {
+                            AppEnvironment.LogInCliente.MisTarjetas.ForEach(x => x.favorita = x.id_tarjeta == c.CardId);
+                            await RefreshList();
+                        }
+                    };
                 }
 
             }

@@ -24,7 +24,7 @@ namespace Velnobex.Backend.Routes
                         ID = l.id_producto, id_detalle = l.ID, nombre = (string)p["nombre"], descripcion = (string)p["descripcion"], foto = (string)p["foto"],
                         stock = (int?)p["stock"] ?? 0, venderSinStock = (bool?)p["venderSinStock"] ?? false, l.cantidad, l.comentario,
                         precio = Store.Precio(p), precioRegular = Store.Precio(p), costo_complementos = store.PrecioLinea(l) - Store.Precio(p),
-                        costo_final = store.PrecioLinea(l) * l.cantidad, complementos = store.OpcionesElegidas(l),
+                        costo_final = store.PrecioLinea(l) * l.cantidad, complementos = store.OpcionesElegidas(l), IsEditable = true,
                     },
                 };
             }).ToList(),

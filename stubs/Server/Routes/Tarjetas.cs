@@ -1,6 +1,6 @@
 // Stand-in for the Velnobex backend (not the real server): saved cards by token, no payment is made. Conekta: the partner's public
 // key, the customer's Conekta account (created on demand), its cards and default card. OpenPay: the tokens route the app's
-// OpenPayController calls (a token made from the card typed), the customer's OpenPay account, its cards (add from token, edit, delete).
+// OpenPayController calls (a token made from the card typed), the customer's OpenPay account, its cards (add from token, edit, favourite, delete).
 using Newtonsoft.Json.Linq;
 using Velnobex.Backend.Models;
 
@@ -254,6 +254,26 @@ namespace Velnobex.Backend.Routes
                     store.TarjetasOpenPay.Remove(tarjeta);
                     store.SincronizarOpenPay(cuenta.id_usuario);
                     return Op(tarjeta.Id, 200, "Tarjeta eliminada.");
+                }
+            });
+
+            // Transaction<ApiResponse>: makes a card the favourite (EditFavoriteCard {id_tarjeta, favorita}), the others not.
+            app.MapPut("/api/Core/Tarjetas/Cliente", async (HttpContext ctx, Store store) =>
+            {
+                var cuenta = Auth.CuentaOf(ctx, store);
+                if (cuenta == null) return Auth.NoSession();
+                var (body, ok, _) = await Json.ReadBody<JObject>(ctx.Request);
+                if (!ok || body == null) return Json.HttpError(400, "Datos inválidos.");
+                lock (store.Sync)
+                {
+                    var mias = store.TarjetasOpenPay.Where(t => t.id_usuario == cuenta.id_usuario).ToList();
+                    var tarjeta = mias.FirstOrDefault(t => t.Id == (string)body["id_tarjeta"]);
+                    if (tarjeta == null) return Json.HttpError(404, "La tarjeta no existe.");
+                    var favorita = (bool?)body["favorita"] ?? false;
+                    if (favorita) mias.ForEach(t => t.favorita = false);
+                    tarjeta.favorita = favorita;
+                    store.SincronizarOpenPay(cuenta.id_usuario);
+                    return Op(tarjeta.Id, 200, "Tarjeta actualizada.");
                 }
             });
         }

@@ -74,7 +74,7 @@ namespace Velnobex.Views.Popups
                         if (PopupNavigation.Instance.PopupStack
                             .ToList()
                             .Find(x => x.GetType() == typeof(ShoppingCarV2)) != null
-                            && PopupNavigation.PopupStack.Count == countStack
+                            && PopupNavigation.PopupStack.Count == countStack + 1
                             && this.actionClick && this.TapMap == true)
                         {
                             var popMap = new PopUpMap(Convert.ToDouble(lat), Convert.ToDouble(lng), ZonasUrbanas, false);
@@ -264,19 +264,19 @@ namespace Velnobex.Views.Popups
 
                     UpdateCostos(sucursalSelected, costosEnvio.Value.costos);
 
-                    if (sucursalSelected.VehiculosDeEntrega.Find(x => x.idVehiculo == 1).EnvioIsValid)
+                    if (sucursalSelected.VehiculosDeEntrega.Find(x => x.idVehiculo == 4).EnvioIsValid)
                     {
                         this.VM.ShowMesageEnvio = string.Empty;
                     }
                     else
                     {
-                        msjError = $"No tenemos disponibilidad al momento para el envio con {sucursalSelected.VehiculosDeEntrega.Find(x => x.idVehiculo == 1).Vehiculo}";
+                        msjError = $"No tenemos disponibilidad al momento para el envio con {sucursalSelected.VehiculosDeEntrega.Find(x => x.idVehiculo == 4).Vehiculo}";
                         this.VM.ShowMesageEnvio = msjError;
                         msjError = string.Empty;
                     }
 
                     string costoEnvio = sucursalSelected.CostoEnvio.Replace("GRATIS!!!", "$0.00");
-                    sucursalSelected.costoEnvio = decimal.Parse(costoEnvio, System.Globalization.NumberStyles.Number);
+                    sucursalSelected.costoEnvio = decimal.Parse(costoEnvio, System.Globalization.NumberStyles.Currency);
                     this.ActionTryConnect = false;
                     this.ExcecuteEvent = true;
                     this.RefreshList();

@@ -501,6 +501,22 @@ namespace Velnobex.Views.Popups
                                             await Navigation.PushPopupAsync(dialog);
                                         }
                                     }
+                                    else if (pedido?.PedidoPago.tipoPago == 10)
+                                    {
+                                        PaymentSPEI dialog = new PaymentSPEI(sucursal.id_zona_urbana);
+                                        dialog.Confirm += async a =>
+                                        {
+                                            var MyOrdersPage = PopupNavigation.Instance.PopupStack.ToList().Find(p => p.GetType() == typeof(MyOrdersPage));
+                                            if (MyOrdersPage != null)
+                                            {
+                                                await PopupNavigation.Instance.RemovePageAsync(MyOrdersPage);
+                                            }
+
+                                            await PopupNavigation.Instance.PushAsync(new AcceptedPage());
+                                            await PopupNavigation.Instance.RemovePageAsync(this);
+                                        };
+                                        await Navigation.PushPopupAsync(dialog);
+                                    }
                                     else
                                     {
                                         var MyOrdersPage = PopupNavigation.Instance.PopupStack.ToList().Find(p => p.GetType() == typeof(MyOrdersPage));

@@ -261,7 +261,7 @@ namespace Velnobex.Views.Popups
                 {
                     Calificacion = _detalle.producto.calificacion,
                     DescripcionProducto = _detalle.producto.descripcion,
-                    Precio = (decimal)_detalle.producto.costo_final.Value,
+                    Precio = (decimal)(_detalle.producto.precio + _detalle.producto.costo_complementos).Value,
                     NameProducto = _detalle.producto.nombre,
                     Foto = _detalle.producto.foto,
                     Stock = _detalle.producto.stock,
@@ -287,6 +287,7 @@ namespace Velnobex.Views.Popups
                     {
                         detalle = _detalle;
                         PopupNavigation.Instance.RemovePageAsync(this);
+                        PopupNavigation.Instance.PopupStack.OfType<AlertDialog>().ToList().ForEach(a => PopupNavigation.Instance.RemovePageAsync(a));
                         await PopupNavigation.Instance.PushAsync(new ShoppingCarV2());
                         await PopupNavigation.Instance.PushAsync(new AlertDialog("Producto agregado correctamente", Type.Success, false));
                     }
