@@ -12,6 +12,11 @@ namespace Velnobex.Backend
         public string sucursal { get; set; }
         public string telefono { get; set; }
         public string direccion { get; set; }
+        public string calle { get; set; }                  // street fields the app builds a row's address from
+        public string noExt { get; set; }
+        public string colonia { get; set; }
+        public string municipio { get; set; }
+        public string estado { get; set; }
         public string foto { get; set; }
         public string codigoVinculacion { get; set; }
         public int id_actividad_comercial { get; set; }

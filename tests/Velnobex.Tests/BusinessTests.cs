@@ -48,8 +48,8 @@ namespace Velnobex.Tests
             return Assert.IsType<NegocioPage>(app.Shown());
         }
 
-        // Job 25: the business page shows its header, its category strip and its products grouped by category; a product
-        // without stock is shown as sold out.
+        // Job 25: the business page shows its header, its category strip and its products grouped by category (the list's rows);
+        // a product without stock is shown as sold out; a row's "Agregar" opens PopUpAddProduct.
         [Fact]
         public void Business_page_lists_products_by_category()
         {
@@ -65,6 +65,11 @@ namespace Velnobex.Tests
             Assert.True(horchata.sinExistencias);
             Assert.Equal("Producto agotado", horchata.textLabel);
             Assert.False(vm.GroupCategorias[0][0].sinExistencias);
+
+            var lista = AppFixture.Part<ListView>(page, "ListProducts");
+            var grupos = Assert.IsAssignableFrom<System.Collections.Generic.IEnumerable<LstProductsGroups>>(app.On(() => lista.ItemsSource)).ToList();
+            Assert.Equal(new[] { 3, 1 }, grupos.Select(g => g.Count));
+            Assert.Equal("Estás agregando Taco al pastor a tu carrito", AppFixture.Part<Label>(Agregar(page, grupos[0][0]), "lblTitle").Text);
         }
 
         // Job 26: tapping the hours opens HorarioSucursal with the week's schedule; "Cerrar" closes it.
@@ -194,7 +199,8 @@ namespace Velnobex.Tests
                 Assert.DoesNotContain(app.Store.ProductosFavoritos, f => f.id_cliente == usuario);
         }
 
-        // Job 28: the search icon opens the business's product search; typing filters its products by name.
+        // Job 28: the search icon opens the business's product search; typed letter by letter, the list shows the products whose
+        // name holds the text typed.
         [Fact]
         public void Search_inside_the_business_filters_its_products()
         {
@@ -202,13 +208,17 @@ namespace Velnobex.Tests
 
             app.Tap(AppFixture.Part<View>(page, "SearchButton"));
             var search = Assert.IsType<Views.Redesign.Popups.SearchPage>(app.Shown());
-            app.On(() => { AppFixture.Part<Entry>(search, "entryProduct").Text = "PASTOR"; });
+            var entry = AppFixture.Part<Entry>(search, "entryProduct");
+            var lista = AppFixture.Part<CollectionView>(search, "lstPro");
+            string[] Filas() => app.On(() => lista.IsVisible ? ((System.Collections.IEnumerable)lista.ItemsSource).Cast<SucursalProducto>().Select(p => p.nombre).ToArray() : new string[0]);
+            foreach (var texto in new[] { "P", "PA", "PAS", "PAST", "PASTO", "PASTOR" })
+                app.On(() => { entry.Text = texto; });
+            Assert.Equal(new[] { "Taco al pastor", "Gringa de pastor" }, Filas());
 
-            var vm = (ViewModels.Redesign.SearchVM)search.BindingContext;
-            Assert.True(vm.ShowListProducts);
-            Assert.Equal(new[] { "Taco al pastor", "Gringa de pastor" }, vm.Productos.Select(p => p.nombre));
-            app.On(() => { AppFixture.Part<Entry>(search, "entryProduct").Text = "horchata"; });
-            Assert.Equal("Agua de horchata", Assert.Single(vm.Productos).nombre);
+            app.On(() => { entry.Text = "horchata"; });
+            Assert.Equal(new[] { "Agua de horchata" }, Filas());
+            app.On(() => { entry.Text = "horchatax"; });
+            Assert.Empty(Filas());
         }
 
         // Job 29: a business with only a digital menu opens BusinessMenu as a photo gallery, in page order; "next" turns the page.

@@ -72,7 +72,7 @@ namespace Velnobex.Tests
             Assert.Equal("Hola, Ana", AppFixture.Part<Label>(home, "lblSaludo").Text);
             Assert.StartsWith("Av. Álvaro Obregón 120, Roma Norte", AppFixture.Part<Label>(home, "lblDireccion").Text);
             var vm = home.vm;
-            Assert.Equal(new long[] { 1, 2, 5 }, vm.Publicidad.Select(p => p.ID).OrderBy(x => x).ToArray());
+            Assert.Equal(new long[] { 1, 2, 5, 6 }, vm.Publicidad.Select(p => p.ID).OrderBy(x => x).ToArray());
             Assert.Equal(new[] { "Restaurantes", "Salud" }, vm.ActividadesComerciales.Select(a => a.Actividad).ToArray());
             var restaurantes = vm.ActividadesComerciales[0];
             Assert.Equal(7, restaurantes.Sucursales.Count);
@@ -149,7 +149,7 @@ namespace Velnobex.Tests
             Assert.Equal("Pulsa para obtener tu ubicación", app.On(() => AppFixture.Part<Label>(Application.Current.MainPage.Navigation.NavigationStack.OfType<Home>().Last(), "lblDireccion").Text));
         }
 
-        // Job 18: a business with products opens NegocioPage; one with only a digital menu opens BusinessMenu.
+        // Job 18: a business with products opens NegocioPage; one with only a digital menu opens BusinessMenu, whose exit closes it.
         [Fact]
         public void Business_from_the_home_list_opens_its_page_or_its_menu()
         {
@@ -161,11 +161,16 @@ namespace Velnobex.Tests
 
             app.On(() => { Application.Current.MainPage.Navigation.PopAsync(); });
             app.On(() => home.SucursalCommand.Execute(sucursales.Single(s => s.ID == Farmacia)));
-            Assert.IsType<BusinessMenu>(app.Shown());
+            var menu = Assert.IsType<BusinessMenu>(app.Shown());
+
+            app.Tap(app.On(() => AppFixture.Descendants(menu).OfType<Image>().First(i => i.GestureRecognizers.Any())));
+            Assert.Same(home, app.Shown());
+            Assert.Empty(Xamarin.Forms.StandIn.UiLoop.Errors);
         }
 
-        // Job 20: "Ver todos" opens BusinessTurnsPage with the activity's nearby businesses, 10 a page; scrolling to the end
-        // (the list asks once on its first load, which the page ignores) brings the next page.
+        // Job 20: "Ver todos" opens BusinessTurnsPage with the activity's nearby businesses, 10 a page, each with its address;
+        // its hours open the weekly schedule; scrolling to the end (the list asks once on its first load, which the page
+        // ignores) brings the next page.
         [Fact]
         public void View_all_lists_the_activitys_businesses_page_by_page()
         {
@@ -174,7 +179,8 @@ namespace Velnobex.Tests
             {
                 var socio = app.Store.Socios.Single().id_socio;
                 for (int i = 1; i <= 12; i++)
-                    app.Store.Negocios.Add(new Negocio { ID = Guid.NewGuid(), id_socio = socio, sucursal = $"Birria {i:00}", id_actividad_comercial = 1, id_giroComercial = 1, latitud = 20.6597m + i * 0.002m, longitud = -103.3496m, radioEntrega = 5, menuDigital = false });
+                    app.Store.Negocios.Add(new Negocio { ID = Guid.NewGuid(), id_socio = socio, sucursal = $"Birria {i:00}", id_actividad_comercial = 1, id_giroComercial = 1, latitud = 20.6597m + i * 0.002m, longitud = -103.3496m, radioEntrega = 5, menuDigital = false,
+                        calle = "Av. Juárez", noExt = $"{i}", colonia = "Centro", municipio = "Guadalajara", estado = "Jalisco" });
             }
             var home = HomeOf(correo);
             var restaurantes = Assert.Single(home.vm.ActividadesComerciales);
@@ -185,15 +191,29 @@ namespace Velnobex.Tests
             var vm = (ViewModels.Redesign.BussinesTurnsVM)page.BindingContext;
             Assert.Equal("Restaurantes", AppFixture.Part<Label>(page, "lblCategoria").Text);
             Assert.Equal(Enumerable.Range(1, 10).Select(i => $"Birria {i:00}"), vm.Sucursales.Select(s => s.sucursal));
+            Assert.Equal("Av. Juárez 1 Centro Guadalajara Jalisco", vm.Sucursales[0].direccion);
+            app.On(() => page.ShowScheduleCommand.Execute(vm.Sucursales[0]));
+            var horario = Assert.IsType<HorarioSucursal>(app.Shown());
+            Assert.Equal(7, ((ViewModels.HorarioScursalVM)horario.BindingContext).Horarios.Count);
+            app.On(() => { PopupNavigation.Instance.PopAsync(); });
 
             app.On(() => vm.PaginationCommand.Execute(null));
             app.On(() => vm.PaginationCommand.Execute(null));
             Assert.Equal(12, vm.Sucursales.Count);
         }
 
-        // Job 21: typing suggests nearby businesses and products; searching lists them; choosing a business opens it.
+        // Job 21: typing suggests nearby businesses and products; searching lists them, each row showing its item; choosing a
+        // business opens it (one with only a digital menu, its menu).
         [Fact]
         public void Search_suggests_lists_and_opens_a_business()
+        {
+            var tacos = app.Store.Negocio(TacosElGuero);
+            lock (app.Store.Sync) (tacos.calle, tacos.noExt, tacos.colonia, tacos.municipio, tacos.estado) = ("Orizaba", "10", "Roma Norte", "Cuauhtémoc", "CDMX");
+            try { Buscar(); }
+            finally { lock (app.Store.Sync) (tacos.calle, tacos.noExt, tacos.colonia, tacos.municipio, tacos.estado) = (null, null, null, null, null); }
+        }
+
+        void Buscar()
         {
             var home = HomeOf(Correo);
             app.On(() => home.SearchCommand.Execute(null));
@@ -206,15 +226,34 @@ namespace Velnobex.Tests
 
             app.On(() => entry.ReturnCommand.Execute(null));
             Assert.Equal(new[] { "Taco al pastor", "Gringa de pastor" }, vm.Productos.Select(p => p.nombre));
+            Assert.Equal(new[] { "Taco al pastor", "Con piña" }, Fila(page, "lstPro", vm.Productos[0]));
+
+            app.On(() => { entry.Text = "farmacia"; });
+            app.On(() => entry.ReturnCommand.Execute(null));
+            app.On(() => { page.FindByName<CollectionView>("lstSuc").SelectedItem = Assert.Single(vm.Sucursales); });
+            var menu = Assert.IsType<BusinessMenu>(app.Shown());
+            Assert.Equal("Farmacia Obregón", ((ViewModels.MenuViewModel)menu.BindingContext).NombreSucursal);
+            app.Tap(app.On(() => AppFixture.Descendants(menu).OfType<Image>().First(i => i.GestureRecognizers.Any())));
+            Assert.Same(page, app.Shown());
 
             app.On(() => { entry.Text = "tacos"; });
             app.On(() => entry.ReturnCommand.Execute(null));
             var sucursal = Assert.Single(vm.Sucursales);
             Assert.Equal("Tacos El Güero", sucursal.sucursal);
+            Assert.Equal(new[] { "Tacos El Güero", "Orizaba 10 Roma Norte Cuauhtémoc .." }, Fila(page, "lstSuc", sucursal).Where(t => t != null));
 
             app.On(() => { page.FindByName<CollectionView>("lstSuc").SelectedItem = sucursal; });
             Assert.IsType<NegocioPage>(app.Shown());
+            Assert.Empty(Xamarin.Forms.StandIn.UiLoop.Errors);
         }
+
+        // The texts of a result row, as the list's template shows the item.
+        string[] Fila(ResultSearchPage page, string lista, object item) => app.On(() =>
+        {
+            var row = (View)page.FindByName<CollectionView>(lista).ItemTemplate.CreateContent();
+            row.BindingContext = item;
+            return AppFixture.Descendants(row).OfType<Label>().Select(l => l.Text).ToArray();
+        });
 
         // Search input check: empty text or text with # % / ( ) is not sent.
         [Theory]
@@ -317,22 +356,21 @@ namespace Velnobex.Tests
             }
         }
 
-        // Job 19 (combo and discount banners): a banner's short code, redeemed on the server, adds its combo or discount to the
-        // phone's lists; the same banner again adds one more, a discount up to its stock.
+        // Job 19 (combo and discount banners): the seed's combo banner (COMBO1), redeemed on the server, puts its combo in the
+        // server cart of its business, which the cart shows; the same banner again adds one more. A discount banner's code
+        // goes to the phone's list of discounts (no live cart reads a discount), up to its stock.
         [Fact]
-        public void Combo_and_discount_banners_add_to_the_phones_lists()
+        public void Combo_banner_goes_to_the_cart_and_discount_banner_to_the_phones_list()
         {
             var socio = app.Store.Socios.Single().id_socio;
             var desc20 = app.Store.Descuentos.Single(d => d.codigo_corto == "DESC20");
             var stock = desc20.stock;
             lock (app.Store.Sync)
             {
-                app.Store.Banners.Add(new Banner { ID = 93, id_socio = socio, id_tipo_publicidad = 4, id_sucursal = TacosElGuero, codigoCortoCombo = "COMBO1" });
                 app.Store.Banners.Add(new Banner { ID = 94, id_socio = socio, id_tipo_publicidad = 4, id_sucursal = TacosElGuero, codigoCortoCombo = "DESC20" });
                 app.Store.Carritos.RemoveAll(c => c.id_usuario == 1);
                 desc20.stock = 2;
             }
-            CombosShoppingCarDAO.Instance.Collection.DeleteAll();
             DescuentoShoppingCarDAO.Instance.Collection.DeleteAll();
             try
             {
@@ -345,24 +383,29 @@ namespace Velnobex.Tests
                     return texto;
                 }
 
-                Assert.Equal(new[] { "Combo agregado correctamente", "Combo agregado correctamente" }, new[] { Abrir(93), Abrir(93) });
-                var combo = CombosShoppingCarDAO.Instance.Collection.FindAll().Single();
-                Assert.Equal((1, "Combo Pastor", 2), (combo.ID, combo.nombre, combo.Cantidad));
-
                 Assert.Equal("Descuento agregado correctamente", Abrir(94));
                 Assert.Equal("Descuento agregado correctamente", Abrir(94));
                 Assert.Equal("Por el momento ya no hay más existencias de este producto en la tienda.", Abrir(94));
                 var descuento = DescuentoShoppingCarDAO.Instance.Collection.FindAll().Single();
                 Assert.Equal((1, "Gringa al 20%", 2), (descuento.ID, descuento.nombre, descuento.Cantidad));
+
+                Assert.Equal(new[] { "Combo agregado correctamente", "Combo agregado correctamente" }, new[] { Abrir(6), Abrir(6) });
+                lock (app.Store.Sync)
+                    Assert.Equal((1, 2), app.Store.Carritos.Single(c => c.id_usuario == 1 && c.id_sucursal == TacosElGuero).Lineas.Select(l => (l.id_combo, l.cantidad)).Single());
+                app.Tap(app.On(() => AppFixture.Descendants(home).OfType<StackLayout>().First(s => s.GestureRecognizers.Count > 0 && s.Children.OfType<Label>().Any(l => l.Text == "Carrito"))));
+                var car = app.Shows<ShoppingCarV2>();
+                var linea = Assert.Single(car.VM.Sucursals.Single().CarritoDetalles);
+                Assert.Equal(("Combo Pastor", 2), (linea.nombre, linea.cantidad));
+                Assert.Empty(Xamarin.Forms.StandIn.UiLoop.Errors);
             }
             finally
             {
                 lock (app.Store.Sync)
                 {
-                    app.Store.Banners.RemoveAll(b => b.ID == 93 || b.ID == 94);
+                    app.Store.Banners.RemoveAll(b => b.ID == 94);
+                    app.Store.Carritos.RemoveAll(c => c.id_usuario == 1);
                     desc20.stock = stock;
                 }
-                CombosShoppingCarDAO.Instance.Collection.DeleteAll();
                 DescuentoShoppingCarDAO.Instance.Collection.DeleteAll();
             }
         }

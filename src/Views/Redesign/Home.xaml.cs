@@ -622,7 +622,7 @@ namespace Velnobex.Views.Redesign
 
                         if (combo.Productos.Count > 0)
                         {
-                            AddCombo(combo);
+                            CreateFav(combo);
                         }
                         else
                         {

@@ -19,11 +19,11 @@ namespace Velnobex.Backend.Routes
             return new
             {
                 n.ID, n.id_socio, n.codigoVinculacion, n.id_giroComercial, n.id_actividad_comercial, n.sucursal, n.telefono, n.foto,
-                n.menuDigital, n.direccion, n.latitud, n.longitud, n.tiempoPreparacion, n.calificacion,
+                n.menuDigital, n.direccion, n.calle, n.noExt, n.colonia, n.municipio, n.estado, n.latitud, n.longitud, n.tiempoPreparacion, n.calificacion,
                 distancia, distanciaText = $"{distancia:0.0} km", redioEntrega = n.radioEntrega,
                 abierta = abierto, negAbierto = abierto, activa = true, disponible = abierto, tipo_filtro = 1,
                 horario = new { dia = Ahora().DayOfWeek.ToString(), abierto, horaInicio = n.horaInicio, horaFin = n.horaFin, numeroDia = (int)Ahora().DayOfWeek },
-                Productos = n.productos,
+                HorarioSemanal = Store.HorarioSemanal(n), Productos = n.productos,
             };
         }
 

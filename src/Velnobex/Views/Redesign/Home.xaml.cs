@@ -565,7 +565,7 @@ namespace Velnobex.Views.Redesign
                                 if (transMenu.Result.Result.MenuInfo != null)
                                 {
                                     BusinessMenu menuPage = new BusinessMenu(transMenu.Result.Result);
-                                    await Navigation.PushAsync(menuPage);
+                                    await PopupNavigation.Instance.PushAsync(menuPage, true);
                                     menuPage.Disappearing += MenuPage_Disappearing;
                                 }
                                 else

@@ -62,17 +62,28 @@ namespace Velnobex.Views.Redesign.Popups
         private void Sucursal_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
             if (e.CurrentSelection.FirstOrDefault() is SucursalSearchResponse sucursal)
-                OpenSucursal(sucursal.ID);
+                OpenSucursal(sucursal.ID, sucursal.menuDigital ? sucursal.codigoVinculacion : null);
         }
 
         // Abre la página del negocio del resultado seleccionado
-        private async void OpenSucursal(Guid idSucursal)
+        private async void OpenSucursal(Guid idSucursal, string codigoMenu = null)
         {
             var loader = Methods.Loader();
             try
             {
                 await PopupNavigation.Instance.PushAsync(loader, true);
                 var transSucursal = await InformacionController.GetSucursalInfo(idSucursal);
+                if (codigoMenu != null && transSucursal.IsSuccess() && transSucursal.Result.Productos.Count.Equals(0))
+                {
+                    // Como Home: sin productos y con menú digital se abre su menú
+                    var transMenu = await InformacionController.GetMenu(codigoMenu);
+                    if (transMenu.IsSuccess() && transMenu.Result.IsSuccess() && transMenu.Result.Result.MenuInfo != null)
+                        await PopupNavigation.Instance.PushAsync(new BusinessMenu(transMenu.Result.Result), true);
+                    else
+                        await PopupNavigation.Instance.PushAsync(new AlertDialog("La sucursal seleccionada no cuenta con menú digital ni productos disponibles", Views.Popups.Type.Error, false), true);
+                    await PopupNavigation.Instance.RemovePageAsync(loader, true);
+                    return;
+                }
                 var tran = await InformacionController.GetDistanceBySuc(vm.Latitud, vm.Longitud, idSucursal);
                 if (transSucursal.IsSuccess() && tran.IsSuccess())
                 {
