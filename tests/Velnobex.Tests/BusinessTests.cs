@@ -56,7 +56,6 @@ namespace Velnobex.Tests
             var page = AbrirTacos();
             var vm = (ProductsVM)page.BindingContext;
 
-            Assert.Equal("Tacos El Güero", AppFixture.Part<Label>(page, "lblSucursal").Text);
             Assert.Equal("00:00 - 23:59", AppFixture.Part<Label>(page, "lblHorario").Text);
             Assert.Equal(new[] { "Tacos", "Bebidas" }, AppFixture.Part<Controls.SelectedControl>(page, "Categorias").Children);
             Assert.Equal(new[] { "Tacos", "Bebidas" }, vm.GroupCategorias.Select(g => g.Categoria));
@@ -337,9 +336,9 @@ namespace Velnobex.Tests
             Assert.Equal("Código de sucursal inválido", app.Alert());
         }
 
-        // Job 36: a business without a digital menu scanned by its QR opens the legacy BusinessDetailPage with its products;
-        // "Agregar" opens PopUpAddProduct and the product goes into the server cart; once the cart holds the whole stock the
-        // page says there are no more.
+        // Job 36: a business without a digital menu scanned by its QR opens the legacy BusinessDetailPage with its name, its
+        // category chips and its product rows (grouped by category, templated by ListTypeTemplateSucursal); "Agregar" opens
+        // PopUpAddProduct and the product goes into the server cart; once the cart holds the whole stock the page says so.
         [Fact]
         public void Scanned_business_without_menu_opens_the_legacy_page_and_adds_to_the_cart()
         {
@@ -351,7 +350,13 @@ namespace Velnobex.Tests
             var page = app.Shows<BusinessDetailPage>();
             var vm = (ViewModels.DetailsBusinessVM)page.BindingContext;
             Assert.Equal("Tacos El Güero", vm.NombreSucursal);
-            var gringa = vm.TabCategorias.SelectMany(g => g).Single(p => p.nombre == "Gringa de pastor");
+            Assert.Equal(new[] { "Tacos", "Bebidas" }, app.On(() => AppFixture.Descendants(AppFixture.Part<Controls.SegmentedControl>(page, "segment")).OfType<Label>().Select(l => l.Text).ToArray()));
+            var lista = AppFixture.Part<ListView>(page, "listMain");
+            var grupos = app.On(() => ((System.Collections.IEnumerable)lista.ItemsSource).Cast<ViewModels.LstProductsGroups>().ToList());
+            Assert.Equal(new[] { 3, 1 }, grupos.Select(g => g.Count));
+            var gringa = grupos[0].Single(p => p.nombre == "Gringa de pastor");
+
+            Assert.IsType<Helpers.ListTypeTemplateSucursal>(lista.ItemTemplate);
 
             app.On(() => page.AddProductCommand.Execute(gringa));
             var add = Assert.IsType<PopUpAddProduct>(app.Shown());

@@ -102,6 +102,7 @@ namespace Velnobex.Views
 		{
 			this.sucursal = sucursal;
 			InitializeComponent ();
+			segment.ItemTemplate = segment2.ItemTemplate = CreateCategoriaItemTemplate();
 			BindingContext = vm = new DetailsBusinessVM(this.sucursal);
 			AddProductCommand = new Xamarin.Forms.Command((e) => AddProducto(e));
 			ShoppingCar = new Xamarin.Forms.Command((e) => OpenShoppingCar(e));
@@ -172,6 +173,7 @@ namespace Velnobex.Views
 		{
 			this.sucursal = new SucursalClienteLogIn() { ID = sucursal.ID, id_socio = sucursal.id_socio, sucursal = sucursal.sucursal, foto = sucursal.foto, telefono = sucursal.telefono };
 			InitializeComponent();
+			segment.ItemTemplate = segment2.ItemTemplate = CreateCategoriaItemTemplate();
 			BindingContext = vm = new DetailsBusinessVM(this.sucursal,sucursal);
 			AddProductCommand = new Xamarin.Forms.Command((e) => AddProducto(e));
 			ShoppingCar = new Xamarin.Forms.Command((e) => OpenShoppingCar(e));
