@@ -196,9 +196,9 @@ namespace Xamarin.Forms
         public static readonly BindableProperty IsPullToRefreshEnabledProperty = BindableProperty.Create(nameof(IsPullToRefreshEnabled), typeof(bool), typeof(ListView), false);
         public static readonly BindableProperty IsRefreshingProperty = BindableProperty.Create(nameof(IsRefreshing), typeof(bool), typeof(ListView), false, BindingMode.TwoWay);
         public static readonly BindableProperty RefreshCommandProperty = BindableProperty.Create(nameof(RefreshCommand), typeof(ICommand), typeof(ListView), null);
-        public static readonly BindableProperty HeaderProperty = BindableProperty.Create(nameof(Header), typeof(object), typeof(ListView), null);
+        public static readonly BindableProperty HeaderProperty = BindableProperty.Create(nameof(Header), typeof(object), typeof(ListView), null, propertyChanged: ReplaceChild);
         public static readonly BindableProperty HeaderTemplateProperty = BindableProperty.Create(nameof(HeaderTemplate), typeof(DataTemplate), typeof(ListView), null);
-        public static readonly BindableProperty FooterProperty = BindableProperty.Create(nameof(Footer), typeof(object), typeof(ListView), null);
+        public static readonly BindableProperty FooterProperty = BindableProperty.Create(nameof(Footer), typeof(object), typeof(ListView), null, propertyChanged: ReplaceChild);
         public static readonly BindableProperty FooterTemplateProperty = BindableProperty.Create(nameof(FooterTemplate), typeof(DataTemplate), typeof(ListView), null);
         public static readonly BindableProperty SelectedItemProperty = BindableProperty.Create(nameof(SelectedItem), typeof(object), typeof(ListView), null, BindingMode.OneWayToSource,
             propertyChanged: (b, o, n) => ((ListView)b).ItemSelected?.Invoke(b, new SelectedItemChangedEventArgs(n, ItemsHelper.IndexOf(((ListView)b).ItemsSource, n))));
@@ -286,6 +286,13 @@ namespace Xamarin.Forms
         public void SendScrolled(ScrolledEventArgs args) => Scrolled?.Invoke(this, args);
 
         protected override Cell CreateDefault(object item) => new TextCell { Text = item?.ToString() };
+
+        // A header or footer view is the list's child: it takes the list's binding context.
+        static void ReplaceChild(BindableObject list, object oldView, object newView)
+        {
+            if (oldView is View old) ((ListView)list).RemoveLogicalChild(old);
+            if (newView is View now) ((ListView)list).AddLogicalChild(now);
+        }
     }
 
     public class ScrollToRequestedEventArgs : EventArgs

@@ -56,6 +56,7 @@ namespace Velnobex.Tests
             var page = AbrirTacos();
             var vm = (ProductsVM)page.BindingContext;
 
+            Assert.Equal("Tacos El Güero", AppFixture.Part<Label>(page, "lblSucursal").Text);
             Assert.Equal("00:00 - 23:59", AppFixture.Part<Label>(page, "lblHorario").Text);
             Assert.Equal(new[] { "Tacos", "Bebidas" }, AppFixture.Part<Controls.SelectedControl>(page, "Categorias").Children);
             Assert.Equal(new[] { "Tacos", "Bebidas" }, vm.GroupCategorias.Select(g => g.Categoria));
@@ -348,17 +349,22 @@ namespace Velnobex.Tests
             Escanear(home, "NEG01");
 
             var page = app.Shows<BusinessDetailPage>();
-            var vm = (ViewModels.DetailsBusinessVM)page.BindingContext;
-            Assert.Equal("Tacos El Güero", vm.NombreSucursal);
+            Assert.Equal("Tacos El Güero", AppFixture.Part<Label>(page, "lblSucursal").Text);
             Assert.Equal(new[] { "Tacos", "Bebidas" }, app.On(() => AppFixture.Descendants(AppFixture.Part<Controls.SegmentedControl>(page, "segment")).OfType<Label>().Select(l => l.Text).ToArray()));
             var lista = AppFixture.Part<ListView>(page, "listMain");
             var grupos = app.On(() => ((System.Collections.IEnumerable)lista.ItemsSource).Cast<ViewModels.LstProductsGroups>().ToList());
             Assert.Equal(new[] { 3, 1 }, grupos.Select(g => g.Count));
-            var gringa = grupos[0].Single(p => p.nombre == "Gringa de pastor");
+            var fila = app.On(() =>
+            {
+                var gringa = grupos[0].Single(p => p.nombre == "Gringa de pastor");
+                var cell = (ViewCell)((DataTemplateSelector)lista.ItemTemplate).SelectTemplate(gringa, lista).CreateContent();
+                cell.BindingContext = gringa;
+                return cell.View;
+            });
+            Assert.Contains("Gringa de pastor", app.On(() => AppFixture.Descendants(fila).OfType<Label>().Select(l => l.Text).ToList()));
+            var agregar = app.On(() => AppFixture.Descendants(fila).OfType<StackLayout>().Single(s => s.GestureRecognizers.Any()));
 
-            Assert.IsType<Helpers.ListTypeTemplateSucursal>(lista.ItemTemplate);
-
-            app.On(() => page.AddProductCommand.Execute(gringa));
+            app.Tap(agregar);
             var add = Assert.IsType<PopUpAddProduct>(app.Shown());
             app.Tap(app.On(() => AppFixture.Descendants(add).OfType<Button>().Single(b => b.Text == "Agregar al carrito")));
             Assert.Equal("Producto agregado correctamente", app.Alert());
@@ -367,7 +373,7 @@ namespace Velnobex.Tests
 
             app.On(() => { PopupNavigation.Instance.PopAsync(); });
             lock (app.Store.Sync) app.Store.AgregarAlCarrito(1, 102, 29, "", new System.Collections.Generic.List<long>(), DateTime.Now);
-            app.On(() => page.AddProductCommand.Execute(gringa));
+            app.Tap(agregar);
             Assert.Equal("Sin más productos en existencia", app.Alert());
             lock (app.Store.Sync) app.Store.Carritos.RemoveAll(c => c.id_usuario == 1);
         }

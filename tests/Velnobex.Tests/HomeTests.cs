@@ -207,14 +207,6 @@ namespace Velnobex.Tests
         [Fact]
         public void Search_suggests_lists_and_opens_a_business()
         {
-            var tacos = app.Store.Negocio(TacosElGuero);
-            lock (app.Store.Sync) (tacos.calle, tacos.noExt, tacos.colonia, tacos.municipio, tacos.estado) = ("Orizaba", "10", "Roma Norte", "Cuauhtémoc", "CDMX");
-            try { Buscar(); }
-            finally { lock (app.Store.Sync) (tacos.calle, tacos.noExt, tacos.colonia, tacos.municipio, tacos.estado) = (null, null, null, null, null); }
-        }
-
-        void Buscar()
-        {
             var home = HomeOf(Correo);
             app.On(() => home.SearchCommand.Execute(null));
             var page = Assert.IsType<ResultSearchPage>(app.Shown());
