@@ -191,8 +191,16 @@ namespace Velnobex.Tests
             var vm = (ViewModels.Redesign.BussinesTurnsVM)page.BindingContext;
             Assert.Equal("Restaurantes", AppFixture.Part<Label>(page, "lblCategoria").Text);
             Assert.Equal(Enumerable.Range(1, 10).Select(i => $"Birria {i:00}"), vm.Sucursales.Select(s => s.sucursal));
-            Assert.Equal("Av. Juárez 1 Centro Guadalajara Jalisco", vm.Sucursales[0].direccion);
-            app.On(() => page.ShowScheduleCommand.Execute(vm.Sucursales[0]));
+            var textos = app.On(() =>
+            {
+                var lista = AppFixture.Part<CollectionView>(page, "lstSuc");
+                var fila = (View)lista.ItemTemplate.CreateContent();
+                fila.Parent = lista;
+                fila.BindingContext = vm.Sucursales[0];
+                return AppFixture.Descendants(fila).OfType<Label>().ToList();
+            });
+            Assert.Contains("Av. Juárez 1 Centro Guadalajara Jalisco", textos.Select(l => l.Text));
+            app.Tap(textos.Single(l => l.Text is "Abierto" or "Cerrado"));
             var horario = Assert.IsType<HorarioSucursal>(app.Shown());
             Assert.Equal(7, ((ViewModels.HorarioScursalVM)horario.BindingContext).Horarios.Count);
             app.On(() => { PopupNavigation.Instance.PopAsync(); });
