@@ -42,7 +42,7 @@ namespace Velnobex.Tests
                 };
                 var id = app.Store.Cuentas.SelectMany(c => c.direcciones).Select(x => x.ID).DefaultIfEmpty(0).Max();
                 foreach (var (nombre, calle, lat, lng) in new[] { ("Casa", "Av. Álvaro Obregón", 19.4194m, -99.1617m), ("Oficina", "Av. Juárez", 19.4352m, -99.1412m), ("Vecino", "Córdoba", 19.4204m, -99.1617m) })
-                    cuenta.direcciones.Add(new Direccion { ID = ++id, nombre = nombre, calle = calle, numeroExterior = "10", colonia = "Centro", ciudad = "Ciudad de México", estado = "CDMX", codigoPostal = 6700, latitud = lat, longitud = lng, id_zona_urbana = 1, favorita = nombre == "Casa" });
+                    cuenta.direcciones.Add(new Direccion { ID = ++id, nombre = nombre, calle = calle, numeroExterior = "10", numeroInterior = "3", colonia = "Centro", ciudad = "Ciudad de México", estado = "CDMX", codigoPostal = 6700, latitud = lat, longitud = lng, id_zona_urbana = 1, favorita = nombre == "Casa" });
                 return app.Store.AgregarCuenta(cuenta);
             }
         }
@@ -213,6 +213,7 @@ namespace Velnobex.Tests
             {
                 var viaje = app.Store.Viajes.Single(v => v.id_cliente == cuenta.id_usuario);
                 Assert.Equal((Backend.Store.TaxiBuscando, 0, 45m, "Av. Juárez"), (viaje.id_estatus, viaje.Pago.id_metodo_pago, viaje.Pago.costoTotal, viaje.Destino.calle));
+                Assert.Equal(("10", "3"), (viaje.Origen.numeroExterior, viaje.Origen.numeroInterior));
                 Assert.InRange(viaje.kmDestinoCliente, 2700, 2900);
             }
         }
@@ -562,6 +563,7 @@ namespace Velnobex.Tests
                 var viaje = app.Store.Viajes.Single(v => v.id_cliente == cuenta.id_usuario);
                 Assert.Equal((Backend.Store.TaxiProgramado, DateTime.Today.AddDays(1).AddHours(10).ToUniversalTime(), "Av. Juárez"), (viaje.id_estatus, viaje.fechaProgramada, viaje.Destino.calle));
                 Assert.Equal((45m, 45m), (viaje.Pago.costoTotal, viaje.Pago.costoEstimadoTotal));
+                Assert.Equal(("10", "3"), (viaje.Origen.numeroExterior, viaje.Origen.numeroInterior));
                 Assert.InRange(viaje.kmDestinoCliente, 2700, 2900);
                 Assert.InRange(viaje.tiempoAproximado, 300, 360);
             }
