@@ -27,7 +27,7 @@ namespace Velnobex.Clases
 
             model = model.ToLower();
 
-            if (model.Contains("iphone11") || model == "iphone10,3")
+            if (model == "iphone10,3" || model == "iphone10,6" || (model.StartsWith("iphone", StringComparison.Ordinal) && int.TryParse(model.Substring(6).Split(',')[0], out int major) && major >= 11))
                 page.On<Xamarin.Forms.PlatformConfiguration.iOS>().SetUseSafeArea(true);
         }
     }
