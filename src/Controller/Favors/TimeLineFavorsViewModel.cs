@@ -63,7 +63,7 @@ namespace Velnobex.ViewModels.Favors
 				var estatus = new ObservableCollection<EstatusTimeLine>();
 				var estatusEnvio = await InformacionController.GetEstatusEnvio();
 
-				if (estatusEnvio.IsSuccess() || estatusEnvio.Result.IsSuccess())
+				if (estatusEnvio.IsSuccess() && estatusEnvio.Result.IsSuccess())
 				{
 					estatusEnvio.Result.Result.ForEach(e =>
 					{
@@ -80,7 +80,7 @@ namespace Velnobex.ViewModels.Favors
 				}
 
 				var lstEstatus = await InformacionController.GetListEstatusEnvio(idServicio);
-				if (lstEstatus.IsSuccess() || lstEstatus.Result.IsSuccess())
+				if (lstEstatus.IsSuccess() && lstEstatus.Result.IsSuccess())
 				{
 					lstEstatus.Result.Result.ForEach(h =>
 					{
@@ -111,7 +111,7 @@ namespace Velnobex.ViewModels.Favors
 				var estatus = new ObservableCollection<EstatusTimeLine>();
 				var estatusFavor = await InformacionController.GetEstatusFavor();
 
-				if (estatusFavor.IsSuccess() || estatusFavor.Result.IsSuccess())
+				if (estatusFavor.IsSuccess() && estatusFavor.Result.IsSuccess())
 				{
 					estatusFavor.Result.Result.ForEach(e =>
 					{
@@ -128,7 +128,7 @@ namespace Velnobex.ViewModels.Favors
 				}
 
 				var lstEstatus = await InformacionController.GetListEstatusFavor(idServicio);
-				if (lstEstatus.IsSuccess() || lstEstatus.Result.IsSuccess())
+				if (lstEstatus.IsSuccess() && lstEstatus.Result.IsSuccess())
 				{
 					lstEstatus.Result.Result.ForEach(h =>
 					{
