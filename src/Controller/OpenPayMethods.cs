@@ -132,7 +132,7 @@ namespace Velnobex.Controller
             catch (Exception e)
             {
                 Console.WriteLine($"Error al crear la tarjeta, {e}");
-                return true;
+                return false;
             }
         }
 
@@ -167,7 +167,7 @@ namespace Velnobex.Controller
             catch (Exception e)
             {
                 Console.WriteLine($"Error al editar la tarjeta, {e}");
-                return true;
+                return false;
             }
         }
 
