@@ -139,7 +139,7 @@ namespace Velnobex.Controller
 
         public static async Task<Transaction<Transaction<bool>>> SendInfoInvited(float lat, float lng)
         {
-            return await APIService.Post<Transaction<bool>>($"{APIService.URL}/api/Usuarios/Invitados/Sesion/{lat}/{lng}");
+            return await APIService.Post<Transaction<bool>>(FormattableString.Invariant($"{APIService.URL}/api/Usuarios/Invitados/Sesion/{lat}/{lng}"));
         }
         public static async Task<Transaction<Transaction<ClienteInfoRegistro>>> ExisitCorreoClienteSocial(string correo)
         {
