@@ -296,7 +296,7 @@ namespace Velnobex.Controller
 
         public static async Task<Transaction<Transaction<bool>>> CancelTaxi(int idServicio, string motivoCancelacion)
         {
-            var response = await APIService.Put<Transaction<bool>>($"{APIService.URL}/api/Core/Cliente/TaxiServicio/Cancelar/{idServicio}/{motivoCancelacion}", null);
+            var response = await APIService.Put<Transaction<bool>>($"{APIService.URL}/api/Core/Cliente/TaxiServicio/Cancelar/{idServicio}/{Uri.EscapeDataString(motivoCancelacion ?? string.Empty)}", null);
             return response;
         }
 
