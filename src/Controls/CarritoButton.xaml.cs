@@ -55,7 +55,8 @@ namespace Velnobex.Controls
             }
             catch (Exception err)
             {
-
+                System.Diagnostics.Debug.WriteLine(err);
+                buttonAction = true;
             }
         }
 
