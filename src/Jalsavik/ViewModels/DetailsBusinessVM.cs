@@ -544,7 +544,7 @@ namespace Velnobex.ViewModels
 
         private void ValidateStatusSucursal(SucursalInfo sucursalInfo, SucursalProducto producto)
         {
-            if (sucursalInfo.Horario.abierto && producto.disponible)
+            if (sucursalInfo.Horario?.abierto == true && producto.disponible)
             {
                 producto.IsAvailable = true;
                 producto.ColorAvailable = decimal.One;
