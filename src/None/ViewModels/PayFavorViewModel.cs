@@ -475,12 +475,16 @@ namespace Velnobex.ViewModels
                         framePagarasCon = true;
                         TypePagoEfectivo = 0;
                     }
-                    await Rg.Plugins.Popup.Services.PopupNavigation.Instance.RemovePageAsync(loader);
                 }
             }
             catch (Exception ex)
             {
                 CoreController.SendLogError(Methods.GetInfoDevice(ex.Message, "PayFavorViewModel", "LoadDataFavor"));
+            }
+            finally
+            {
+                if (Rg.Plugins.Popup.Services.PopupNavigation.Instance.PopupStack.Contains(loader))
+                    await Rg.Plugins.Popup.Services.PopupNavigation.Instance.RemovePageAsync(loader);
             }
         }
 
