@@ -71,7 +71,7 @@ namespace Velnobex.Views
 							try
 							{
 
-								Device.BeginInvokeOnMainThread(async () =>
+								await MainThread.InvokeOnMainThreadAsync(async () =>
 								{
 									await PopupNavigation.Instance.PushAsync(loader);
 
@@ -142,9 +142,9 @@ namespace Velnobex.Views
 
 			if (Connectivity.NetworkAccess != NetworkAccess.None)
 			{
-				var direccion = DAO.DireccionClienteDAO.Instance.Collection.FindOne(x => x.favorita && x.id_cliente == AppEnvironment.MiUsuario.id_usuario);
-				vm.Direccion = Direccion;
-				vm.GetInfo((float)Convert.ToDouble(Direccion.latitud), (float)Convert.ToDouble(Direccion.longitud), false);
+				var direccion = DAO.DireccionClienteDAO.Instance.Collection.FindOne(x => x.favorita && x.id_cliente == AppEnvironment.MiUsuario.id_usuario) ?? Direccion;
+				vm.Direccion = direccion;
+				vm.GetInfo((float)Convert.ToDouble(direccion.latitud), (float)Convert.ToDouble(direccion.longitud), false);
 				vm.VisibleMain = true;
 				vm.VisibleNoInternet = false;
 			}
@@ -182,9 +182,9 @@ namespace Velnobex.Views
 		{
 			if (Connectivity.NetworkAccess != NetworkAccess.None)
 			{
-				var direccion = DAO.DireccionClienteDAO.Instance.Collection.FindOne(x => x.favorita && x.id_cliente == AppEnvironment.MiUsuario.id_usuario);
-				vm.Direccion = Direccion;
-				vm.GetInfo((float)Convert.ToDouble(Direccion.latitud), (float)Convert.ToDouble(Direccion.longitud), true);
+				var direccion = DAO.DireccionClienteDAO.Instance.Collection.FindOne(x => x.favorita && x.id_cliente == AppEnvironment.MiUsuario.id_usuario) ?? Direccion;
+				vm.Direccion = direccion;
+				vm.GetInfo((float)Convert.ToDouble(direccion.latitud), (float)Convert.ToDouble(direccion.longitud), true);
 				vm.VisibleMain = true;
 				vm.VisibleNoInternet = false;
 			}
