@@ -249,7 +249,7 @@ namespace Velnobex.ViewModels.Redesign
                                     Sucursales.Remove(su);
                                 });
 
-                                var sucursalsOpened = Sucursales.ToList().FindAll(so => so.abierta.Value);
+                                var sucursalsOpened = Sucursales.ToList().FindAll(so => so.abierta != null && so.abierta.Value);
                                 sucursalsUpdated.ForEach(s =>
                                 {
                                     Sucursales.Insert(sucursalsOpened.Count > 0 ? Sucursales.IndexOf(sucursalsOpened.Last()) : 0, s);
@@ -319,11 +319,11 @@ namespace Velnobex.ViewModels.Redesign
                     DateTime horaInicio = Convert.ToDateTime(horario.horaInicio.ToString()).ToLocalTime();
                     DateTime horaFin = Convert.ToDateTime(horario.horaFin.ToString()).ToLocalTime();
 
-                    if (sucursal.abierta.Value)
+                    if (sucursal.abierta != null && sucursal.abierta.Value)
                     {
                         if (sucursal.AbiertoDiaFestivo == 0)
                         {
-                            sucursal.negAbierto = false;
+                            sucursal.negAbierto = true;
                         }
                         else
                         {
