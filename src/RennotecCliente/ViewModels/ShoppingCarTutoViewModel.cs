@@ -283,7 +283,7 @@ namespace Velnobex.ViewModels
 
                         ValidateVehiculos(transaction.Result.Vehiculos, vehiculosDisponibles, _sucursalInfo);
 
-                        var foto = (_sucursalInfo.foto.Contains("http")) ? _sucursalInfo.foto : $"{APIService.URL}/{_sucursalInfo.foto}";
+                        var foto = (_sucursalInfo.foto != null && _sucursalInfo.foto.Contains("http")) ? _sucursalInfo.foto : $"{APIService.URL}/{_sucursalInfo.foto}";
 
                         prod.ForEach(producto => {
                             producto = GetComplementosProductos(producto);
@@ -625,7 +625,7 @@ namespace Velnobex.ViewModels
             {
                 foreach (var item in direcciones)
                 {
-                    if (!item.nombre.Equals("Ubicación Actual"))
+                    if (!"Ubicación Actual".Equals(item.nombre))
                     {
                         directions.Add(item.nombre != null ? item.nombre : string.Empty);
                     }
@@ -645,7 +645,8 @@ namespace Velnobex.ViewModels
 
             prod.ForEach(p => {
                 combos.ForEach(cm => {
-                    p._ID = cm._ID.ToString();
+                    if (p is ComboShoppingCarItem ci && ci.Combo._ID.Equals(cm._ID))
+                        p._ID = cm._ID.ToString();
                 });
             });
         }
@@ -660,7 +661,8 @@ namespace Velnobex.ViewModels
 
             prod.ForEach(p => {
                 descuentos.ForEach(d => {
-                    p._ID = d._ID.ToString();
+                    if (p is DescuentoShoppingCarItem di && di.Descuento._ID.Equals(d._ID))
+                        p._ID = d._ID.ToString();
                 });
             });
         }
