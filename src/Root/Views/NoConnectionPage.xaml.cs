@@ -33,6 +33,7 @@ namespace Velnobex.Views
         string pass;
 
         bool ValidVersion;
+        bool navigatedToLogin;
 
         ICommand shakeCommand = null;
 
@@ -80,11 +81,18 @@ namespace Velnobex.Views
                 if (Connectivity.NetworkAccess == NetworkAccess.None)
                 {
                     await Navigation.PushAsync(new NoConnectionPage(ERROR_CONNECTION.INTERNET));
+                    if (PopupNavigation.Instance.PopupStack.Contains(loader))
+                        await PopupNavigation.Instance.RemovePageAsync(loader, true);
                     return;
                 }
 
                 var validVersion = await IsValidVersionApp();
-                if (!validVersion) return;
+                if (!validVersion)
+                {
+                    if (PopupNavigation.Instance.PopupStack.Contains(loader))
+                        await PopupNavigation.Instance.RemovePageAsync(loader, true);
+                    return;
+                }
 
                 AccountType account = AccountType.Velnobex;
 
@@ -153,6 +161,10 @@ namespace Velnobex.Views
                     longitud = "0",
                 };
                 await LogOut(correo, contraseña);
+                if (navigatedToLogin)
+                {
+                    return;
+                }
                 var transaccion = await UsuariosController.LoginCliente(parametros, AppEnvironment.IdSocio);
                 if (transaccion.IsSuccess()) {
 
@@ -207,6 +219,7 @@ namespace Velnobex.Views
         private async System.Threading.Tasks.Task LogOut(string email, string pass) {
             var transaccion = await UsuariosController.LogOut(new UsuarioLogOut { correo = email, contraseña = pass });
             if (!transaccion.IsSuccess() && transaccion.Result != null && !transaccion.Result.IsSuccess()) {
+                navigatedToLogin = true;
                 await Navigation.PushAsync(new LoginPage());
                 Navigation.RemovePage(this);
             }
