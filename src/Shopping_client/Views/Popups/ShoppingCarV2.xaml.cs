@@ -61,7 +61,7 @@ namespace Velnobex.Views.Popups
             else
               this.newPreference.backURL = "https://app.shop.example:448/RedirectPage.html?redirectLink=" + packageName + "://";
             Transaction<Transaction<string>> urlMercado = await PagosController.GetPreferenceMercadoPago(this.newPreference);
-            if (urlMercado.Result.IsSuccess())
+            if (urlMercado?.Result != null && urlMercado.IsSuccess() && urlMercado.Result.IsSuccess())
             {
               PaymentMercadoPago popup = new PaymentMercadoPago();
               popup.Confirm += async ev =>
@@ -86,6 +86,12 @@ namespace Velnobex.Views.Popups
                 await PopupNavigation.Instance.RemovePageAsync(this, true);
               };
               await this.Navigation.PushPopupAsync(popup, true);
+            }
+            else
+            {
+              await PopupNavigation.Instance.PushAsync(new AcceptedPage(), true);
+              await PopupNavigation.Instance.RemovePageAsync(this, true);
+              await PopupNavigation.Instance.PushAsync(new AlertDialog("Ocurrió un problema con el servidor", Type.Warning, false), true);
             }
           }
           else
