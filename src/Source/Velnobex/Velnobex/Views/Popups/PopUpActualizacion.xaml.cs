@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using Velnobex.Clases;
 using Velnobex.Services;
 using Xamarin.Essentials;
@@ -37,9 +38,9 @@ namespace Velnobex.Views.Popups
 
         async void btnInternet_Clicked(System.Object sender, System.EventArgs e)
         {
+            var loaderUI = Velnobex.Clases.Methods.Loader();
             try
             {
-                var loaderUI = Velnobex.Clases.Methods.Loader();
                 await Rg.Plugins.Popup.Services.PopupNavigation.Instance.PushAsync(loaderUI);
                 if (Xamarin.Essentials.Connectivity.NetworkAccess != Xamarin.Essentials.NetworkAccess.None)
                 {
@@ -50,6 +51,8 @@ namespace Velnobex.Views.Popups
             }
             catch (Exception)
             {
+                if (Rg.Plugins.Popup.Services.PopupNavigation.Instance.PopupStack.Contains(loaderUI))
+                    await Rg.Plugins.Popup.Services.PopupNavigation.Instance.RemovePageAsync(loaderUI);
             }
         }
         public enum ViewType
