@@ -127,7 +127,7 @@ namespace Velnobex.Views.Popups
             }
             else
             {
-                if (Clases.AppEnvironment.MiUsuario.Usuario.nombre.Contains(Clases.AppEnvironment.MiUsuario.Usuario.apellidos))
+                if ((Clases.AppEnvironment.MiUsuario.Usuario.nombre ?? "").Contains(Clases.AppEnvironment.MiUsuario.Usuario.apellidos ?? ""))
                 {
                     lblUserName.Text = Clases.AppEnvironment.MiUsuario.Usuario.nombre ?? "";
                 }
@@ -670,7 +670,7 @@ namespace Velnobex.Views.Popups
                         var loader = Clases.Methods.Loader();
                         try
                         {
-                            Device.BeginInvokeOnMainThread(async () =>
+                            await Device.InvokeOnMainThreadAsync(async () =>
                             {
                                 await PopupNavigation.Instance.PushAsync(loader, true);
                                 var transMenu = await Controller.InformacionController.GetMenu(resultText);
