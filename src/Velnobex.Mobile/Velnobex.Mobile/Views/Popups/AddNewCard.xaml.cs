@@ -402,6 +402,7 @@ namespace Velnobex.Views.Popups
                             }
                             catch (Exception)
                             {
+                                await PopupNavigation.Instance.PushAsync(new AlertDialog("Ocurrió un problema al agregar la tarjeta, intentelo más tarde", Type.Error, false));
                             }
 
                             isPageOpen = false;
@@ -429,7 +430,7 @@ namespace Velnobex.Views.Popups
         {
             if (isFavorite)
             {
-                var otherCard = AppEnvironment.LogInCliente.MisTarjetas.Find(x => x.favorita && x.id_tarjeta != addCardOP.Id);
+                var otherCard = AppEnvironment.LogInCliente.MisTarjetas?.Find(x => x.favorita && x.id_tarjeta != addCardOP.Id);
                 if (otherCard != null)
                 {
                     otherCard.favorita = false;
