@@ -257,7 +257,11 @@ namespace Velnobex.Controls
             {
                 if (Children != null && Children.Count > 0)
                 {
-                    SelectElement(_mainContentLayout.Children[Children.IndexOf(ItemSelected)] as StackLayout);
+                    var index = Children.IndexOf(ItemSelected);
+                    if (index >= 0)
+                    {
+                        SelectElement(_mainContentLayout.Children[index] as StackLayout);
+                    }
                 }
             }
             else if (propertyName == ChildrenProperty.PropertyName)
@@ -267,6 +271,10 @@ namespace Velnobex.Controls
                     LoadChildrens();
 
                     if (string.IsNullOrEmpty(ItemSelected))
+                    {
+                        ItemSelected = Children.FirstOrDefault();
+                    }
+                    else if (Children.IndexOf(ItemSelected) < 0)
                     {
                         ItemSelected = Children.FirstOrDefault();
                     }
