@@ -25,7 +25,7 @@ namespace Velnobex.Models
         {
             Combo = combo;
             Fotos = combo.Fotos?.ConvertAll(x => new FotosProducto() { foto = x.foto, id_producto = x.id_combo });
-            foto = Fotos?[0].foto;
+            foto = Fotos?.FirstOrDefault()?.foto;
             Productos = Combo.Productos.ConvertAll(p => CastProduct(p, combo.Cantidad));
             IsCombo = true;
             IsProducto = false;
@@ -38,7 +38,7 @@ namespace Velnobex.Models
         private Producto CastProduct(ProductoCombo p, int cant)
             => new Producto()
             {
-                _ID = new Guid().ToString(),
+                _ID = Guid.NewGuid().ToString(),
                 IDServer = p.id_producto,
                 cantidad = p.cantidad*cant,
                 descripcion = p.descripcion,
