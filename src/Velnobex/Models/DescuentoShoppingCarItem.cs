@@ -28,10 +28,10 @@ namespace Velnobex.Models
             try
             {
                 Fotos = descuento.Fotos?.ConvertAll(x => new FotosProducto() { foto = x.foto, id_producto = x.id_descuento });
-                foto = Fotos?[0].foto;
-                Productos = descuento.Productos.ConvertAll(p => CastProduct(p, descuento.Cantidad));
-                precio = descuento.Productos.Sum(x => x.precioDescuento);
-                PrecioRegular = descuento.Productos.Sum(x => x.precioRegular);
+                foto = Fotos?.FirstOrDefault()?.foto;
+                Productos = descuento.Productos?.ConvertAll(p => CastProduct(p, descuento.Cantidad)) ?? new List<Producto>();
+                precio = descuento.Productos?.Sum(x => x.precioDescuento) ?? 0;
+                PrecioRegular = descuento.Productos?.Sum(x => x.precioRegular) ?? 0;
                 IsCombo = false;
                 IsProducto = false;
                 IsDescuento = true;
@@ -47,15 +47,15 @@ namespace Velnobex.Models
         private Producto CastProduct(ProductoDescuento p, int cant)
             => new Producto()
             {
-                _ID = new Guid().ToString(),
+                _ID = Guid.NewGuid().ToString(),
                 IDServer = p.id_producto,
-                cantidad = cant,
+                cantidad = p.cantidad * cant,
                 descripcion = p.nombreProducto,
                 nombre = p.nombreProducto,
                 precio = p.precioDescuento,
                 costo = p.precioRegular,
                 id_socio = p.id_socio,
-                id_sucursal = id_sucursal
+                id_sucursal = Descuento.id_sucursal
             };
 
         private int _cantidad = 1;
