@@ -56,7 +56,7 @@ namespace Velnobex.Models
                             IDComplementoResp = element.ID,
                             IDProducto = element.id_producto,
                             idComplemento = complemento.id_rel_complemento_lista,
-                            costo = complemento.costo.Value,
+                            costo = complemento.costo.GetValueOrDefault(),
                             Nombre = element.Titulo
                         };
                         result.Add(list_CS);
