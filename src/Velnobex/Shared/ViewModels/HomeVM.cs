@@ -357,7 +357,7 @@ namespace Velnobex.ViewModels
                 await CoreController.SendLogError(Methods.GetInfoDevice(ex.Message, "HomeVM.cs", "GetInfo"));
             }
 
-            if (ShowLoader)
+            if (ShowLoader && PopupNavigation.Instance.PopupStack.Contains(loader))
                 await PopupNavigation.Instance.RemovePageAsync(loader, true);
         }
 
@@ -556,7 +556,8 @@ namespace Velnobex.ViewModels
             {
 
             }
-            await PopupNavigation.Instance.RemovePageAsync(loader, true);
+            if (PopupNavigation.Instance.PopupStack.Contains(loader))
+                await PopupNavigation.Instance.RemovePageAsync(loader, true);
         }
 
         /// <summary>
