@@ -247,7 +247,7 @@ namespace Velnobex
                         AppEnvironment.MiUsuario.Usuario.registroManual = AppEnvironment.MiUsuario.registroManual;
                         AppEnvironment.LogInCliente.MisTarjetas = login.MisTarjetas;
 
-                        var login2 = Current.MainPage.Navigation.NavigationStack.ToList().Find(x => x.GetType() == typeof(Page));
+                        var login2 = Current.MainPage.Navigation.NavigationStack.ToList().Find(x => x is Page);
 
                         if (login2 != null)
                         {
