@@ -319,7 +319,7 @@ namespace Velnobex.ViewModels.Redesign
                             Height = new GridLength(1, GridUnitType.Star)
                         }
                     };
-                    if (!taxi.activo && favor.activo)
+                    if (taxi.activo && !favor.activo)
                     {
                         ColumnTaxi = 0;
                         VisibleFavor = false;
@@ -327,7 +327,7 @@ namespace Velnobex.ViewModels.Redesign
                         ColumnSpanTaxi = 2;
                         ColumnSpanFavor = 0;
                     }
-                    else if (taxi.activo && !favor.activo)
+                    else if (!taxi.activo && favor.activo)
                     {
                         ColumnFavor = 0;
                         VisibleFavor = true;
