@@ -472,7 +472,7 @@ namespace Velnobex.ViewModels.Redesign
               sucursal.direccion = sucursal?.direccion?.Length > 33 ? sucursal.direccion.Substring(0, 33) : sucursal?.direccion;
               sucursal.direccion = sucursal.direccion + "..";
 
-              if (!sucursal.abierta.Value)
+              if (sucursal.abierta == null || !sucursal.abierta.Value)
               {
                 sucursal.OpacityImage = 0.8M;
               }
