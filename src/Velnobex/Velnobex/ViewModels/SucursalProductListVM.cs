@@ -65,6 +65,7 @@ namespace Velnobex.ViewModels
             {
                 if (string.Equals(nombreSucursal, value)) return;
                 nombreSucursal = value;
+                OnPropertyChange();
             }
         }
         
@@ -75,6 +76,7 @@ namespace Velnobex.ViewModels
             {
                 if (string.Equals(foto, value)) return;
                 foto = value;
+                OnPropertyChange();
             }
         }
         
@@ -85,6 +87,7 @@ namespace Velnobex.ViewModels
             {
                 if (string.Equals(direccion, value)) return;
                 direccion = value;
+                OnPropertyChange();
             }
         }
         
@@ -95,6 +98,7 @@ namespace Velnobex.ViewModels
             {
                 if (calificacion == value) return;
                 calificacion = value;
+                OnPropertyChange();
             }
         }
         
@@ -105,6 +109,7 @@ namespace Velnobex.ViewModels
             {
                 if (existsProductos == value) return;
                 existsProductos = value;
+                OnPropertyChange();
             }
         }
         #endregion
