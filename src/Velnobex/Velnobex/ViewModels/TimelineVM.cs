@@ -35,6 +35,7 @@ namespace Velnobex.ViewModels
             {
                 if (Equals(vPedidoEstatus, value)) return;
                 vPedidoEstatus = value;
+                OnPropertyChange();
             }
         }
         
