@@ -27,13 +27,22 @@ namespace Velnobex.ViewModels
 
         public ListDirectionsViewModel()
         {
-            Task.Run(async () =>
+            LoadDirecciones();
+
+
+
+        }
+
+        private async void LoadDirecciones()
+        {
+            try
             {
                 Direccions = await GetDirecciones();
-            });
-
-
-
+            }
+            catch (Exception ex)
+            {
+                System.Diagnostics.Debug.WriteLine(ex);
+            }
         }
 
         private async Task<List<DireccionCliente>> GetDirecciones()
