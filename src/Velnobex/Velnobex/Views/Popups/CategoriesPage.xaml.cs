@@ -150,7 +150,7 @@ namespace Velnobex.Views.Popups
             var combosCarrito = ComboShoppingCarDAO.Instance.Collection.FindAll().ToList();
             var descCarrito = DescuentoShoppingCarDAO.Instance.Collection.FindAll().ToList();
             App.carritoButtonData.Cantidad = $"{productosCarrito.Sum(x => x.cantidad) + combosCarrito.Sum(x => x.Cantidad) + descCarrito.Sum(x => x.Cantidad)}";
-            App.carritoButtonData.Total = (productosCarrito.Sum(x => x.import) + combosCarrito.Sum(x => x.precioCombo * x.Cantidad) + descCarrito.Sum(x => x.Productos.Sum(a => a.precioDescuento * a.cantidad))).ToString("C");
+            App.carritoButtonData.Total = (productosCarrito.Sum(x => x.import) + combosCarrito.Sum(x => x.precioCombo * x.Cantidad) + descCarrito.Sum(x => x.Productos.Sum(a => a.precioDescuento * a.cantidad) * x.Cantidad)).ToString("C");
         }
         bool OpenDetail = false;
         private async void ViewDetail(object obj)
@@ -200,6 +200,9 @@ namespace Velnobex.Views.Popups
             }
             catch (Exception)
             {
+                if (PopupNavigation.Instance.PopupStack.Contains(loader))
+                    await PopupNavigation.Instance.RemovePageAsync(loader);
+                await PopupNavigation.Instance.PushAsync(new AlertDialog("No fue posible abrir el detalle de la sucursal", Type.Error, false));
             }
             OpenDetail = false;
         }
