@@ -173,6 +173,8 @@ namespace Velnobex.Views.Popups.ToolTips
                             sucursalSelected.SelectedIndexPicker = selectedIndex;
 
                             var vehiculo = sucursalSelected.VehiculosDeEntrega.Find(x => x.idVehiculo == itemCosto.id_tipo_vehiculo);
+                            if (vehiculo == null)
+                                continue;
                             vehiculo.Tiempo = $"{(int)(vehiculo.TiempoKM * itemCosto.distanciaEnvio) + 1 + sucursalSelected.TiemposPreparacion.minutes}min";
                             vehiculo.EnabledVehiculo = itemCosto.isEnabled;
                             vehiculo.OpacityVehiculo = (itemCosto.isEnabled && vehiculo.disponible) ? 1 : (decimal)0.3;
