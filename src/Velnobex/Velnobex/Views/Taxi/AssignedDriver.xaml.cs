@@ -184,7 +184,7 @@ namespace Velnobex.Views.Taxi
                 var statusFavor = await InformacionController.GetListEstatusFavor(IdTaxi);
                 if (TransactionExtension.IsSuccess(statusFavor) && TransactionExtension.IsSuccess(statusFavor.Result) && statusFavor.Result.Result != null)
                 {
-                    var status = statusFavor.Result.Result.Last();
+                    var status = statusFavor.Result.Result.LastOrDefault();
                     if (status != null)
                     {
                         if (!status.id_estatus.Equals(3))
