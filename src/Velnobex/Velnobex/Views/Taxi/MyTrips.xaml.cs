@@ -111,6 +111,19 @@ namespace Velnobex.Views.Taxi
             NetworkService.NetworkListenerEvent += NetworkService_NetworkListenerEvent;
         }
 
+        protected override void OnAppearing()
+        {
+            base.OnAppearing();
+            NetworkService.NetworkListenerEvent -= NetworkService_NetworkListenerEvent;
+            NetworkService.NetworkListenerEvent += NetworkService_NetworkListenerEvent;
+        }
+
+        protected override void OnDisappearing()
+        {
+            base.OnDisappearing();
+            NetworkService.NetworkListenerEvent -= NetworkService_NetworkListenerEvent;
+        }
+
         private void NetworkService_NetworkListenerEvent()
         {
             if (NetworkService.NetworkStatus != Xamarin.Essentials.NetworkAccess.Internet)
@@ -235,7 +248,11 @@ namespace Velnobex.Views.Taxi
             try
             {
                 ButtonAction = false;
-                _ViewModel.LoadListTaxis(ESTATUS_TAXI_HISTORICO.ACTIVO);
+                string name = (segment.ItemSelected as TabOption)?.Name;
+                _ViewModel.LoadListTaxis(name == "Programados" ? ESTATUS_TAXI_HISTORICO.PROGRAMADO
+                    : name == "Cancelados" ? ESTATUS_TAXI_HISTORICO.CANCELADO
+                    : name == "Pasados" ? ESTATUS_TAXI_HISTORICO.HISTORICO
+                    : ESTATUS_TAXI_HISTORICO.ACTIVO);
             }
             catch (Exception ex)
             {
