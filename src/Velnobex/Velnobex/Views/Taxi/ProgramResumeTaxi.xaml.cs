@@ -115,6 +115,19 @@ namespace Velnobex.Views.Taxi
             GetCostosTaxi(tripKm);
         }
 
+        protected override void OnAppearing()
+        {
+            base.OnAppearing();
+            NetworkService.NetworkListenerEvent -= NetworkService_NetworkListenerEvent;
+            NetworkService.NetworkListenerEvent += NetworkService_NetworkListenerEvent;
+        }
+
+        protected override void OnDisappearing()
+        {
+            base.OnDisappearing();
+            NetworkService.NetworkListenerEvent -= NetworkService_NetworkListenerEvent;
+        }
+
         private void NetworkService_NetworkListenerEvent()
         {
             if (NetworkService.NetworkStatus != NetworkAccess.Internet)
@@ -192,6 +205,7 @@ namespace Velnobex.Views.Taxi
                 iconSuccessTerminal.IsVisible = true;
                 framePagarasCon.IsVisible = false;
                 frameCVV.IsVisible = false;
+                TypePago = (int)TipoPago.Terminal;
             }
             catch (Exception ex)
             {
@@ -215,6 +229,7 @@ namespace Velnobex.Views.Taxi
                 iconSuccessTerminal.IsVisible = false;
                 framePagarasCon.IsVisible = false;
                 frameCVV.IsVisible = true;
+                TypePago = 1;
             }
         }
 
@@ -260,6 +275,7 @@ namespace Velnobex.Views.Taxi
                 iconSuccessTerminal.IsVisible = false;
                 framePagarasCon.IsVisible = false;
                 frameCVV.IsVisible = true;
+                TypePago = 1;
             }
             catch (Exception ex)
             {
