@@ -24,9 +24,8 @@ namespace Velnobex.Views.Taxi
                 {
                     ContinueAction = true;
                     var info = await Velnobex.Controller.InformacionController.GetTaxiInfo(IdTaxi);
-                    if (!info.IsSuccess() && !info.Result.IsSuccess() && info.Result.Result != null)
+                    if (!info.IsSuccess() || !info.Result.IsSuccess() || info.Result.Result == null || info.Result.Result.Count.Equals(0))
                     {
-                        if (info.Result.Result.Count.Equals(0))
                         {
                             await Rg.Plugins.Popup.Services.PopupNavigation.Instance.PushAsync(new Popups.AlertDialog("Ocurrió un error inesperado en el servidor.", Velnobex.Views.Popups.Type.Warning, false));
                             ContinueAction = false;
