@@ -137,6 +137,11 @@ namespace Velnobex.Views.Taxi
 
         private async void GetPositionDriver()
         {
+            await GetPositionDriverAsync();
+        }
+
+        private async Task GetPositionDriverAsync()
+        {
             try
             {
                 var resultado = await InformacionController.GetPositionTaxista(this.IdTaxi);
@@ -262,8 +267,7 @@ namespace Velnobex.Views.Taxi
         {
             try
             {   
-                GetPositionDriver();
-                await Task.Delay(TimeSpan.FromMilliseconds(2000));
+                await GetPositionDriverAsync();
                 await this.googleApiViewModel.LoadRoute(LatOriginTax.ToString(), LongOriginTax.ToString(), LatOrigin.ToString(), LongOrigin.ToString());
             }
             catch (Exception e)
@@ -281,7 +285,7 @@ namespace Velnobex.Views.Taxi
                 var transEstatus = await InformacionController.GetListEstatusFavor(IdTaxi);
                 if (transEstatus.IsSuccess() && transEstatus.Result.IsSuccess() && transEstatus.Result.Result != null)
                 {
-                    var estatus = transEstatus.Result.Result.Last();
+                    var estatus = transEstatus.Result.Result.LastOrDefault();
                     if (estatus != null && !estatus.id_estatus.Equals(4))
                     {
                         await PopupNavigation.Instance.PushAsync(new Popups.AlertDialog("Aún no puedes realizar esta acción, espera que el taxista llegue a tu dirección", Popups.Type.Error, false), true);
