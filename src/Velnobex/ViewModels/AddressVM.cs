@@ -179,7 +179,7 @@ namespace Velnobex.ViewModels
                 }
                 else
                 {
-                    var direccion = AppEnvironment.MiUsuario.Direcciones?.Find(direccion => direccion.nombre.Equals("Ubicación Actual"));
+                    var direccion = AppEnvironment.MiUsuario.Direcciones?.Find(direccion => "Ubicación Actual".Equals(direccion.nombre));
                     if (direccion != null)
                     {
                         direccion.direccion = $"{direccion?.calle} {direccion?.numeroExterior}, {direccion?.colonia}, {direccion?.ciudad}, {direccion?.estado}";
@@ -221,7 +221,7 @@ namespace Velnobex.ViewModels
 
                     item.direccion = $"{item.calle} {item.numeroExterior} {item.colonia}, {item.ciudad}, {item.estado}.";
 
-                    if (!item.nombre.Equals("Ubicación Actual"))
+                    if (!"Ubicación Actual".Equals(item.nombre))
                     {
                         direcciones.Add(item);
                     }
@@ -421,6 +421,9 @@ namespace Velnobex.ViewModels
 
                     await UpdateServerDireccion(direccionActual);
 
+                    LoaderEnable = false;
+                    LoaderRunning = false;
+                    LoaderVisible = false;
                     return direccionActual;
                 }
                 else
@@ -470,7 +473,7 @@ namespace Velnobex.ViewModels
                     await CoreController.UpdateAdress(direccionesFavorita);
                 }
 
-                var direccionCliente = AppEnvironment.MiUsuario.Direcciones.Find(x => x.nombre.Equals(ubicacionActual.nombre));
+                var direccionCliente = AppEnvironment.MiUsuario.Direcciones.Find(x => x.nombre != null && x.nombre.Equals(ubicacionActual.nombre));
                 if (direccionCliente == null)
                 {
                     await CoreController.RegisterAdress(ubicacionActual);
