@@ -366,7 +366,7 @@ namespace Velnobex.ViewModels
                     }
                     else if (carritoDetalle.IsCombo)
                     {
-
+                        complCombos = "";
                         if (carritoDetalle.comboCarrito.productosCombo[0].complementosCombo != null)
                         {
                             foreach (var complemento in carritoDetalle.comboCarrito.productosCombo[0].complementosCombo)
@@ -462,7 +462,7 @@ namespace Velnobex.ViewModels
             else if (sucursal.cuponHelper.tipoCupon == Models.Cupon.TipoCupon.TotalPagar)
             {
                 campo = "Total a pagar";
-                precio = ((decimal)sucursal.CarritoDetalles.Sum(x => x.importe) - sucursal.costoEnvio).ToString("C");
+                precio = ((decimal)sucursal.CarritoDetalles.Sum(x => x.importe) + sucursal.costoEnvio).ToString("C");
             }
             Descuento = sucursal.Descuento.ToString("C");
             CampoAfectado = campo;
