@@ -213,6 +213,11 @@ namespace Velnobex.ViewModels
                 ExistInventario = false;
                 SinInventario = true;
             }
+            else
+            {
+                ExistInventario = true;
+                SinInventario = false;
+            }
         }
 
         private void SetQualifySucursal(int calificacion)
