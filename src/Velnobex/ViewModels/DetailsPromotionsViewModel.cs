@@ -95,11 +95,14 @@ namespace Velnobex.ViewModels
                 if (item.complementosDetalle != null)
                 {
                     item.importe2 = item.precioRegular * item.cantidad;
+                    item.variacion = null;
                     foreach (var item2 in item.complementosDetalle)
                     {
                         if (item.complementosDetalle.Count > 1)
                         {
-                            item.variacion = (item2.nombre + " " + item2.descripcion) ;
+                            item.variacion = string.IsNullOrEmpty(item.variacion)
+                                ? (item2.nombre + " " + item2.descripcion)
+                                : item.variacion + ", " + (item2.nombre + " " + item2.descripcion);
                         }
                         else
                         {
