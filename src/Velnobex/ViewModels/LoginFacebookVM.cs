@@ -1,5 +1,6 @@
 using System;
 using System.ComponentModel;
+using System.Linq;
 using System.Runtime.CompilerServices;
 using System.Threading.Tasks;
 
@@ -133,7 +134,7 @@ namespace Velnobex.ViewModels
                     correo = data["email"].ToString(),
                     contraseña = data["id"].ToString(),
                     nombre = string.IsNullOrEmpty(data["name"].ToString()) ? string.Empty : data["name"].ToString().Split(' ')[0],
-                    apellidos = string.IsNullOrEmpty(data["name"].ToString()) ? string.Empty : data["name"].ToString().Split(' ')[1],
+                    apellidos = data["name"].ToString().Split(' ').Length < 2 ? string.Empty : data["name"].ToString().Split(' ')[1],
                     foto = $"{data["picture"]["data"]["url"]}",
                     codigoVelnobex = codeReference,
                 };
@@ -150,9 +151,9 @@ namespace Velnobex.ViewModels
 
         private async void LogIn(NuevoCliente nuevoCliente)
         {
+            var loader = Methods.Loader();
             try
             {
-                var loader = Methods.Loader();
                 await PopupNavigation.Instance.PushAsync(loader);
                 var tokenFirebase = DependencyService.Get<IGetDeviceId>().GetID();
                 LogInParametros logInParametros = new LogInParametros
@@ -209,6 +210,8 @@ namespace Velnobex.ViewModels
             catch (Exception ex)
             {
                 await CoreController.SendLogError(Methods.GetInfoDevice(ex.Message, "LoginFacebookVM.cs", "LogIn"));
+                if (PopupNavigation.Instance.PopupStack.Contains(loader))
+                    await PopupNavigation.Instance.RemovePageAsync(loader);
             }
         }
 
@@ -283,7 +286,7 @@ namespace Velnobex.ViewModels
                     }
                     else
                     {
-                        await PopupNavigation.Instance.PushAsync(new AlertDialog(response.Result.Log, Views.Popups.Type.Error, false), true);
+                        await PopupNavigation.Instance.PushAsync(new AlertDialog(response.Log, Views.Popups.Type.Error, false), true);
                     }
                 }
                 else
