@@ -1,5 +1,6 @@
 using System;
 using System.ComponentModel;
+using System.Linq;
 using System.Threading.Tasks;
 using Acr.UserDialogs;
 using Newtonsoft.Json;
@@ -96,7 +97,15 @@ namespace Velnobex.ViewModels
                 };
 
                 _googleService.OnLogin += userLoginDelegate;
-                await _googleService.LoginAsync();
+                try
+                {
+                    await _googleService.LoginAsync();
+                }
+                catch
+                {
+                    _googleService.OnLogin -= userLoginDelegate;
+                    throw;
+                }
             }
 			catch (Exception er)
 			{
@@ -106,6 +115,7 @@ namespace Velnobex.ViewModels
 
         async void LogIn(UserGoogle userGoogle)
         {
+            Rg.Plugins.Popup.Pages.PopupPage loader = null;
             try
             {
                 if (string.IsNullOrEmpty(userGoogle.Email) || string.IsNullOrEmpty(userGoogle.Id))
@@ -114,7 +124,7 @@ namespace Velnobex.ViewModels
                     return;
                 }
 
-                var loader = Methods.Loader();
+                loader = Methods.Loader();
                 await PopupNavigation.Instance.PushAsync(loader);
 
                 var tokenFirebase = DependencyService.Get<IGetDeviceId>().GetID();
@@ -188,6 +198,8 @@ namespace Velnobex.ViewModels
             }
             catch (Exception er)
             {
+                if (loader != null && PopupNavigation.Instance.PopupStack.Contains(loader))
+                    await PopupNavigation.Instance.RemovePageAsync(loader);
                 await CoreController.SendLogError(Methods.GetInfoDevice(er.Message, "LoginGoogleVM.cs", nameof(LogIn)));
             }
         }
@@ -231,6 +243,7 @@ namespace Velnobex.ViewModels
 
         async void CreateAccount(UserGoogle userGoogle, CreateHelper createHelper)
         {
+            Rg.Plugins.Popup.Pages.PopupPage loader = null;
             try
             {
                 if (string.IsNullOrEmpty(userGoogle.Email) || string.IsNullOrEmpty(userGoogle.Id))
@@ -239,7 +252,7 @@ namespace Velnobex.ViewModels
                     return;
                 }
 
-                var loader = Methods.Loader();
+                loader = Methods.Loader();
                 await PopupNavigation.Instance.PushAsync(loader);
 
                 var nuevoCliente = new NuevoCliente
@@ -295,6 +308,8 @@ namespace Velnobex.ViewModels
             }
             catch (Exception er)
             {
+                if (loader != null && PopupNavigation.Instance.PopupStack.Contains(loader))
+                    await PopupNavigation.Instance.RemovePageAsync(loader);
                 await CoreController.SendLogError(Methods.GetInfoDevice(er.Message, "LoginGoogleVM.cs", nameof(CreateAccount)));
             }
         }
