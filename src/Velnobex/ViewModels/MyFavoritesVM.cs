@@ -49,9 +49,9 @@ namespace Velnobex.ViewModels
 
         public async void GetFavoirteProducts(int id_cliente)
         {
+            var loader = Methods.Loader();
             try
             {
-                var loader = Methods.Loader();
                 await PopupNavigation.Instance.PushAsync(loader);
 
                 var result = await InformacionController.GetFavoritesProducts(id_cliente);
@@ -66,7 +66,7 @@ namespace Velnobex.ViewModels
                         favorito.foto = string.IsNullOrEmpty(favorito.foto) ? string.Empty : APIService.URL + "/" + favorito.foto;
                         favorito.action = true;
 
-                        Producto producto_db = productos.FirstOrDefault(x => x.IsProducto && x.IDServer == favorito.ID);
+                        Producto producto_db = productos.FirstOrDefault(x => x.IsProducto && x.IDServer == favorito.id_producto);
 
                         if (!favorito.venderSinStock)
                         {
@@ -95,7 +95,13 @@ namespace Velnobex.ViewModels
 
                 await PopupNavigation.Instance.RemovePageAsync(loader);
             }
-            catch (Exception) { }
+            catch (Exception)
+            {
+                if (PopupNavigation.Instance.PopupStack.Contains(loader))
+                    await PopupNavigation.Instance.RemovePageAsync(loader);
+
+                await PopupNavigation.Instance.PushAsync(new AlertDialog("Error al descargar tus productos favoritos", Velnobex.Views.Popups.Type.Error, false));
+            }
         }
 
         private void SetQualifyProducto(VProductoFavorito producto, int calificacion)
