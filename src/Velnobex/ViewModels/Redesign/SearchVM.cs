@@ -197,6 +197,7 @@ namespace Velnobex.ViewModels.Redesign
             Direccion = direccion;
             Id_actividad_comercial = id_actividad_comercial == -1 ? null : id_actividad_comercial;
             SearchProductsCommand = new Command(() => SearchProducts());
+            SearchSucursalsCommand = new Command(() => SearchSucursals());
             
         }
 
@@ -415,7 +416,7 @@ namespace Velnobex.ViewModels.Redesign
                             sucursal.foto = String.IsNullOrEmpty(sucursal.foto) ? string.Empty : APIService.URL + "/" + sucursal.foto;
                             sucursal.TiempoPreparacionUI = "Tiempo de preparación: " + sucursal.TiempoPreparacion;
                             sucursal.AnimationNegocio = sucursal.menu ? "anim_menu2.json" : "anim_delivery.json";
-                            if (!sucursal.abierta.Value)
+                            if (sucursal.abierta == null || !sucursal.abierta.Value)
                             {
                                 sucursal.OpacityImage = 0.8m;
                             }
