@@ -62,7 +62,7 @@ namespace Velnobex.ViewModels
                     {
                         foreach (var item in result.ToList())
                         {
-                            infoList.Add(new VinculacionList { fecha = $"{item.VelnobexPoints[0].fecha.Day} de {item.VelnobexPoints[0].fecha:MMMM} del {item.VelnobexPoints[0].fecha.Year}", numero = $"+{item.VelnobexPoints.Sum(x => x.valor)}" });
+                            infoList.Add(new VinculacionList { fecha = $"{item.fecha.Day} de {item.fecha:MMMM} del {item.fecha.Year}", numero = $"+{item.VelnobexPoints.Sum(x => x.valor)}" });
                         }
 
                         InfoVelnobexPointsList = infoList;
