@@ -168,6 +168,8 @@ namespace Velnobex.Views.Favors
                                 await PopupNavigation.Instance.PushAsync(timeline, true);
                             }
                         }
+                        else
+                            ShowTimelineAction = false;
                     }
                     else
                     {
@@ -218,6 +220,8 @@ namespace Velnobex.Views.Favors
                                 await PopupNavigation.Instance.PushAsync(timeline, true);
                             }
                         }
+                        else
+                            ShowTimelineAction = false;
                     }
                 }
             }
