@@ -205,7 +205,7 @@ namespace Velnobex.Views
                     if(Connectivity.NetworkAccess == NetworkAccess.None)
                     {
                         await PopupNavigation.Instance.PushAsync(new AlertDialog("No tienes conexión a internet, verifica tu conexión", Velnobex.Views.Popups.Type.Error, false));
-                        Acountpage = true;
+                        Acountpage = false;
                         return;
                     }
 
