@@ -306,7 +306,7 @@ namespace Velnobex.Views.Password
                         return;
                     }
                     await PopupNavigation.Instance.PushAsync(loading); 
-                    if (await VerifyCode(verifySMS))
+                    if (await VerifyCode(codeEntered))
                     {
                         ActivateAccount(codeEntered);
                     }
