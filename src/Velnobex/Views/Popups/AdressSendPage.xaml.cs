@@ -250,7 +250,9 @@ namespace Velnobex.Views.Popups
                     }
                     else
                     {
+                        App.isPageOpen = false;
                         await PopupNavigation.Instance.PushAsync(new AlertDialog(res.Log, Type.Error, false));
+                        return;
                     }
                 }
                 else
@@ -269,14 +271,16 @@ namespace Velnobex.Views.Popups
                     }
                     else
                     {
+                        App.isPageOpen = false;
                         await PopupNavigation.Instance.PushAsync(new AlertDialog(res.Log, Type.Error, false));
+                        return;
                     }
                 }
                 AddressSavedEvent?.Invoke(true);
             }
             catch (Exception e)
             {
-
+                App.isPageOpen = false;
             }
 
 
@@ -337,7 +341,7 @@ namespace Velnobex.Views.Popups
             if (existingAddress == null) return;
             btnSave.Text = "Actualizar dirección";
 
-            int.TryParse(entryCodigoPostal.Text.Trim(), out int codigo);
+            int.TryParse(entryCodigoPostal.Text?.Trim(), out int codigo);
             entryNombreDireccion.Text = existingAddress.nombre;
             entryCalle.Text = existingAddress.calle;
             entryNumero.Text = existingAddress.numeroExterior;
