@@ -92,13 +92,14 @@ namespace Velnobex.Views.Popups
                     AddProductoo = true;
                     producto = obj as VProductoFavorito;
 
-                    var localProduct = ProductoDAO.Instance.Collection.FindOne(x => x.IDServer == producto.ID);
+                    var localProduct = ProductoDAO.Instance.Collection.FindOne(x => x.IDServer == producto.id_producto);
                     if (!producto.venderSinStock && localProduct != null && localProduct.cantidad >= producto.stock)
                     {
                         AddProductoo = false;
                         producto.action = false;
                         producto.sinExistencias = true;
                         PopupNavigation.PushAsync(new AlertDialog("Sin más productos en existencia", Type.Warning, false));
+                        return;
                     }
 
                     Velnobex.Models.Carrito.CarritoDetalle productCarrito = null;
@@ -107,17 +108,19 @@ namespace Velnobex.Views.Popups
 
                     if (success && statusCode == CarritoHelper.STATUS_CODE.SUCCESS)
                     {
-                        productCarrito = carrito?.carritoDetalle?.Find(prod => prod.id_producto == producto.ID);
+                        productCarrito = carrito?.carritoDetalle?.Find(prod => prod.id_producto == producto.id_producto);
                     }
                     else if (!success && statusCode == CarritoHelper.STATUS_CODE.ERROR)
                     {
                         Console.WriteLine("OCURRIO UN ERROR AL INTENTAR EJECUTAR LA PETICIÓN");
+                        AddProductoo = false;
                         await PopupNavigation.Instance.RemovePageAsync(loader, true);
                         return;
                     }
                     else if (!success && statusCode == CarritoHelper.STATUS_CODE.EMPTY)
                     {
                         Console.WriteLine("OCURRIO UN ERROR CON LA PETICIÓN");
+                        AddProductoo = false;
                         await PopupNavigation.Instance.RemovePageAsync(loader, true);
                         return;
                     }
@@ -128,6 +131,7 @@ namespace Velnobex.Views.Popups
                         producto.action = false;
                         producto.sinExistencias = true;
 
+                        AddProductoo = false;
                         AlertDialog dialog = new AlertDialog("Sin más productos en existencia", Type.Warning, false);
                         PopupNavigation.Instance.PushAsync(dialog);
 
@@ -157,8 +161,10 @@ namespace Velnobex.Views.Popups
             {
                 await CoreController.SendLogError(Methods.GetInfoDevice(ex.Message, "MyFavoritesPage.xaml.cs", "AddProducto"));
                 App.isPageOpen = false;
+                AddProductoo = false;
             }
-            await PopupNavigation.Instance.RemovePageAsync(loader, true);
+            if (PopupNavigation.Instance.PopupStack.Contains(loader))
+                await PopupNavigation.Instance.RemovePageAsync(loader, true);
         }
 
         bool AddComplemento = false;
@@ -224,7 +230,7 @@ namespace Velnobex.Views.Popups
         }
         private async void ShowPopUpComentario(string nombre, int stock, bool venderSinStock, int iD, Guid id_sucursal, Carrito carrito)
         {
-            var existProduct = ProductoDAO.Instance.Collection.FindOne(x => x.IDServer == producto.ID);
+            var existProduct = ProductoDAO.Instance.Collection.FindOne(x => x.IDServer == producto.id_producto);
 
             addProduct = new PopUpAddProduct(nombre, stock, venderSinStock, iD, true, id_sucursal);
             await PopupNavigation.Instance.PushAsync(addProduct, true);
@@ -242,7 +248,7 @@ namespace Velnobex.Views.Popups
                     resultSended = false;
                     producto.comentario = comentario;
 
-                    if (!producto.venderSinStock && existProduct != null && cantidad >= producto.stock)
+                    if (!producto.venderSinStock && existProduct != null && existProduct.cantidad + cantidad > producto.stock)
                     {
                         PopupNavigation.PushAsync(new AlertDialog("La cantidad deseada es mayor a la cantidad disponible por el negocio para este producto", Type.Warning, false));
                         PopupNavigation.Instance.RemovePageAsync(addProduct, true);
