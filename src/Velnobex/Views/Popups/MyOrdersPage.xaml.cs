@@ -425,7 +425,16 @@ namespace Velnobex.Views.Popups
                         return;
                     }
 
-                    AddProducts(res.Result);
+                    try
+                    {
+                        await AddProductsAsync(res.Result);
+                    }
+                    catch (Exception ex)
+                    {
+                        await Controller.CoreController.SendLogError(
+                                Methods.GetInfoDevice(ex.Message, "MyOrdersPage.xaml.cs", "ReOrder")
+                            );
+                    }
                 }
                 else
                 {
@@ -448,6 +457,11 @@ namespace Velnobex.Views.Popups
         }
 
         async void AddProducts(PedidoInfo pedidoInfo)
+        {
+            await AddProductsAsync(pedidoInfo);
+        }
+
+        private async Task AddProductsAsync(PedidoInfo pedidoInfo)
         {
             bool StatusCarrito = false;
 
@@ -708,7 +722,7 @@ namespace Velnobex.Views.Popups
 
                 if (existenSucursal != null)
                 {
-                    res = existenSucursal.cantidad < p.stock;
+                    res = p.venderSinStock || (existenSucursal.cantidad + p.cantidad <= p.stock);
                     mensaje = "Hay uno o más productos sin existencia";
                 }
             });
