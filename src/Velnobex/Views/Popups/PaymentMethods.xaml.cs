@@ -215,7 +215,8 @@ namespace Velnobex.Views.Popups
 
             stackNoInternet.IsVisible = Connectivity.NetworkAccess != NetworkAccess.Internet;
             stackMain.IsVisible = Connectivity.NetworkAccess == NetworkAccess.Internet;
-            technicalIssueMaintenance();
+            if (Connectivity.NetworkAccess != NetworkAccess.Internet)
+                technicalIssueMaintenance();
 
             if (Connectivity.NetworkAccess == NetworkAccess.Internet)
             {
