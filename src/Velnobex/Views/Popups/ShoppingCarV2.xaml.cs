@@ -38,7 +38,7 @@ namespace Velnobex.Views.Popups
                 ShoppingCarViewModelV1_1.SucursalInfo sucursalSelected = Sucursals.Find((ShoppingCarViewModelV1_1.SucursalInfo x) => x.IdSucursal == _sucursalSelected.IdSucursal);
                 if (sucursalSelected == null) return;
                 string selectedItemSplit = picker.SelectedItem as string;
-                selectedItemSplit = selectedItemSplit.Split(new char[] { '(' })[0].Trim();
+                selectedItemSplit = selectedItemSplit?.Split(new char[] { '(' })[0].Trim();
                 if (Connectivity.NetworkAccess == NetworkAccess.None)
                 {
                     stackMain.IsVisible = false;
@@ -171,6 +171,7 @@ namespace Velnobex.Views.Popups
                     sucursalSelected.Direcciones.ForEach(x => direcciones.Add(x));
                     picker.ItemsSource = direcciones;
                     picker.SelectedIndex = sucursalSelected.SelectedIndexPicker;
+                    picker.SelectedIndexChanged += direccionesPicker_SelectedIndexChanged;
                     this.ExcecuteEvent = true;
                 }
             }
@@ -264,7 +265,7 @@ namespace Velnobex.Views.Popups
 
                     UpdateCostos(sucursalSelected, costosEnvio.Value.costos);
 
-                    if (sucursalSelected.VehiculosDeEntrega.Find(x => x.idVehiculo == 4).EnvioIsValid)
+                    if (sucursalSelected.VehiculosDeEntrega.Find(x => x.idVehiculo == 4)?.EnvioIsValid != false)
                     {
                         this.VM.ShowMesageEnvio = string.Empty;
                     }
