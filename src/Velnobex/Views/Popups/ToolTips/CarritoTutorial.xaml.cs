@@ -414,7 +414,7 @@ namespace Velnobex.Views.Popups.ToolTips
 
             }
 
-            if (Sucursal.Productos.Count == 0)
+            if (Sucursal != null && Sucursal.Productos.Count == 0)
             {
                 var popupToEliminate = Rg.Plugins.Popup.Services.PopupNavigation.Instance.PopupStack.First(page => page.GetType() == typeof(CarritoTutorial));
                 if (popupToEliminate == null)
