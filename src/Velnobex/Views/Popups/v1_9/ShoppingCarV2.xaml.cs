@@ -305,7 +305,7 @@ namespace Velnobex.Views.Popups
                         var loader = StaticMethods.Loader();
                         await PopupNavigation.Instance.PushAsync(loader);
                         var transPedido = await CoreController.AddPedidoV3(pedidos, 300, sucursal.tip);
-                        if (transPedido.IsSuccess())
+                        if (transPedido.IsSuccess() && transPedido.Result != null && transPedido.Result.IsSuccess())
                         {
                             if (transPedido.Result.IsSuccess())
                             {
@@ -379,11 +379,22 @@ namespace Velnobex.Views.Popups
                                                     await PopupNavigation.Instance.PushAsync(new AcceptedPage());
                                                 }
                                             }
+                                            else
+                                            {
+                                                await PopupNavigation.Instance.PushAsync(new AlertDialog("Ocurrió un problema con el servidor", Type.Error, false), true);
+                                                ExcecuteEvent = true;
+                                                return;
+                                            }
                                             await PopupNavigation.Instance.RemovePageAsync(this);
                                         }
                                         catch (Exception)
                                         {
-                                            CatchError(responseConekta);
+                                            if (responseConekta != null)
+                                                CatchError(responseConekta);
+                                            else
+                                                await PopupNavigation.Instance.PushAsync(new AlertDialog("Ocurrió un problema con el servidor", Type.Error, false), true);
+                                            ExcecuteEvent = true;
+                                            return;
                                         }
                                     }
 
@@ -444,11 +455,22 @@ namespace Velnobex.Views.Popups
                                                     await PopupNavigation.Instance.PushAsync(new AcceptedPage());
                                                 }
                                             }
+                                            else
+                                            {
+                                                await PopupNavigation.Instance.PushAsync(new AlertDialog("Ocurrió un problema con el servidor", Type.Error, false), true);
+                                                ExcecuteEvent = true;
+                                                return;
+                                            }
                                             await PopupNavigation.Instance.RemovePageAsync(this);
                                         }
                                         catch (Exception)
                                         {
-                                            CatchError(responseConekta);
+                                            if (responseConekta != null)
+                                                CatchError(responseConekta);
+                                            else
+                                                await PopupNavigation.Instance.PushAsync(new AlertDialog("Ocurrió un problema con el servidor", Type.Error, false), true);
+                                            ExcecuteEvent = true;
+                                            return;
                                         }
                                     }
                                     else if (pedido?.PedidoPago.tipoPago == 2)
@@ -471,7 +493,7 @@ namespace Velnobex.Views.Popups
 
                                         var urlMercado = await PagosController.GetPreferenceMercadoPago(newPreference);
 
-                                        if (urlMercado.Result.IsSuccess())
+                                        if (urlMercado.IsSuccess() && urlMercado.Result != null && urlMercado.Result.IsSuccess())
                                         {
                                             PaymentMercadoPago dialog = new PaymentMercadoPago();
                                             dialog.Confirm += async a =>
@@ -499,6 +521,12 @@ namespace Velnobex.Views.Popups
                                             };
 
                                             await Navigation.PushPopupAsync(dialog);
+                                        }
+                                        else
+                                        {
+                                            await PopupNavigation.Instance.PushAsync(new AcceptedPage());
+                                            await PopupNavigation.Instance.RemovePageAsync(this);
+                                            await PopupNavigation.Instance.PushAsync(new AlertDialog("Ocurrió un problema con el servidor", Type.Warning, false), true);
                                         }
                                     }
                                     else if (pedido?.PedidoPago.tipoPago == 10)
