@@ -580,6 +580,11 @@ namespace Velnobex.Views
                 {
                     await PopupNavigation.Instance.PushAsync(dialog, true);
                 }
+                else
+                {
+                    btnQualifyEnabled = true;
+                    await PopupNavigation.Instance.PushAsync(new AlertDialog("Ocurrió un error con el servidor", Type.Error, false), true);
+                }
             }
             else
             {
