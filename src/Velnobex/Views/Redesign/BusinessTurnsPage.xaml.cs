@@ -74,7 +74,7 @@ namespace Velnobex.Views.Redesign
 		public bool OpenShopCar = true;
 		public bool OpenShowSchedule = true;
 		public bool OpenGoogleMaps = true;
-		public bool ViewDetailProducto = true;
+		public bool ViewDetailProducto = false;
 
 		public BusinessTurnsPage(string Actividad, int id_actividad_comercial, List<GiroComercialInfo> girosComerciales, DireccionCliente Direccion)
 		{
@@ -187,11 +187,20 @@ namespace Velnobex.Views.Redesign
                         var cup = cupon.Cupon;
                         UseCupon(cup);
                     }
+                    else
+                    {
+                        OpenBannerAction = false;
+                    }
 
+                }
+                else
+                {
+                    OpenBannerAction = false;
                 }
             }
             catch (Exception ex)
             {
+                OpenBannerAction = false;
             }
         }
 
@@ -244,6 +253,7 @@ namespace Velnobex.Views.Redesign
             {
                 SetCupon(Carritos, cuponSelected);
                 await PopupNavigation.Instance.PushAsync(new AlertDialog("Descuento aplicado correctamente", Views.Popups.Type.Success, false));
+                OpenBannerAction = false;
                 return;
             }
 
@@ -380,10 +390,16 @@ namespace Velnobex.Views.Redesign
                     await PopupNavigation.Instance.RemovePageAsync(loader);
                     OpenBannerAction = false;
                 }
+                else
+                {
+                    await PopupNavigation.Instance.RemovePageAsync(loader);
+                }
                 OpenBannerAction = false;
             }
             catch (Exception ex)
             {
+                if (PopupNavigation.Instance.PopupStack.Contains(loader))
+                    await PopupNavigation.Instance.RemovePageAsync(loader);
                 OpenBannerAction = false;
             }
         }
@@ -445,12 +461,14 @@ namespace Velnobex.Views.Redesign
                         {
                             System.Console.WriteLine("OCURRIO UN ERROR AL INTENTAR EJECUTAR LA PETICIÓN");
                             await PopupNavigation.Instance.RemovePageAsync(loader);
+                            OpenBannerAction = false;
                             return;
                         }
                         else if (!success && code == CarritoHelper.STATUS_CODE.CONNECTION_SERVICE_ERROR)
                         {
                             System.Console.WriteLine("OCURRIO UN ERROR CON LA PETICIÓN");
                             await PopupNavigation.Instance.RemovePageAsync(loader);
+                            OpenBannerAction = false;
                             return;
                         }
 
@@ -490,11 +508,13 @@ namespace Velnobex.Views.Redesign
                         OpenBannerAction = false;
                         return;
                     }
-                    OpenBannerAction = false;
                 }
+                OpenBannerAction = false;
             }
             catch (Exception ex)
             {
+                if (PopupNavigation.Instance.PopupStack.Contains(loader))
+                    await PopupNavigation.Instance.RemovePageAsync(loader);
                 OpenBannerAction = false;
             }
         }
