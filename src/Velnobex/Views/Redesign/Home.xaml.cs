@@ -37,7 +37,7 @@ namespace Velnobex.Views.Redesign
                 }
                 else
                 {
-                    var direccionFavorita = AppEnvironment.LogInCliente.MiUsuario.Direcciones.Find(x => x.favorita);
+                    var direccionFavorita = AppEnvironment.LogInCliente.MiUsuario.Direcciones.Find(x => x.favorita) ?? Methods.GetMyAdress(AppEnvironment.MiUsuario.id_usuario);
                     var transDispo = await InformacionController.GetDisponibilidadDelivery(new DisponibilidadSucursal.DisponibilidadHorarioSucursal
                     {
                         idSocio = AppEnvironment.IdSocio,
@@ -45,11 +45,15 @@ namespace Velnobex.Views.Redesign
                         longitud = (float)direccionFavorita?.longitud
                     });
                     if (!transDispo.IsSuccess())
+                    {
+                        OpenBannerAction = false;
                         return;
+                    }
                     if (!transDispo.Result.Result[0].status)
                     {
                         PopUpNoServiceDelivery noServiceDeliverypage = new PopUpNoServiceDelivery(transDispo.Result.Result[0]);
                         await PopupNavigation.Instance.PushAsync(noServiceDeliverypage, true);
+                        OpenBannerAction = false;
                         return;
                     }
                     else
@@ -222,7 +226,7 @@ namespace Velnobex.Views.Redesign
                  */
                 if (!producto.venderSinStock && existProduct != null)
                 {
-                    if (cantidad >= producto.stock)
+                    if (cantidad + existProduct.producto.cantidad > producto.stock)
                     {
                         var alertDialog = new AlertDialog("La cantidad deseada es mayor a la cantidad disponible por el negocio para este producto", Views.Popups.Type.Warning, false);
                         PopupNavigation.Instance.PushAsync(alertDialog, true);
@@ -378,7 +382,7 @@ namespace Velnobex.Views.Redesign
                 }
                 else
                 {
-                    if (AppEnvironment.MiUsuario.Usuario.nombre.Contains(AppEnvironment.MiUsuario.Usuario.apellidos ?? ""))
+                    if ((AppEnvironment.MiUsuario.Usuario.nombre ?? "").Contains(AppEnvironment.MiUsuario.Usuario.apellidos ?? ""))
                     {
                         vm.NombreUsuario = $"Hola, {AppEnvironment.MiUsuario.Usuario.nombre}";
                         lblSaludo.Text = $"Hola, {AppEnvironment.MiUsuario.Usuario.nombre}";
