@@ -119,7 +119,15 @@ namespace Velnobex.Views.Redesign
                 
                 await PopupNavigation.Instance.PushAsync(loader);
 
-                DireccionCliente favorite = AppEnvironment.LogInCliente.MiUsuario.Direcciones.Find(x => x.favorita);
+                DireccionCliente favorite = AppEnvironment.LogInCliente.MiUsuario.Direcciones.Find(x => x.favorita) ?? Methods.GetMyAdress(AppEnvironment.MiUsuario.id_usuario);
+
+                if (favorite == null)
+                {
+                    await PopupNavigation.Instance.RemovePageAsync(loader);
+                    App.isPageOpen = false;
+                    await PopupNavigation.Instance.PushAsync(new AlertDialog("Selecciona una dirección de entrega favorita", Views.Popups.Type.Warning));
+                    return;
+                }
 
                 DisponibilidadHorarioSucursal request = new DisponibilidadHorarioSucursal()
                 {
@@ -313,7 +321,7 @@ namespace Velnobex.Views.Redesign
                 producto.comentario = comentario;
                 producto.esFavorito = isFavorite;
 
-                if (!producto.venderSinStock && existProduct != null && cantidad >= producto.stock)
+                if (!producto.venderSinStock && existProduct != null && existProduct.producto.cantidad + cantidad > producto.stock)
                 {
                     AlertDialog alert = new AlertDialog("La cantidad deseada es mayor a la cantidad disponible por el negocio para este producto", Views.Popups.Type.Warning);
                     PopupNavigation.Instance.PushAsync(alert);
