@@ -252,7 +252,7 @@ namespace Velnobex.Views.Redesign
                 if (!producto.venderSinStock && existProduct != null)
                 {
 
-                    if (cantidad >= producto.stock)
+                    if (cantidad + existProduct.producto.cantidad > producto.stock)
                     {
                         var dialog = new AlertDialog("La cantidad deseada es mayor a la cantidad disponible por el negocio para este producto", Views.Popups.Type.Warning);
                         PopupNavigation.Instance.PushAsync(dialog);
