@@ -139,7 +139,8 @@ namespace Velnobex.Views.Taxi
                     expanderCalendar.Margin = new Thickness(0, Global.HeightCutSafe, 0, 0);
                     gridMain.Margin = new Thickness(0, Global.HeightCutSafe, 0, 0);
                 });
-                NoInternet.IsVisible = ContentMain.IsVisible = vm.IsValidTg();
+                ContentMain.IsVisible = vm.IsValidTg();
+                NoInternet.IsVisible = !ContentMain.IsVisible;
             }
         }
 
