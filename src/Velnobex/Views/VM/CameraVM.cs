@@ -118,7 +118,7 @@ namespace Velnobex.ViewModels
             mediaFile = await CrossMedia.Current.TakePhotoAsync(new StoreCameraMediaOptions
             {
                 Directory = "Profile",
-                Name = $"{DateTime.Now}profilePhoto.png",
+                Name = $"{DateTime.Now:ddMyyyy_HHmmss}profilePhoto.png",
                 PhotoSize = PhotoSize.Small,
                 CompressionQuality = 1,
                 SaveMetaData = false,
@@ -279,10 +279,9 @@ namespace Velnobex.ViewModels
 
         private async Task<bool> SendImageiOS(NativeMedia.MediaPickResult mediaPickResult)
         {
+            var loader = Methods.Loader();
             try
             {
-                var loader = Methods.Loader();
-
                 await PopupNavigation.Instance.PushAsync(loader, true);
 
                 DateTime now = DateTime.Now;
@@ -306,6 +305,9 @@ namespace Velnobex.ViewModels
 
                         buffer = memoryStream.ToByteArray();
                     }
+                    await myImage.WriteAsync(buffer, 0, buffer.Length);
+                    myImage.Dispose();
+                    stream.Dispose();
 
                     ((IDisposable)file).Dispose();
 
@@ -346,6 +348,11 @@ namespace Velnobex.ViewModels
             }
             catch (Exception ex)
             {
+                if (PopupNavigation.Instance.PopupStack.Contains(loader))
+                {
+                    await PopupNavigation.Instance.RemovePageAsync(loader, true);
+                }
+                await PopupNavigation.Instance.PushAsync(new Views.Popups.AlertDialog("Ocurrió un error, Inténtelo de nuevo", Views.Popups.Type.Error), true);
                 return false;
             }
         }
