@@ -284,7 +284,7 @@ namespace Velnobex.Helpers
 
                         carritoDetalle.producto.comentario = producto.comentario;
                         carritoDetalle.producto.complementos = producto.complementosProducto;
-                        carritoDetalle.producto.costo_complementos = producto.complementosProducto.Sum(comp => comp.costo);
+                        carritoDetalle.producto.costo_complementos = producto.complementosProducto?.Sum(comp => comp.costo) ?? 0;
 
                         carritoDetalle.producto.nuevo = false;
                     }
@@ -331,7 +331,7 @@ namespace Velnobex.Helpers
                 return (false, null, STATUS_CODE.ERROR);
             }
 
-            return (false, null, STATUS_CODE.SUCCESS);
+            return (false, null, STATUS_CODE.FAILDED);
         }
 
         public static async Task<(bool isSuccess, List<Carrito> lista, STATUS_CODE status)> GetCarrito()
