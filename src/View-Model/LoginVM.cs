@@ -257,6 +257,10 @@ namespace Velnobex.ViewModels
             catch (Exception ex)
             {
                 CoreController.SendLogError(Methods.GetInfoDevice(ex.Message + ex.StackTrace, nameof(LoginVM), nameof(SignInApple)));
+                if (PopupNavigation.Instance.PopupStack.Contains(loader))
+                {
+                    await PopupNavigation.Instance.RemovePageAsync(loader);
+                }
             }
         }
 
@@ -316,6 +320,10 @@ namespace Velnobex.ViewModels
             catch(Exception ex)
             {
                 CoreController.SendLogError(Methods.GetInfoDevice(ex.Message + ex.StackTrace, nameof(LoginVM), nameof(LoginApple)));
+                if (PopupNavigation.Instance.PopupStack.Contains(loader))
+                {
+                    await PopupNavigation.Instance.RemovePageAsync(loader);
+                }
             }
         }
 
@@ -400,10 +408,14 @@ namespace Velnobex.ViewModels
                     case FacebookActionStatus.Canceled:
                         break;
                 }
-                facebookService.OnUserData -= FacebookService_OnUserData;
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                await CoreController.SendLogError(Methods.GetInfoDevice(ex.Message + ex.StackTrace, nameof(LoginVM), nameof(FacebookService_OnUserData)));
+            }
+            finally
+            {
+                facebookService.OnUserData -= FacebookService_OnUserData;
             }
         }
 
@@ -430,6 +442,7 @@ namespace Velnobex.ViewModels
             }
             catch (Exception ex)
             {
+                googleService.OnLogin -= GoogleService_OnLogin;
                 await CoreController.SendLogError(Methods.GetInfoDevice(ex.Message, "LoginVM.cs", "GetUserGoogleData"));
             }
             ExcecuteLoginGoolge = true;
