@@ -84,6 +84,19 @@ namespace Velnobex.Views.Favors
             NetworkService.NetworkListenerEvent += NetworkService_NetworkListenerEvent;
         }
 
+        protected override void OnAppearing()
+        {
+            base.OnAppearing();
+            NetworkService.NetworkListenerEvent -= NetworkService_NetworkListenerEvent;
+            NetworkService.NetworkListenerEvent += NetworkService_NetworkListenerEvent;
+        }
+
+        protected override void OnDisappearing()
+        {
+            base.OnDisappearing();
+            NetworkService.NetworkListenerEvent -= NetworkService_NetworkListenerEvent;
+        }
+
         private void NetworkService_NetworkListenerEvent()
         {
             if (NetworkService.NetworkStatus != NetworkAccess.Internet)
@@ -243,6 +256,9 @@ namespace Velnobex.Views.Favors
                 frameCVV.IsVisible = false;
 
                 TypePago = 4;
+
+                _ViewModel.ComisionVelnobex = _ViewModel.Comisiones.Find(c => c.id_metodo_pago == 4).valor;
+                _ViewModel.TotalEstimado = _ViewModel.TotalEstimadoPrductos + _ViewModel.ComisionFavor + _ViewModel.ComisionVelnobex;
             }
             catch (Exception ex)
             {
