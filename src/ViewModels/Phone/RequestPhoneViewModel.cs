@@ -206,6 +206,9 @@ namespace Velnobex.ViewModels.Phone
 				await PopupNavigation.Instance.RemovePageAsync(loader);
             }
 			catch (Exception){
+                if (PopupNavigation.Instance.PopupStack.Contains(loader))
+                    await PopupNavigation.Instance.RemovePageAsync(loader);
+                await PopupNavigation.Instance.PushAsync(new Views.Popups.AlertDialog("Ocurrió un error al descargar la información, reintenta más tarde", Views.Popups.Type.Error, false));
             }
         }
 
