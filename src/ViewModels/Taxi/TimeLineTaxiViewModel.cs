@@ -56,7 +56,7 @@ namespace Velnobex.ViewModels.Taxi
                 Title = $"Taxi {idTaxi}";
                 ObservableCollection<EstatusTimeline> estatus = new ObservableCollection<EstatusTimeline>();
                 var taxiStatus = await InformacionController.GetEstatusTaxi();
-                if (!taxiStatus.IsSuccess() && !taxiStatus.Result.IsSuccess())
+                if (!taxiStatus.IsSuccess() || !taxiStatus.Result.IsSuccess())
                 {
                     await PopupNavigation.Instance.PushAsync(new AlertDialog("Ocurrió un error al cargar el TimeLine", Velnobex.Views.Popups.Type.Warning));
                     return;
@@ -75,7 +75,7 @@ namespace Velnobex.ViewModels.Taxi
                 Estatus = estatus;
 
                 var currentStatus = await InformacionController.GetEstatusActualTaxi(idTaxi);
-                if (!currentStatus.IsSuccess() && !currentStatus.Result.IsSuccess())
+                if (!currentStatus.IsSuccess() || !currentStatus.Result.IsSuccess())
                 {
                     await PopupNavigation.Instance.PushAsync(new AlertDialog("Ocurrió un error al cargar el TimeLine", Velnobex.Views.Popups.Type.Warning));
                     return;
@@ -92,10 +92,12 @@ namespace Velnobex.ViewModels.Taxi
 
                     }
                 });
-                var lastEstatus = lst.Last();
+                var lastEstatus = lst.LastOrDefault();
                 if (lastEstatus != null)
                 {
                     var estati = Estatus.ToList().Find(x => x.idEstatus == lastEstatus.id_estatus);
+                    if (estati == null)
+                        return;
                     estati.IsUnderline = lastEstatus.id_estatus.Equals((int)EstatusTimeLineTaxi.ServicioTermiando) ||
                        lastEstatus.id_estatus.Equals((int)EstatusTimeLineTaxi.FinalizadoIncidencia) ||
                        lastEstatus.id_estatus.Equals((int)EstatusTimeLineTaxi.ConductorLiberado) ||
