@@ -303,7 +303,7 @@ namespace Velnobex.Views.Cells
                 producto.esFavorito = isFavorite;      
 
                 //Si el producto tiene desactivado el campo "venderSinStock",
-                if (!producto.venderSinStock && existProduct != null && cantidad >= producto.stock)
+                if (!producto.venderSinStock && existProduct != null && existProduct.producto.cantidad + cantidad > producto.stock)
                 {
                     PopupPage existencias = new AlertDialog("La cantidad deseada es mayor a la cantidad disponible por el negocio para este producto", Popups.Type.Warning, false);
                     PopupNavigation.Instance.PushAsync(existencias);
@@ -447,6 +447,7 @@ namespace Velnobex.Views.Cells
                 if (!string.IsNullOrWhiteSpace(item.foto))
                 {
                     imgProduct.Source = ImageSource.FromUri(new Uri(item.foto));
+                    frmImgProduct.IsVisible = true;
                 }
                 else
                 {
