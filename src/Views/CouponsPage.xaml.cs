@@ -173,6 +173,8 @@ namespace Velnobex.Views {
                 }
                 IsScanning = false;
             } catch (Exception e) {
+                IsScanning = false;
+                await PopupNavigation.Instance.PushAsync(new AlertDialog("Ocurrió un problema con el servidor", Popups.Type.Error));
             }
             await PopupNavigation.Instance.RemovePageAsync(loader);
         }
