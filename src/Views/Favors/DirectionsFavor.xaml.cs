@@ -271,7 +271,7 @@ namespace Velnobex.Views.Favors
                         {
                             calle = placemark.Thoroughfare,
                             ciudad = placemark.Locality,
-                            codigoPostal = Convert.ToInt32(placemark.PostalCode),
+                            codigoPostal = int.TryParse(placemark.PostalCode, out var cp) ? cp : 0,
                             colonia = placemark.SubLocality,
                             estado = placemark.AdminArea,
                             latitud = Convert.ToDecimal(placemark.Latitude),
@@ -304,8 +304,6 @@ namespace Velnobex.Views.Favors
                 {
                     if (await PointIsInside(ZonasUrbanas, (double)direccionCliente.latitud, (double)direccionCliente.longitud))
                     {
-                        lblDirectionOrigin.Text = direccionCliente.nombre;
-                        referenciasOrigin.Text = "";
                         FavorClienteRegistro.DireccionOrigen = new DireccionFavorRegistro()
                         {
                             calle = direccionCliente.calle,
@@ -323,6 +321,8 @@ namespace Velnobex.Views.Favors
                             pais = "México",
                             idZona = direccionCliente.id_zona_urbana.Value
                         };
+                        lblDirectionOrigin.Text = direccionCliente.nombre;
+                        referenciasOrigin.Text = "";
                     }
                     else
                     {
@@ -331,8 +331,6 @@ namespace Velnobex.Views.Favors
                 }
                 else
                 {
-                    lblDirectionOrigin.Text = direccionCliente.nombre;
-                    referenciasOrigin.Text = "";
                     FavorClienteRegistro.DireccionOrigen = new DireccionFavorRegistro()
                     {
                         calle = direccionCliente.calle,
@@ -350,6 +348,8 @@ namespace Velnobex.Views.Favors
                         pais = "México",
                         idZona = direccionCliente.id_zona_urbana.Value
                     };
+                    lblDirectionOrigin.Text = direccionCliente.nombre;
+                    referenciasOrigin.Text = "";
                 }
             }
             catch (Exception ex)
@@ -393,7 +393,7 @@ namespace Velnobex.Views.Favors
                         {
                             calle = placemark.Thoroughfare,
                             ciudad = placemark.Locality,
-                            codigoPostal = Convert.ToInt32(placemark.PostalCode),
+                            codigoPostal = int.TryParse(placemark.PostalCode, out var cp) ? cp : 0,
                             colonia = placemark.SubLocality,
                             estado = placemark.AdminArea,
                             latitud = Convert.ToDecimal(placemark.Latitude),
@@ -426,8 +426,6 @@ namespace Velnobex.Views.Favors
                 {
                     if (await PointIsInside(ZonasUrbanas, (double)direccionCliente.latitud, (double)direccionCliente.longitud))
                     {
-                        lblDirectionDestiny.Text = direccionCliente.nombre;
-                        referenciasDestiny.Text = "";
                         FavorClienteRegistro.DireccionDestino = new DireccionFavorRegistro()
                         {
                             calle = direccionCliente.calle,
@@ -445,6 +443,8 @@ namespace Velnobex.Views.Favors
                             pais = "México",
                             idZona = direccionCliente.id_zona_urbana.Value
                         };
+                        lblDirectionDestiny.Text = direccionCliente.nombre;
+                        referenciasDestiny.Text = "";
                     }
                     else
                     {
@@ -453,8 +453,6 @@ namespace Velnobex.Views.Favors
                 }
                 else
                 {
-                    lblDirectionDestiny.Text = direccionCliente.nombre;
-                    referenciasDestiny.Text = "";
                     FavorClienteRegistro.DireccionDestino = new DireccionFavorRegistro()
                     {
                         calle = direccionCliente.calle,
@@ -472,6 +470,8 @@ namespace Velnobex.Views.Favors
                         pais = "México",
                         idZona = direccionCliente.id_zona_urbana.Value
                     };
+                    lblDirectionDestiny.Text = direccionCliente.nombre;
+                    referenciasDestiny.Text = "";
                 }
             }
             catch (Exception ex)
@@ -529,7 +529,15 @@ namespace Velnobex.Views.Favors
                     ZonasUrbanas = poligonos.Result.Result ?? new List<ZonaUrbana>();
                 }
             });
+            NetworkService.NetworkListenerEvent -= NetworkService_NetworkListenerEvent;
+            NetworkService.NetworkListenerEvent += NetworkService_NetworkListenerEvent;
             base.OnAppearing();
+        }
+
+        protected override void OnDisappearing()
+        {
+            base.OnDisappearing();
+            NetworkService.NetworkListenerEvent -= NetworkService_NetworkListenerEvent;
         }
 
         private void SwipeGestureRecognizer_Swiped(object sender, SwipedEventArgs e)
