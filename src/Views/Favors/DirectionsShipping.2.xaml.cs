@@ -51,7 +51,7 @@ namespace Velnobex.Views.Favors
                             pais = "México",
                             referencia = direccionCliente.referencia,
                             nombreDireccion = direccionCliente.nombre,
-                            idZona = direccionCliente.id_zona_urbana.Value
+                            idZona = direccionCliente.id_zona_urbana
                         };
                     }
                     else
@@ -72,7 +72,7 @@ namespace Velnobex.Views.Favors
                             pais = "México",
                             referencia = direccionCliente.referencia,
                             nombreDireccion = direccionCliente.nombre,
-                            idZona = direccionCliente.id_zona_urbana.Value
+                            idZona = direccionCliente.id_zona_urbana
                         };
                     }
 
@@ -101,7 +101,7 @@ namespace Velnobex.Views.Favors
                             pais = "México",
                             referencia = direccionCliente.referencia,
                             nombreDireccion = direccionCliente.nombre,
-                            idZona = direccionCliente.id_zona_urbana.Value
+                            idZona = direccionCliente.id_zona_urbana
                         };
                     }
                     else
@@ -173,6 +173,9 @@ namespace Velnobex.Views.Favors
                     }
                 }
             });
+
+            NetworkService.NetworkListenerEvent -= NetworkService_NetworkListenerEvent;
+            NetworkService.NetworkListenerEvent += NetworkService_NetworkListenerEvent;
 
             base.OnAppearing();
         }
