@@ -84,6 +84,12 @@ namespace Velnobex.Views.Favors
             NetworkService.NetworkListenerEvent += NetworkService_NetworkListenerEvent;
         }
 
+        protected override void OnDisappearing()
+        {
+            base.OnDisappearing();
+            NetworkService.NetworkListenerEvent -= NetworkService_NetworkListenerEvent;
+        }
+
         #endregion
 
         #region Networking
@@ -431,7 +437,7 @@ namespace Velnobex.Views.Favors
                     frameDetailsPerson.Opacity = 0.5;
                     frameName.Opacity = 0.7;
 
-                    if (AppEnvironment.MiUsuario.Usuario.nombre.Contains(AppEnvironment.MiUsuario.Usuario.apellidos))
+                    if ((AppEnvironment.MiUsuario.Usuario.nombre ?? "").Contains(AppEnvironment.MiUsuario.Usuario.apellidos ?? ""))
                         entryNamePerson.Text = AppEnvironment.MiUsuario.Usuario.nombre ?? "";
                     else
                         entryNamePerson.Text = AppEnvironment.MiUsuario.Usuario.nombre + " " + AppEnvironment.MiUsuario.Usuario.apellidos;
@@ -579,7 +585,7 @@ namespace Velnobex.Views.Favors
                             {
                                 calle = placemark.Thoroughfare,
                                 ciudad = placemark.Locality,
-                                codigoPostal = Convert.ToInt32(placemark.PostalCode),
+                                codigoPostal = int.TryParse(placemark.PostalCode, out var cpOrigen) ? cpOrigen : 0,
                                 colonia = placemark.SubLocality,
                                 estado = placemark.AdminArea,
                                 latitud = Convert.ToDecimal(placemark.Latitude),
@@ -597,7 +603,7 @@ namespace Velnobex.Views.Favors
                             {
                                 calle = placemark.Thoroughfare,
                                 ciudad = placemark.Locality,
-                                codigoPostal = Convert.ToInt32(placemark.PostalCode),
+                                codigoPostal = int.TryParse(placemark.PostalCode, out var cpDestino) ? cpDestino : 0,
                                 colonia = placemark.SubLocality,
                                 estado = placemark.AdminArea,
                                 latitud = Convert.ToDecimal(placemark.Latitude),
