@@ -308,7 +308,15 @@ namespace Velnobex.Views.Favors
         protected override void OnAppearing()
         {
             ContinueAction = false;
+            NetworkService.NetworkListenerEvent -= NetworkService_NetworkListenerEvent;
+            NetworkService.NetworkListenerEvent += NetworkService_NetworkListenerEvent;
             base.OnAppearing();
+        }
+
+        protected override void OnDisappearing()
+        {
+            NetworkService.NetworkListenerEvent -= NetworkService_NetworkListenerEvent;
+            base.OnDisappearing();
         }
 
         private void SwipeGestureRecognizer_Swiped(object sender, SwipedEventArgs e)
