@@ -140,14 +140,19 @@ namespace Velnobex.Views.Favors
                 if (!ContinueAction)
                 {
                     ContinueAction = true;
-                    PopupNavigation.Instance.PushAsync(new PayFavor(TypeService, FavorClienteRegistro, EnvioClienteRegistro));
+                    PayFavor payPopup = new PayFavor(TypeService, FavorClienteRegistro, EnvioClienteRegistro);
+                    payPopup.Disappearing += (obj, s) =>
+                    {
+                        ContinueAction = false;
+                    };
+                    PopupNavigation.Instance.PushAsync(payPopup);
                 }
             }
             catch (Exception ex)
             {
+                ContinueAction = false;
                 CoreController.SendLogError(Methods.GetInfoDevice(ex.Message, "ResumeFavor.xaml.cs", "btnConfirm_Clicked"));
             }
-            ContinueAction = false;
         }
 
         private void Cancel_Tapped(object sender, EventArgs e)
@@ -192,7 +197,15 @@ namespace Velnobex.Views.Favors
         protected override void OnAppearing()
         {
             ContinueAction = false;
+            NetworkService.NetworkListenerEvent -= NetworkService_NetworkListenerEvent;
+            NetworkService.NetworkListenerEvent += NetworkService_NetworkListenerEvent;
             base.OnAppearing();
+        }
+
+        protected override void OnDisappearing()
+        {
+            base.OnDisappearing();
+            NetworkService.NetworkListenerEvent -= NetworkService_NetworkListenerEvent;
         }
 
         private void SwipeGestureRecognizer_Swiped(object sender, SwipedEventArgs e)
