@@ -266,6 +266,7 @@ namespace Velnobex.Views
 
                 stackNoInternet.IsVisible = true;
                 loader.IsVisible = false;
+                UserDialogs.Instance.HideLoading();
                 AlertHelper.ShowAlert(this,
                     "Fallo al cargar información",
                     "Actualmente no tiene una conexión estable a internet.",
