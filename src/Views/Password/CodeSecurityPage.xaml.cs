@@ -305,6 +305,7 @@ namespace Velnobex.Views.Password
             catch (Exception error)
             {
                 await CoreController.SendLogError(Methods.GetInfoDevice(error.Message, nameof(CodeSecurityPage) + ".xaml.cs", nameof(Continue_Clicked)));
+                Restorepage = false;
             }
             PopupNavigation.Instance.RemovePageAsync(loader);
         }
@@ -377,7 +378,7 @@ namespace Velnobex.Views.Password
             catch (Exception error)
             {
                 await CoreController.SendLogError(Methods.GetInfoDevice(error.Message, nameof(CodeSecurityPage) + ".xaml.cs", nameof(LogIn)));
-                throw;
+                await PopupNavigation.Instance.PushAsync(new AlertDialog("Ocurrió un error con el servidor", Type.Error, false), true);
             }
         }
 
