@@ -261,6 +261,8 @@ namespace Velnobex.Views.Popups
                 if (SelectedAddress == null)
                 {
                     IsBusy = false;
+                    if (PopupNavigation.Instance.PopupStack.Contains(loaders))
+                        await PopupNavigation.Instance.RemovePageAsync(loaders);
                     return;
                 }
 
@@ -269,6 +271,8 @@ namespace Velnobex.Views.Popups
                 if (FavoriteAddress == null)
                 {
                     IsBusy = false;
+                    if (PopupNavigation.Instance.PopupStack.Contains(loaders))
+                        await PopupNavigation.Instance.RemovePageAsync(loaders);
                     return;
                 }
                 if (FavoriteAddress.favorita)
@@ -304,6 +308,7 @@ namespace Velnobex.Views.Popups
                         foreach (var item in lstDirecciones)
                         {
                             item.favorita = false;
+                            DireccionClienteDAO.Instance.Collection.Update(item);
                         }
                     }
 
@@ -313,9 +318,14 @@ namespace Velnobex.Views.Popups
 
                     UpdateServer(lstDirecciones);
 
-                    Back_Tapped(this, new EventArgs());
-
                     DireccionClienteDAO.Instance.Collection.Update(FavoriteAddress);
+
+                    Back_Tapped(this, new EventArgs());
+                }
+                else
+                {
+                    FavoriteAddress.favorita = false;
+                    await PopupNavigation.Instance.PushAsync(new AlertDialog("Ocurrió un error al asignar dirección favorita.", Type.Error, false), true);
                 }
                 if (PopupNavigation.Instance.PopupStack.Contains(loaders))
                     await PopupNavigation.Instance.RemovePageAsync(loaders);
