@@ -74,6 +74,9 @@ namespace Velnobex.Views.Popups.Conekta
 
             IsBusy = true;
 
+            UsuarioTarjetas previousDefault = null;
+            bool defaultChanged = false;
+
             var loader = Methods.Loader();
             await PopupNavigation.Instance.PushAsync(loader);
 
@@ -86,13 +89,30 @@ namespace Velnobex.Views.Popups.Conekta
 
                 (sender as CollectionView).SelectedItem = null;
 
+                previousDefault = vm.Tarjetas.FirstOrDefault(c => c.IsFavorite);
+
                 UnselectedDefaultCard();
 
                 SelectedDeafultCard(tarjeta);
 
-                await ConektaController.SetDefaultCard((AppEnvironment.MiUsuario.id_customer_conekta, tarjeta.id, AppEnvironment.IdSuc));
+                defaultChanged = true;
+
+                var response = await ConektaController.SetDefaultCard((AppEnvironment.MiUsuario.id_customer_conekta, tarjeta.id, AppEnvironment.IdSuc));
+                if (!response.IsSuccess() || !response.Result.IsSuccess())
+                    throw new Exception(response.Log);
             }
-            catch (Exception) { }
+            catch (Exception)
+            {
+                if (defaultChanged)
+                {
+                    UnselectedDefaultCard();
+
+                    if (previousDefault != null)
+                        SelectedDeafultCard(previousDefault);
+                }
+
+                UserDialogs.Instance.Toast("No se pudo cambiar la tarjeta predeterminada");
+            }
 
             await PopupNavigation.Instance.RemovePageAsync(loader);
 
