@@ -23,7 +23,7 @@ namespace Velnobex.Views.Popups
 
         PaymentMethodsViewModel _payMethodsVM;
         public List<InfoCard> credits;
-        readonly PaymentMethodsService payMethods;
+        readonly PaymentMethodsService payMethods = new PaymentMethodsService();
         public bool isPageOpen;
         #endregion
 
@@ -42,6 +42,7 @@ namespace Velnobex.Views.Popups
 
                 _payMethodsVM.CreditCards = credits;
 
+                Device.BeginInvokeOnMainThread(() => {
                 if (_payMethodsVM.CreditCards.Count.Equals(0))
                 {
                     stackEmptyCards.IsVisible = true;
@@ -55,6 +56,7 @@ namespace Velnobex.Views.Popups
                     stackCardList.IsVisible = true;
                     lblAddNewCard.IsVisible = true;
                 }
+                });
             });
 
         }
@@ -123,7 +125,7 @@ namespace Velnobex.Views.Popups
 
                                     await _payMethodsVM.GetCards();
 
-                                    _payMethodsVM.CreditCards = _payMethodsVM.SetInfoCards();
+                                    _payMethodsVM.CreditCards = credits = _payMethodsVM.SetInfoCards();
 
                                     if (_payMethodsVM.CreditCards.Count.Equals(0))
                                     {
