@@ -313,7 +313,7 @@ namespace Velnobex.Views.Popups
                 {
                     if (SingletonClass.getInstance.id_OpenPay != null || AppEnvironment.MiUsuario.openpayId != null)
                     {
-                        _payMethodsVM.GetCards();
+                        await _payMethodsVM.GetCards();
                         _payMethodsVM.CreditCards = _payMethodsVM.SetInfoCards();
 
                         if (_payMethodsVM.CreditCards.Count.Equals(0))
