@@ -259,10 +259,10 @@ namespace Velnobex.Views.Popups.Phone
             {
                 if (TimerHelper.IsAvialable)
                 {
-                    await PopupNavigation.Instance.PushAsync(loader);
                     if (!SendMailAction)
                     {
                         SendMailAction = true;
+                        await PopupNavigation.Instance.PushAsync(loader);
 
                         int _number;
                         using (var rng = System.Security.Cryptography.RandomNumberGenerator.Create())
@@ -427,6 +427,12 @@ namespace Velnobex.Views.Popups.Phone
             }
             catch (Exception ex)
             {
+                SendCodeAction = false;
+                if (PopupNavigation.Instance.PopupStack.Contains(loader))
+                    await PopupNavigation.Instance.RemovePageAsync(loader);
+                //Mostrar alerta de error
+                AlertDialog a = new AlertDialog("Ocurrió un error al enviar el código, reintenta más tarde", Type.Error);
+                await PopupNavigation.Instance.PushAsync(a);
               
             }
         }
