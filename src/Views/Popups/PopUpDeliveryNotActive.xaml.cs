@@ -19,8 +19,16 @@ namespace Velnobex.Views.Popups
 
         private async void Button_Clicked(object sender, EventArgs e)
         {
-            var result = await InformacionController.GetContactosSocio();
-            string number = result.Result.Result[0].prefijo + result.Result.Result[0].numero;
+            string number;
+            try
+            {
+                var result = await InformacionController.GetContactosSocio();
+                number = result.Result.Result[0].prefijo + result.Result.Result[0].numero;
+            }
+            catch (Exception)
+            {
+                return;
+            }
             await Call(number);
         }
 
