@@ -36,7 +36,15 @@ namespace Velnobex.Views.Popups
 
             Task.Run(async () =>
             {
-                detailC.ProdcutsCombo = await detailC.SetInfo(id_sucursal,iD, descuento);
+                try
+                {
+                    var result = await detailC.SetInfo(id_sucursal,iD, descuento);
+                    Device.BeginInvokeOnMainThread(() => detailC.ProdcutsCombo = result);
+                }
+                catch (Exception ex)
+                {
+                    System.Diagnostics.Debug.WriteLine(ex);
+                }
             });
 
         }
