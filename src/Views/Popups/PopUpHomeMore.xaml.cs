@@ -2,6 +2,7 @@ using Plugin.Geolocator.Abstractions;
 using Rg.Plugins.Popup.Pages;
 using Rg.Plugins.Popup.Services;
 using System;
+using System.Linq;
 using System.Windows.Input;
 using Velnobex.Clases;
 using Velnobex.Controller;
@@ -50,6 +51,7 @@ namespace Velnobex.Views.Popups
             try
             {
                 if (CategoriasInfo) return;
+                CategoriasInfo = true;
                 GiroComercial giro = obj as GiroComercial;
 
                 GetCategorias(giro.ID,giro.giro);
@@ -63,7 +65,10 @@ namespace Velnobex.Views.Popups
 
         private async void GetCategorias(int id_GiroComeercial, string giro)
         {
-            PopupPage popupLoader = Methods.Loader();
+            PopupPage popupLoader = null;
+            try
+            {
+            popupLoader = Methods.Loader();
             await PopupNavigation.Instance.PushAsync(popupLoader);
 
             Position location = await CoordinatesService.GetCurrentPosition();
@@ -97,6 +102,17 @@ namespace Velnobex.Views.Popups
             }
 
             CategoriasInfo = false;
+            }
+            catch (Exception ex)
+            {
+                if (popupLoader != null && PopupNavigation.Instance.PopupStack.Contains(popupLoader))
+                    await PopupNavigation.Instance.RemovePageAsync(popupLoader);
+                await CoreController.SendLogError(Methods.GetInfoDevice(ex.Message, "PopupHomeMore.xaml.cs", "GetCategorias"));
+            }
+            finally
+            {
+                CategoriasInfo = false;
+            }
         }
 
         private void SwipeGestureRecognizer_Swiped_1(object sender, SwipedEventArgs e)
