@@ -577,8 +577,10 @@ namespace Velnobex.Views.Popups
 
             lastHeightCall = (int)contentView.Height;
 
-            var lstdes = hLayout.Children.FirstOrDefault(_ => ((StackLayout)_).Children[1] is CollectionView && ((CollectionView)((StackLayout)_).Children[1]).ItemsSource == lst.ItemsSource) as StackLayout;
-            var lblDes = lstdes.Children[0] as Label;
+            var lstdes = hLayout.Children.FirstOrDefault(_ => _ is StackLayout s && s.Children.Count > 1 && s.Children[1] is CollectionView c && c.ItemsSource == lst.ItemsSource) as StackLayout;
+            var lblDes = lstdes?.Children[0] as Label;
+            if (lblDes == null)
+                return;
             var baseViewInfo = Util.ObtenerNombreImagenBaseView(hLayout);
             var sizeTemplate = Util.GetHorizontalLayoutTemplateSizeByView(baseViewInfo, lblDes.Height);
             var defaultHeightSettings = Util.GetDefaultHorizontalItemTemplateSettings(baseViewInfo);
