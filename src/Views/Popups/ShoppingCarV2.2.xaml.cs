@@ -345,7 +345,7 @@ namespace Velnobex.Views.Popups
                     var estados = new List<int>() { 1, 3 };
                     if (estados.Any(x => SucursalSelected.EstadosEntregaVehiculos.Contains(x)))
                     {
-                        foreach (var item in SucursalSelected.EstadosEntregaVehiculos)
+                        foreach (var item in SucursalSelected.EstadosEntregaVehiculos.Take(1))
                         {
                             if (vehicleSelected.id_estado_entrega_vehiculo != 1 && vehicleSelected.id_estado_entrega_vehiculo != 3)
                             {
@@ -404,7 +404,9 @@ namespace Velnobex.Views.Popups
             finally
             {
                 SucursalSelected.opcionSeleccionada = opcionVehiculo;
-                await PopupNavigation.Instance.RemovePageAsync(new Loader(), false);
+                var loader = PopupNavigation.Instance.PopupStack.OfType<Loader>().LastOrDefault();
+                if (loader != null)
+                    await PopupNavigation.Instance.RemovePageAsync(loader, false);
             }
         }
     }
