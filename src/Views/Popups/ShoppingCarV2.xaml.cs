@@ -26,7 +26,6 @@ using static Velnobex.Models.Carrito.Carrito;
 using Openpay.Xamarin.Exceptions;
 using Plugin.Permissions.Abstractions;
 using Velnobex.Clases.Card;
-using Velnobex.ViewModels.ShoppingCarViewModelV1_1;
 using Rg.Plugins.Popup.Pages;
 using static Velnobex.ViewModels.ShoppingCarViewModelV1_1;
 using static Velnobex.Models.Carrito.Complemento;
