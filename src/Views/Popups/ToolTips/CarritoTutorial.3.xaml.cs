@@ -46,6 +46,7 @@ namespace Velnobex.Views.Popups.ToolTips
                         picker.ItemsSource = Direcciones;
                         ExcecuteEvent = false;
                         picker.SelectedIndex = sucursalSelected.SelectedIndexPicker;
+                        ExcecuteEvent = true;
                     }
                 }
                 else if (selectedText != null && selectedText.Equals("Abrir mapa"))
@@ -105,7 +106,7 @@ namespace Velnobex.Views.Popups.ToolTips
                 }
                 else
                 {
-                    if (selectedText != null && selectedText.Contains("Ubicacion mapa"))
+                    if (selectedText != null && selectedText.Contains("Ubicación mapa"))
                     {
                         ExcecuteEvent = false;
                         if (PointIsInside(ZonasUrbanas, (double)sucursalSelected.direccionCliente.latitud, (double)sucursalSelected.direccionCliente.longitud))
