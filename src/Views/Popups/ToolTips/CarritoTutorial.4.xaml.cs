@@ -94,8 +94,19 @@ namespace Velnobex.Views.Popups.ToolTips {
                                             return;
                                         }
                                     }
+                                    else
+                                    {
+                                        await PopupNavigation.Instance.PushAsync(new AlertDialog("Ocurrió un problema con el servidor", Type.Error, false), true);
+                                        ExcecuteEvent = true;
+                                        return;
+                                    }
                                 } catch (Exception) {
-                                    CatchError(reponseConekta);
+                                    if (reponseConekta != null)
+                                        CatchError(reponseConekta);
+                                    else
+                                        await PopupNavigation.Instance.PushAsync(new AlertDialog("Ocurrió un problema con el servidor", Type.Error, false), true);
+                                    ExcecuteEvent = true;
+                                    return;
                                 }
 
                             }
