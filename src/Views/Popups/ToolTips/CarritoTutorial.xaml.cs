@@ -249,7 +249,7 @@ namespace Velnobex.Views.Popups.ToolTips
             pedido.Descuentos = new List<PedidoNuevoDescuento>();
             pedido.PedidoPago = new PedidoNuevoPago();
             pedido.Productos = new List<PedidoNuevoProducto>();
-            pedido.referencia = direccion.referencia;
+            pedido.referencia = direccion?.referencia;
             return pedido;
         }
         private async void AddProductosDescuento(DescuentoShoppingCarItem descuentoShoppingCarItem, PedidoNuevo existPedido)
