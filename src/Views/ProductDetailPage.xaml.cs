@@ -283,6 +283,7 @@ namespace Velnobex.Views
                     var (resultDel, statusDel) = await CarritoHelper.DeleteDetalleCarrito(_idDetalle);
                     if (!resultDel) throw new Exception("No se pudo elminar el producto");
                     _edit = false;
+                    actualizarcarrito = true;
                 }
 
                 if (!_edit)
@@ -317,18 +318,23 @@ namespace Velnobex.Views
                     else if (!success && statusCode == 0)
                     {
                         Console.WriteLine("OCURRIO UN ERROR CON LA PETICIÓN: " + message);
+                        await PopupNavigation.Instance.PushAsync(new AlertDialog("No se pudo agregar el producto al carrito.", Popups.Type.Warning), true);
                     }
                     else if (success && statusCode == CarritoHelper.STATUS_CODE.ERROR)
                     {
                         Console.WriteLine("OCURRIO UN ERROR CON EL PROCESO DE ARMADO DEL CARRITO Y/O PRODUCTOS: " + message);
+                        await PopupNavigation.Instance.PushAsync(new AlertDialog("No se pudo agregar el producto al carrito.", Popups.Type.Warning), true);
                     }
-                    actualizarcarrito = true;
-
-                    var page = PopupNavigation.Instance.PopupStack.FirstOrDefault(page => page.GetType() == typeof(ProductDetailPage));
-
-                    if (page is not null)
+                    if (success && statusCode == CarritoHelper.STATUS_CODE.SUCCESS)
                     {
-                        await PopupNavigation.Instance.RemovePageAsync(page);
+                        actualizarcarrito = true;
+
+                        var page = PopupNavigation.Instance.PopupStack.FirstOrDefault(page => page.GetType() == typeof(ProductDetailPage));
+
+                        if (page is not null)
+                        {
+                            await PopupNavigation.Instance.RemovePageAsync(page);
+                        }
                     }
                 }
                 else
