@@ -53,7 +53,7 @@ namespace Velnobex.Views.Redesign
                 producto.comentario = comentario;
                 producto.esFavorito = isFavorite;
 
-                if (!producto.venderSinStock && existProduct != null && cantidad >= producto.stock)
+                if (!producto.venderSinStock && existProduct != null && existProduct.producto.cantidad + cantidad > producto.stock)
                 {
                     AlertDialog alert = new AlertDialog("La cantidad deseada es mayor a la cantidad disponible por el negocio para este producto", Type.Warning, false);
                     PopupNavigation.Instance.PushAsync(alert, true);
@@ -172,7 +172,7 @@ namespace Velnobex.Views.Redesign
             }
             catch (Exception ex)
             {
-
+                OpenBannerAction = false;
             }
             await PopupNavigation.Instance.RemovePageAsync(loader, true);
         }
@@ -260,11 +260,11 @@ namespace Velnobex.Views.Redesign
                 OpenShowSchedule = false;
                 var sucursal = obj as SucursalSearchResponse;
                 if (sucursal == null)
-                    return;
+                { OpenShowSchedule = true; return; }
                 if (sucursal.HorarioSemanal != null && sucursal.HorarioSemanal.Count > 0)
                 {
                     if (PopupNavigation.Instance.PopupStack.FirstOrDefault(x => x.GetType() == typeof(HorarioSucursal)) != null)
-                        return;
+                    { OpenShowSchedule = true; return; }
 
                     await PopupNavigation.Instance.PushAsync(new HorarioSucursal(sucursal), true);
 
@@ -291,7 +291,7 @@ namespace Velnobex.Views.Redesign
 
 
                 if (sucursal == null)
-                    return;
+                { OpenGoogleMaps = true; return; }
                 var location = new Location((double)sucursal.latitud, (double)sucursal.longitud);
                 var options = new MapLaunchOptions { Name = "Maps", NavigationMode = NavigationMode.Driving };
                 await Map.OpenAsync(location, options);
@@ -326,7 +326,7 @@ namespace Velnobex.Views.Redesign
 
         public void LoadSucursales(Transaction<PaginationClass<SearchResponse>> transaction)
         {
-            List<Sucursal> Sucursales = new List<Sucursal>();
+            Sucursales = new List<Sucursal>();
 
             if (transaction.Result.Result.Sucursals.Count > 0)
             {
@@ -395,7 +395,7 @@ namespace Velnobex.Views.Redesign
                     {
                         if (sucursal.AbiertoDiaFestivo == 0)
                         {
-                            sucursal.negAbierto = false;
+                            sucursal.negAbierto = true;
                         }
                         else
                         {
@@ -751,6 +751,8 @@ namespace Velnobex.Views.Redesign
 
         protected override void OnAppearing()
         {
+            Unsuscribe();
+            subscribe();
             CheckDelayTime();
             SwipeFromSucursal = false;
             App.carritoButtonData.Total = 0.ToString("C");
