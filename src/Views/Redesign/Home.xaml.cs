@@ -653,6 +653,11 @@ namespace Velnobex.Views.Redesign
             {
                 OpenBannerAction = false;
             }
+            finally
+            {
+                if (PopupNavigation.Instance.PopupStack.Contains(loader))
+                    await PopupNavigation.Instance.RemovePageAsync(loader, true);
+            }
             validateType = true;
         }
 
