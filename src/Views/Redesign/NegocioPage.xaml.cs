@@ -123,6 +123,8 @@ namespace Velnobex.Views.Redesign
 
         protected override void OnAppearing()
         {
+            Unsuscribe();
+            subscribe();
             Listener_UpdateTotalsEvent();
             base.OnAppearing();
         }
@@ -204,7 +206,7 @@ namespace Velnobex.Views.Redesign
                     var resultado = businessSchedule.Find(d => d.numeroDia == (int)DateTime.Now.DayOfWeek);
 
                     string prepTimeLabelText = "Preparación: ";
-                    if (!sucursal.activa)
+                    if (!sucursal.activa || resultado == null)
                     {
                         lblHorario.Text = "Cerrado";
                     }
@@ -357,9 +359,9 @@ namespace Velnobex.Views.Redesign
                     if (cat != null)
                     {
                         Categorias.ItemSelected = cat;
-                        Categorias.SelectedItemChanged += Categorias_SelectedItemChanged;
                     }
                 }
+                Categorias.SelectedItemChanged += Categorias_SelectedItemChanged;
 
             }
             catch
