@@ -185,10 +185,12 @@ namespace Velnobex.Views.Redesign.Popups {
                     productCarrito = carrito?.carritoDetalle?.Find(prod => prod.id_producto == producto.ID);
                 } else if (!success && statusCode == CarritoHelper.STATUS_CODE.ERROR) {
                     Console.WriteLine("OCURRIO UN ERROR AL INTENTAR EJECUTAR LA PETICIÓN");
+                    App.isPageOpen = false;
                     await PopupNavigation.Instance.RemovePageAsync(loader);
                     return;
                 } else if (!success && statusCode == CarritoHelper.STATUS_CODE.EXCEPTION) {
                     Console.WriteLine("OCURRIO UN ERROR CON LA PETICIÓN");
+                    App.isPageOpen = false;
                     await PopupNavigation.Instance.RemovePageAsync(loader);
                     return;
                 }
@@ -305,7 +307,7 @@ namespace Velnobex.Views.Redesign.Popups {
 
                 //Si no hay ningún producto con la cantidad solicitada (del negocio).
                 if (!producto.venderSinStock && existProduct != null) {
-                    if (cantidad >= producto.stock) {
+                    if (existProduct.producto.cantidad + cantidad > producto.stock) {
                         AlertDialog alert = new AlertDialog("La cantidad deseada es mayor a la cantidad disponible por el negocio para este producto", Velnobex.Views.Popups.Type.Warning, false);
                         PopupNavigation.Instance.PushAsync(alert);
                         PopupNavigation.Instance.RemovePageAsync(addProduct);
@@ -485,13 +487,19 @@ namespace Velnobex.Views.Redesign.Popups {
                             await PopupNavigation.Instance.PushAsync(new AlertDialog("La sucursal seleccionada no cuenta con menú digital ni productos disponibles", Velnobex.Views.Popups.Type.Error, false));
                         }
                     }
+                } else if (!info.IsSuccess()) {
+                    await PopupNavigation.Instance.PushAsync(new AlertDialog("Ocurrió un error en el servidor, intenta nuevamente", Velnobex.Views.Popups.Type.Warning, false));
                 } else {
                     NegocioPage business = new NegocioPage(info.Result, sucursal.distancia);
                     await Navigation.PushAsync(business);
                     await PopupNavigation.Instance.RemovePageAsync(this);
                 }
                 await PopupNavigation.Instance.RemovePageAsync(laoder);
-            } catch (Exception) {
+            } catch (Exception ex) {
+                if (PopupNavigation.Instance.PopupStack.Contains(laoder)) {
+                    await PopupNavigation.Instance.RemovePageAsync(laoder);
+                }
+                await CoreController.SendLogError(Methods.GetInfoDevice(ex.Message, "SearchPage.xaml.cs", "ViewSucursal"));
             }
             OpenSucursal = true;
         }
@@ -507,11 +515,13 @@ namespace Velnobex.Views.Redesign.Popups {
                 SucursalSearchResponse sucursal = obj as SucursalSearchResponse;
 
                 if (sucursal == null) {
+                    OpenShowSchedule = true;
                     return;
                 }
 
                 if (sucursal.HorarioSemanal != null && sucursal.HorarioSemanal.Count > 0) {
                     if (PopupNavigation.Instance.PopupStack.FirstOrDefault(x => x.GetType() == typeof(HorarioSucursal)) != null) {
+                        OpenShowSchedule = true;
                         return;
                     }
 
@@ -532,6 +542,7 @@ namespace Velnobex.Views.Redesign.Popups {
                 SucursalSearchResponse sucursal = obj as SucursalSearchResponse;
 
                 if (sucursal == null) {
+                    OpenGoogleMaps = true;
                     return;
                 }
 
