@@ -298,7 +298,7 @@ namespace Velnobex.Views.Redesign
         {
             OpenSearch = false;
             ViewDetailProducto = false;
-            OpenCarrito = false;
+            OpenCarrito = true;
             IsFirstOpenedPage = true;
             ExecuteSwipe = true;
             sucursal = Clases.AppEnvironment.Sucursal;
@@ -415,6 +415,7 @@ namespace Velnobex.Views.Redesign
                 var categoriaSeleted = e.SelectedItem as String;
                 if (categoriaSeleted == null)
                 {
+                    IsBusy = false;
                     return;
                 }
                 if (this.expandHeader.IsExpanded && this.Categorias.Children.First().Equals(e.SelectedItem as String))
