@@ -169,7 +169,7 @@ namespace Velnobex.Views.Taxi
                         {
                             calle = placemark.Thoroughfare,
                             ciudad = placemark.Locality,
-                            codigoPostal = Convert.ToInt32(placemark.PostalCode),
+                            codigoPostal = int.TryParse(placemark.PostalCode, out var cpOrigen) ? cpOrigen : 0,
                             colonia = placemark.SubLocality,
                             estado = placemark.AdminArea,
                             latitud = Convert.ToDecimal(placemark.Latitude),
@@ -322,7 +322,7 @@ namespace Velnobex.Views.Taxi
                         {
                             calle = placemark.Thoroughfare,
                             ciudad = placemark.Locality,
-                            codigoPostal = Convert.ToInt32(placemark.PostalCode),
+                            codigoPostal = int.TryParse(placemark.PostalCode, out var cpDestino) ? cpDestino : 0,
                             colonia = placemark.SubLocality,
                             estado = placemark.AdminArea,
                             latitud = Convert.ToDecimal(placemark.Latitude),
@@ -536,7 +536,16 @@ namespace Velnobex.Views.Taxi
                 if (poligonos.IsSuccess() && poligonos.Result.IsSuccess()) { ZonasUrbanas = poligonos.Result.Result ?? new List<ZonaUrbana>(); }
             });
 
+            NetworkService.NetworkListenerEvent -= NetworkService_NetworkListenerEvent;
+            NetworkService.NetworkListenerEvent += NetworkService_NetworkListenerEvent;
+
             base.OnAppearing();
+        }
+
+        protected override void OnDisappearing()
+        {
+            base.OnDisappearing();
+            NetworkService.NetworkListenerEvent -= NetworkService_NetworkListenerEvent;
         }
         #endregion
     }
