@@ -112,6 +112,8 @@ namespace Velnobex.Views.Taxi
 
         bool aplied;
 
+        HubConnection hubConnection;
+
         async void MenuTabSelected(Models.TabOption option)
         {
             var selectedOption = option;
@@ -156,11 +158,16 @@ namespace Velnobex.Views.Taxi
 
                             if (itemindex >= 0)
                             {
+                                Listview(trips);
+
                                 var driverlocation = await Geolocation.GetLocationAsync(
                                     new GeolocationRequest(GeolocationAccuracy.Best, TimeSpan.FromSeconds(10))
                                 );
 
-                                var hubConnection = new HubConnectionBuilder().WithUrl($"{GlobalSetting.Domain_hub}/tracker")
+                                if (hubConnection != null)
+                                    await hubConnection.DisposeAsync();
+
+                                hubConnection = new HubConnectionBuilder().WithUrl($"{GlobalSetting.Domain_hub}/tracker")
                                     .Build();
 
                                 hubConnection.On<ClientPositionResponse>("clients" + trips[itemindex].PathLogId, async (ClientPositionResponse response) =>
@@ -170,7 +177,8 @@ namespace Velnobex.Views.Taxi
 
                                 await hubConnection.StartAsync();
 
-                                hubConnection.SendAsync("ConnectClient", trips[0].Driver.Id, driverlocation.Latitude, driverlocation.Longitude);
+                                if (driverlocation != null)
+                                    await hubConnection.SendAsync("ConnectClient", trips[itemindex].Driver.Id, driverlocation.Latitude, driverlocation.Longitude);
                             }
                             else
                                 LoadData(trips.Count);
