@@ -97,6 +97,11 @@ namespace Velnobex.Views.Taxi
                             await PopupNavigation.Instance.PushAsync(new AlertDialog("Servicio cancelado correctamente", Velnobex.Views.Popups.Type.Success, false), true);
                             Methods.GotoHome();
                         }
+                        else
+                        {
+                            await PopupNavigation.Instance.PushAsync(new AlertDialog("Ocurrió un error al cancelar el servicio", Velnobex.Views.Popups.Type.Error, false), true);
+                            Methods.GotoHome();
+                        }
                     }
                     else
                     {
