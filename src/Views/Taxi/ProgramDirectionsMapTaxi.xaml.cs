@@ -137,6 +137,19 @@ namespace Velnobex.Views.Taxi
             LoadRoute();
         }
 
+        protected override void OnAppearing()
+        {
+            base.OnAppearing();
+            NetworkService.NetworkListenerEvent -= NetworkService_NetworkListenerEvent;
+            NetworkService.NetworkListenerEvent += NetworkService_NetworkListenerEvent;
+        }
+
+        protected override void OnDisappearing()
+        {
+            base.OnDisappearing();
+            NetworkService.NetworkListenerEvent -= NetworkService_NetworkListenerEvent;
+        }
+
         private void Update(List<Position> obj)
         {
         }
@@ -242,7 +255,7 @@ namespace Velnobex.Views.Taxi
                 {
                     calle = origin.Thoroughfare,
                     ciudad = origin.Locality,
-                    codigoPostal = Convert.ToInt32(origin.PostalCode),
+                    codigoPostal = int.TryParse(origin.PostalCode, out var cpOrigen) ? cpOrigen : 0,
                     colonia = origin.SubLocality,
                     estado = origin.AdminArea,
                     latitud = Convert.ToDecimal(origin.Location.Latitude),
@@ -258,7 +271,7 @@ namespace Velnobex.Views.Taxi
                 {
                     calle = destination2.Thoroughfare,
                     ciudad = destination2.Locality,
-                    codigoPostal = Convert.ToInt32(destination2.PostalCode),
+                    codigoPostal = int.TryParse(destination2.PostalCode, out var cpDestino) ? cpDestino : 0,
                     colonia = destination2.SubLocality,
                     estado = destination2.AdminArea,
                     latitud = Convert.ToDecimal(destination2.Location.Latitude),
