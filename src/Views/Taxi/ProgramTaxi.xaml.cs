@@ -88,6 +88,12 @@ namespace Velnobex.Views.Taxi
             NetworkService = NetworkService.Instance;
             NetworkService.NetworkListenerEvent += NetworkService_NetworkListenerEvent;
         }
+
+        protected override void OnDisappearing()
+        {
+            base.OnDisappearing();
+            NetworkService.NetworkListenerEvent -= NetworkService_NetworkListenerEvent;
+        }
         private void ResizeView()
         {
             if (DeviceDisplay.MainDisplayInfo.Height >= 2340)
@@ -408,7 +414,7 @@ namespace Velnobex.Views.Taxi
                             {
                                 calle = Address.Thoroughfare,
                                 ciudad = Address.Locality,
-                                codigoPostal = Convert.ToInt32(Address.PostalCode),
+                                codigoPostal = int.TryParse(Address.PostalCode, out int cpOrigen) ? cpOrigen : 0,
                                 colonia = Address.SubLocality,
                                 estado = Address.AdminArea,
                                 latitud = Convert.ToDecimal(Address.Latitude),
@@ -491,7 +497,7 @@ namespace Velnobex.Views.Taxi
                             {
                                 calle = Address.Thoroughfare,
                                 ciudad = Address.Locality,
-                                codigoPostal = Convert.ToInt32(Address.PostalCode),
+                                codigoPostal = int.TryParse(Address.PostalCode, out int cpDestino) ? cpDestino : 0,
                                 colonia = Address.SubLocality,
                                 estado = Address.AdminArea,
                                 latitud = Convert.ToDecimal(Address.Latitude),
