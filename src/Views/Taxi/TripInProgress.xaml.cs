@@ -94,6 +94,7 @@ namespace Velnobex.Views.Taxi
 		GoogleApiViewModel.RouteHelper Route;
 		InformacionTaxi InformacionTaxi;
 		bool BackAction;
+		int TimerGeneration;
 		#endregion
 
 		#region Constructor
@@ -284,6 +285,7 @@ namespace Velnobex.Views.Taxi
         protected override void OnAppearing()
         {
 			App.Vista = "TripInProgress";
+			TimerGeneration++;
 			ValidateRoute();
 
 
@@ -293,11 +295,13 @@ namespace Velnobex.Views.Taxi
         protected override void OnDisappearing()
         {
 			MessagingCenter.Unsubscribe<InfoEstatus>(this, $"TaxistaCambioEstatusMAp");
+			TimerGeneration++;
 			base.OnDisappearing();
         }
 
 		private async void ValidateRoute()
 		{
+			int generation = TimerGeneration;
 			//Obtiene y asigna mi posición
 			(bool success, string position, string error) = await CoordinatesService.GetLocation();
 			if (!success)
@@ -317,6 +321,10 @@ namespace Velnobex.Views.Taxi
 			}
 			Device.StartTimer(TimeSpan.FromSeconds(20), () =>
             {
+				if (generation != TimerGeneration)
+				{
+					return false;
+				}
 				ReloadRoute();
 				return true;
 			});
