@@ -533,7 +533,7 @@ namespace Velnobex.ViewModels
             if (Sucursals.Count == 0)
             {
                 var popupPage = PopupNavigation.Instance.PopupStack
-                    .First(page => page.GetType() == typeof(ShoppingCarV2));
+                    .FirstOrDefault(page => page.GetType() == typeof(ShoppingCarV2));
 
                 if (popupPage == null) return;
 
@@ -797,7 +797,7 @@ namespace Velnobex.ViewModels
                 direcciones.Add($"{actualLocation.nombre} ({actualLocation.calle} {actualLocation.numeroExterior})");
 
                 direccionesGuardadas = AppEnvironment.MiUsuario.Direcciones?
-                    .FindAll(x => !x.nombre.Trim().Equals(actualLocation.nombre.Trim()))
+                    .FindAll(x => !actualLocation.nombre.Trim().Equals(x.nombre?.Trim()))
                     .OrderByDescending(x => x.favorita)
                     .ToList();
             }
@@ -806,12 +806,12 @@ namespace Velnobex.ViewModels
             {
                 foreach (var d in direccionesGuardadas)
                 {
-                    if (!d.nombre.Equals("Ubicación Actual"))
+                    if (!"Ubicación Actual".Equals(d.nombre))
                         direcciones.Add(d.nombre ?? "");
                 }
 
                 var ubicacionActual = AppEnvironment.MiUsuario.Direcciones?
-                    .Find(x => x.nombre.Equals("Ubicación Actual"));
+                    .Find(x => "Ubicación Actual".Equals(x.nombre));
 
                 if (ubicacionActual != null && actualLocation == null)
                 {
