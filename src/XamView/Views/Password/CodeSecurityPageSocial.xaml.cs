@@ -59,13 +59,16 @@ namespace Velnobex.Views.Password
                     }
                     else
                         await PopupNavigation.Instance.PushAsync(new AlertDialog("Ocurrio un error en el servidor, intentalo nuevamente.", Type.Error, false), true);
-
-                    generateNew = false;
-                    PopupNavigation.Instance.RemovePageAsync(popLoading, true);
                 }
                 catch (Exception ex)
                 {
+                    await PopupNavigation.Instance.PushAsync(new AlertDialog("Ocurrio un error en el servidor, intentalo nuevamente.", Type.Error, false), true);
                     await CoreController.SendLogError(Methods.GetInfoDevice(ex.Message, $"{GetType().Name}.xaml.cs", $"Generate_Tapped"));
+                }
+                finally
+                {
+                    generateNew = false;
+                    PopupNavigation.Instance.RemovePageAsync(popLoading, true);
                 }
             }
         }
