@@ -20,6 +20,7 @@ namespace Velnobex.Views
         private string email;
         private string pass;
         private bool ValidVersion;
+        private bool navigatedToLogin;
         public SplashScreen()
         {
             InitializeComponent();
@@ -148,6 +149,10 @@ namespace Velnobex.Views
                     longitud = "0"
                 };
                 await LogOut(correo, contraseña);
+                if (navigatedToLogin)
+                {
+                    return;
+                }
                 if (Preferences.ContainsKey("AppleUser"))
                 {
                     parametros.AccountType = AccountType.Apple;
@@ -191,6 +196,7 @@ namespace Velnobex.Views
                 var resultlogOut = await Controller.UsuariosController.LogOut(new UsuarioLogOut { correo = email, contraseña = pass });
                 if (!resultlogOut.IsSuccess() && resultlogOut.Result != null && !resultlogOut.Result.IsSuccess())
                 {
+                    navigatedToLogin = true;
                     Application.Current.MainPage = new NavigationPage(new LoginPage());
                     await Navigation.PushAsync(new LoginPage());
 
