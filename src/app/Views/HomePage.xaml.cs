@@ -23,9 +23,9 @@ namespace Velnobex.Views
     {
         private async Task<(bool, string)> GetDescuento(ComboClienteLogIn combo)
         {
+            PopupPage loader = Methods.Loader();
             try
             {
-                PopupPage loader = Methods.Loader();
                 await PopupNavigation.Instance.PushAsync(loader);
                 var transaction = await InformacionController.GetDescuento(combo.id_sucursal, combo.ID);
                 var transCombo = transaction;
@@ -72,6 +72,8 @@ namespace Velnobex.Views
             }
             catch (Exception e)
             {
+                if (PopupNavigation.Instance.PopupStack.Contains(loader))
+                    PopupNavigation.Instance.RemovePageAsync(loader);
                 await CoreController.SendLogError(Methods.GetInfoDevice(e.Message, "HomePage.xaml.cs", "GetDescuento"));
             }
             return (false, "Ocurrió un error en la operación");
@@ -79,9 +81,9 @@ namespace Velnobex.Views
 
         private async Task<(bool, string)> GetComboSelected(ComboClienteLogIn combo)
         {
+            PopupPage loader = Methods.Loader();
             try
             {
-                PopupPage loader = Methods.Loader();
                 await PopupNavigation.Instance.PushAsync(loader);
                 var transaction = await InformacionController.GetCombo(combo.id_sucursal, combo.ID);
                 var transCombo = transaction;
@@ -128,6 +130,8 @@ namespace Velnobex.Views
             }
             catch (Exception e)
             {
+                if (PopupNavigation.Instance.PopupStack.Contains(loader))
+                    PopupNavigation.Instance.RemovePageAsync(loader);
                 await CoreController.SendLogError(Methods.GetInfoDevice(e.Message, "HomePage.xaml.cs", "GetComboSelected"));
             }
             return (false, "Ocurrió un error en la operación");
@@ -306,7 +310,7 @@ namespace Velnobex.Views
 
                 lblCantidad.Text = string.Format("{0}", productos.Sum(x => x.cantidad) + combos.Sum(x => x.Cantidad) + descuentos.Sum(x => x.Cantidad));
 
-                lblTotal.Text = (productos.Sum(x => x.import) + combos.Sum(x => x.precioCombo * x.Cantidad) + descuentos.Sum(x => x.Productos.Sum(a => a.precioDescuento * a.cantidad))).ToString("C");
+                lblTotal.Text = (productos.Sum(x => x.import) + combos.Sum(x => x.precioCombo * x.Cantidad) + descuentos.Sum(x => x.Productos.Sum(a => a.precioDescuento * a.cantidad) * x.Cantidad)).ToString("C");
             }
             catch (Exception e)
             {
