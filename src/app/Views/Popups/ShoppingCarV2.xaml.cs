@@ -302,8 +302,13 @@ namespace Velnobex.Views.Popups
                         await Rg.Plugins.Popup.Extensions.NavigationExtension.PushPopupAsync(Navigation, pageConfirmPedido, true);
                     }
                     else
+                    {
+                        acceptedPage = false;
                         await Rg.Plugins.Popup.Services.PopupNavigation.Instance.PushAsync(new AlertDialog("No tiene productos agregados", Type.Warning));
+                    }
                 }
+                else
+                    acceptedPage = false;
             }
             catch (Exception error)
             {
