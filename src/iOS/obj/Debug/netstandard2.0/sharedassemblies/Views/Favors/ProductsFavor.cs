@@ -180,14 +180,14 @@ namespace Velnobex.Views.Favors
 				if (await Application.Current.MainPage.DisplayAlert("Esta función requiere acceso a la cámara.", $"En la configuración del {os}, selecciona Velnobex y activa la cámara.", "Ir a Configuración", "Ahora no"))
 				{
 					DependencyService.Get<Interfaces.IAppSettings>().OpenAppSettings();
-					return;
 				}
+				return;
 			}
 			var media = CrossMedia.Current;
 			var mediaMoptions = new StoreCameraMediaOptions
 			{
 				Directory = "Profile",
-				Name = $"{DateTime.Now}profilePhoto.png",
+				Name = $"{DateTime.Now:ddMyyyy_HHmmss}profilePhoto.png",
 				PhotoSize = PhotoSize.Small
 			};
 			var file = await media.TakePhotoAsync(mediaMoptions);
@@ -211,8 +211,8 @@ namespace Velnobex.Views.Favors
 				if (await Application.Current.MainPage.DisplayAlert("Esta función requiere acceso a la geleria.", $"En la configuración del {os}, selecciona Velnobex y activa la galeria.", "Ir a Configuración", "Ahora no"))
 				{
 					DependencyService.Get<Interfaces.IAppSettings>().OpenAppSettings();
-					return;
 				}
+				return;
 			}
 			var file = await CrossMedia.Current.PickPhotoAsync();
 			if (file == null)
@@ -391,7 +391,14 @@ namespace Velnobex.Views.Favors
 			}
 			FavorClienteRegistro.comentario = entryComentarios.Text;
 			var separador = entryCostoEstimado.Text.Replace("$", "").Replace(",", "");
-			var costo = Convert.ToInt32(separador);
+			if (!decimal.TryParse(separador, System.Globalization.NumberStyles.Number, System.Globalization.CultureInfo.InvariantCulture, out var valorCosto))
+			{
+				await PopupNavigation.Instance.RemovePageAsync(loader);
+				await PopupNavigation.Instance.PushAsync(new Popups.AlertDialog("Formato incorrecto en el costo estimado.", Popups.Type.Error, false));
+				ContinueAction = false;
+				return;
+			}
+			var costo = Convert.ToInt32(valorCosto);
 			FavorClienteRegistro.Pago.costoEstimadoProductos = costo;
 			await Navigation.PushAsync(new ResumeFavor(0, FavorClienteRegistro, null));
 			await PopupNavigation.Instance.RemovePageAsync(loader);
@@ -432,8 +439,15 @@ namespace Velnobex.Views.Favors
 		protected override void OnAppearing()
 		{
 			ContinueAction = false;
+			NetworkService.NetworkListenerEvent -= NetworkService_NetworkListenerEvent;
+			NetworkService.NetworkListenerEvent += NetworkService_NetworkListenerEvent;
 
 			base.OnAppearing();
+		}
+		protected override void OnDisappearing()
+		{
+			NetworkService.NetworkListenerEvent -= NetworkService_NetworkListenerEvent;
+			base.OnDisappearing();
 		}
 		void entryCostoEstimado_TextChanged(object sender, TextChangedEventArgs e)
 		{
