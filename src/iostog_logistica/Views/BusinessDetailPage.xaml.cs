@@ -491,7 +491,8 @@ namespace Velnobex.Views
 				await CoreController.SendLogError(error);
 				App.isPageOpen = false;
 			}
-			await Rg.Plugins.Popup.Services.PopupNavigation.Instance.RemovePageAsync(loader);
+			if (Rg.Plugins.Popup.Services.PopupNavigation.Instance.PopupStack.Contains(loader))
+				await Rg.Plugins.Popup.Services.PopupNavigation.Instance.RemovePageAsync(loader);
 		}
 
 			private async void ShowDetailPageComplementos(SucursalProducto producto, List<ProductoComplementos> listComplementos,Velnobex.Models.Carrito.Carrito carrito)
