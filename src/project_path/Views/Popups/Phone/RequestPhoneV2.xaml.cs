@@ -172,7 +172,7 @@ namespace Velnobex.Views.Popups.Phone
                 {
                     GetCodeAction = true;
                     Transaction<Transaction<bool>> getClientEmail = await UsuariosController.ExistsCelular(phone.PhoneData.PhoneNumber, AppEnvironment.IdSocio);
-                    if (!getClientEmail.IsSuccess())
+                    if (!getClientEmail.IsSuccess() || !getClientEmail.Result.IsSuccess())
                     {
                         Console.WriteLine(getClientEmail.Log);
                         await PopupNavigation.Instance.RemovePageAsync(loader);
