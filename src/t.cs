@@ -47,8 +47,12 @@ namespace Velnobex.Views.Popups
 
         async void No_Clicked(object sender, EventArgs e)
         {
-            actions.ForEach(x => x?.Invoke(Evento.No));
-            await PopupNavigation.Instance.RemovePageAsync(this,true);
+            if(!ResultSended)
+            {
+                ResultSended = true;
+                actions.ForEach(x => x?.Invoke(Evento.No));
+                await PopupNavigation.Instance.RemovePageAsync(this,true);
+            }
         }
 
         async void Si_Clicked(object sender, EventArgs e)
