@@ -124,6 +124,19 @@ namespace Velnobex.Views.Taxi
             GetCostosTaxi(tripKm);
         }
 
+        protected override void OnAppearing()
+        {
+            base.OnAppearing();
+            NetworkService.NetworkListenerEvent -= NetworkService_NetworkListenerEvent;
+            NetworkService.NetworkListenerEvent += NetworkService_NetworkListenerEvent;
+        }
+
+        protected override void OnDisappearing()
+        {
+            base.OnDisappearing();
+            NetworkService.NetworkListenerEvent -= NetworkService_NetworkListenerEvent;
+        }
+
         private async void GetCostosTaxi(int tripKm)
         {
             try
