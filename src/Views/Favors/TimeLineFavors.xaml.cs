@@ -193,9 +193,17 @@ namespace Velnobex.Views.Favors
             return null;
         }
 
+        protected override void OnAppearing()
+        {
+            base.OnAppearing();
+            NetworkService.NetworkListenerEvent -= new NetworkService.NetworkListener(NetworkService_NetworkListenerEvent);
+            NetworkService.NetworkListenerEvent += new NetworkService.NetworkListener(NetworkService_NetworkListenerEvent);
+        }
+
         protected override void OnDisappearing()
         {
             MessagingCenter.Unsubscribe<InfoEstatus>(this, "UpdateStatusService");
+            NetworkService.NetworkListenerEvent -= new NetworkService.NetworkListener(NetworkService_NetworkListenerEvent);
             base.OnDisappearing();
         }
     }
