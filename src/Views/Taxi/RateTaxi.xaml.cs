@@ -45,6 +45,19 @@ namespace Velnobex.Views.Taxi
             NetworkService.NetworkListenerEvent += NetworkService_NetworkListenerEvent;
         }
 
+        protected override void OnAppearing()
+        {
+            base.OnAppearing();
+            NetworkService.NetworkListenerEvent -= NetworkService_NetworkListenerEvent;
+            NetworkService.NetworkListenerEvent += NetworkService_NetworkListenerEvent;
+        }
+
+        protected override void OnDisappearing()
+        {
+            base.OnDisappearing();
+            NetworkService.NetworkListenerEvent -= NetworkService_NetworkListenerEvent;
+        }
+
         private void NetworkService_NetworkListenerEvent()
         {
             if (NetworkService.NetworkStatus == Xamarin.Essentials.NetworkAccess.Internet)
