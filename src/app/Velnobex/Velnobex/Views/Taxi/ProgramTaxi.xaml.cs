@@ -53,6 +53,8 @@ namespace Velnobex.Views.Taxi
     protected override void OnAppearing()
             {
                 base.OnAppearing();
+                NetworkService.NetworkListenerEvent -= NetworkService_NetworkListenerEvent;
+                NetworkService.NetworkListenerEvent += NetworkService_NetworkListenerEvent;
             }
     }
 }
