@@ -476,7 +476,7 @@ namespace Velnobex.ViewModels.Redesign
 
         public void ValidateStatusSucursal(SucursalInfo sucursalInfo, SucursalProducto producto)
         {
-            if (sucursalInfo.Horario.abierto && producto.disponible)
+            if (sucursalInfo.Horario?.abierto == true && producto.disponible)
             {
                 producto.IsAvailable = true;
                 producto.ColorAvailable = 1;
