@@ -531,7 +531,7 @@ namespace Velnobex.Views.Popups
             var comboProductos = ComboShoppingCarDAO.Instance.Collection.FindAll().ToList();
             var descuentoProductos = DescuentoShoppingCarDAO.Instance.Collection.FindAll().ToList();
             lblCantidad.Text = $"{productos.Sum(x => x.cantidad) + comboProductos.Sum(x => x.Cantidad) + descuentoProductos.Sum(x => x.Cantidad)}";
-            lblTotal.Text = (productos.Sum(x => x.import) + comboProductos.Sum(x => x.precioCombo * x.Cantidad) + descuentoProductos.Sum(x => x.Productos.Sum(a => a.precioDescuento * a.cantidad))).ToString("C");
+            lblTotal.Text = (productos.Sum(x => x.import) + comboProductos.Sum(x => x.precioCombo * x.Cantidad) + descuentoProductos.Sum(x => x.Productos.Sum(a => a.precioDescuento * a.cantidad) * x.Cantidad)).ToString("C");
         }
     }
 }
