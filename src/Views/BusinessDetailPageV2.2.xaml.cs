@@ -33,7 +33,7 @@ namespace Velnobex.Views
                 var descuentos = DescuentoShoppingCarDAO.Instance.Collection.FindAll().ToList<DescuentoShoppingCar>();
                 lblCantidad.Text = $"{_producto.Sum(x => x.cantidad) + combos.Sum(x => x.Cantidad) + descuentos.Sum(x => x.Cantidad)}";
 #pragma warning disable CS0618 // El tipo o el miembro están obsoletos
-                lblTotal.Text = (_producto.Sum((x) => x.Importe) + combos.Sum((x) => x.precioCombo * (decimal)x.Cantidad) + descuentos.Sum((x) => x.Productos.Sum(a => a.precioDescuento * (decimal)a.cantidad))).ToString("C");
+                lblTotal.Text = (_producto.Sum((x) => x.Importe) + combos.Sum((x) => x.precioCombo * (decimal)x.Cantidad) + descuentos.Sum((x) => x.Productos.Sum(a => a.precioDescuento * (decimal)a.cantidad) * (decimal)x.Cantidad)).ToString("C");
 #pragma warning restore CS0618 // El tipo o el miembro están obsoletos
 
             }
