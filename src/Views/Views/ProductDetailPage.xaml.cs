@@ -150,7 +150,7 @@ namespace Velnobex.Views
                 var combos = ComboShoppingCarDAO.Instance.Collection.FindAll().ToList();
                 var descuentos = DescuentoShoppingCarDAO.Instance.Collection.FindAll().ToList();
                 lblCantidad.Text = $"{productos.Sum(x=>x.cantidad) + combos.Sum(x => x.Cantidad) + descuentos.Sum(x => x.Cantidad)}";
-                lblTotal.Text = (productos.Sum(x => x.import) + combos.Sum(x => x.precioCombo * x.Cantidad) + descuentos.Sum(x => x.Productos.Sum( a => a.precioDescuento* a.cantidad))).ToString("C");
+                lblTotal.Text = (productos.Sum(x => x.import) + combos.Sum(x => x.precioCombo * x.Cantidad) + descuentos.Sum(x => x.Productos.Sum( a => a.precioDescuento* a.cantidad) * x.Cantidad)).ToString("C");
             }
             catch(Exception ex) { await CoreController.SendLogError(Methods.GetInfoDevice(ex.Message, "ProductDetailPage.xaml.cs", "SetProductsValue")); }
         }
