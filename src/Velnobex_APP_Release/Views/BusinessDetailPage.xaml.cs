@@ -43,7 +43,7 @@ namespace Velnobex.Views
                 producto.comentario = comentario;
                 producto.esFavorito = isFavorite;
 
-                if (!producto.venderSinStock && existProduct != null && cantidad >= producto.stock)
+                if (!producto.venderSinStock && existProduct != null && existProduct.producto.cantidad + cantidad > producto.stock)
                 {
                     AlertDialog dialog = new AlertDialog(
                         "La cantidad deseada es mayor a la cantidad disponible por el negocio para este producto",
@@ -81,7 +81,7 @@ namespace Velnobex.Views
                               + _combos.Sum(x => x.Cantidad)
                               + _descuentos.Sum(x => x.Cantidad);
                lblCantidad.Text = $"{cantidad}";
-                lblTotal.Text = (_products.Sum(x => x.import) + _combos.Sum(x => (x.precioCombo) * x.Cantidad) + _descuentos.Sum(x => x.Productos.Sum(a => a.precioDescuento * a.cantidad))).ToString("C");
+                lblTotal.Text = (_products.Sum(x => x.import) + _combos.Sum(x => (x.precioCombo) * x.Cantidad) + _descuentos.Sum(x => x.Productos.Sum(a => a.precioDescuento * a.cantidad) * x.Cantidad)).ToString("C");
             }
             catch (Exception e )
             {
