@@ -93,12 +93,12 @@ namespace Velnobex.Controller
 
         public async static Task<Transaction<PaginationClass<SearchResponse>>> Search(double lat, double lng, string search, int page, int pageSize)
         {
-            return await APIService.Get<PaginationClass<SearchResponse>>(string.Format("{0}/api/Informacion/Cliente/Search/{1}/{2}/{3}/{4}/{5}", APIService.URL, lat, lng, search, page, pageSize));
+            return await APIService.Get<PaginationClass<SearchResponse>>(string.Format("{0}/api/Informacion/Cliente/Search/{1}/{2}/{3}/{4}/{5}", APIService.URL, lat, lng, Uri.EscapeDataString(search ?? string.Empty), page, pageSize));
         }
 
         public async static Task<Transaction<PaginationClass<SearchResponse>>> Search(double lat, double lng, string search, int page, int pageSize, int id_giroComercial)
         {
-            return await APIService.Get<PaginationClass<SearchResponse>>(string.Format("{0}/api/Informacion/Cliente/Search/{1}/{2}/{3}/{4}/{5}/{6}", APIService.URL, lat, lng, search, page, pageSize, id_giroComercial));
+            return await APIService.Get<PaginationClass<SearchResponse>>(string.Format("{0}/api/Informacion/Cliente/Search/{1}/{2}/{3}/{4}/{5}/{6}", APIService.URL, lat, lng, Uri.EscapeDataString(search ?? string.Empty), page, pageSize, id_giroComercial));
         }
 
         public async static Task<Transaction<EntregaCostoEnvio>> GetCostoEnvio(Guid id_sucursal, decimal clienteLat, decimal clienteLng, decimal sucursalLat, decimal sucursalLng)
@@ -248,7 +248,7 @@ namespace Velnobex.Controller
 
         internal async static Task<Transaction<Transaction<CuponInfoCarrito>>> GetCupon(string codigo, float latitud, float longitud, string sucursales = null, decimal? monto = null)
         {
-            return await APIService.Get<Transaction<CuponInfoCarrito>>(string.Format("{0}/api/Informacion/Cliente/Cupones/Validar/{1}/{2}/{3}/{4}/{5}", APIService.URL, codigo, latitud, longitud, sucursales, monto));
+            return await APIService.Get<Transaction<CuponInfoCarrito>>(string.Format("{0}/api/Informacion/Cliente/Cupones/Validar/{1}/{2}/{3}/{4}/{5}", APIService.URL, Uri.EscapeDataString(codigo ?? string.Empty), latitud, longitud, sucursales, monto));
         }
 
         internal async static Task<Transaction<Transaction<List<ComboCliente>>>> GetCombosDisponibles(float latitud, float longitud)
@@ -258,7 +258,7 @@ namespace Velnobex.Controller
 
         internal async static Task<Transaction<Transaction<CuponBusqueda>>> BuscarCupon(string codigo, float latitud, float longitud)
         {
-            return await APIService.Get<Transaction<CuponBusqueda>>(string.Format("{0}/api/Informacion/Cliente/Cupones/Busqueda/{1}/{2}/{3}", APIService.URL, codigo, latitud, longitud));
+            return await APIService.Get<Transaction<CuponBusqueda>>(string.Format("{0}/api/Informacion/Cliente/Cupones/Busqueda/{1}/{2}/{3}", APIService.URL, Uri.EscapeDataString(codigo ?? string.Empty), latitud, longitud));
         }
 
         internal async static Task<Transaction<Transaction<int>>> GetNumMsjs()
