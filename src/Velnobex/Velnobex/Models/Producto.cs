@@ -707,7 +707,7 @@ namespace Velnobex.Models
                                 IDComplementoResp = targetelemento.id_rel_complemento_lista,
                                 IDProducto = complementos.id_producto,
                                 idComplemento = complementos.ID,
-                                costo = (decimal)targetelemento.costo,
+                                costo = targetelemento.costo.GetValueOrDefault(),
                                 Nombre = targetelemento.descripcion
                             };
                             lista.Add(re);
@@ -735,7 +735,7 @@ namespace Velnobex.Models
                             id_complemento_resp = targetelemento.id_rel_complemento_lista,
                             nombre = complementos.Titulo ?? string.Empty,
                             descripcion = targetelemento.descripcion,
-                            costo = (double)targetelemento.costo
+                            costo = (double)targetelemento.costo.GetValueOrDefault()
                         };
                         lista.Add(complemento);
                     }
