@@ -86,7 +86,7 @@ namespace Velnobex.ViewModels
                         sucursal.foto = transaction.Result.Result.Socio.Find(x => x.ID == sucursal.id_socio)?.foto;
                     }
 
-                    if (!sucursal.abierta.Value)
+                    if (sucursal.abierta == null || !sucursal.abierta.Value)
                     {
                         sucursal.OpacityImage = (decimal)0.8;
                     }
