@@ -198,7 +198,7 @@ namespace Velnobex.ViewModels
                             }
                             SetQualifyProducto(item, item.calificacion);
 
-                            if (!item.abierta.Value)
+                            if (item.abierta == null || !item.abierta.Value)
                             {
                                 item.action = false;
                             }
