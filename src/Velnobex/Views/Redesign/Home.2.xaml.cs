@@ -461,7 +461,7 @@ namespace Velnobex.Views.Redesign
                 {
                     imgUser.Source = Clases.AppEnvironment.MiUsuario.foto;
                 }
-                if (Clases.AppEnvironment.MiUsuario.Usuario.nombre.Contains(Clases.AppEnvironment.MiUsuario.Usuario.apellidos ?? ""))
+                if ((Clases.AppEnvironment.MiUsuario.Usuario.nombre ?? "").Contains(Clases.AppEnvironment.MiUsuario.Usuario.apellidos ?? ""))
                 {
                     vm.NombreUsuario = "Hola, " + Clases.AppEnvironment.MiUsuario.Usuario.nombre;
                 }
@@ -494,7 +494,7 @@ namespace Velnobex.Views.Redesign
                 {
                     imgUser.Source = Clases.AppEnvironment.MiUsuario.foto;
                 }
-                if (Clases.AppEnvironment.MiUsuario.Usuario.nombre.Contains(Clases.AppEnvironment.MiUsuario.Usuario.apellidos ?? ""))
+                if ((Clases.AppEnvironment.MiUsuario.Usuario.nombre ?? "").Contains(Clases.AppEnvironment.MiUsuario.Usuario.apellidos ?? ""))
                 {
                     vm.NombreUsuario = "Hola, " + Clases.AppEnvironment.MiUsuario.Usuario.nombre;
                 }
