@@ -118,6 +118,19 @@ namespace Velnobex.Views.Taxi
             NetworkService.NetworkListenerEvent += NetworkService_NetworkListenerEvent;
         }
 
+        protected override void OnAppearing()
+        {
+            base.OnAppearing();
+            NetworkService.NetworkListenerEvent -= NetworkService_NetworkListenerEvent;
+            NetworkService.NetworkListenerEvent += NetworkService_NetworkListenerEvent;
+        }
+
+        protected override void OnDisappearing()
+        {
+            base.OnDisappearing();
+            NetworkService.NetworkListenerEvent -= NetworkService_NetworkListenerEvent;
+        }
+
         private void Update(List<Position> obj)
         {
         }
@@ -375,7 +388,7 @@ namespace Velnobex.Views.Taxi
                 {
                     calle = PlaceMarkOrigin.Thoroughfare,
                     ciudad = PlaceMarkOrigin.Locality,
-                    codigoPostal = Convert.ToInt32(PlaceMarkOrigin.PostalCode),
+                    codigoPostal = int.TryParse(PlaceMarkOrigin.PostalCode, out var cpOrigen) ? cpOrigen : 0,
                     colonia = PlaceMarkOrigin.SubLocality,
                     estado = PlaceMarkOrigin.AdminArea,
                     latitud = Convert.ToDecimal(PlaceMarkOrigin.Location.Latitude),
@@ -393,7 +406,7 @@ namespace Velnobex.Views.Taxi
                 {
                     calle = PlaceMarkDestination.Thoroughfare,
                     ciudad = PlaceMarkDestination.Locality,
-                    codigoPostal = Convert.ToInt32(PlaceMarkDestination.PostalCode),
+                    codigoPostal = int.TryParse(PlaceMarkDestination.PostalCode, out var cpDestino) ? cpDestino : 0,
                     colonia = PlaceMarkDestination.SubLocality,
                     estado = PlaceMarkDestination.AdminArea,
                     latitud = Convert.ToDecimal(PlaceMarkDestination.Location.Latitude),
