@@ -390,7 +390,7 @@ namespace Velnobex.ViewModels
             mediaFile = await CrossMedia.Current.TakePhotoAsync(new StoreCameraMediaOptions
             {
                 Directory = "Profile",
-                Name = $"{DateTime.Now}profilePhoto.png",
+                Name = $"{DateTime.Now:ddMyyyy_HHmmss}profilePhoto.png",
                 PhotoSize = PhotoSize.Medium
             });
 
