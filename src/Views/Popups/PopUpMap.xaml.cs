@@ -451,6 +451,11 @@ namespace Velnobex.Views.Popups
 
                     direccion.direccion = direccion.calle + " #" + direccion.numeroExterior + " " + direccion.colonia + ".\n" + direccion.ciudad + ", " + direccion.estado + ".";
                 }
+                else
+                {
+                    await PopupNavigation.Instance.PushAsync(new AlertDialog(res.Log, Type.Error, false));
+                    return;
+                }
 
 
                 AddressSavedEvent?.Invoke(true, AppEnvironment.MiUsuario.Direcciones.Last());
