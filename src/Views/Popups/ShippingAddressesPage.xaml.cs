@@ -62,6 +62,7 @@ namespace Velnobex.Views.Popups
         private async void FavoriteAddress(object obj)
         {
             direcciones = vm.Direcciones;
+            var favoritaAnterior = direcciones.Find(x => x.favorita);
             foreach (var d in direcciones) d.favorita = false;
             if (!isPageOpen)
             {
@@ -82,7 +83,10 @@ namespace Velnobex.Views.Popups
                     }
                     else
                     {
+                        direccion.favorita = false;
+                        if (favoritaAnterior != null) favoritaAnterior.favorita = true;
                         PopupNavigation.Instance.RemovePageAsync(loader);
+                        await PopupNavigation.Instance.PushAsync(new AlertDialog("Ocurrió un error al asignar dirección favorita.",Type.Error,false));
                         isPageOpen = false;
                         return;
                     }
