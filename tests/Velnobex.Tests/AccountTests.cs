@@ -89,6 +89,17 @@ namespace Velnobex.Tests
             var correo = NuevoCorreo();
             var referente = Cuenta(CorreoSemilla);
             app.Start();
+            // Offline, "Créala ahora" says so; back online, it opens the sign-up.
+            app.On(() => Xamarin.Essentials.StandIn.Network.Access = NetworkAccess.None);
+            var login = Assert.IsType<LoginPage>(app.Shown());
+            var crear = Etiqueta(login, "Créala ahora");
+            app.On(() => XamEffects.StandIn.Touch.Tap(crear.Parent));
+            Assert.Equal("No tienes conexión a internet, verifica tu conexión", app.Alert());
+            app.On(() =>
+            {
+                Rg.Plugins.Popup.Services.PopupNavigation.Instance.RemovePageAsync(Rg.Plugins.Popup.Services.PopupNavigation.Instance.PopupStack.Last());
+                Xamarin.Essentials.StandIn.Network.Access = NetworkAccess.Internet;
+            });
             var alta = AbrirAlta();
 
             LlenarAlta(alta, correo, "Beatriz Ramírez", "Secreta1", referente.codigoVelnobex, true);

@@ -298,6 +298,17 @@ namespace Velnobex.Tests
             Assert.Same(page, app.Shown());
             Assert.Equal(new[] { "424242XXXXXX4242" }, Guardadas().Select(t => t.CardNumber));
             Assert.Equal(new[] { "424242XXXXXX4242" }, Lista(page).Select(c => c.NumberCard));
+
+            // Reopened offline, the list says so; back online, "Volver a intentar" lists the cards saved meanwhile (here, from another phone).
+            lock (app.Store.Sync)
+                app.Store.TarjetasOpenPay.Add(new TarjetaOpenPay { Id = Guid.NewGuid().ToString(), id_usuario = cuenta.id_usuario, openpayId = cuenta.openpayId, Brand = "mastercard", Type = "credit",
+                    HolderName = "Tere Juárez", CardNumber = "555555XXXXXX4444", ExpirationMonth = "08", ExpirationYear = "31" });
+            app.On(() => Xamarin.Essentials.StandIn.Network.Access = Xamarin.Essentials.NetworkAccess.None);
+            page = Reabrir();
+            Assert.True(AppFixture.Part<StackLayout>(page, "stackNoInternet").IsVisible);
+            app.On(() => Xamarin.Essentials.StandIn.Network.Access = Xamarin.Essentials.NetworkAccess.Internet);
+            app.Tap(app.On(() => AppFixture.Descendants(page).OfType<Button>().First(b => b.Text == "Volver a intentar")));
+            Assert.Equal(new[] { "424242XXXXXX4242", "555555XXXXXX4444" }, Lista(page).Select(c => c.NumberCard));
             Assert.Empty(Xamarin.Forms.StandIn.UiLoop.Errors);
         }
 

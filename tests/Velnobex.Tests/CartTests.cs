@@ -340,6 +340,30 @@ namespace Velnobex.Tests
             }
         }
 
+        // The summary before sending: a "total to pay" coupon is taken off the products plus the shipping; "Regresar" tapped
+        // twice closes the summary once, with nothing thrown on the main loop.
+        [Fact]
+        public void Order_summary_shows_the_coupon_base_and_goes_back()
+        {
+            var car = AbrirCarrito(Cliente((Pastor, 2), (Gringa, 4)));
+            var s = Bloque(car);
+            Ejecutar(car.DomicilioCommand, s);
+            Direccion(car, Vista(car), "Casa");
+            Ejecutar(car.TerminalCommand, s);
+            app.On(() => { s.codigoCupon = "BIENVENIDA50"; });
+            Ejecutar(car.ValidateCuponCommand, s);
+            Ejecutar(car.PedirCommand, s);
+            var detalle = Assert.IsType<PopUpDetailsPedido>(app.Shown());
+            var textos = app.On(() => AppFixture.Descendants(detalle).OfType<Label>().Select(l => l.Text).ToList());
+            Assert.Equal("$257.64", textos[textos.IndexOf("Total a pagar") + 1]);
+
+            var regresar = Boton(detalle, "Regresar");
+            app.Tap(regresar);
+            app.Tap(regresar);
+            Assert.IsType<ShoppingCarV2>(app.Shown());
+            Assert.Empty(UiLoop.Errors);
+        }
+
         // Job 44: a transfer order is sent, then PaymentSPEI shows the SPEI account of the business's zone; its copy icon puts the
         // CLABE on the clipboard with the platform's toast; "Realizar compra" goes on to AcceptedPage.
         [Fact]

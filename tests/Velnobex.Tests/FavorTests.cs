@@ -193,6 +193,12 @@ namespace Velnobex.Tests
             Xamarin.Forms.StandIn.UiLoop.WaitUntil(() => AppFixture.Part<Image>(productos, "imageSelected").IsVisible, TimeSpan.FromSeconds(10));
             app.Tap(AppFixture.Part<Label>(productos, "addProduct"));
             Assert.Equal("Leche (2)", vm.Productos.Single().NombreUI);
+            // A cost typed and erased leaves "$": the app says the format is wrong.
+            app.On(() => { AppFixture.Part<Entry>(productos, "entryCostoEstimado").Text = "1"; AppFixture.Part<Entry>(productos, "entryCostoEstimado").Text = "$"; });
+            app.Tap(AppFixture.Part<Button>(productos, "btnContinuar"));
+            Assert.Equal("Formato incorrecto en el costo estimado.", app.Alert());
+            Aceptar();
+            Assert.Empty(Xamarin.Forms.StandIn.UiLoop.Errors);
             app.On(() => AppFixture.Part<Entry>(productos, "entryCostoEstimado").Text = "150");
             app.Tap(AppFixture.Part<Button>(productos, "btnContinuar"));
 

@@ -169,7 +169,7 @@ namespace Velnobex.Tests
         }
 
         // Job 20: "Ver todos" opens BusinessTurnsPage with the activity's nearby businesses, 10 a page, each with its address;
-        // its hours open the weekly schedule; scrolling to the end (the list asks once on its first load, which the page
+        // an open business shows "Abierto", and its hours open the weekly schedule; scrolling to the end (the list asks once on its first load, which the page
         // ignores) brings the next page.
         [Fact]
         public void View_all_lists_the_activitys_businesses_page_by_page()
@@ -200,7 +200,7 @@ namespace Velnobex.Tests
                 return AppFixture.Descendants(fila).OfType<Label>().ToList();
             });
             Assert.Contains("Av. Juárez 1 Centro Guadalajara Jalisco", textos.Select(l => l.Text));
-            app.Tap(textos.Single(l => l.Text is "Abierto" or "Cerrado"));
+            app.Tap(textos.Single(l => l.Text == "Abierto"));
             var horario = Assert.IsType<HorarioSucursal>(app.Shown());
             Assert.Equal(7, ((ViewModels.HorarioScursalVM)horario.BindingContext).Horarios.Count);
             app.On(() => { PopupNavigation.Instance.PopAsync(); });
@@ -449,7 +449,12 @@ namespace Velnobex.Tests
             {
                 app.On(() => home.OpenBannerCommamd.Execute(home.vm.Publicidad.Single(p => p.id_tipo_publicidad == 3)));
 
-                Assert.IsType<PopUpNoServiceDelivery>(app.Shown());
+                var noService = Assert.IsType<PopUpNoServiceDelivery>(app.Shown());
+
+                // Closed, the next banner tap is served again.
+                app.On(() => PopupNavigation.Instance.RemovePageAsync(noService));
+                app.On(() => home.OpenBannerCommamd.Execute(home.vm.Publicidad.Single(p => p.id_tipo_publicidad == 3)));
+                Assert.NotSame(noService, Assert.IsType<PopUpNoServiceDelivery>(app.Shown()));
             }
             finally
             {

@@ -368,20 +368,25 @@ namespace Velnobex.Tests
             }
         }
 
-        // Out of stock: when the cart already holds all the favourite's stock, adding it says so and adds nothing.
+        // Out of stock: when the cart already holds all the favourite's stock, adding it says so and adds nothing; the next
+        // favourite is still added.
         [Fact]
         public void Favorite_out_of_stock_says_so()
         {
-            Favoritos((102, new long[0]));
+            Favoritos((102, new long[0]), (101, new long[0]));
             JObject gringa;
             lock (app.Store.Sync) { gringa = app.Store.Producto(102).Producto; gringa["stock"] = 1; }
             try
             {
                 Assert.Null(app.Store.AgregarAlCarrito(Usuario, 102, 1, "", new(), DateTime.Now));
                 var page = MisFavoritos(Entrar());
-                app.On(() => page.AddProductCommand.Execute(Vm(page).Favoritos.Single()));
+                app.On(() => page.AddProductCommand.Execute(Vm(page).Favoritos.Single(f => f.id_producto == 102)));
                 Assert.Equal("Sin más productos en existencia", app.Alert());
                 lock (app.Store.Sync) Assert.Equal(1, app.Store.Carritos.Single(c => c.id_usuario == Usuario).Lineas.Single().cantidad);
+
+                app.On(() => { PopupNavigation.Instance.PopAsync(); });
+                app.On(() => page.AddProductCommand.Execute(Vm(page).Favoritos.Single(f => f.id_producto == 101)));
+                Assert.IsType<PopUpAddProduct>(app.Shown());
             }
             finally { lock (app.Store.Sync) gringa["stock"] = 30; }
         }

@@ -516,7 +516,7 @@ namespace Velnobex.Tests
             Assert.Equal(System.Net.HttpStatusCode.Conflict, http.PostAsync($"{app.Url}/stub/taxi/{viaje.id}/estatus/3", null).Result.StatusCode);
         }
         // Job 67: "Programar" → ProgramTaxi: no date, no day, no hour are refused; tomorrow 10:00, Casa → Oficina → map with the route → summary
-        // (2 km, 5 min, $45) → cash → countdown → "Servicio programado exitosamente." over Home; the server keeps the trip as scheduled for that
+        // (2 km, 5 min, $45) → cash, then card → countdown → "Servicio programado exitosamente." over Home; the server keeps the trip as scheduled for that
         // time with the route's metres and seconds and its price.
         [Fact]
         public void Job67_scheduling_a_taxi()
@@ -554,6 +554,7 @@ namespace Velnobex.Tests
             Assert.Equal(("2 kilometros", "5 minutos"), (Texto(resumen, "lblDistancia"), Texto(resumen, "lblTiempo")));
             Assert.Equal((C(35m), C(10m), C(45m)), (Texto(resumen, "lblCostoBase"), Texto(resumen, "lblCostoAdicional"), Texto(resumen, "totalPagar")));
             Toca(resumen, "Efectivo_Tapped");
+            Toca(resumen, "Tarjeta_Tapped");
             Toca(resumen, "btnContinuar_Clicked");
             Cuenta_Regresiva();
             Assert.Equal("Servicio programado exitosamente.", app.Alert());
@@ -562,7 +563,7 @@ namespace Velnobex.Tests
             {
                 var viaje = app.Store.Viajes.Single(v => v.id_cliente == cuenta.id_usuario);
                 Assert.Equal((Backend.Store.TaxiProgramado, DateTime.Today.AddDays(1).AddHours(10).ToUniversalTime(), "Av. Juárez"), (viaje.id_estatus, viaje.fechaProgramada, viaje.Destino.calle));
-                Assert.Equal((45m, 45m), (viaje.Pago.costoTotal, viaje.Pago.costoEstimadoTotal));
+                Assert.Equal((45m, 45m, 1), (viaje.Pago.costoTotal, viaje.Pago.costoEstimadoTotal, viaje.Pago.id_metodo_pago));
                 Assert.Equal(("10", "3"), (viaje.Origen.numeroExterior, viaje.Origen.numeroInterior));
                 Assert.InRange(viaje.kmDestinoCliente, 2700, 2900);
                 Assert.InRange(viaje.tiempoAproximado, 300, 360);
