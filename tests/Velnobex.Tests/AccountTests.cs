@@ -82,7 +82,7 @@ namespace Velnobex.Tests
             AppFixture.Part<RadioButton>(alta, "rbAvisos").IsChecked = terminos;
         });
 
-        // Job 10: create an account with a friend's referral code → the server keeps it (active, referred) and the app logs in → Home.
+        // Create an account with a friend's referral code → the server keeps it (active, referred) and the app logs in → Home.
         [Fact]
         public void Create_account_with_referral_code_logs_in_to_home()
         {
@@ -150,7 +150,7 @@ namespace Velnobex.Tests
             return Assert.IsType<CodeSecurityV2>(app.Shown());
         }
 
-        // Job 11: activate the account with the code sent by SMS → the account is active with that phone, and Home opens.
+        // Activate the account with the code sent by SMS → the account is active with that phone, and Home opens.
         [Fact]
         public void Activate_account_with_the_sms_code_opens_home()
         {
@@ -218,7 +218,7 @@ namespace Velnobex.Tests
             app.Tap(AppFixture.Part<Button>(login, "btnlogin"));
         }
 
-        // Job 12: recover a forgotten password with the code sent → the new password logs in, the old one no longer does.
+        // Recover a forgotten password with the code sent → the new password logs in, the old one no longer does.
         [Fact]
         public void Recover_password_with_the_code_sets_the_new_password()
         {

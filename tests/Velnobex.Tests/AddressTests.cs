@@ -82,7 +82,7 @@ namespace Velnobex.Tests
             return map;
         }
 
-        // Job 58 (add an address): AddAdressPage "+" → PopUpMap, search a place (Google Places stand-in), pick it, Continuar →
+        // Add an address: AddAdressPage "+" → PopUpMap, search a place (Google Places stand-in), pick it, Continuar →
         // PopUpConfirmAddress, name it, save → the server stores it as the favourite and Home shows it.
         [Fact]
         public void New_address_from_the_map_becomes_the_favourite()
@@ -131,7 +131,7 @@ namespace Velnobex.Tests
             lock (app.Store.Sync) Assert.Empty(cuenta.direcciones);
         }
 
-        // Job 56 (choose the active address): Home address bar → AddAdressPage, the user picks another saved address → the server
+        // Choose the active address: Home address bar → AddAdressPage, the user picks another saved address → the server
         // marks it favourite (the other not), Home shows it and the businesses near it.
         [Fact]
         public void Picking_a_saved_address_makes_it_the_active_one()
@@ -167,7 +167,7 @@ namespace Velnobex.Tests
             return AppFixture.Descendants(fila).OfType<SwipeView>().SelectMany(v => v.RightItems).OfType<SwipeItemView>().Single();
         }
 
-        // Job 59 (delete an address): swipe "Eliminar" on a saved address, confirm → the server drops it and the list no longer has
+        // Delete an address: swipe "Eliminar" on a saved address, confirm → the server drops it and the list no longer has
         // it; the favourite one can't be deleted (the app's message) and stays.
         [Fact]
         public void A_saved_address_is_deleted_but_not_the_favourite()
@@ -202,7 +202,7 @@ namespace Velnobex.Tests
             return Assert.IsType<PopUpConfirmAddress>(app.On(() => PopupNavigation.Instance.PopupStack.Last()));
         }
 
-        // Job 57 (current GPS location as the address): AddAdressPage "Ubicación actual" → PopUpConfirmAddress filled from the phone's
+        // Current GPS location as the address: AddAdressPage "Ubicación actual" → PopUpConfirmAddress filled from the phone's
         // geocoder, the user names it and saves → the server stores it as the favourite, Home shows it.
         [Fact]
         public void Current_location_becomes_the_favourite_address()
@@ -290,7 +290,7 @@ namespace Velnobex.Tests
             finally { Phone.Places.Remove(BellasArtes); Phone.Location = null; }
         }
 
-        // Job 60: the menu's "Direcciones de envío" lists the user's addresses; "Agregar una dirección" opens the full form;
+        // The menu's "Direcciones de envío" lists the user's addresses; "Agregar una dirección" opens the full form;
         // each field is checked in turn ("Ingrese calle"…); once complete, the address is located by the phone's geocoder,
         // saved on the server and listed; editing it updates it; deleting another address leaves the rest listed; "Establecer como favorita" makes
         // it the favourite.
@@ -378,7 +378,7 @@ namespace Velnobex.Tests
             finally { Phone.Places.Remove(lugar); }
         }
 
-        // Job 89 (scan a QR code): sign-up's referral code → QR icon → "Cámara" → ScannerPage; the user shows the code of a
+        // Scan a QR code: sign-up's referral code → QR icon → "Cámara" → ScannerPage; the user shows the code of a
         // customer (seed: Ana, ANA150) → the scanner closes, the code is in the field and the server accepts it.
         [Fact]
         public void Scanning_a_qr_code_fills_the_referral_code()

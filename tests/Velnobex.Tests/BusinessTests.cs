@@ -48,7 +48,7 @@ namespace Velnobex.Tests
             return Assert.IsType<NegocioPage>(app.Shown());
         }
 
-        // Job 25: the business page shows its header, its category strip and its products grouped by category (the list's rows);
+        // The business page shows its header, its category strip and its products grouped by category (the list's rows);
         // a product without stock is shown as sold out; a row's "Agregar" opens PopUpAddProduct.
         [Fact]
         public void Business_page_lists_products_by_category()
@@ -72,7 +72,7 @@ namespace Velnobex.Tests
             Assert.Equal("Estás agregando Taco al pastor a tu carrito", AppFixture.Part<Label>(Agregar(page, grupos[0][0]), "lblTitle").Text);
         }
 
-        // Job 26: tapping the hours opens HorarioSucursal with the week's schedule; "Cerrar" closes it.
+        // Tapping the hours opens HorarioSucursal with the week's schedule; "Cerrar" closes it.
         [Fact]
         public void Hours_open_the_weekly_schedule()
         {
@@ -89,7 +89,7 @@ namespace Velnobex.Tests
             Assert.Same(page, app.Shown());
         }
 
-        // Job 27: "Cómo llegar" asks the phone's maps app for the business's location.
+        // "Cómo llegar" asks the phone's maps app for the business's location.
         [Fact]
         public void Location_opens_the_maps_app()
         {
@@ -101,7 +101,7 @@ namespace Velnobex.Tests
             Assert.Equal("map:19.4234,-99.1617", Assert.Single(Xamarin.Forms.StandIn.Opened.Uris.Skip(antes)));
         }
 
-        // Job 31: "Agregar" on a product opens PopUpAddProduct; with quantity 2 and instructions the server cart holds them and
+        // "Agregar" on a product opens PopUpAddProduct; with quantity 2 and instructions the server cart holds them and
         // the app says so.
         [Fact]
         public void Add_a_product_with_quantity_and_instructions_to_the_cart()
@@ -172,7 +172,7 @@ namespace Velnobex.Tests
             }
         }
 
-        // Job 33: the heart in PopUpAddProduct marks the product as the user's favourite on the server; tapped again, unmarks it.
+        // The heart in PopUpAddProduct marks the product as the user's favourite on the server; tapped again, unmarks it.
         [Fact]
         public void Heart_marks_the_product_as_favourite()
         {
@@ -199,7 +199,7 @@ namespace Velnobex.Tests
                 Assert.DoesNotContain(app.Store.ProductosFavoritos, f => f.id_cliente == usuario);
         }
 
-        // Job 28: the search icon opens the business's product search; typed letter by letter, the list shows the products whose
+        // The search icon opens the business's product search; typed letter by letter, the list shows the products whose
         // name holds the text typed.
         [Fact]
         public void Search_inside_the_business_filters_its_products()
@@ -221,7 +221,7 @@ namespace Velnobex.Tests
             Assert.Empty(Filas());
         }
 
-        // Job 29: a business with only a digital menu opens BusinessMenu as a photo gallery, in page order; "next" turns the page.
+        // A business with only a digital menu opens BusinessMenu as a photo gallery, in page order; "next" turns the page.
         [Fact]
         public void Digital_menu_shows_its_gallery_page_by_page()
         {
@@ -238,7 +238,7 @@ namespace Velnobex.Tests
             Assert.Equal(("2 de 2", true), (vm.Indicador, vm.PhotoProduct.EndsWith("/images/menus/9-2.png")));
         }
 
-        // Job 32: a product with complements opens ProductDetailPage; without the required one it says so, the extras stop at
+        // A product with complements opens ProductDetailPage; without the required one it says so, the extras stop at
         // their maximum, and the chosen options go to the server cart with their cost.
         [Fact]
         public void Product_with_complements_checks_required_and_maximum_options()
@@ -313,7 +313,7 @@ namespace Velnobex.Tests
             app.Idle();
         }
 
-        // Job 30: scanning a business's QR (Farmacia Obregón, which has a digital menu) opens its menu; the server records
+        // Scanning a business's QR (Farmacia Obregón, which has a digital menu) opens its menu; the server records
         // the consultation. An unknown code says so.
         [Fact]
         public void Scanning_a_business_qr_opens_its_menu()
@@ -337,7 +337,7 @@ namespace Velnobex.Tests
             Assert.Equal("Código de sucursal inválido", app.Alert());
         }
 
-        // Job 36: a business without a digital menu scanned by its QR opens the legacy BusinessDetailPage with its name, its
+        // A business without a digital menu scanned by its QR opens the legacy BusinessDetailPage with its name, its
         // category chips and its product rows (grouped by category, templated by ListTypeTemplateSucursal); "Agregar" opens
         // PopUpAddProduct and the product goes into the server cart; once the cart holds the whole stock the page says so.
         [Fact]

@@ -80,7 +80,7 @@ namespace Velnobex.Tests
 
         static IEnumerable<UsuarioTarjetas> Lista(ConektaPaymentMethods page) => ((PaymentMethodsViewModel)page.BindingContext).Tarjetas;
 
-        // Job 45: Home creates the customer's Conekta account; "Mis métodos de pago" lists no card; two cards are added, one typed and one
+        // Home creates the customer's Conekta account; "Mis métodos de pago" lists no card; two cards are added, one typed and one
         // scanned (the first is the default), the second is made the default, and the first is deleted after the user first refuses and then confirms.
         [Fact]
         public void Saved_cards_through_Conekta_are_added_made_default_and_deleted()
@@ -239,7 +239,7 @@ namespace Velnobex.Tests
                 Assert.Null(app.Store.AgregarAlCarrito(c.id_usuario, 101, 1, "", new List<long>(), DateTime.Now));
         }
 
-        // Job 46: from the cart's card payment, the card list is empty; two cards are added (the first becomes the favourite); back in
+        // From the cart's card payment, the card list is empty; two cards are added (the first becomes the favourite); back in
         // the list both show; the first is edited (new expiry), after which "Agregar" still opens; tapping the other asks "¿Desea
         // habilitar esta tarjeta?" and "Si" makes it the favourite; the other is deleted after the user first refuses, then confirms
         // (the dialog closes each time).

@@ -92,7 +92,7 @@ namespace Velnobex.Tests
 
         void Ejecutar(System.Windows.Input.ICommand command, object parametro) => app.On(() => command.Execute(parametro));
 
-        // Job 37: the cart lists the business's order with its lines, subtotal and total; an empty cart says so; offline,
+        // The cart lists the business's order with its lines, subtotal and total; an empty cart says so; offline,
         // "PEDIR" shows the "Sin conexión" view and "Volver a intentar" brings the cart back once online.
         [Fact]
         public void Cart_shows_each_business_order_with_totals()
@@ -120,7 +120,7 @@ namespace Velnobex.Tests
 
         int Cantidad(Cuenta c, long producto) { lock (app.Store.Sync) return app.Store.Carritos.Where(x => x.id_usuario == c.id_usuario).SelectMany(x => x.Lineas).Where(l => l.id_producto == producto).Sum(l => l.cantidad); }
 
-        // Job 38: "+" and "−" change a line's quantity on the server and the totals; "+" stops at the business's stock with
+        // "+" and "−" change a line's quantity on the server and the totals; "+" stops at the business's stock with
         // the app's message; deleting a line removes it; "Editar" opens the product to edit.
         [Fact]
         public void Quantities_change_and_lines_are_removed_within_stock()
@@ -170,7 +170,7 @@ namespace Velnobex.Tests
             Assert.Empty(UiLoop.Errors);
         }
 
-        // Job 39: home delivery to a saved address prices each vehicle by distance (flag-fall + rate per km from the seed)
+        // Home delivery to a saved address prices each vehicle by distance (flag-fall + rate per km from the seed)
         // and selects the motorbike; a farther address costs more and is out of the bicycle's reach; pick-up costs nothing;
         // an address outside the coverage zones gets the app's message.
         [Fact]
@@ -225,7 +225,7 @@ namespace Velnobex.Tests
 
         void Cerrar() => app.On(() => { PopupNavigation.Instance.RemovePageAsync(PopupNavigation.Instance.PopupStack.Last()); });
 
-        // Job 40: a typed percentage coupon takes 10% of the subtotal, capped at its maximum; removing it asks first; a
+        // A typed percentage coupon takes 10% of the subtotal, capped at its maximum; removing it asks first; a
         // scanned shipping coupon needs a delivery address, then makes shipping free; unknown, expired, used-up and other
         // businesses' coupons are refused with the server's reason.
         [Fact]
@@ -270,7 +270,7 @@ namespace Velnobex.Tests
             }
         }
 
-        // Job 41: cash shows "paga con" (a bill chosen in PopUpAddEfectivo, or an amount; none → the app's message); terminal,
+        // Cash shows "paga con" (a bill chosen in PopUpAddEfectivo, or an amount; none → the app's message); terminal,
         // transfer and MercadoPago are tiles of the business's methods; a tip with letters is refused when ordering.
         [Fact]
         public void Payment_is_chosen_with_pay_with_and_tip()
@@ -314,7 +314,7 @@ namespace Velnobex.Tests
             app.Tap(app.On(() => AppFixture.Part<Button>(timer, "btnAccept")));
         }
 
-        // Job 42: home delivery, cash and a tip: "PEDIR" → summary → countdown → the order is stored with its lines, the
+        // Home delivery, cash and a tip: "PEDIR" → summary → countdown → the order is stored with its lines, the
         // shipping the server computes, the tip and the payment; the cart is emptied and AcceptedPage shows.
         [Fact]
         public void Placing_the_order_sends_it_and_shows_the_confirmation()
@@ -364,7 +364,7 @@ namespace Velnobex.Tests
             Assert.Empty(UiLoop.Errors);
         }
 
-        // Job 44: a transfer order is sent, then PaymentSPEI shows the SPEI account of the business's zone; its copy icon puts the
+        // A transfer order is sent, then PaymentSPEI shows the SPEI account of the business's zone; its copy icon puts the
         // CLABE on the clipboard with the platform's toast; "Realizar compra" goes on to AcceptedPage.
         [Fact]
         public void Transfer_order_shows_the_SPEI_account()
@@ -442,7 +442,7 @@ namespace Velnobex.Tests
             }
         }
 
-        // Job 43: MercadoPago: the order is sent, the server makes the checkout link, the app asks, "Continuar" opens the
+        // MercadoPago: the order is sent, the server makes the checkout link, the app asks, "Continuar" opens the
         // link and AcceptedPage shows.
         [Fact]
         public void MercadoPago_order_opens_the_checkout_link()
@@ -465,7 +465,7 @@ namespace Velnobex.Tests
                 Assert.Contains($"pref_id=VLX-{p.ID}", Opened.Uris.Last().ToString());
             }
         }
-        // Job 35 (redeem a promo code) as the cart sees it: a coupon to be redeemed first is refused in the cart; once the
+        // Redeem a promo code as the cart sees it: a coupon to be redeemed first is refused in the cart; once the
         // user redeems its code in the menu's "Promociones", the cart applies it, the order carries it with its discount,
         // and it cannot be used again.
         [Fact]
@@ -507,7 +507,7 @@ namespace Velnobex.Tests
                 Assert.Equal("Ya utilizaste este cupón.", app.Store.RevisarCupon(app.Store.Cupon("PROMO35"), c.id_usuario, Tacos, null, DateTime.Now));
             }
         }
-        // Job 41 (saved card): with a saved Conekta card the card tile selects it and asks for the CVV; the order is sent and
+        // Saved card: with a saved Conekta card the card tile selects it and asks for the CVV; the order is sent and
         // charged to that card for the order's total (recorded by the server, no payment made).
         [Fact]
         public void A_saved_card_pays_the_order()

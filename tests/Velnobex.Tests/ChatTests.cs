@@ -105,7 +105,7 @@ namespace Velnobex.Tests
             return path;
         }
 
-        // Job 75: a message from the business lights the Home badge (hub `Chats`); "Mensajes" lists the chat with its unread count; the
+        // A message from the business lights the Home badge (hub `Chats`); "Mensajes" lists the chat with its unread count; the
         // chat opens with the message (seen on the server); the customer sends text, a gallery photo and their location; an empty
         // message sends nothing; the business's answer reaches the open chat.
         [Fact]
@@ -165,7 +165,7 @@ namespace Velnobex.Tests
             Assert.True(mensajes[3].IsPosition);
             lock (app.Store.Sync) Assert.All(chat.mensajes, m => Assert.Contains(1, m.vistoPor));
         }
-        // Job 76: the list's "CONTÁCTANOS" opens WhatsApp with the zone's administrator number and the greeting; with no WhatsApp
+        // The list's "CONTÁCTANOS" opens WhatsApp with the zone's administrator number and the greeting; with no WhatsApp
         // number for the partner the button is hidden.
         [Fact]
         public void Contact_button_opens_WhatsApp_only_when_the_partner_has_a_number()
@@ -196,7 +196,7 @@ namespace Velnobex.Tests
             finally { lock (app.Store.Sync) app.Store.ContactosSoporte.AddRange(quitados); }
         }
 
-        // Job 77: a tap on a chat photo opens PopUpShowPhotoChat on that photo among the chat's photos; a swipe shows the other one;
+        // A tap on a chat photo opens PopUpShowPhotoChat on that photo among the chat's photos; a swipe shows the other one;
         // "Cerrar" closes it.
         [Fact]
         public void Chat_photo_opens_full_screen_and_swipes_through_the_chat_photos()

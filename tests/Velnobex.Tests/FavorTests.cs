@@ -120,7 +120,7 @@ namespace Velnobex.Tests
             return dir;
         }
 
-        // Job 61: an envío from Casa to Oficina (one object, paid in cash) is stored with its cost and commission; AcceptedPageFavor → Home.
+        // An envío from Casa to Oficina (one object, paid in cash) is stored with its cost and commission; AcceptedPageFavor → Home.
         [Fact]
         public void Envio_DesdeHome()
         {
@@ -165,7 +165,7 @@ namespace Velnobex.Tests
             Assert.Empty(app.On(() => PopupNavigation.Instance.PopupStack.ToList()));
         }
 
-        // Job 62: Home's "Favores" (the partner offers envíos and favores) → FavorsMain → purchase favor: two litres of milk with a photo,
+        // Home's "Favores" (the partner offers envíos and favores) → FavorsMain → purchase favor: two litres of milk with a photo,
         // estimated at $150, from Casa to Oficina, paid in cash; the photo is uploaded first and the favor is stored.
         [Fact]
         public void Favor_DesdeFavorsMain()
@@ -266,7 +266,7 @@ namespace Velnobex.Tests
             return ((MyFavorsViewModel)page.BindingContext).Favors.ToList();
         }
 
-        // Job 63: menu "Mis favores" lists the customer's envíos/favores by status; an item opens its details, a cancelled one its reason.
+        // Menu "Mis favores" lists the customer's envíos/favores by status; an item opens its details, a cancelled one its reason.
         [Fact]
         public void MisFavores_PorEstatus()
         {
@@ -302,7 +302,7 @@ namespace Velnobex.Tests
             Assert.Equal(("No hay repartidores disponibles", $"Favor {cancelado.id_servicio}", "Paquete"), (AppFixture.Part<Label>(motivo, "lblComentario").Text, AppFixture.Part<Label>(motivo, "lblTitle").Text, AppFixture.Part<Label>(motivo, "lblDescripcion").Text));
         }
 
-        // Job 64: "Seguir" opens the envío's timeline; the courier moves it (stand-in route, hub ServicioEstatus) and the timeline shows it;
+        // "Seguir" opens the envío's timeline; the courier moves it (stand-in route, hub ServicioEstatus) and the timeline shows it;
         // the chat with the courier opens from the timeline.
         [Fact]
         public void Timeline_SigueAlRepartidor()
@@ -330,7 +330,7 @@ namespace Velnobex.Tests
             app.Shows<Velnobex.Views.Chat.Chat>();
         }
 
-        // Job 65: "Calificar" on a concluded favor opens RateFavor; every category needs stars; the ratings are stored and the button goes.
+        // "Calificar" on a concluded favor opens RateFavor; every category needs stars; the ratings are stored and the button goes.
         [Fact]
         public void Calificar_FavorConcluido()
         {

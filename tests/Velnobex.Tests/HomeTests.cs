@@ -62,7 +62,7 @@ namespace Velnobex.Tests
             return Assert.IsType<Home>(app.Shown());
         }
 
-        // Job 17: Home greets the user, shows the favourite address, the banners and the activities with the businesses that
+        // Home greets the user, shows the favourite address, the banners and the activities with the businesses that
         // deliver there (nearest first, 7 at most with "Ver todos"), the Favor/Taxi tiles of the partner's configuration.
         [Fact]
         public void Home_shows_greeting_address_banners_and_nearby_businesses()
@@ -111,7 +111,7 @@ namespace Velnobex.Tests
             Assert.True(AppFixture.Part<StackLayout>(home, "ContentHome").IsVisible);
         }
 
-        // Job 15: the side menu shows the user and logs out: LoginPage alone, Preferences cleared, session ended on the server.
+        // The side menu shows the user and logs out: LoginPage alone, Preferences cleared, session ended on the server.
         [Fact]
         public void Log_out_from_the_menu_leaves_login_page_alone()
         {
@@ -149,7 +149,7 @@ namespace Velnobex.Tests
             Assert.Equal("Pulsa para obtener tu ubicación", app.On(() => AppFixture.Part<Label>(Application.Current.MainPage.Navigation.NavigationStack.OfType<Home>().Last(), "lblDireccion").Text));
         }
 
-        // Job 18: a business with products opens NegocioPage; one with only a digital menu opens BusinessMenu, whose exit closes it.
+        // A business with products opens NegocioPage; one with only a digital menu opens BusinessMenu, whose exit closes it.
         [Fact]
         public void Business_from_the_home_list_opens_its_page_or_its_menu()
         {
@@ -168,7 +168,7 @@ namespace Velnobex.Tests
             Assert.Empty(Xamarin.Forms.StandIn.UiLoop.Errors);
         }
 
-        // Job 20: "Ver todos" opens BusinessTurnsPage with the activity's nearby businesses, 10 a page, each with its address;
+        // "Ver todos" opens BusinessTurnsPage with the activity's nearby businesses, 10 a page, each with its address;
         // an open business shows "Abierto", and its hours open the weekly schedule; scrolling to the end (the list asks once on its first load, which the page
         // ignores) brings the next page.
         [Fact]
@@ -210,7 +210,7 @@ namespace Velnobex.Tests
             Assert.Equal(12, vm.Sucursales.Count);
         }
 
-        // Job 21: typing suggests nearby businesses and products; searching lists them, each row showing its item; choosing a
+        // Typing suggests nearby businesses and products; searching lists them, each row showing its item; choosing a
         // business opens it (one with only a digital menu, its menu).
         [Fact]
         public void Search_suggests_lists_and_opens_a_business()
@@ -280,7 +280,7 @@ namespace Velnobex.Tests
             lock (app.Store.Sync) Assert.Equal(antes, app.Store.Busquedas.Count);
         }
 
-        // Job 22: the tutorial from Home ("?") pages through its slides and closes; the menu's "Ayuda" opens it too.
+        // The tutorial from Home ("?") pages through its slides and closes; the menu's "Ayuda" opens it too.
         [Fact]
         public void Tutorial_opens_from_home_and_from_the_menu_help()
         {
@@ -301,7 +301,7 @@ namespace Velnobex.Tests
             Assert.IsType<TutorialV4>(app.Shown());
         }
 
-        // Job 19 (business banner): the banner of a business opens its page.
+        // Business banner: the banner of a business opens its page.
         [Fact]
         public void Business_banner_opens_the_business()
         {
@@ -313,7 +313,7 @@ namespace Velnobex.Tests
             Assert.Equal(TacosElGuero, AppFixture.Part<Models.SucursalInfo>(negocio, "sucursal").ID);
         }
 
-        // Job 19 (coupon banner): the coupon of a banner needs products in the cart, and is refused while the cart holds a
+        // Coupon banner: the coupon of a banner needs products in the cart, and is refused while the cart holds a
         // combo; with products only, it is applied.
         [Fact]
         public void Coupon_banner_checks_the_cart()
@@ -356,7 +356,7 @@ namespace Velnobex.Tests
             }
         }
 
-        // Job 19 (combo and discount banners): the seed's combo banner (COMBO1), redeemed on the server, puts its combo in the
+        // Combo and discount banners: the seed's combo banner (COMBO1), redeemed on the server, puts its combo in the
         // server cart of its business, which the cart shows; the same banner again adds one more. A discount banner's code
         // goes to the phone's list of discounts (no live cart reads a discount), up to its stock.
         [Fact]
@@ -434,7 +434,7 @@ namespace Velnobex.Tests
                 Assert.False(app.Store.Sesiones.Single(s => s.Token == token).Activa);
         }
 
-        // Job 19 (product banner) out of delivery hours: the zone takes no orders now → PopUpNoServiceDelivery.
+        // The product banner out of delivery hours: the zone takes no orders now → PopUpNoServiceDelivery.
         [Fact]
         public void Product_banner_out_of_delivery_hours_says_there_is_no_service()
         {

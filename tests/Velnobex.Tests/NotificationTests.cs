@@ -15,7 +15,7 @@ using Xunit;
 
 namespace Velnobex.Tests
 {
-    // Jobs 84–85: the login's announcement, and a push the platform hands in through App's notification fields before the
+    // The login's announcement, and a push the platform hands in through App's notification fields before the
     // app starts (as when the user taps it), opened once Home appears.
     [Collection("app")]
     public class NotificationTests

@@ -91,7 +91,7 @@ namespace Velnobex.Tests
             app.Idle();
         }
 
-        // Job 48: Home tab "Pedidos" lists the user's orders in progress, past and cancelled, each in its tab; the menu's
+        // Home tab "Pedidos" lists the user's orders in progress, past and cancelled, each in its tab; the menu's
         // "Mis pedidos" opens the list too.
         [Fact]
         public void My_orders_lists_orders_by_state()
@@ -124,7 +124,7 @@ namespace Velnobex.Tests
             Assert.Equal(curso, Assert.Single(Vm(app.Shows<MyOrdersPage>()).Pedidos).ID);
         }
 
-        // Job 49: "SEGUIR" opens the order's timeline; when the business accepts it (hub `Pedidos`) the open timeline shows
+        // "SEGUIR" opens the order's timeline; when the business accepts it (hub `Pedidos`) the open timeline shows
         // the acceptance and the pick-up time.
         [Fact]
         public void Timeline_follows_the_order_in_progress()
@@ -171,7 +171,7 @@ namespace Velnobex.Tests
                 Assert.Equal(new[] { 1, 5 }, app.Store.Pedido(otro).Estatus.Select(e => e.id_estatus));
         }
 
-        // Job 50: tapping an order opens what it contained: its products with their options, delivery, payment and totals.
+        // Tapping an order opens what it contained: its products with their options, delivery, payment and totals.
         [Fact]
         public void Order_details_show_what_it_contained()
         {
@@ -191,7 +191,7 @@ namespace Velnobex.Tests
             Assert.Equal("$145.00", vm.Total);
         }
 
-        // Job 51: in "Cancelados", "Detalle" opens the cancelled order's details with the business's reason.
+        // In "Cancelados", "Detalle" opens the cancelled order's details with the business's reason.
         [Fact]
         public void Cancelled_order_details_show_the_reason()
         {
@@ -208,7 +208,7 @@ namespace Velnobex.Tests
                  AppFixture.Part<Label>(detalle, "lblPrecio").Text, AppFixture.Part<Label>(detalle, "lblComentario").Text));
         }
 
-        // Job 52: "Reordenar" on a past order, confirmed, puts its products (with their options) back in the server cart.
+        // "Reordenar" on a past order, confirmed, puts its products (with their options) back in the server cart.
         [Fact]
         public void Reorder_a_past_order_refills_the_cart()
         {
@@ -251,7 +251,7 @@ namespace Velnobex.Tests
             }
             finally { lock (app.Store.Sync) gringa["stock"] = 30; }
         }
-        // Job 53: "Calificar" on a delivered home order: product, courier and service stars with a comment; the server keeps
+        // "Calificar" on a delivered home order: product, courier and service stars with a comment; the server keeps
         // the rating and the past order shows as rated.
         [Fact]
         public void Rate_a_delivered_order()
@@ -340,7 +340,7 @@ namespace Velnobex.Tests
 
         static MyFavoritesVM Vm(MyFavoritesPage page) => (MyFavoritesVM)page.BindingContext;
 
-        // Job 54: Home tab "Favoritos" lists the favourites (one sold out); one is added to the cart through PopUpAddProduct, one
+        // Home tab "Favoritos" lists the favourites (one sold out); one is added to the cart through PopUpAddProduct, one
         // with its saved options through ProductDetailPage; once the cart holds a product's whole stock the app says so.
         [Fact]
         public void Favorites_are_listed_and_added_to_the_cart()
@@ -391,7 +391,7 @@ namespace Velnobex.Tests
             finally { lock (app.Store.Sync) gringa["stock"] = 30; }
         }
 
-        // Job 55: swiping a favourite asks first; "No" keeps it, "Si" removes it on the server and from the list.
+        // Swiping a favourite asks first; "No" keeps it, "Si" removes it on the server and from the list.
         [Fact]
         public void Remove_a_favorite_after_confirming()
         {

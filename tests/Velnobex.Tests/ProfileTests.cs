@@ -79,7 +79,7 @@ namespace Velnobex.Tests
 
         void Aceptar() => app.Tap(app.On(() => AppFixture.Part<Button>(PopupNavigation.Instance.PopupStack.OfType<AlertDialog>().Last(), "btnAccept")));
 
-        // Job 78: "Mi perfil" shows the name, birth date and phone; a new birth date, confirmed, is kept by the server.
+        // "Mi perfil" shows the name, birth date and phone; a new birth date, confirmed, is kept by the server.
         [Fact]
         public void Profile_shows_the_user_and_saves_a_new_birth_date()
         {
@@ -102,7 +102,7 @@ namespace Velnobex.Tests
             Assert.Equal(Contraseña, cuenta.contraseña);
         }
 
-        // Job 80: "Cambiar contraseña" → EditPasswordPage; the new password is stored and the next login needs it; the profile
+        // "Cambiar contraseña" → EditPasswordPage; the new password is stored and the next login needs it; the profile
         // opened again still shows and saves the birth date.
         [Fact]
         public void Change_password_then_log_in_with_the_new_one()
@@ -165,7 +165,7 @@ namespace Velnobex.Tests
 
         bool Abierto(string uri) => app.On(() => { lock (Xamarin.Forms.StandIn.Opened.Uris) return Xamarin.Forms.StandIn.Opened.Uris.Any(u => u.StartsWith(uri)); });
 
-        // Job 86: "Legales" lists the partner's legal documents (the rewards rules and empty links left out); one opens in the browser.
+        // "Legales" lists the partner's legal documents (the rewards rules and empty links left out); one opens in the browser.
         [Fact]
         public void Legal_documents_open_in_the_browser()
         {
@@ -178,7 +178,7 @@ namespace Velnobex.Tests
             Assert.True(Abierto("https://velnobex.example/legal/privacidad"));
         }
 
-        // Job 87: "Contacto" offers the partner's support e-mail, the WhatsApp of the customer's zone (with a greeting), the
+        // "Contacto" offers the partner's support e-mail, the WhatsApp of the customer's zone (with a greeting), the
         // partner's networks and its web site.
         [Fact]
         public void Contact_opens_whatsapp_networks_and_site()
@@ -209,7 +209,7 @@ namespace Velnobex.Tests
             return eliminar;
         }
 
-        // Job 16: "Eliminar mi cuenta" with the password asks for deletion (status 2 on the server, with a date); the profile then
+        // "Eliminar mi cuenta" with the password asks for deletion (status 2 on the server, with a date); the profile then
         // offers "Reactivar mi cuenta", which shows that date and takes the request back.
         [Fact]
         public void Delete_account_request_then_reactivate()
@@ -269,7 +269,7 @@ namespace Velnobex.Tests
         // The colour of the gift's label showing that text (the gift's points: green when the points cover it, else red).
         Color ColorDe(PopUpCanjearRegalo canjear, string texto) => app.On(() => AppFixture.Descendants(canjear).OfType<Label>().Single(l => l.Text == texto).TextColor);
 
-        // Job 81: "Mis recompensas" (the seed partner's points program, service 5) shows the points and their history; a gift the
+        // "Mis recompensas" (the seed partner's points program, service 5) shows the points and their history; a gift the
         // points cover is redeemed: the server takes the points and one of the stock, and the page shows the new balance.
         [Fact]
         public void Rewards_show_the_points_and_redeem_a_gift()
@@ -312,7 +312,7 @@ namespace Velnobex.Tests
             Assert.Equal(120, cuenta.totalVelnobexPuntos);
         }
 
-        // Job 82: "Ver código de invitado" shows the customer's code and its QR, shares an image whose QR reads that code, and
+        // "Ver código de invitado" shows the customer's code and its QR, shares an image whose QR reads that code, and
         // opens the program rules.
         [Fact]
         public void Referral_code_is_shown_shared_and_its_rules_opened()
@@ -345,7 +345,7 @@ namespace Velnobex.Tests
             Assert.True(Abierto("https://velnobex.example/legal/recompensas"));
         }
 
-        // Job 83: the rewards page's "?" explains the points program; closing it goes back to the rewards.
+        // The rewards page's "?" explains the points program; closing it goes back to the rewards.
         [Fact]
         public void Rewards_help_opens_and_closes()
         {
@@ -367,7 +367,7 @@ namespace Velnobex.Tests
 
         static readonly byte[] Png = Convert.FromBase64String("iVBORw0KGgoAAAANSUhEUgAAAAEAAAABCAYAAAAfFcSJAAAADUlEQVR42mP8z8BQDwAEhQGAhKmMIQAAAABJRU5ErkJggg==");
 
-        // Job 79: tapping the photo → "Cámara" → the shot is uploaded and becomes the customer's photo on the server and in the app.
+        // Tapping the photo → "Cámara" → the shot is uploaded and becomes the customer's photo on the server and in the app.
         [Fact]
         public void Profile_photo_from_the_camera_is_uploaded_and_saved()
         {
@@ -398,7 +398,7 @@ namespace Velnobex.Tests
             Assert.Null(cuenta.foto);
         }
 
-        // Job 88: while the partner's delivery is inactive, logging in shows PopUpDeliveryNotActive, whose button calls the
+        // While the partner's delivery is inactive, logging in shows PopUpDeliveryNotActive, whose button calls the
         // partner's operator (its phone contact).
         [Fact]
         public void Delivery_inactive_calls_the_operator()

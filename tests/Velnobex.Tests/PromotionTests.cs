@@ -49,7 +49,7 @@ namespace Velnobex.Tests
 
         static ViewModels.PromotiosViewModel Vm(PopUpPromotions page) => (ViewModels.PromotiosViewModel)page.BindingContext;
 
-        // Job 34: the menu's "Promociones" lists the combos of the businesses that deliver to the user (not Monterrey's);
+        // The menu's "Promociones" lists the combos of the businesses that deliver to the user (not Monterrey's);
         // "Ver detalles" shows the combo's products and price; "Usar" puts the combo in the server cart of its business and
         // the cart button counts it.
         [Fact]
@@ -110,7 +110,7 @@ namespace Velnobex.Tests
             lock (app.Store.Sync) app.Store.Carritos.RemoveAll(c => c.id_usuario == 1);
         }
 
-        // Job 34 in the cart: the combo put in from Promociones is a line of its business's cart with its price; its details
+        // In the cart, the combo put in from Promociones is a line of its business's cart with its price; its details
         // open PopupDetailsComboV2; "+" raises its quantity on the server up to the combo's stock (then the app's message);
         // "−" lowers it.
         [Fact]

@@ -42,8 +42,8 @@ namespace Velnobex.Tests
                 return app.Store.Sesiones.Count(s => s.id_usuario == idUsuario);
         }
 
-        // Job 4: log in with e-mail and password → Home; the session is saved on the phone and on the server. Earlier in the same
-        // run another account was activated (job 11) with its phone: that phone is not written into this user's record.
+        // Log in with e-mail and password → Home; the session is saved on the phone and on the server. Earlier in the same
+        // run another account was activated with its phone: that phone is not written into this user's record.
         [Fact]
         public void Log_in_with_email_and_password_shows_home()
         {
@@ -105,7 +105,7 @@ namespace Velnobex.Tests
             Assert.IsType<LoginPage>(app.On(() => Application.Current.MainPage.Navigation.NavigationStack.Last()));
         }
 
-        // Job 2: on iOS with a saved session the app opens NoConnectionPage; "Volver a intentar" logs in again → Home.
+        // On iOS with a saved session the app opens NoConnectionPage; "Volver a intentar" logs in again → Home.
         [Fact]
         public void Retry_on_no_connection_page_logs_in_with_the_saved_session()
         {
@@ -145,7 +145,7 @@ namespace Velnobex.Tests
             Assert.Null(AppEnvironment.MiUsuario);
         }
 
-        // Job 3: the server says the version is outdated → logging in shows PopUpActualizacion, whose button opens the store.
+        // The server says the version is outdated → logging in shows PopUpActualizacion, whose button opens the store.
         [Fact]
         public void Outdated_version_asks_to_update_from_the_store()
         {
@@ -169,7 +169,7 @@ namespace Velnobex.Tests
             }
         }
 
-        // Job 3, retry: offline at the start, LoginPage shows the popup's no-internet view; "retry" keeps it open while
+        // Retry: offline at the start, LoginPage shows the popup's no-internet view; "retry" keeps it open while
         // offline and closes it once back online. The server does not answer then: the lost-connection view, whose
         // "REINTENTAR" closes it once the server answers again, after which the login works.
         [Fact]
@@ -199,7 +199,7 @@ namespace Velnobex.Tests
             app.Shows<Home>();
         }
 
-        // Jobs 5 and 13: enter as guest (iOS) → Home as a guest; the cart asks for an account (PopUpInvitado)
+        // Enter as guest (iOS) → Home as a guest; the cart asks for an account (PopUpInvitado)
         // → "Crear Cuenta" leaves guest mode: CreateAccountV2 over LoginPage.
         [Fact]
         public void Guest_enters_home_and_is_asked_to_log_in_for_the_cart()

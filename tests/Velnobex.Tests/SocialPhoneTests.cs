@@ -94,7 +94,7 @@ namespace Velnobex.Tests
             app.On(() => Tocar(AppFixture.Descendants(popup).OfType<Label>().First(l => l.Text == "Siguiente")));
         }
 
-        // Job 6: Facebook with an e-mail that has no account → no referral code → account created (Facebook type) → Home.
+        // Facebook with an e-mail that has no account → no referral code → account created (Facebook type) → Home.
         [Fact]
         public void Facebook_sign_up_creates_the_account_and_shows_home()
         {
@@ -113,7 +113,7 @@ namespace Velnobex.Tests
             Assert.Equal((3, false, id, "Diego Fernández"), (cuenta.id_tipo_registro, cuenta.registroManual, cuenta.contraseña, cuenta.nombre));
         }
 
-        // Job 7: the e-mail typed on LoginPage is a Google account → "registrado con Google" → "Iniciar Sesión" → Google → Home.
+        // The e-mail typed on LoginPage is a Google account → "registrado con Google" → "Iniciar Sesión" → Google → Home.
         [Fact]
         public void Google_account_email_typed_on_login_signs_in_with_google()
         {
@@ -134,7 +134,7 @@ namespace Velnobex.Tests
                 Assert.Contains(app.Store.Sesiones, s => s.Token == AppEnvironment.LogInCliente.MiSesion.Token && s.AccountType == "2");
         }
 
-        // Jobs 8 and 9: Apple with a new e-mail → a friend's referral code → account created (Apple type, referred) → Home; signing
+        // Apple with a new e-mail → a friend's referral code → account created (Apple type, referred) → Home; signing
         // in again (Apple gives no e-mail the second time) finds the account by its Apple id and ends the earlier session. Once the
         // account has an address, Home is shown with no loader over it; Apple handing back the e-mail again signs in too.
         [Fact]
@@ -299,7 +299,7 @@ namespace Velnobex.Tests
                 AppFixture.Part<Entry>(page, "entryDigit" + (i + 1)).Text = codigo[i].ToString();
         }
 
-        // Job 14: the profile's "Editar teléfono" → number → SMS code (Firebase) typed → the server keeps the phone.
+        // The profile's "Editar teléfono" → number → SMS code (Firebase) typed → the server keeps the phone.
         [Fact]
         public void Change_phone_with_the_sms_code_saves_it()
         {

@@ -12,7 +12,7 @@ namespace Velnobex.Tests
 
         public StartTests(AppFixture fixture) => app = fixture;
 
-        // Job 1: started with nobody logged in, the app shows LoginPage and loads its partner from the server.
+        // Started with nobody logged in, the app shows LoginPage and loads its partner from the server.
         [Fact]
         public void Start_with_nobody_logged_in_shows_login_with_the_partner_from_the_server()
         {

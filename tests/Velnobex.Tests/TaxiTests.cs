@@ -194,10 +194,10 @@ namespace Velnobex.Tests
             return (app.Shows<EndTaxi>(), viaje);
         }
 
-        // Job 66: Home "Taxi" → "Ahora" → origin and destination → map with the route → summary priced by the server (35 base + 10 per km
+        // Home "Taxi" → "Ahora" → origin and destination → map with the route → summary priced by the server (35 base + 10 per km
         // after the first: 2 km → $45) → cash → countdown → SearchDriver waits; the trip is stored as searching for a driver.
         [Fact]
-        public void Job66_requesting_a_taxi_now_waits_for_a_driver()
+        public void Requesting_a_taxi_now_waits_for_a_driver()
         {
             var cuenta = Cliente();
             var resumen = Resumen(cuenta);
@@ -218,7 +218,7 @@ namespace Velnobex.Tests
             }
         }
 
-        // Job 66's checks: same address, under 300 m, no payment method, the terminal's minimum ($50 for taxis); nothing is stored.
+        // The taxi request's checks: same address, under 300 m, no payment method, the terminal's minimum ($50 for taxis); nothing is stored.
         [Fact]
         public void Taxi_request_checks_addresses_distance_and_payment_limits()
         {
@@ -241,10 +241,10 @@ namespace Velnobex.Tests
             lock (app.Store.Sync) Assert.DoesNotContain(app.Store.Viajes, v => v.id_cliente == cuenta.id_usuario);
         }
 
-        // Job 68: the driver accepts (hub TaxiServicioAceptado with the trip's QR) → AssignedDriver shows him and his car; he starts his route
+        // The driver accepts (hub TaxiServicioAceptado with the trip's QR) → AssignedDriver shows him and his car; he starts his route
         // (TaxiServicioEstatus 3) → TaxiDriverOnTheWay with his last reported position on the map and the time he needs to reach the origin.
         [Fact]
-        public void Job68_following_the_assigned_driver()
+        public void Following_the_assigned_driver()
         {
             var cuenta = Cliente();
             var (_, viaje) = Solicita(cuenta);
@@ -267,10 +267,10 @@ namespace Velnobex.Tests
             Assert.Empty(UiLoop.Errors);
         }
 
-        // Job 69: the driver arrives (status 4); "Escanear" → ScannerPage → another code → QrRejected; "Volver a escanear" with another code
+        // The driver arrives (status 4); "Escanear" → ScannerPage → another code → QrRejected; "Volver a escanear" with another code
         // → a new QrRejected; again with the driver's QR → QRConfirmation; the server records the codes as read and the trip as validated.
         [Fact]
-        public void Job69_validating_the_drivers_qr()
+        public void Validating_the_drivers_qr()
         {
             var cuenta = Cliente();
             var rechazado = Assert.IsType<QrRejected>(Escanea(cuenta, v => "OTRO-CODIGO", out var viaje));
@@ -309,10 +309,10 @@ namespace Velnobex.Tests
             }
         }
 
-        // Job 71: after the QR, TripInProgress shows the route and sends the passenger's position; the driver ends the trip
+        // After the QR, TripInProgress shows the route and sends the passenger's position; the driver ends the trip
         // (TaxiServicioEstatus 7) → EndTaxi with the trip's cost, distance, driver and plates.
         [Fact]
-        public void Job71_riding_and_the_trip_summary()
+        public void Riding_and_the_trip_summary()
         {
             var cuenta = Cliente();
             var (fin, viaje) = Viaja(cuenta);
@@ -326,9 +326,9 @@ namespace Velnobex.Tests
             }
         }
 
-        // Job 72: EndTaxi → Continuar → RateTaxi (the server's kinds: Conductor, Vehículo); all stars are required; rated → GratitudeTaxi → Home.
+        // EndTaxi → Continuar → RateTaxi (the server's kinds: Conductor, Vehículo); all stars are required; rated → GratitudeTaxi → Home.
         [Fact]
-        public void Job72_rating_the_trip()
+        public void Rating_the_trip()
         {
             var cuenta = Cliente();
             var (fin, viaje) = Viaja(cuenta);
@@ -354,10 +354,10 @@ namespace Velnobex.Tests
                 Assert.Equal("Buen viaje", viaje.comentarioCalificacion);
             }
         }
-        // Job 70: on the way, "problema" → CancellationReasonTaxi: no reason and "Otro" without a comment are refused; "Otro" with a
+        // On the way, "problema" → CancellationReasonTaxi: no reason and "Otro" without a comment are refused; "Otro" with a
         // comment → ConfirmCancelTaxi → confirm → the server cancels the trip with that reason → Home.
         [Fact]
-        public void Job70_cancelling_with_a_reason()
+        public void Cancelling_with_a_reason()
         {
             var cuenta = Cliente();
             var (camino, viaje) = EnCamino(cuenta);
@@ -412,10 +412,10 @@ namespace Velnobex.Tests
             return viajes;
         }
 
-        // Job 73: "Mis viajes" → "Pasados" lists the past trip → its details (DetailsTrip: addresses, distance, cost); asking for it again needs
+        // "Mis viajes" → "Pasados" lists the past trip → its details (DetailsTrip: addresses, distance, cost); asking for it again needs
         // a payment method; cash → confirm → SearchDriver for a new trip with the same addresses.
         [Fact]
-        public void Job73_my_trips_details_and_request_again()
+        public void My_trips_details_and_request_again()
         {
             var cuenta = Cliente();
             var pasado = Viaje(cuenta, Backend.Store.TaxiTerminado);
@@ -442,9 +442,9 @@ namespace Velnobex.Tests
             }
         }
 
-        // Job 73: "Programados" → cancel the scheduled trip ("Esta acción no genera ningún tipo de penalización") → reason → cancelled on the server.
+        // "Programados" → cancel the scheduled trip ("Esta acción no genera ningún tipo de penalización") → reason → cancelled on the server.
         [Fact]
-        public void Job73_cancelling_a_scheduled_trip()
+        public void Cancelling_a_scheduled_trip()
         {
             var cuenta = Cliente();
             var programado = Viaje(cuenta, Backend.Store.TaxiProgramado);
@@ -460,10 +460,10 @@ namespace Velnobex.Tests
             Assert.Equal("Servicio cancelado correctamente", app.Alert());
             lock (app.Store.Sync) Assert.Equal((Backend.Store.TaxiCancelado, "Falta de limpieza"), (programado.id_estatus, programado.comentarioRechazo));
         }
-        // Job 74: "Mis viajes" → "En curso" → "Seguir" → TimeLineTaxi: the statuses the trip went through are marked; the driver
+        // "Mis viajes" → "En curso" → "Seguir" → TimeLineTaxi: the statuses the trip went through are marked; the driver
         // arrives (TaxiServicioEstatus 4) and the timeline marks it too; the chat with the driver opens from the timeline and closes back to it.
         [Fact]
-        public void Job74_following_a_trips_timeline()
+        public void Following_a_trips_timeline()
         {
             var cuenta = Cliente();
             var (_, viaje) = Solicita(cuenta);
@@ -515,11 +515,11 @@ namespace Velnobex.Tests
             lock (app.Store.Sync) Assert.Equal((Backend.Store.TaxiCancelado, "Incumplimiento de tiempo"), (viaje.id_estatus, viaje.comentarioRechazo));
             Assert.Equal(System.Net.HttpStatusCode.Conflict, http.PostAsync($"{app.Url}/stub/taxi/{viaje.id}/estatus/3", null).Result.StatusCode);
         }
-        // Job 67: "Programar" → ProgramTaxi: no date, no day, no hour are refused; tomorrow 10:00, Casa → Oficina → map with the route → summary
+        // "Programar" → ProgramTaxi: no date, no day, no hour are refused; tomorrow 10:00, Casa → Oficina → map with the route → summary
         // (2 km, 5 min, $45) → cash, then card → countdown → "Servicio programado exitosamente." over Home; the server keeps the trip as scheduled for that
         // time with the route's metres and seconds and its price.
         [Fact]
-        public void Job67_scheduling_a_taxi()
+        public void Scheduling_a_taxi()
         {
             var cuenta = Cliente();
             Toca(Entrar(cuenta), "Taxi_Tapped");
