@@ -90,7 +90,7 @@ namespace Velnobex.Views.Taxi
         private bool CostoEnvioValido = false;
         private int TotalPagar = 0;
         private int numeroPagaCon;
-        private int TypePago = -1;
+        private int TypePago = (int)TipoPago.Selecciona;
         private DateTime FechaSelected;
         private NetworkService NetworkService;
         private ResumeTaxiViewModel _ViewModel;
@@ -185,7 +185,7 @@ namespace Velnobex.Views.Taxi
                 iconSuccessTerminal.IsVisible = false;
                 framePagarasCon.IsVisible = true;
                 frameCVV.IsVisible = false;
-                TypePago = 0;
+                TypePago = (int)TipoPago.Efectivo;
             }
             catch (Exception ex)
             {
@@ -229,7 +229,7 @@ namespace Velnobex.Views.Taxi
                 iconSuccessTerminal.IsVisible = false;
                 framePagarasCon.IsVisible = false;
                 frameCVV.IsVisible = true;
-                TypePago = 1;
+                TypePago = (int)TipoPago.Tarjeta;
             }
         }
 
@@ -275,7 +275,7 @@ namespace Velnobex.Views.Taxi
                 iconSuccessTerminal.IsVisible = false;
                 framePagarasCon.IsVisible = false;
                 frameCVV.IsVisible = true;
-                TypePago = 1;
+                TypePago = (int)TipoPago.Tarjeta;
             }
             catch (Exception ex)
             {
@@ -312,7 +312,7 @@ namespace Velnobex.Views.Taxi
                     return;
                 }
 
-                if (TypePago.Equals(-1))
+                if (TypePago.Equals((int)TipoPago.Selecciona))
                 {
                     await PopupNavigation.Instance.PushAsync(new AlertDialog("Selecciona un método de pago.", Type.Error, false), true);
                     ConfirmAction = false;
