@@ -37,10 +37,10 @@ namespace Velnobex
             try
             {
                 //Pregunta si existe los datos de usuario  para entrar sin login
-                if (Preferences.ContainsKey("email") && Preferences.ContainsKey("pass"))
+                if (Preferences.ContainsKey("email") && await SecureStorage.GetAsync("pass") != null)
                 {
                     email = Preferences.Get("email", string.Empty);
-                    pass = Preferences.Get("pass", string.Empty);
+                    pass = await SecureStorage.GetAsync("pass");
 
                     if (Connectivity.NetworkAccess == NetworkAccess.None)
                     {

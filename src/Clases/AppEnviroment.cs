@@ -95,10 +95,10 @@ namespace Velnobex.Clases
                 if (Device.RuntimePlatform == "Android" && MiUsuario != null)
                     return StartAppStatus.HOME_PAGE;
 
-                if (Preferences.ContainsKey("email") && Preferences.ContainsKey("pass"))
+                if (Preferences.ContainsKey("email") && await SecureStorage.GetAsync("pass") != null)
                 {
                     var email = Preferences.Get("email", string.Empty);
-                    var pass = Preferences.Get("pass", string.Empty);
+                    var pass = await SecureStorage.GetAsync("pass");
 
                     if (!await IsValidVersionApp())
                         return StartAppStatus.INVALID_APP_VERSION;
@@ -202,8 +202,8 @@ namespace Velnobex.Clases
                 if (Preferences.ContainsKey("email"))
                     Preferences.Set("email", AppEnvironment.MiUsuario.Usuario.correo);
 
-                if (Preferences.ContainsKey("pass"))
-                    Preferences.Set("pass", AppEnvironment.MiUsuario.Usuario.contraseña);
+                if (await SecureStorage.GetAsync("pass") != null)
+                    await SecureStorage.SetAsync("pass", AppEnvironment.MiUsuario.Usuario.contraseña);
             }
             catch (Exception ex)
             {

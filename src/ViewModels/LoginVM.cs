@@ -787,7 +787,7 @@ namespace Velnobex.ViewModels
             try
             {
                 Xamarin.Essentials.Preferences.Set("email", AppEnvironment.MiUsuario.Usuario.correo);
-                Xamarin.Essentials.Preferences.Set("pass", AppEnvironment.MiUsuario.Usuario.contraseña);
+                await Xamarin.Essentials.SecureStorage.SetAsync("pass", AppEnvironment.MiUsuario.Usuario.contraseña);
             }
             catch (Exception ee)
             {

@@ -103,9 +103,9 @@ namespace Velnobex.Views
                 {
                     Preferences.Set("email", AppEnvironment.MiUsuario.Usuario.correo);
                 }
-                if (!Preferences.ContainsKey("pass"))
+                if (await SecureStorage.GetAsync("pass") == null)
                 {
-                    Preferences.Set("pass", AppEnvironment.MiUsuario.Usuario.contraseña);
+                    await SecureStorage.SetAsync("pass", AppEnvironment.MiUsuario.Usuario.contraseña);
                 }
             }
             catch (Exception e)

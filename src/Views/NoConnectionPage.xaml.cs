@@ -73,10 +73,10 @@ namespace Velnobex.Views
             var loader = Methods.Loader();
             await PopupNavigation.Instance.PushAsync(loader, true);
 
-            if (Preferences.ContainsKey(nameof(email)) && Preferences.ContainsKey(nameof(pass)))
+            if (Preferences.ContainsKey(nameof(email)) && await SecureStorage.GetAsync(nameof(pass)) != null)
             {
                 email = Preferences.Get(nameof(email), string.Empty);
-                pass = Preferences.Get(nameof(pass), string.Empty);
+                pass = await SecureStorage.GetAsync(nameof(pass));
 
                 if (Connectivity.NetworkAccess == NetworkAccess.None)
                 {
@@ -233,9 +233,9 @@ namespace Velnobex.Views
                 {
                     Preferences.Set(nameof(email), AppEnvironment.MiUsuario.Usuario.correo);
                 }
-                if (Preferences.ContainsKey(nameof(pass)))
+                if (await SecureStorage.GetAsync(nameof(pass)) != null)
                 {
-                    Preferences.Set(nameof(pass), AppEnvironment.MiUsuario.Usuario.contraseña);
+                    await SecureStorage.SetAsync(nameof(pass), AppEnvironment.MiUsuario.Usuario.contraseña);
                 }
             }
             catch (Exception ex)

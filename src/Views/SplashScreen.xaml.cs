@@ -74,10 +74,10 @@ namespace Velnobex.Views
         {
             try
             {
-                if (Preferences.ContainsKey("email") && Preferences.ContainsKey("pass"))
+                if (Preferences.ContainsKey("email") && await SecureStorage.GetAsync("pass") != null)
                 {
                     email = Preferences.Get("email", string.Empty);
-                    pass = Preferences.Get("pass", string.Empty);
+                    pass = await SecureStorage.GetAsync("pass");
                     if (Connectivity.NetworkAccess == NetworkAccess.None)
                     {
                         await Navigation.PushAsync(new NoConnectionPage(ERROR_CONNECTION.INTERNET));
@@ -216,9 +216,9 @@ namespace Velnobex.Views
                 {
                     Preferences.Set("email", AppEnvironment.MiUsuario.Usuario.correo);
                 }
-                if (Preferences.ContainsKey("pass"))
+                if (await SecureStorage.GetAsync("pass") != null)
                 {
-                    Preferences.Set("pass", AppEnvironment.MiUsuario.Usuario.contraseña);
+                    await SecureStorage.SetAsync("pass", AppEnvironment.MiUsuario.Usuario.contraseña);
                 }
             }
             catch (Exception ex)

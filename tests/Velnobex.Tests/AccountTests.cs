@@ -143,7 +143,7 @@ namespace Velnobex.Tests
             {
                 Device.RuntimePlatform = Device.iOS;
                 Preferences.Set("email", correo);
-                Preferences.Set("pass", contraseña);
+                SecureStorage.SetAsync("pass", contraseña);
             });
             var page = Assert.IsType<NoConnectionPage>(app.Shown());
             app.Tap(page.FindByName<Button>("btnTryConnection"));

@@ -49,6 +49,7 @@ namespace Velnobex.Tests
                 Velnobex.Clases.AppEnvironment.MiUsuario = null;
                 Velnobex.Clases.AppEnvironment.UserInvitado = false;
                 Xamarin.Essentials.Preferences.Clear();
+                Xamarin.Essentials.SecureStorage.Remove("pass");
                 Xamarin.Essentials.StandIn.Network.Access = Xamarin.Essentials.NetworkAccess.Internet;
                 Device.RuntimePlatform = Device.Android;
                 Dialogs.Clear();

@@ -102,8 +102,8 @@ namespace Velnobex.Tests
             Assert.Equal(Contraseña, cuenta.contraseña);
         }
 
-        // "Cambiar contraseña" → EditPasswordPage; the new password is stored and the next login needs it; the profile
-        // opened again still shows and saves the birth date.
+        // "Cambiar contraseña" → EditPasswordPage; the new password is stored (on the phone, in its secure storage) and the
+        // next login needs it; the profile opened again still shows and saves the birth date.
         [Fact]
         public void Change_password_then_log_in_with_the_new_one()
         {
@@ -120,7 +120,7 @@ namespace Velnobex.Tests
             Confirmar();
 
             Assert.Equal("Datos actualizados correctamente", app.Alert());
-            Assert.Equal("Nueva123", cuenta.contraseña);
+            Assert.Equal(("Nueva123", "Nueva123", null), (cuenta.contraseña, Xamarin.Essentials.SecureStorage.GetAsync("pass").Result, Xamarin.Essentials.Preferences.Get("pass", null)));
             Aceptar();
             Tap(perfil, "Regresar");
             perfil = Assert.IsType<MyProfilePage>(Abrir("Mi perfil"));

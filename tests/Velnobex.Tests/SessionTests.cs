@@ -60,7 +60,7 @@ namespace Velnobex.Tests
             {
                 Device.RuntimePlatform = Device.iOS;
                 Preferences.Set("email", correo);
-                Preferences.Set("pass", "Activa123");
+                SecureStorage.SetAsync("pass", "Activa123");
             });
             app.Tap(app.Shows<NoConnectionPage>().FindByName<Button>("btnTryConnection"));
             var activacion = app.Shows<CodeSecurityV2>();
@@ -83,7 +83,7 @@ namespace Velnobex.Tests
             Assert.Equal(suyo, app.Store.CuentaPorCorreo(Correo, Guid.Empty).celular);
             Assert.Equal(suyo, AppEnvironment.MiUsuario.Usuario.celular);
             Assert.Equal(Correo, AppEnvironment.MiUsuario.Usuario.correo);
-            Assert.Equal(Contraseña, Preferences.Get("pass", null));
+            Assert.Equal((Contraseña, null), (SecureStorage.GetAsync("pass").Result, Preferences.Get("pass", null)));
             Assert.NotNull(app.On(() => ClienteDAO.Instance.Collection.FindOne(c => c.id_usuario == AppEnvironment.MiUsuario.id_usuario)));
             lock (app.Store.Sync)
                 Assert.Contains(app.Store.Sesiones, s => s.Token == AppEnvironment.LogInCliente.MiSesion.Token && s.id_usuario == 1);
@@ -113,7 +113,7 @@ namespace Velnobex.Tests
             {
                 Device.RuntimePlatform = Device.iOS;
                 Preferences.Set("email", Correo);
-                Preferences.Set("pass", Contraseña);
+                SecureStorage.SetAsync("pass", Contraseña);
             });
             var page = app.Shows<NoConnectionPage>();
 
@@ -132,7 +132,7 @@ namespace Velnobex.Tests
             {
                 Device.RuntimePlatform = Device.iOS;
                 Preferences.Set("email", Correo);
-                Preferences.Set("pass", Contraseña);
+                SecureStorage.SetAsync("pass", Contraseña);
             });
             var page = app.Shows<NoConnectionPage>();
             int before = Sesiones(1);

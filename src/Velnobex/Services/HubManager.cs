@@ -293,7 +293,7 @@ namespace Velnobex.Services
                     }
                     
                     Preferences.Remove("email");
-                    Preferences.Remove("pass");
+                    SecureStorage.Remove("pass");
                 });
             }
             catch (Exception ex)

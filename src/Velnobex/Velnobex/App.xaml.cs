@@ -96,10 +96,10 @@ namespace Velnobex
 
         private async void LoadPreferences()
         {
-            if (Preferences.ContainsKey("email") && Preferences.ContainsKey("pass"))
+            if (Preferences.ContainsKey("email") && await SecureStorage.GetAsync("pass") != null)
             {
                 email = Preferences.Get("email", null);
-                pass = Preferences.Get("pass", null);
+                pass = await SecureStorage.GetAsync("pass");
                 await MainPage.Navigation.PushAsync(new NoConnectionPage(ERROR_CONNECTION.APP_INIT));
             }
             else
@@ -289,16 +289,16 @@ namespace Velnobex
             return false;
         }
 
-        private void SavePreferences()
+        private async void SavePreferences()
         {
             if (!Preferences.ContainsKey("email"))
             {
                 Preferences.Set("email", AppEnvironment.MiUsuario.Usuario.correo);
             }
 
-            if (!Preferences.ContainsKey("pass"))
+            if (await SecureStorage.GetAsync("pass") == null)
             {
-                Preferences.Set("pass", AppEnvironment.MiUsuario.Usuario.contraseña);
+                await SecureStorage.SetAsync("pass", AppEnvironment.MiUsuario.Usuario.contraseña);
             }
         }
     }

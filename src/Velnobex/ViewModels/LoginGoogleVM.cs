@@ -232,8 +232,8 @@ namespace Velnobex.ViewModels
                 if (!Preferences.ContainsKey("email"))
                     Preferences.Set("email", AppEnvironment.MiUsuario.Usuario.correo);
 
-                if (!Preferences.ContainsKey("pass"))
-                    Preferences.Set("pass", AppEnvironment.MiUsuario.Usuario.contraseña);
+                if (await SecureStorage.GetAsync("pass") == null)
+                    await SecureStorage.SetAsync("pass", AppEnvironment.MiUsuario.Usuario.contraseña);
             }
             catch (Exception er)
             {

@@ -288,9 +288,9 @@ namespace Velnobex.Views.Password
                         {
                             if (result1.Result.IsSuccess())
                             {
-                                if (Preferences.ContainsKey("nuevo_cliente") && Preferences.ContainsKey("codigo"))
+                                if (await SecureStorage.GetAsync("nuevo_cliente") != null && Preferences.ContainsKey("codigo"))
                                 {
-                                    Preferences.Remove("nuevo_cliente");
+                                    SecureStorage.Remove("nuevo_cliente");
                                     Preferences.Remove("codigo");
                                 }
                                 LogIn(correo, password);
@@ -416,9 +416,9 @@ namespace Velnobex.Views.Password
                 {
                     Preferences.Set("email", AppEnvironment.MiUsuario.Usuario.correo);
                 }
-                if (!Preferences.ContainsKey("pass"))
+                if (await SecureStorage.GetAsync("pass") == null)
                 {
-                    Preferences.Set("pass", AppEnvironment.MiUsuario.Usuario.contraseña);
+                    await SecureStorage.SetAsync("pass", AppEnvironment.MiUsuario.Usuario.contraseña);
                 }
             }
             catch (Exception error)

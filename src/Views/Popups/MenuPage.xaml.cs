@@ -447,6 +447,7 @@ namespace Velnobex.Views.Popups
         {
 
             Xamarin.Essentials.Preferences.Clear();
+            Xamarin.Essentials.SecureStorage.Remove("pass");
 
 
             Device.BeginInvokeOnMainThread(async () =>
@@ -502,6 +503,7 @@ namespace Velnobex.Views.Popups
             App.IsLogediOS = false;
 
             Xamarin.Essentials.Preferences.Clear();
+            Xamarin.Essentials.SecureStorage.Remove("pass");
 
             Clases.AppEnvironment.LogInCliente = null;
             Clases.AppEnvironment.TimelinePedido = null;

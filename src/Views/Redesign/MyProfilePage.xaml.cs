@@ -146,7 +146,7 @@ namespace Velnobex.Views.Redesign
             {
                 AppEnvironment.MiUsuario.fechaNacimiento = user.fechaNacimiento;
                 AppEnvironment.MiUsuario.Usuario.contraseña = user.contraseña;
-                Preferences.Set("pass", user.contraseña);
+                await SecureStorage.SetAsync("pass", user.contraseña);
                 Navigation.RemovePage(this);
                 PopupNavigation.Instance.RemovePageAsync(confirm);
                 await PopupNavigation.Instance.PushAsync(new AlertDialog("Datos actualizados correctamente", Type.Success), true);

@@ -224,7 +224,7 @@ namespace Velnobex.Views
         {
             try
             {
-                Preferences.Set("nuevo_cliente", email + "/" + pass);
+                await SecureStorage.SetAsync("nuevo_cliente", email + "/" + pass);
                 Preferences.Set("codigo", code);
             }
             catch (Exception ex)

@@ -251,8 +251,8 @@ namespace Velnobex.Views.Password
                 //Seccion para guardar preferencias del login (email,password)
                 if (!Preferences.ContainsKey("email"))
                     Preferences.Set("email", AppEnvironment.MiUsuario.Usuario.correo);
-                if (!Preferences.ContainsKey("pass"))
-                    Preferences.Set("pass", AppEnvironment.MiUsuario.Usuario.contraseña);
+                if (await SecureStorage.GetAsync("pass") == null)
+                    await SecureStorage.SetAsync("pass", AppEnvironment.MiUsuario.Usuario.contraseña);
             }
             catch (Exception e)
             {

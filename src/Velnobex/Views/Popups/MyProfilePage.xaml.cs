@@ -149,7 +149,7 @@ namespace Velnobex.Views.Popups
                 Clases.AppEnvironment.MiUsuario.fechaNacimiento = configCliente.fechaNacimiento;
                 Clases.AppEnvironment.MiUsuario.Usuario.contraseña = configCliente.contraseña;
 
-                Preferences.Set("pass", configCliente.contraseña);
+                await SecureStorage.SetAsync("pass", configCliente.contraseña);
 
                 Rg.Plugins.Popup.Services.PopupNavigation.Instance.RemovePageAsync(this);
                 Rg.Plugins.Popup.Services.PopupNavigation.Instance.RemovePageAsync(confirm);

@@ -99,7 +99,7 @@ namespace Velnobex.Views.Redesign
             {
                 AppEnvironment.MiUsuario.fechaNacimiento = cuentaCliente.fechaNacimiento;
                 AppEnvironment.MiUsuario.Usuario.contraseña = cuentaCliente.contraseña;
-                Xamarin.Essentials.Preferences.Set("pass", cuentaCliente.contraseña);
+                await Xamarin.Essentials.SecureStorage.SetAsync("pass", cuentaCliente.contraseña);
                 Navigation.RemovePage(this);
                 PopupNavigation.Instance.RemovePageAsync(confirm, true);
                 await PopupNavigation.Instance.PushAsync(new AlertDialog("Datos actualizados correctamente", Views.Popups.Type.Success), true);

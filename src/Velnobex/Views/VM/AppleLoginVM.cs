@@ -218,9 +218,9 @@ namespace Velnobex.ViewModels
                     Preferences.Set("email", AppEnvironment.MiUsuario.Usuario.correo);
                 }
 
-                if (!Preferences.ContainsKey("pass"))
+                if (await SecureStorage.GetAsync("pass") == null)
                 {
-                    Preferences.Set("pass", AppEnvironment.MiUsuario.Usuario.contraseña);
+                    await SecureStorage.SetAsync("pass", AppEnvironment.MiUsuario.Usuario.contraseña);
                 }
 
                 if (!Preferences.ContainsKey("AppleUser"))

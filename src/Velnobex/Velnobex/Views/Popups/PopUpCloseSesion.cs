@@ -27,6 +27,7 @@ namespace Velnobex.Views.Popups
             {
                 close = true;
                 Preferences.Clear();
+                SecureStorage.Remove("pass");
 
                 Device.BeginInvokeOnMainThread(async () =>
                 {
@@ -72,6 +73,7 @@ namespace Velnobex.Views.Popups
             App.IsLogediOS = false;
 
             Preferences.Clear();
+            SecureStorage.Remove("pass");
             AppEnvironment.LogInCliente = null;
 
             AppEnvironment.TimelinePedido = null;
