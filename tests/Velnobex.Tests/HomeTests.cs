@@ -111,7 +111,8 @@ namespace Velnobex.Tests
             Assert.True(AppFixture.Part<StackLayout>(home, "ContentHome").IsVisible);
         }
 
-        // The side menu shows the user and logs out: LoginPage alone, Preferences cleared, session ended on the server.
+        // The side menu shows the user and logs out: LoginPage alone, Preferences and the saved password cleared, session
+        // ended on the server.
         [Fact]
         public void Log_out_from_the_menu_leaves_login_page_alone()
         {
@@ -128,7 +129,7 @@ namespace Velnobex.Tests
             Assert.IsType<LoginPage>(app.Shown());
             Assert.Single(app.On(() => Application.Current.MainPage.Navigation.NavigationStack.ToList()));
             Assert.Empty(app.On(() => PopupNavigation.Instance.PopupStack.ToList()));
-            Assert.Null(Preferences.Get("email", null));
+            Assert.Equal((null, null), (Preferences.Get("email", null), SecureStorage.GetAsync("pass").Result));
             Assert.Null(AppEnvironment.MiUsuario);
             lock (app.Store.Sync)
                 Assert.False(app.Store.Sesiones.Single(s => s.Token == token).Activa);
@@ -211,7 +212,7 @@ namespace Velnobex.Tests
         }
 
         // Typing suggests nearby businesses and products; searching lists them, each row showing its item; choosing a
-        // business opens it (one with only a digital menu, its menu).
+        // business opens it (one with only a digital menu, its menu); a refused search shows the server's reason.
         [Fact]
         public void Search_suggests_lists_and_opens_a_business()
         {
@@ -235,6 +236,13 @@ namespace Velnobex.Tests
             Assert.Equal("Farmacia Obregón", ((ViewModels.MenuViewModel)menu.BindingContext).NombreSucursal);
             app.Tap(app.On(() => AppFixture.Descendants(menu).OfType<Image>().First(i => i.GestureRecognizers.Any())));
             Assert.Same(page, app.Shown());
+
+            var sesion = app.Store.SesionActiva(AppEnvironment.LogInCliente.MiSesion.Token);
+            lock (app.Store.Sync) sesion.Activa = false;
+            app.On(() => entry.ReturnCommand.Execute(null));
+            Assert.Equal("Tu sesión no es válida o ya terminó, inicia sesión de nuevo.", app.Alert());
+            lock (app.Store.Sync) sesion.Activa = true;
+            app.On(() => { PopupNavigation.Instance.RemovePageAsync(PopupNavigation.Instance.PopupStack.Last()); });
 
             app.On(() => { entry.Text = "tacos"; });
             app.On(() => entry.ReturnCommand.Execute(null));

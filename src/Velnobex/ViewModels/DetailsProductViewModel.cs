@@ -231,6 +231,7 @@ namespace Velnobex.ViewModels
                     Star4 = "star_empty";
                     Star5 = "star_empty";
                     break;
+                case 1:
                 case 2:
                     Star1 = "star_full";
                     Star2 = "star_empty";
@@ -238,6 +239,7 @@ namespace Velnobex.ViewModels
                     Star4 = "star_empty";
                     Star5 = "star_empty";
                     break;
+                case 3:
                 case 4:
                     Star1 = "star_full";
                     Star2 = "star_full";
@@ -245,6 +247,7 @@ namespace Velnobex.ViewModels
                     Star4 = "star_empty";
                     Star5 = "star_empty";
                     break;
+                case 5:
                 case 6:
                     Star1 = "star_full";
                     Star2 = "star_full";
@@ -252,6 +255,7 @@ namespace Velnobex.ViewModels
                     Star4 = "star_empty";
                     Star5 = "star_empty";
                     break;
+                case 7:
                 case 8:
                     Star1 = "star_full";
                     Star2 = "star_full";
@@ -259,6 +263,7 @@ namespace Velnobex.ViewModels
                     Star4 = "star_full";
                     Star5 = "star_empty";
                     break;
+                case 9:
                 case 10:
                     Star1 = "star_full";
                     Star2 = "star_full";

@@ -36,12 +36,12 @@ namespace Velnobex.Views.Popups
         private void SelectEstado_Clicked(object sender, EventArgs e)
         {
             String Result = "";
-            resultSended = true;
             if (RbUbicacionActual.IsChecked) { Result = "UbicacionActual"; } else if (RbEstado.IsChecked)
             {
                 Result = (Estadospicker.SelectedItem as String);
                 if (String.IsNullOrEmpty(Result)) return;
             }
+            resultSended = true;
             TaskCompletionSource.TrySetResult(Result);
             Exit_Tapped(this, new EventArgs());
         }

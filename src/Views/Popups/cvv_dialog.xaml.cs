@@ -31,14 +31,14 @@ namespace Velnobex.Views.Popups
 
         private List<Action<Evento>> actions = new List<Action<Evento>>();
 
-        private TaskCompletionSource<int?> TaskCompletionSource = new TaskCompletionSource<int?>();
+        private TaskCompletionSource<string> TaskCompletionSource = new TaskCompletionSource<string>();
 
         public cvv_dialog()
         {
             InitializeComponent();
         }
 
-        public Task<int?> ShowDialog()
+        public Task<string> ShowDialog()
         {
             PopupNavigation.Instance.PushAsync(this);
 
@@ -47,11 +47,11 @@ namespace Velnobex.Views.Popups
 
         private async void Accept_Clicked(object sender, EventArgs e)
         {
-            if (int.TryParse(entryCvv.Text, out var cvv))
+            if (int.TryParse(entryCvv.Text, out _))
             {
                 resultSended = true;
 
-                TaskCompletionSource.TrySetResult(cvv);
+                TaskCompletionSource.TrySetResult(entryCvv.Text);
             }
 
             Cancel_Clicked(this, new EventArgs());

@@ -90,12 +90,12 @@ namespace Velnobex.Views.Popups
                             if (getCosto.Result[0].valido == false)
                             {
                                 _ = PopupNavigation.Instance.PushAsync(new AlertDialog("La ubicación seleccionada no pertenece a la zona de cobertura de la sucursal.", Type.Error, false));
-                            }
-                            foreach (var item2 in sucursalSelected.VehiculosDeEntrega)
-                            {
-                                item2.EnvioIsValid = false;
-                                item2.EnabledVehiculo = false;
-                                item2.OpacityVehiculo = (decimal).5;
+                                foreach (var item2 in sucursalSelected.VehiculosDeEntrega)
+                                {
+                                    item2.EnvioIsValid = false;
+                                    item2.EnabledVehiculo = false;
+                                    item2.OpacityVehiculo = (decimal).5;
+                                }
                             }
                             continue;
                         }

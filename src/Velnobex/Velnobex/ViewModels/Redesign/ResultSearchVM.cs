@@ -504,9 +504,14 @@ namespace Velnobex.ViewModels.Redesign
 
           ShowdataEvent?.Invoke();
         }
+        else
+        {
+          await PopupNavigation.Instance.PushAsync(new Views.Popups.AlertDialog(group.Log, Views.Popups.Type.Error, false));
+        }
       }
       catch (Exception ex)
       {
+        await CoreController.SendLogError(Methods.GetInfoDevice(ex.Message, "ResultSearchVM.cs", nameof(Search)));
       }
 
       await Rg.Plugins.Popup.Services.PopupNavigation.Instance.RemovePageAsync(loader);
