@@ -431,7 +431,7 @@ namespace Velnobex.ViewModels
                     listHorarios.Add(new HorariosHelper()
                     {
                         Dia = horario.dia,
-                        Texto = horario.abierto ? $"{dTimeStarthorario:HH: mm} - {dTimeEndhorario:HH: mm}" : "Cerrado",
+                        Texto = horario.abierto ? $"{dTimeStarthorario:HH:mm} - {dTimeEndhorario:HH:mm}" : "Cerrado",
                         StyleText =  horario.numeroDia.Equals((int)DateTime.Now.DayOfWeek) ? (Style)Application.Current.Resources["Label-Palanquin-Bold"]: (Style)Application.Current.Resources["Label-Palanquin-Regular"]
                     });
 

@@ -9,7 +9,6 @@ using Xamarin.Forms.Xaml;
 
 namespace Velnobex.Views
 {
-	[XamlCompilation(XamlCompilationOptions.Compile)]
 	public partial class BusinessDetailPage : PopupPage
 	{
 		private DataTemplate CreateCategoryTemplate()

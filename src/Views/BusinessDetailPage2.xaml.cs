@@ -17,7 +17,6 @@ using Plugin.Media.Abstractions;
 
 namespace Velnobex.Views
 {
-	[XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class BusinessDetailPage2 : ContentPage
     {
 

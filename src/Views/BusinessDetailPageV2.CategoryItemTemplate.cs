@@ -7,7 +7,6 @@ using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 namespace Velnobex.Views
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class BusinessDetailPage2 : ContentPage
     {
        

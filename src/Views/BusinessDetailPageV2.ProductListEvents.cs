@@ -21,7 +21,6 @@ using Rg.Plugins.Popup.Pages;
 
 namespace Velnobex.Views
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class BusinessDetailPage2 : ContentPage
     {
         async void SetProductsValue()

@@ -8,7 +8,6 @@ using Xamarin.Forms.Xaml;
 
 namespace Velnobex.Views
 {
-	[XamlCompilation(XamlCompilationOptions.Compile)]
 	public partial class BusinessMenu : PopupPage
 	{
 		private DataTemplate CreateCategoryTemplate()

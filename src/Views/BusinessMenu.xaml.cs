@@ -11,7 +11,6 @@ using Xamarin.Forms.Xaml;
 
 namespace Velnobex.Views
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class BusinessMenu : PopupPage
     {
         private BusinessMenu @this;

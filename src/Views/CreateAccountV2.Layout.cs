@@ -4,7 +4,6 @@ namespace Velnobex.Views {
     
     
     [global::Xamarin.Forms.Xaml.XamlFilePathAttribute("Views/CreateAccountV2.xaml")]
-    [global::Xamarin.Forms.Xaml.XamlCompilationAttribute(global::Xamarin.Forms.Xaml.XamlCompilationOptions.Compile)]
     public partial class CreateAccountV2 : global::Xamarin.Forms.ContentPage {
         private global::Velnobex.Views.CreateAccountV2 @this;
         private global::LeoJHarris.FormsPlugin.Abstractions.EnhancedEntry entryCorreo;

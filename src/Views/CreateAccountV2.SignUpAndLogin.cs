@@ -13,7 +13,6 @@ using Xamarin.Forms.Xaml;
 
 namespace Velnobex.Views
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class CreateAccountV2 : ContentPage
     {
 

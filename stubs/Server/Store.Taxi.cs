@@ -27,13 +27,13 @@ namespace Velnobex.Backend
             CalificacionesTaxi.AddRange(t.calificaciones);
         }
 
-        // The price of a trip of km whole kilometres: the base fare covers kmIncluidos, each further km costs costoKm. Null: no such vehicle.
-        public CostoTaxi CostoTaxi(int tipoVehiculo, int km)
+        // The price of a trip of km kilometres: the base fare covers kmIncluidos, each further km begun costs costoKm. Null: no such vehicle.
+        public CostoTaxi CostoTaxi(int tipoVehiculo, double km)
         {
             TarifaTaxi r;
             lock (Sync) r = TarifasTaxi.FirstOrDefault(x => x.id_tipo_vehiculo == tipoVehiculo);
             if (r == null) return null;
-            var extra = Math.Max(0, km - r.kmIncluidos) * r.costoKm;
+            var extra = Math.Max(0, (int)Math.Ceiling(km) - r.kmIncluidos) * r.costoKm;
             return new CostoTaxi { costo_base = r.costoBase, costo_extra = extra, costo_total = r.costoBase + extra };
         }
 

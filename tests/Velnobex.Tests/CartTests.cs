@@ -305,9 +305,9 @@ namespace Velnobex.Tests
         }
 
         // "PEDIR" → PopUpDetailsPedido → "Confirmar pedido" → PopUpTimerPedido → "Continuar con mi pedido".
-        void Pedir(ShoppingCarV2 car)
+        void Pedir(ShoppingCarV2 car, SucursalInfo bloque = null)
         {
-            Ejecutar(car.PedirCommand, Bloque(car));
+            Ejecutar(car.PedirCommand, bloque ?? Bloque(car));
             var detalle = Assert.IsType<PopUpDetailsPedido>(app.Shown());
             app.Tap(Boton(detalle, "Confirmar pedido"));
             var timer = Assert.IsType<PopUpTimerPedido>(app.Shown());
@@ -465,6 +465,34 @@ namespace Velnobex.Tests
                 Assert.Contains($"pref_id=VLX-{p.ID}", Opened.Uris.Last().ToString());
             }
         }
+
+        // With carts at two businesses, a MercadoPago order at one of them still asks and opens its checkout link.
+        [Fact]
+        public void MercadoPago_order_opens_the_checkout_link_with_two_businesses_in_the_cart()
+        {
+            var c = Cliente((Gringa, 2));
+            var pizzeria = app.Store.Negocio(Guid.Parse("a0000000-0000-4000-8000-000000000002"));
+            var pizza = (Newtonsoft.Json.Linq.JObject)app.Store.Producto(Gringa).Producto.DeepClone();
+            pizza["ID"] = 201; pizza["nombre"] = "Pizza margarita"; pizza["id_sucursal"] = pizzeria.ID;
+            lock (app.Store.Sync) { pizzeria.productos.Add(pizza); Assert.Null(app.Store.AgregarAlCarrito(c.id_usuario, 201, 1, "", new List<long>(), DateTime.Now)); }
+            try
+            {
+                var car = AbrirCarrito(c);
+                var s = car.VM.Sucursals.Single(x => x.IdSucursal == Tacos);
+                Assert.Equal(2, car.VM.Sucursals.Count);
+                Ejecutar(car.SucursalCommand, s);
+                Ejecutar(car.MercadoCommand, s);
+
+                Pedir(car, s);
+                app.Tap(Boton(app.Shows<PaymentMercadoPago>(), "Continuar"));
+                app.Shows<AcceptedPage>();
+                lock (app.Store.Sync) Assert.Equal(app.Store.PreferenciasMercadoPago[app.Store.Pedidos.Single(x => x.id_usuario == c.id_usuario).ID], Opened.Uris.Last().ToString());
+            }
+            finally
+            {
+                lock (app.Store.Sync) pizzeria.productos.Remove(pizza);
+            }
+        }
         // Redeem a promo code as the cart sees it: a coupon to be redeemed first is refused in the cart; once the
         // user redeems its code in the menu's "Promociones", the cart applies it, the order carries it with its discount,
         // and it cannot be used again.
@@ -507,7 +535,7 @@ namespace Velnobex.Tests
                 Assert.Equal("Ya utilizaste este cupón.", app.Store.RevisarCupon(app.Store.Cupon("PROMO35"), c.id_usuario, Tacos, null, DateTime.Now));
             }
         }
-        // Saved card: with a saved Conekta card the card tile selects it and asks for the CVV; the order is sent and
+        // Saved card: with a saved Conekta card the card tile selects it (a credit card) and asks for the CVV; the order is sent and
         // charged to that card for the order's total (recorded by the server, no payment made).
         [Fact]
         public void A_saved_card_pays_the_order()
@@ -527,7 +555,7 @@ namespace Velnobex.Tests
             Assert.True(s.VisiblePagoTarjeta);
             Ejecutar(car.SucursalCommand, s);
             Ejecutar(car.CardCommand, s);
-            Assert.Equal((6, true, "4242"), (s.PagoEnEfectivo, s.ShowCvv, s.CardDB.NumberCard));
+            Assert.Equal((6, true, "4242", "Tarjeta de crédito"), (s.PagoEnEfectivo, s.ShowCvv, s.CardDB.NumberCard, s.CardDB.TypeCard));
             app.On(() => { s.CVV = "123"; });
 
             Pedir(car);

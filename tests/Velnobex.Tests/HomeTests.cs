@@ -170,18 +170,20 @@ namespace Velnobex.Tests
         }
 
         // "Ver todos" opens BusinessTurnsPage with the activity's nearby businesses, 10 a page, each with its address;
-        // an open business shows "Abierto", and its hours open the weekly schedule; scrolling to the end (the list asks once on its first load, which the page
+        // an open business shows "Abierto", and its hours open the weekly schedule; a business closed now still lists each day's hours; scrolling to the end (the list asks once on its first load, which the page
         // ignores) brings the next page.
         [Fact]
         public void View_all_lists_the_activitys_businesses_page_by_page()
         {
             var correo = Cliente(20.6597m, -103.3496m);
+            var cierre = new TimeSpan(DateTime.Now.Hour < 12 ? 13 : 1, 0, 0);
             lock (app.Store.Sync)
             {
                 var socio = app.Store.Socios.Single().id_socio;
                 for (int i = 1; i <= 12; i++)
                     app.Store.Negocios.Add(new Negocio { ID = Guid.NewGuid(), id_socio = socio, sucursal = $"Birria {i:00}", id_actividad_comercial = 1, id_giroComercial = 1, latitud = 20.6597m + i * 0.002m, longitud = -103.3496m, radioEntrega = 5, menuDigital = false,
-                        calle = "Av. Juárez", noExt = $"{i}", colonia = "Centro", municipio = "Guadalajara", estado = "Jalisco" });
+                        calle = "Av. Juárez", noExt = $"{i}", colonia = "Centro", municipio = "Guadalajara", estado = "Jalisco",
+                        horaInicio = i == 2 ? cierre : TimeSpan.Zero, horaFin = i == 2 ? cierre.Add(TimeSpan.FromHours(1)) : new TimeSpan(23, 59, 59) });
             }
             var home = HomeOf(correo);
             var restaurantes = Assert.Single(home.vm.ActividadesComerciales);
@@ -205,6 +207,8 @@ namespace Velnobex.Tests
             var horario = Assert.IsType<HorarioSucursal>(app.Shown());
             Assert.Equal(7, ((ViewModels.HorarioScursalVM)horario.BindingContext).Horarios.Count);
             app.On(() => { PopupNavigation.Instance.PopAsync(); });
+            Assert.False(vm.Sucursales[1].negAbierto);
+            Assert.All(vm.Sucursales[1].HorariosHelper, h => Assert.Matches(@"^\d\d:\d\d - \d\d:\d\d$", h.Texto));
 
             app.On(() => vm.PaginationCommand.Execute(null));
             app.On(() => vm.PaginationCommand.Execute(null));

@@ -195,14 +195,14 @@ namespace Velnobex.Tests
         }
 
         // Home "Taxi" → "Ahora" → origin and destination → map with the route → summary priced by the server (35 base + 10 per km
-        // after the first: 2 km → $45) → cash → countdown → SearchDriver waits; the trip is stored as searching for a driver.
+        // begun after the first: 2.78 km → $55) → cash → countdown → SearchDriver waits; the trip is stored as searching for a driver.
         [Fact]
         public void Requesting_a_taxi_now_waits_for_a_driver()
         {
             var cuenta = Cliente();
             var resumen = Resumen(cuenta);
             Assert.Equal(("Av. Álvaro Obregón 10 Centro", "Av. Juárez 10 Centro", "2 kilometros"), (Texto(resumen, "lblOrigen"), Texto(resumen, "lblDestiny"), Texto(resumen, "lblKm")));
-            Assert.Equal((C(35m), C(10m), C(45m)), (Texto(resumen, "lblCostoBase"), Texto(resumen, "lblCostoAdicional"), Texto(resumen, "totalPagar")));
+            Assert.Equal((C(35m), C(20m), C(55m)), (Texto(resumen, "lblCostoBase"), Texto(resumen, "lblCostoAdicional"), Texto(resumen, "totalPagar")));
 
             Toca(resumen, "Efectivo_Tapped");
             Toca(resumen, "btnContinuar_Clicked");
@@ -212,13 +212,13 @@ namespace Velnobex.Tests
             lock (app.Store.Sync)
             {
                 var viaje = app.Store.Viajes.Single(v => v.id_cliente == cuenta.id_usuario);
-                Assert.Equal((Backend.Store.TaxiBuscando, 0, 45m, "Av. Juárez"), (viaje.id_estatus, viaje.Pago.id_metodo_pago, viaje.Pago.costoTotal, viaje.Destino.calle));
+                Assert.Equal((Backend.Store.TaxiBuscando, 0, 55m, "Av. Juárez"), (viaje.id_estatus, viaje.Pago.id_metodo_pago, viaje.Pago.costoTotal, viaje.Destino.calle));
                 Assert.Equal(("10", "3"), (viaje.Origen.numeroExterior, viaje.Origen.numeroInterior));
                 Assert.InRange(viaje.kmDestinoCliente, 2700, 2900);
             }
         }
 
-        // The taxi request's checks: same address, under 300 m, no payment method, the terminal's minimum ($50 for taxis); nothing is stored.
+        // The taxi request's checks: same address, under 300 m, no payment method, the terminal's minimum ($60 for taxis); nothing is stored.
         [Fact]
         public void Taxi_request_checks_addresses_distance_and_payment_limits()
         {
@@ -237,7 +237,7 @@ namespace Velnobex.Tests
             app.On(() => PopupNavigation.Instance.PopAsync(false));
             Toca(resumen, "Terminal_Tapped");
             Toca(resumen, "btnContinuar_Clicked");
-            Assert.Equal("El monto mínimo para compras con pago con terminal es de $50.0 pesos.", app.Alert());
+            Assert.Equal("El monto mínimo para compras con pago con terminal es de $60.0 pesos.", app.Alert());
             lock (app.Store.Sync) Assert.DoesNotContain(app.Store.Viajes, v => v.id_cliente == cuenta.id_usuario);
         }
 
@@ -317,7 +317,7 @@ namespace Velnobex.Tests
             var cuenta = Cliente();
             var (fin, viaje) = Viaja(cuenta);
             UiLoop.WaitUntil(() => Texto(fin, "lblPlacas") == "TXI-4821", Espera);
-            Assert.Equal((C(45m), "Raúl Méndez", "1 minuto(s)"), (Texto(fin, "lblCostoViaje"), Texto(fin, "lblNameTaxista"), Texto(fin, "lblTime")));
+            Assert.Equal((C(55m), "Raúl Méndez", "1 minuto(s)"), (Texto(fin, "lblCostoViaje"), Texto(fin, "lblNameTaxista"), Texto(fin, "lblTime")));
             Assert.StartsWith("2.", Texto(fin, "lblDistancia").Replace(',', '.'));
             lock (app.Store.Sync)
             {
@@ -516,7 +516,7 @@ namespace Velnobex.Tests
             Assert.Equal(System.Net.HttpStatusCode.Conflict, http.PostAsync($"{app.Url}/stub/taxi/{viaje.id}/estatus/3", null).Result.StatusCode);
         }
         // "Programar" → ProgramTaxi: no date, no day, no hour are refused; tomorrow 10:00, Casa → Oficina → map with the route → summary
-        // (2 km, 5 min, $45) → cash, then card → countdown → "Servicio programado exitosamente." over Home; the server keeps the trip as scheduled for that
+        // (2 km, 5 min, $55) → cash, then card → countdown → "Servicio programado exitosamente." over Home; the server keeps the trip as scheduled for that
         // time with the route's metres and seconds and its price.
         [Fact]
         public void Scheduling_a_taxi()
@@ -552,7 +552,7 @@ namespace Velnobex.Tests
             UiLoop.WaitUntil(() => !string.IsNullOrEmpty(Texto(resumen, "totalPagar")), Espera);
             Assert.Equal(("Av. Álvaro Obregón 10 Centro", "Av. Juárez 10 Centro"), (Texto(resumen, "lblOrigen"), Texto(resumen, "lblDestino")));
             Assert.Equal(("2 kilometros", "5 minutos"), (Texto(resumen, "lblDistancia"), Texto(resumen, "lblTiempo")));
-            Assert.Equal((C(35m), C(10m), C(45m)), (Texto(resumen, "lblCostoBase"), Texto(resumen, "lblCostoAdicional"), Texto(resumen, "totalPagar")));
+            Assert.Equal((C(35m), C(20m), C(55m)), (Texto(resumen, "lblCostoBase"), Texto(resumen, "lblCostoAdicional"), Texto(resumen, "totalPagar")));
             Toca(resumen, "Efectivo_Tapped");
             Toca(resumen, "Tarjeta_Tapped");
             Toca(resumen, "btnContinuar_Clicked");
@@ -563,7 +563,7 @@ namespace Velnobex.Tests
             {
                 var viaje = app.Store.Viajes.Single(v => v.id_cliente == cuenta.id_usuario);
                 Assert.Equal((Backend.Store.TaxiProgramado, DateTime.Today.AddDays(1).AddHours(10).ToUniversalTime(), "Av. Juárez"), (viaje.id_estatus, viaje.fechaProgramada, viaje.Destino.calle));
-                Assert.Equal((45m, 45m, 1), (viaje.Pago.costoTotal, viaje.Pago.costoEstimadoTotal, viaje.Pago.id_metodo_pago));
+                Assert.Equal((55m, 55m, 1), (viaje.Pago.costoTotal, viaje.Pago.costoEstimadoTotal, viaje.Pago.id_metodo_pago));
                 Assert.Equal(("10", "3"), (viaje.Origen.numeroExterior, viaje.Origen.numeroInterior));
                 Assert.InRange(viaje.kmDestinoCliente, 2700, 2900);
                 Assert.InRange(viaje.tiempoAproximado, 300, 360);

@@ -344,7 +344,7 @@ namespace Velnobex.ViewModels.Redesign
                     sucursal.HorariosHelper.Add(new HorariosHelper()
                     {
                         Dia = horario.dia,
-                        Texto = sucursal.negAbierto.Value ? $"{horaInicio:HH: mm} - {horaFin:HH: mm}" : "Cerrado",
+                        Texto = horario.abierto ? $"{horaInicio:HH:mm} - {horaFin:HH:mm}" : "Cerrado",
                         StyleText = horario.numeroDia.Equals((int)DateTime.Now.DayOfWeek) ? (Style)Application.Current.Resources["Label-Palanquin-Bold"] : (Style)Application.Current.Resources["Label-Palanquin-Regular"]
                     }) ;
                 });

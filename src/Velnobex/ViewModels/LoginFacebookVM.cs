@@ -166,7 +166,7 @@ namespace Velnobex.ViewModels
                     tokenDispositivo = tokenFirebase,
                     AccountType = AccountType.Facebook
                 };
-                LogOut(nuevoCliente.correo, nuevoCliente.contraseña);
+                await LogOut(nuevoCliente.correo, nuevoCliente.contraseña);
                 if (Device.RuntimePlatform == "iOS")
                 {
                     logInParametros.latitud = "0";
@@ -301,7 +301,7 @@ namespace Velnobex.ViewModels
             }
         }
 
-        private async void LogOut(string correo, string contraseña)
+        private async Task LogOut(string correo, string contraseña)
         {
             var logOut = new UsuarioLogOut { correo = correo, contraseña = contraseña };
             var response = await Controller.UsuariosController.LogOut(logOut);

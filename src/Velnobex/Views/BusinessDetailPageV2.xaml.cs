@@ -9,7 +9,6 @@ using Xamarin.Forms.Xaml;
 
 namespace Velnobex.Views
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class BusinessDetailPage2 : ContentPage
     {
         private void InitializeComponent()

@@ -6,7 +6,6 @@ using SkeletonView = Xamarin.Forms.Skeleton.Skeleton;
 
 namespace Velnobex.Views.Cells
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class Productos : ViewCell
     {
         private Frame frameProducto;

@@ -13,7 +13,6 @@ using Newtonsoft.Json.Linq;
 
 namespace Velnobex.Views.Favors
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class DetailsFavor : Rg.Plugins.Popup.Pages.PopupPage
     {
 

@@ -6,7 +6,6 @@ using Xamarin.Forms.Xaml;
 
 namespace Velnobex.Views.Favors
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class ProductsFavor : ContentPage
     {
 

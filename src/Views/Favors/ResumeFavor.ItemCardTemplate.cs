@@ -12,7 +12,6 @@ namespace Velnobex.Views.Favors {
     using Xamarin.Forms.PancakeView;
     using Xamarin.Forms.Xaml;
 
-	[XamlCompilation(XamlCompilationOptions.Compile)]
 	public partial class ResumeFavor : PopupPage
 	{
 	 

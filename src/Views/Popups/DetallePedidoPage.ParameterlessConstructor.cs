@@ -4,7 +4,6 @@ using Xamarin.Forms.Xaml;
 
 namespace Velnobex.Views.Popups
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class DetallePedidoPage : PopupPage
     {
         public DetallePedidoPage()

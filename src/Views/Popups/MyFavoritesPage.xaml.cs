@@ -8,7 +8,6 @@ using Xamarin.Forms.Xaml;
 namespace Velnobex.Views.Popups
 {
     [XamlFilePath("Views/Popups/MyFavoritesPage.xaml")]
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class MyFavoritesPage : PopupPage
     {
         private DataTemplate LoadDataTemplate()

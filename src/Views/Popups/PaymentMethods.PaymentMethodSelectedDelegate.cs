@@ -10,7 +10,6 @@ using Application = Xamarin.Forms.Application;
 
 namespace Velnobex.Views.Popups
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class PaymentMethods : PopupPage
     {
         #region Events

@@ -10,7 +10,6 @@ using SucursalInfo = Velnobex.ViewModels.ShoppingCarViewModelV1_1.SucursalInfo;
 
 namespace Velnobex.Views.Popups
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class PopUpDetailsPedido : Rg.Plugins.Popup.Pages.PopupPage
     {
 		

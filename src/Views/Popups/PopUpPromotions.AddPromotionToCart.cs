@@ -10,7 +10,6 @@ using Xamarin.Forms.Xaml;
 
 namespace Velnobex.Views.Popups
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class PopUpPromotions : PopupPage
     {
         private async void AddItemPromotion(Combo combo)

@@ -6,7 +6,6 @@ using Xamarin.Forms.Xaml;
 
 namespace Velnobex.Views.Popups
 {
-	[XamlCompilation(XamlCompilationOptions.Compile)]
 	[XamlFilePath("Views/Popups/PopUpPromotions.xaml")]
 	public partial class PopUpPromotions : Rg.Plugins.Popup.Pages.PopupPage
 	{

@@ -5,7 +5,6 @@ using Xamarin.Forms.Xaml;
 
 namespace Velnobex.Views.Popups
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class PopUpPromotions : PopupPage
     {
         private sealed partial class PromotionItemTemplate

@@ -25,7 +25,6 @@ using System.Net.Http;
 
 namespace Velnobex.Views.Popups
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class PopUpSearch : Rg.Plugins.Popup.Pages.PopupPage
     {
         SearchVM vm;

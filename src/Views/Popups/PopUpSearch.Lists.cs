@@ -8,7 +8,6 @@ using Xamarin.Forms.Xaml;
 
 namespace Velnobex.Views.Popups
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class PopUpSearch : PopupPage
     {
         private async void ListView_ItemSelected(object sender, SelectedItemChangedEventArgs e)

@@ -21,7 +21,6 @@ using SucursalInfo = Velnobex.ViewModels.ShoppingCarViewModelV1_1.SucursalInfo;
 
 namespace Velnobex.Views.Popups
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class ShoppingCarV2 : PopUpRender
     {
         private async void SucursalTapped(object obj)

@@ -418,7 +418,7 @@ namespace Velnobex.Views.Redesign
                         new ViewModels.HorariosHelper
                         {
                             Dia = horario.dia,
-                            Texto = horario.abierto ? $"{horaInicio:HH: mm} - {horaFin:HH: mm}" : "Cerrado",
+                            Texto = horario.abierto ? $"{horaInicio:HH:mm} - {horaFin:HH:mm}" : "Cerrado",
                             StyleText = horario.numeroDia.Equals((int)DateTime.Now.DayOfWeek) ? (Style)Application.Current.Resources["Label-Palanquin-Bold"] : (Style)Application.Current.Resources["Label-Palanquin-Regular"]
                         });
                 });

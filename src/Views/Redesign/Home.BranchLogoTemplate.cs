@@ -13,7 +13,6 @@ using Xamarin.Forms.Internals;
 
 namespace Velnobex.Views.Redesign
 {
-	[XamlCompilation(XamlCompilationOptions.Compile)]
 	public partial class Home : ContentPage
 	{
 

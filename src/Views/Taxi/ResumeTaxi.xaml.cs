@@ -141,7 +141,7 @@ namespace Velnobex.Views.Taxi
         {
             try
             {
-                var costoTaxi = await InformacionController.GetCostosTaxi(LatOrigin, LongOrigin,5,tripKm/1000);
+                var costoTaxi = await InformacionController.GetCostosTaxi(LatOrigin, LongOrigin,5,tripKm/1000.0);
 
                 if (costoTaxi.IsSuccess() && costoTaxi.Result.IsSuccess())
                 {

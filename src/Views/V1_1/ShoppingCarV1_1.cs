@@ -762,7 +762,7 @@ namespace Velnobex.ViewModels
                 {
                     CardId = favoriteCard.id,
                     NumberCard = favoriteCard.last4,
-                    TypeCard = favoriteCard.brand,
+                    TypeCard = favoriteCard.card_type,
                     CardImage = SelectImage(favoriteCard.brand),
                     Bank_Name = favoriteCard.brand
                 };

@@ -20,7 +20,7 @@ namespace Velnobex.Backend.Routes
                 if (s == null) return Auth.NoSession();
                 if (!Num(lat, out var la) || !Num(lng, out var ln) || !Num(kmTotal, out var km) || km < 0) return Json.Env(null, 400, "Datos del viaje no válidos.");
                 if (store.ZonaDe(s.id_socio, la, ln) == null) return Json.Env(null, 404, "Por el momento no tenemos cobertura en estas direcciones.");
-                var costo = store.CostoTaxi(tipoVehiculo, (int)km);
+                var costo = store.CostoTaxi(tipoVehiculo, km);
                 return costo == null ? Json.Env(null, 400, "No hay tarifa para ese tipo de vehículo.") : Json.Env(costo);
             });
 
@@ -274,7 +274,7 @@ namespace Velnobex.Backend.Routes
             if (Store.DistanciaKm((double)o.latitud, (double)o.longitud, (double)d.latitud, (double)d.longitud) < 0.3)
                 return (null, "La distancia mínima para ordenar un taxi es de 300 mts, verifica tus direcciones.");
             if (store.ZonaDe(s.id_socio, (double)o.latitud, (double)o.longitud) == null) return (null, "Por el momento no tenemos cobertura en estas direcciones.");
-            var costo = store.CostoTaxi(VehiculoTaxi, (int)(metros / 1000));
+            var costo = store.CostoTaxi(VehiculoTaxi, (double)metros / 1000);
             MetodoPagoServicio m;
             lock (store.Sync) m = store.MetodosPagoServicio.FirstOrDefault(x => x.id_tipo_servicio == Store.TipoTaxi && x.id_metodo_pago == metodo && x.activo);
             if (m == null) return (null, "Selecciona un método de pago.");

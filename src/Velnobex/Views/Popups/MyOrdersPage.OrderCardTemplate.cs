@@ -8,7 +8,6 @@ using Xamarin.Forms.Xaml;
 
 namespace Velnobex.Views.Popups
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
 	public partial class MyOrdersPage : PopupPage
 	{
 		private DataTemplate CreateMyVisits()

@@ -20,7 +20,6 @@ using Xamarin.Forms.Xaml;
 
 namespace Velnobex.Views.Popups
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class MyOrdersPage : PopupPage
     {
         public ICommand TimelineCommand

@@ -9,7 +9,6 @@ using Xamarin.Forms.Xaml;
 
 namespace Velnobex.Views.Popups
 {
-	[XamlCompilation(XamlCompilationOptions.Compile)]
 	public partial class ShoppingCarV2 : Controls.PopUpRender
 	{
 

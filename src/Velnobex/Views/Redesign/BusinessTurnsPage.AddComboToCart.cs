@@ -9,7 +9,6 @@ using Velnobex.Models.Carrito;
 
 namespace Velnobex.Views.Redesign
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class BusinessTurnsPage : ContentPage
     {
         private async void AddCombo(Combo combo)

@@ -58,6 +58,13 @@ namespace Velnobex.Views.Redesign
                     }
                     await PopupNavigation.Instance.PushAsync(loader);
                     var DireccionFavorita = AppEnvironment.LogInCliente.MiUsuario.Direcciones.Find((arg) => arg.favorita == true);
+                    if (DireccionFavorita == null)
+                    {
+                        await PopupNavigation.Instance.RemovePageAsync(loader);
+                        App.isPageOpen = false;
+                        await PopupNavigation.Instance.PushAsync(new AlertDialog("Selecciona una dirección de entrega favorita", Views.Popups.Type.Warning));
+                        return;
+                    }
                     var objeto_Request = new DisponibilidadHorarioSucursal
                     {
                         idSocio = AppEnvironment.IdSocio,

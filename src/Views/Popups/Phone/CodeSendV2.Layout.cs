@@ -14,7 +14,6 @@ using Xamarin.Forms.Xaml;
 
 namespace Velnobex.Views.Popups.Phone
 {
-	[XamlCompilation(XamlCompilationOptions.Compile)]
 	public partial class CodeSendV2 : PopupPage
 	{
 		#region "VARIABLES"

@@ -4,7 +4,6 @@ using Xamarin.Forms.Xaml;
 
 namespace Velnobex.Views.Popups.ToolTips
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class CarritoTutorial : Rg.Plugins.Popup.Pages.PopupPage
     {
         private DataTemplate CreateVehiculoTemplate()

@@ -275,7 +275,7 @@ namespace Velnobex.Views.Popups.ToolTips
         {
             try
             {
-                List<long> complementos = new List<long>();
+                List<long?> complementos = new List<long?>();
                 List<ProductoComplementos.ListComplementosSelected> listComplementosSelected = ComplementosDAO.Instance.Collection.Find(x => x._IDProducto == producto._ID, 0, int.MaxValue).ToList();
 
                 foreach (ProductoComplementos.ListComplementosSelected comp in listComplementosSelected)
@@ -294,7 +294,8 @@ namespace Velnobex.Views.Popups.ToolTips
                     precio = producto.precio,
                     precioRegular = producto.precio,
                     id_socio = producto.id_socio,
-                    comentario = producto.comentario
+                    comentario = producto.comentario,
+                    Complementos = complementos
                 };
 
                 decimal sumaPrecio = 0;

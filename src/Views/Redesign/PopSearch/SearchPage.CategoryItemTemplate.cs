@@ -9,7 +9,6 @@ using ZXing.QrCode.Internal;
 
 namespace Velnobex.Views.Redesign.Popups
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class SearchPage : Rg.Plugins.Popup.Pages.PopupPage
     {
         private DataTemplate CreateCategoryTemplate()

@@ -420,7 +420,7 @@ namespace Velnobex.Views.Taxi
         {
             try
             {
-                var resultPedidoProgramado = await InformacionController.GetCostosTaxi(Convert.ToDouble(TaxiServicioClienteRegistro.DireccionOrigen.latitud), Convert.ToDouble(TaxiServicioClienteRegistro.DireccionOrigen.longitud), 5, tripKm/1000);
+                var resultPedidoProgramado = await InformacionController.GetCostosTaxi(Convert.ToDouble(TaxiServicioClienteRegistro.DireccionOrigen.latitud), Convert.ToDouble(TaxiServicioClienteRegistro.DireccionOrigen.longitud), 5, tripKm/1000.0);
 
                 if (resultPedidoProgramado.IsSuccess() && resultPedidoProgramado.Result.IsSuccess())
                 {

@@ -315,7 +315,9 @@ namespace Velnobex.Views.Popups
                                 CuponCarritoDAO.Instance.Collection.Delete(x => x.id_sucursal == sucursal.IdSucursal);
                                 PopupNavigation.Instance.RemovePageAsync(loader);
                                 JObject responseConekta = null;
-                                if (VM.Sucursals.Count > 1)
+                                var variasSucursales = VM.Sucursals.Count > 1;
+                                var tipoPago = transPedido.Result.Result.FirstOrDefault()?.Result?.PedidoPago.tipoPago;
+                                if (variasSucursales)
                                 {
                                     PopupNavigation.Instance.PushAsync(new AlertDialog("Tu pedido ha sido enviado al negocio", Type.Success));
                                     VM.Sucursals.Remove(sucursal);
@@ -399,7 +401,8 @@ namespace Velnobex.Views.Popups
                                     }
 
                                 }
-                                else
+                                // MercadoPago (2) and SPEI (10) are paid outside the app, whether the cart holds one business or several
+                                if (!variasSucursales || tipoPago == 2 || tipoPago == 10)
                                 {
                                     var pedido = transPedido.Result.Result.FirstOrDefault()?.Result;
                                     if (pedido?.PedidoPago.tipoPago == 6)// es un pago con conekta
